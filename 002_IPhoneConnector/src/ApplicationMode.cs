@@ -1,0 +1,9 @@
+namespace IPhoneConnector
+{
+    public enum ApplicationMode
+    {
+        Install,
+        Uninstall,
+        Backup,
+    }
+}

@@ -1,0 +1,9 @@
+namespace IPhoneConnector
+{
+    public enum ArchiveTypeEnum
+    {
+        All,
+        ApplicationOnly,
+        DocumentsOnly,
+    }
+}

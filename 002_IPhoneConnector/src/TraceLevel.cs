@@ -1,0 +1,8 @@
+namespace IPhoneConnector
+{
+    public enum TraceLevel
+    {
+        Normal,
+        All,
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+using GarviVo.Parsers.iTunesDB;
+using ToolsHelper.Plist;
+
+namespace GarviVo.Plist
+{
+    public class RingtongPlist
+    {
+        public static void WriteRingtongPlist(string Path, List<Track> RtTracks)
+        {
+            Dictionary<string, object> dict = new Dictionary<string, object>();
+            Dictionary<string, object> rings = new Dictionary<string, object>();
+            foreach (Track Song in RtTracks)
+            {
+                Dictionary<string, object> temp = new Dictionary<string, object>();
+                temp.Add("GUID", Convert.ToString(Song.DBId, 16));
+                temp.Add("Name", Song.Title);
+                temp.Add("Purchased", false);
+                temp.Add("Total Time", Song.Length.MilliSeconds);
+
+                string RTfileName = Song.FilePath;
+                int lastPos = RTfileName.LastIndexOf("\\");
+                if (lastPos > 0)
+                {
+                    rings.Add(RTfileName.Substring(lastPos + 1), temp);
+                }
+            }
+            dict.Add("Ringtones", rings);
+            PListReadWrite.writeXml(dict, Path);
+        }
+    }
+}
