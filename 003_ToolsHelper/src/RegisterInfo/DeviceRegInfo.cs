@@ -5,7 +5,6 @@ using System.Linq;
 using ToolsHelper.Tool;
 using System.Security.Cryptography;
 using ToolsHelper.Plist;
-using ToolsHelper.Log;
 
 namespace ToolsHelper.RegisterInfo
 {

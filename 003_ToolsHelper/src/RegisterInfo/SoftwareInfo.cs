@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using System.Resources;
-using log4net;
 using Microsoft.Win32;
 using ToolsHelper.Tool;
 using ToolsHelper.KeygenKey;

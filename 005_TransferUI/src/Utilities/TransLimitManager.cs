@@ -40,7 +40,7 @@ namespace TransferUI.Utilities
                 if (ipod != null)
                 {
                     DeviceRegInfo DeviceRegObject = DeviceRegInfo.getInstence();
-                    int usedNum = DeviceRegObject.CheckIniUsedTime(ipod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNumSIAP);
+                    int usedNum = DeviceRegObject.CheckIniUsedTime(ipod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNum);
                     if (usedNum >= si.ImportNum || usedNum == -1)
                     {
                         return true;
@@ -60,7 +60,7 @@ namespace TransferUI.Utilities
                 if (ipod != null)
                 {
                     DeviceRegInfo DeviceRegObject = DeviceRegInfo.getInstence();
-                    int usedNum = DeviceRegObject.CheckIniUsedTime(ipod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNumSIAP);
+                    int usedNum = DeviceRegObject.CheckIniUsedTime(ipod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
                     if (usedNum >= si.ExportNum || usedNum == -1)
                     {
                         return true;

@@ -996,7 +996,7 @@ public class SplashWindowViewModel:ViewModelBase
     private string ReadRegisterLocalMachineValue(string RegisterPath, string KeyName)
     {
         string path = "";
-        Register register = new Register(RegisterPath, RegDomain.HKEY_LOCAL_MACHINE);
+        Register register = new Register(RegisterPath, RegDomain.LocalMachine);
         if (register.IsSubKeyExist() && register.IsRegeditKeyExist(KeyName))
         {
             var regedit = register.ReadRegeditKey(KeyName);

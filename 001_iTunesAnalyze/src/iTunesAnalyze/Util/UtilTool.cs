@@ -215,7 +215,7 @@ namespace iTunesAnalyze.Util
             {
                 try
                 {
-                    ToolsHelper.Tool.Register regedit = new ToolsHelper.Tool.Register(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders\", ToolsHelper.Tool.RegDomain.LOCAL_MACHINE);
+                    ToolsHelper.Tool.Register regedit = new ToolsHelper.Tool.Register(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders\", ToolsHelper.Tool.RegDomain.LocalMachine);
                     if (regedit.IsSubKeyExist())
                     {
                         object _path = regedit.ReadRegeditKey("AppData");

@@ -114,7 +114,7 @@ namespace iTunesAnalyze.iTunesLibCom
             catch (Exception ex)
             {
                 ost = null;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
             if (ost == null)
             {
@@ -139,7 +139,7 @@ namespace iTunesAnalyze.iTunesLibCom
             catch (Exception ex)
             {
                 ost = null;
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
 
             if (ost != null)

@@ -143,8 +143,8 @@ namespace GarviVo.Transfer.AppOperate
         protected void InitGlobalVar()
         {
             DeviceRegInfo drInfo = DeviceRegInfo.getInstence();
-            DeviceImportNum = drInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.ImportTime);
-            DeviceExportNum = drInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.ExportTime);
+            DeviceImportNum = drInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNum);
+            DeviceExportNum = drInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
         }
 
         protected bool CheckInstallShareInfo()
@@ -193,7 +193,7 @@ namespace GarviVo.Transfer.AppOperate
         {
             InitGlobalVar();
             DeviceRegInfo drInfo = DeviceRegInfo.getInstence();
-            SourceExportNum = drInfo.CheckIniUsedTime(spod.DeviceInfo.SerialNumber, RegKeyEnum.ExportTime);
+            SourceExportNum = drInfo.CheckIniUsedTime(spod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
             if (software.ProgramBaseInfo.AppType == ProgramType.Free)
             {
                 OnProductLimitUpdateEvent();

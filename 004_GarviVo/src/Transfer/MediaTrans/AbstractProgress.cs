@@ -430,8 +430,8 @@ namespace GarviVo.Transfer.MediaTrans
             // overwritten on every call.
             DeviceRegInfo deviceInfo = DeviceRegInfo.getInstence();
             //根据导入导出来设置变量
-            DeviceImportNum = deviceInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.DeviceImportNum);
-            DeviceExportNum = deviceInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.DeviceExportNum);
+            DeviceImportNum = deviceInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNum);
+            DeviceExportNum = deviceInfo.CheckIniUsedTime(pod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
         }
         /// <summary>
         /// 初使化进度条线程通用变量
@@ -440,7 +440,7 @@ namespace GarviVo.Transfer.MediaTrans
         {
             DeviceRegInfo sdeviceInfo = DeviceRegInfo.getInstence();
             //获取Export数
-            DeviceExportNum = sdeviceInfo.CheckIniUsedTime(spod.DeviceInfo.SerialNumber, RegKeyEnum.DeviceExportNum);
+            DeviceExportNum = sdeviceInfo.CheckIniUsedTime(spod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
         }
         /// <summary>
         /// 初使化进度条线程通用变量
@@ -449,7 +449,7 @@ namespace GarviVo.Transfer.MediaTrans
         {
             DeviceRegInfo tdeviceInfo = DeviceRegInfo.getInstence();
             //获取Import数
-            DeviceImportNum = tdeviceInfo.CheckIniUsedTime(tpod.DeviceInfo.SerialNumber, RegKeyEnum.DeviceImportNum);
+            DeviceImportNum = tdeviceInfo.CheckIniUsedTime(tpod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNum);
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace GarviVo.Transfer.MediaTrans
             // source export count. The import count comes from pod through InitGlobalVar.
             InitGlobalVar();
             DeviceRegInfo Device = DeviceRegInfo.getInstence();
-            SourceDeviceExportNum = Device.CheckIniUsedTime(spod.DeviceInfo.SerialNumber, RegKeyEnum.DeviceExportNum);
+            SourceDeviceExportNum = Device.CheckIniUsedTime(spod.DeviceInfo.SerialNumber, RegKeyEnum.ExportNum);
             if (software.ProgramBaseInfo.AppType == ProgramType.TheFree)
             {
                 OnProductLimitShowAEvent();

@@ -321,7 +321,7 @@ namespace GarviVo.Transfer.MediaTrans
                         }
                         catch (Exception ex)
                         {
-                            LogMessager.Write(String.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                            LogMessager.Write(String.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
 
                             faildCount++;
                             ResultList.MediaFaildCount += 1;

@@ -254,7 +254,7 @@ namespace GarviVo.Transfer.Util
                     string.IsNullOrEmpty(mi.Get(StreamKind.General, 0, "Track/Position_Total")) ?
                     "0" : mi.Get(StreamKind.General, 0, "Track/Position_Total"));
                 newTrack.Title = mi.Get(StreamKind.General, 0, "Title");
-                if (mi.MediaKind == ToolsHelper.MediaInfo.MediaTypes.Unknown)
+                if (mi.MediaKind == ToolsHelper.MediaInfo.MediaTypes.None)
                     newTrack.IsVideo = IsVideoFile(newTrack.FilePath);
                 else
                     newTrack.IsVideo = ((mi.MediaKind & ToolsHelper.MediaInfo.MediaTypes.Video) == ToolsHelper.MediaInfo.MediaTypes.Video);
@@ -336,7 +336,7 @@ namespace GarviVo.Transfer.Util
                       string.IsNullOrEmpty(mi.Get(StreamKind.General, 0, "Track/Position_Total")) ?
                      "0" : mi.Get(StreamKind.General, 0, "Track/Position_Total"));
                 newTrack.Title =  mi.Get(StreamKind.General, 0, "Title");
-                if (mi.MediaKind == ToolsHelper.MediaInfo.MediaTypes.Unknown)
+                if (mi.MediaKind == ToolsHelper.MediaInfo.MediaTypes.None)
                     newTrack.IsVideo = IsVideoFile(newTrack.FilePath);
                 else
                     newTrack.IsVideo = ((mi.MediaKind & ToolsHelper.MediaInfo.MediaTypes.Video) == ToolsHelper.MediaInfo.MediaTypes.Video);
@@ -418,7 +418,7 @@ namespace GarviVo.Transfer.Util
                       string.IsNullOrEmpty(mi.Get(StreamKind.General, 0, "Track/Position_Total")) ?
                      "0" : mi.Get(StreamKind.General, 0, "Track/Position_Total"));
                 newTrack.Title = mi.Get(StreamKind.General, 0, "Title");
-                if (mi.MediaKind == ToolsHelper.MediaInfo.MediaTypes.Unknown)
+                if (mi.MediaKind == ToolsHelper.MediaInfo.MediaTypes.None)
                     newTrack.IsVideo = IsVideoFile(newTrack.FilePath);
                 else
                     newTrack.IsVideo = ((mi.MediaKind & ToolsHelper.MediaInfo.MediaTypes.Video) == ToolsHelper.MediaInfo.MediaTypes.Video);

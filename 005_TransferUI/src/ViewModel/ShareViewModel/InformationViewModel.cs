@@ -445,8 +445,8 @@ namespace TransferUI.ViewModel.ShareViewModel
                         {
                             int srcTransCount = 0;
                             int desTransCount = 0;
-                            srcTransCount = GetTransCount(_srcIdentity, RegKeyEnum.ExportCount);
-                            desTransCount = GetTransCount(_desIdentity, RegKeyEnum.ImportCount);
+                            srcTransCount = GetTransCount(_srcIdentity, RegKeyEnum.ExportNum);
+                            desTransCount = GetTransCount(_desIdentity, RegKeyEnum.ImportNum);
                             int leftTransCount = 0;
 
                             // Remaining transfers to a device are the smaller of the destination's
@@ -484,7 +484,7 @@ namespace TransferUI.ViewModel.ShareViewModel
                             // Here the source device is the one receiving imports, so its count is
                             // read as ImportCount. With ImportNum 10 and 10 used, leftTransCount
                             // is 0 and Imp_Limited is chosen.
-                            desTransCount = GetTransCount(_srcIdentity, RegKeyEnum.ImportCount);
+                            desTransCount = GetTransCount(_srcIdentity, RegKeyEnum.ImportNum);
                             int leftTransCount = softwareInfo.ImportNum  - desTransCount;
                             leftTransCount = leftTransCount >= 0 ? leftTransCount : 0;
                             if (leftTransCount <= 0)
@@ -507,7 +507,7 @@ namespace TransferUI.ViewModel.ShareViewModel
                         else
                         {
                             int srcTransCount = 0;
-                            srcTransCount = GetTransCount(_srcIdentity, RegKeyEnum.ExportCount);
+                            srcTransCount = GetTransCount(_srcIdentity, RegKeyEnum.ExportNum);
                             // Any transfer type other than ToDevice or FromDevice counts as an
                             // export from the source; ExportNum 5 with 2 used leaves 3.
                             int leftTransCount = softwareInfo.ExportNum - srcTransCount;

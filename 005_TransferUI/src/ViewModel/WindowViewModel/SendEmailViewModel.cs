@@ -223,7 +223,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                     {
                         string msg = Utilities.LanguageResManager.GetResourceValue("Message_About_NoEmail");
                         this.ShowDialogMessage(msg);
-                        LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                        LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                     }
                 }
             }
@@ -379,7 +379,7 @@ namespace TransferUI.ViewModel.WindowViewModel
                 }
                 catch (Exception ex)
                 {
-                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                 }
                 try
                 {
@@ -475,7 +475,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -534,7 +534,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -653,7 +653,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -792,7 +792,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -812,7 +812,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -832,7 +832,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -852,7 +852,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -872,7 +872,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -892,7 +892,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -960,7 +960,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -988,7 +988,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
@@ -1079,7 +1079,7 @@ namespace TransferUI.ViewModel.WindowViewModel
             }
             catch (Exception ex)
             {
-                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.ERROR);
+                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
         }
 
