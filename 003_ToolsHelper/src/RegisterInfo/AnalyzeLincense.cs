@@ -3,9 +3,9 @@
  * 20 characters, each of which must stand in the main key table; its position there, modulo 10,
  * gives one digit. The digits in order are: product name, verify mode, product type, usage period,
  * the two-digit code of the highest iTunes version (iTunesVersionDictionary), the highest iOS major
- * version, the allowed device count, the last activation date (yyMMdd, 000000 for none) and two
- * check digits: the sum of the first 18 digits, each weighted by the position in the main table of
- * the key1, key2 and key3 characters in turn, modulo 100. A key that breaks any of these rules or
+ * version, the allowed device count, the last activation date (yyMMdd, 000000 for none), two
+ * reserved digits and two check digits: the sum of the first 18 digits, each weighted by the
+ * position in the main table of the key1, key2 and key3 characters in turn, modulo 100. A key that breaks any of these rules or
  * names an unknown value is refused.
  */
 using System;
