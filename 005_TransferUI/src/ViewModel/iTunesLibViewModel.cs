@@ -548,11 +548,11 @@ namespace TransferUI.ViewModel
 
 				if (IsAudiobook)
 				{
-					PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.AudioBook).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 				}
 				else if (playlist.Distinguishedkind == 5)//Ibooks
 				{
-					PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.AudioBook).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 				}
 				else
 				{
@@ -719,7 +719,7 @@ namespace TransferUI.ViewModel
 
 				List<Playlist> csameList = libraryPlaylist.Except(PlayOtherInfoList).OrderBy(p => p.Distinguishedkind).ToList();
 				
-				iTunesType[] OrdersKey = new iTunesType[] { iTunesType.PodCast, iTunesType.iTunesU, iTunesType.iBooks, iTunesType.Ringtone, iTunesType.Application };
+				iTunesType[] OrdersKey = new iTunesType[] { iTunesType.Podcast, iTunesType.iTunesU, iTunesType.Books, iTunesType.Ring, iTunesType.Apps };
 				SoftwareInfo.getInstence();
 				bool istrue = false;
 
@@ -731,15 +731,15 @@ namespace TransferUI.ViewModel
 
 						if (temp_iterm != null && temp_iterm.Items.Count > 0)
 						{
-							if (OrdersKey[i] == iTunesType.Application && (!istrue))
+							if (OrdersKey[i] == iTunesType.Apps && (!istrue))
 							{
 								PlayOtherInfoList.Add(temp_iterm);
 							}
-							else if (OrdersKey[i] != iTunesType.Application)
+							else if (OrdersKey[i] != iTunesType.Apps)
 							{
 								PlayOtherInfoList.Add(temp_iterm);
 
-								if (OrdersKey[i] == iTunesType.iBooks && temp_iterm != null)
+								if (OrdersKey[i] == iTunesType.Books && temp_iterm != null)
 								{
 									Playlist itermAddAudiobook = new Playlist();
 									itermAddAudiobook.Name = LanguageResManager.GetResourceValue("iTunesLibrary_Menu_Audiobook");
@@ -930,11 +930,11 @@ namespace TransferUI.ViewModel
 			List<Track> PlayListTrack = null;
 			if (8 == playlist.Distinguishedkind)
 			{
-				PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.AudioBook).Select(a => a.t).Distinct().ToList();
+				PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 			}
 			else if (5 == playlist.Distinguishedkind)//Ibooks
 			{
-				PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.AudioBook).Select(a => a.t).Distinct().ToList();
+				PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 			}
 			else
 			{
@@ -1040,11 +1040,11 @@ namespace TransferUI.ViewModel
 				List<Track> PlayListTrack = null;
 				if (IsAudiobook)
 				{
-					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.AudioBook && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
 				}
 				else if (5 == playlist.Distinguishedkind)//Ibooks
 				{
-					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.AudioBook && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
 				}
 				else
 				{

@@ -282,10 +282,11 @@ namespace iTunesAnalyze.Entity
                                 if (File.Exists(plistPath))
                                 {
                                     #region compute ios app file size
+                                    // The size is the .ipa's own, not that of the plist just extracted.
                                     FileInfo fi = null;
                                     try
                                     {
-                                        fi = new FileInfo(plistPath);
+                                        fi = new FileInfo(_location);
                                         Size = (int)fi.Length;
                                     }
                                     catch (Exception ex)
@@ -300,7 +301,7 @@ namespace iTunesAnalyze.Entity
                                         Dictionary<string, object> objInfo = null;
                                         try
                                         {
-                                            objInfo = (Dictionary<string, object>)LibraryWriteData.PListReadWrite.readPlist(plistPath);
+                                            objInfo = (Dictionary<string, object>)ToolsHelper.Plist.PListReadWrite.readPlist(plistPath);
                                         }
                                         catch (Exception ex)
                                         {

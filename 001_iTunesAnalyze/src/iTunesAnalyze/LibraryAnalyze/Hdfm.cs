@@ -15,7 +15,6 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using ToolsHelper.SysLog;
 
-using DorrolixHelper;
 using iTunesAnalyze.Util.AES;
 
 namespace iTunesAnalyze.LibraryAnalyze
@@ -125,7 +124,13 @@ namespace iTunesAnalyze.LibraryAnalyze
             // afterwards.
             decryptedData = Hdfm.crypt(version, data, Cipher.DECRYPT_MODE);
             byte[] inflatedData = Hdfm.inflate(decryptedData);
-            bool isCompressed = !Equals(decryptedData, inflatedData);
+            // inflate gives an empty array (or null) for a body that is not zlib data: such a
+            // body is kept as decrypted and marked uncompressed, so write stores it the same way.
+            bool isCompressed = inflatedData != null && inflatedData.Length > 0;
+            if (!isCompressed)
+            {
+                inflatedData = decryptedData;
+            }
 
             return new Hdfm(version, unknown, remainder, inflatedData, isCompressed, isMustReverse);
         }

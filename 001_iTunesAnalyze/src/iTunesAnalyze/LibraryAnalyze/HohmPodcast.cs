@@ -123,7 +123,8 @@ namespace iTunesAnalyze.LibraryAnalyze
 
         /// <summary>
         /// Skips 12 bytes and a tag, then walks the nested blocks while length stays positive,
-        /// subtracting each skipped block's payload size from it.
+        /// subtracting each skipped block's payload size from it; a strt block uses up its 8-byte
+        /// header, and a pech block is dumped with the rest of length, which ends the walk.
         /// </summary>
         public static void dump(BinaryReader reader, int length)
         {
@@ -139,6 +140,7 @@ namespace iTunesAnalyze.LibraryAnalyze
                     if (hohm.Equals("pech"))
                     {
                         ParseLibrary.HexDumpBytes(reader, length);
+                        length = 0;
                     }
                     else
                     {
@@ -148,7 +150,10 @@ namespace iTunesAnalyze.LibraryAnalyze
                         length -= lenUrl;
                     }
                 }
-            
+                else
+                {
+                    length -= 8;
+                }
             }
         }
     }

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using System.IO;
-using ToolsHelper.Utils;
 using ToolsHelper.SysLog;
-using ToolsHelper.Device;
 using System.Security.Cryptography;
 using System.Text;
 using System.Diagnostics;
-using DorrolixToolskit;
 using iTunesAnalyze.LibraryAnalyze;
 using iTunesAnalyze.Util;
 using Microsoft.Win32;
@@ -954,7 +951,7 @@ namespace iTunesAnalyze.LibraryWriteData
             if (File.Exists(foldpath))
             {
 
-                Dictionary<string, Object> dir = (Dictionary<string, Object>)PListReadWrite.readPlist(foldpath);
+                Dictionary<string, Object> dir = (Dictionary<string, Object>)ToolsHelper.Plist.PListReadWrite.readPlist(foldpath);
 
                 _musicPath = dir["Music Folder"].ToString().Replace("%20", " ").Remove(0, "file://localhost/".Length)
                     .Replace("/", @"\");
@@ -980,31 +977,27 @@ namespace iTunesAnalyze.LibraryWriteData
         }
 
         /// <summary>
-        /// To Clear All Memory
+        /// To Clear All Memory: the released objects are dropped too, so that InitApp creates
+        /// them anew instead of handing out released ones
         /// </summary>
         private static void ClearAllMemoryObject()
         {
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            if (Playlists != null)
-            {
-                Marshal.FinalReleaseComObject(Playlists);
-            }
+            ClearMemoryObject(Playlists);
+            Playlists = null;
 
-            if (mainLibrary != null)
-            {
-                Marshal.FinalReleaseComObject(mainLibrary);
-            }
+            ClearMemoryObject(mainLibrary);
+            mainLibrary = null;
 
-            if (itunesapp != null)
-            {
-                Marshal.FinalReleaseComObject(itunesapp);
-            }
+            ClearMemoryObject(itunesapp);
+            itunesapp = null;
         }
 
         /// <summary>
-        /// To Clear the assigned memory
+        /// To Clear the assigned memory (only a COM object has a reference to release; the
+        /// coclass and a managed stand-in are left to the collector)
         /// </summary>
         /// <param name="obj"></param>
         private static void ClearMemoryObject(object obj)
@@ -1012,7 +1005,7 @@ namespace iTunesAnalyze.LibraryWriteData
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            if (obj != null)
+            if (obj != null && Marshal.IsComObject(obj))
             {
                 Marshal.FinalReleaseComObject(obj);
             }

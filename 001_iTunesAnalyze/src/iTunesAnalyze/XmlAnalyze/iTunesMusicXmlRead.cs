@@ -27,7 +27,8 @@ namespace iTunesAnalyze.XmlAnalyze
             }
 
 
-            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
+            // Whitespace between the plist's elements is dropped, so that the node after each key is its value element.
+            var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null, IgnoreWhitespace = true };
             XDocument book;
             using (var reader = XmlReader.Create(_xmlpath, settings))
             {

@@ -151,7 +151,8 @@ namespace iTunesAnalyze.iTunesLibCom
                 iTunesLib.IITTrackCollection trackcoll = itApp.LibraryPlaylist.Tracks;
                 if (trackcoll != null && trackcoll.Count > 0)
                 {
-                    iTunesLib.IITTrack lastTrack = trackcoll[trackcoll.Count - 1];
+                    // The player's collections are 1-based, so the last track is at Count.
+                    iTunesLib.IITTrack lastTrack = trackcoll[trackcoll.Count];
                 }
             }
 

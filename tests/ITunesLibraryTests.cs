@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using iTunesAnalyze.Entity;
+using iTunesAnalyze.LibraryAnalyze;
+using iTunesAnalyze.LibraryWriteData;
+using iTunesAnalyze.XmlAnalyze;
+using Xunit;
+
+namespace Tests
+{
+    public class ITunesLibraryTests
+    {
+        static byte[] Int(int v) { return Util.GetBytes(v, 4); }
+
+        static byte[] Chunk(string tag, params byte[][] parts)
+        {
+            byte[] p = parts.SelectMany(x => x).ToArray();
+            return Int(Util.fromString(tag)).Concat(Int(p.Length + 8)).Concat(p).ToArray();
+        }
+
+        static byte[] Text(int type, string s)
+        {
+            byte[] b = Encoding.UTF8.GetBytes(s);
+            return Chunk("hohm", Int(type), Int(2), Int(b.Length), Int(0), b);
+        }
+
+        // A version 10 library (big-endian) written by Hdfm.write: music folder, one track, one playlist.
+        static string WriteItl()
+        {
+            byte[] inline = Int(0).Concat(Int(7)).Concat(Int(30)).Concat(new byte[] { 4 }).Concat(Encoding.ASCII.GetBytes("10.0")).Concat(new byte[] { 0, 1, 2 }).ToArray();
+            Hdfm hdr = Hdfm.readInline(new BinaryReader(new MemoryStream(inline)), inline.Length + 8, 8, true);
+            byte[] track = Chunk("htim", Int(42), Int(1234), Int(61000), Int(256), Int(44100), Int(3), Int(0), Int(80), Int(8),
+                Int(3600), Int(0), Int(1), Int(0), new byte[] { 7, 0xD0 }, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+            hdr.fileData = new[] { Chunk("hdfm", inline), Text(ParseLibrary.HOHM_LOCATION, "/music"), track,
+                Text(ParseLibrary.HOHM_NAME, "Song"), Text(ParseLibrary.HOHM_LOCATION, "file://localhost/music/a%20b.m4b"),
+                Chunk("hpim", Int(0), Int(9), Int(5), Int(1), new byte[8]), Text(ParseLibrary.HOHM_PLAYLIST_NAME, "Books"),
+                Chunk("hptm", Int(42)) }.SelectMany(x => x).ToArray();
+            hdr.compressContents = true;
+            string path = Path.GetTempFileName();
+            hdr.write(new BinaryWriter(File.Create(path)));
+            return path;
+        }
+
+        [Fact]
+        public void ItlWrittenByHdfmParsesBackIntoTheLibrary()
+        {
+            Library lib = new ParseLibrary().parse(new FileInfo(WriteItl()));
+            Assert.Equal("10.0", lib.Version);
+            Assert.Equal("/music", lib.MusicFolder);
+            Track t = Assert.Single(lib.Tracks);
+            Assert.Equal(new object[] { 42, "Song", "/music/a b.m4b", 1234, 61000L, ItlMediaType.Audiobook, (short)2000, "0102030405060708", "1904-01-01T01:00:00Z" },
+                new object[] { t.Trackid, t.Name, t.Location, t.Size, t.Totaltime, t.MediaType, t.Year, t.Persistentid, t.Dateadded });
+            Playlist p = Assert.Single(lib.Playlists);
+            Assert.Equal(new object[] { "Books", 9, 5, false, 42 }, new object[] { p.Name, p.Playlistid, p.Distinguishedkind, p.Master, p.Items.Single() });
+        }
+
+        [Fact]
+        public void DamagedItlEndsInItlException()
+        {
+            string path = WriteItl();
+            byte[] data = File.ReadAllBytes(path);
+            for (int i = 24; i < 56; i++) data[i] ^= 0x5A; // the start of the encrypted body
+            File.WriteAllBytes(path, data);
+            Assert.Throws<ItlException>(() => new ParseLibrary().parse(new FileInfo(path)));
+        }
+
+        [Fact]
+        public void FilesAndPlaylistsImportedIntoTheStandinAppearInItsXml()
+        {
+            string lib = Path.Combine(Path.GetTempPath(), "itlib" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", lib);
+            string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mp3");
+            File.WriteAllText(src, "not really audio");
+            string name = Path.GetFileNameWithoutExtension(src);
+
+            iTunesAppClass app = iTunesAppClass.getInstence();
+            app.ProssgerMessagePlaylistEvent += (m, total, curr) => { };
+            UnitFileEntity file = new UnitFileEntity { FileaPth = src, TrackName = name };
+            file.DiscribleFile.TrackID = 7;
+            int ok = 0, playlists = 0;
+            List<UnitFileEntity> done;
+            app.ImportFilesToLibrary(new List<UnitFileEntity> { file }, false, ref ok, out done, DateTime.Now.AddMinutes(-1));
+            app.ImportPlaylistToLibaray(new List<PlaylistDiscrible> { new PlaylistDiscrible { PlaylistName = "Road", Items = new List<int> { 7 } } },
+                new List<ImportFileDiscrible> { file.DiscribleFile }, ref playlists);
+
+            Assert.Equal(new[] { 1, 1 }, new[] { ok, playlists });
+            Assert.StartsWith(Path.Combine(lib, "iTunes Media", "Music"), file.DiscribleFile.MatchediTunesTrackPath);
+            Assert.True(File.Exists(file.DiscribleFile.MatchediTunesTrackPath));
+            Track t = Assert.Single(new iTunesMusicXmlRead(Path.Combine(lib, "iTunes Music Library.xml")).AnalyzeData());
+            Assert.Equal(name, t.Name);
+            Assert.Contains(t.Playlistlist, p => p.Name == "Road" && p.Items.SequenceEqual(new[] { t.Trackid }));
+        }
+    }
+}
