@@ -10,30 +10,22 @@ using IPhoneConnector;
 using Xunit;
 
 /// <summary>The device layer (002) against the mobile-device stand-in: device folders under a temp root.</summary>
-public class DeviceTests : IClassFixture<DeviceTests.Listening>
+[Collection("Devices")]
+public class DeviceTests
 {
-    static readonly string Root = Path.Combine(Path.GetTempPath(), "devices-" + Guid.NewGuid().ToString("N"));
+    static readonly string Root = StandinDevices.Root;
     static readonly ConcurrentDictionary<string, IPhone> Connected = new ConcurrentDictionary<string, IPhone>();
     static readonly ConcurrentDictionary<string, IPhone> Gone = new ConcurrentDictionary<string, IPhone>();
 
-    /// <summary>Listens for the class's devices; stops the stand-in's poll thread afterwards, or the test domain cannot unload.</summary>
-    public class Listening : IDisposable
+    static DeviceTests()
     {
-        public Listening()
-        {
-            Directory.CreateDirectory(Root);
-            Environment.SetEnvironmentVariable("MOBILEDEVICE_STANDIN_ROOT", Root);
-            IPhoneConnectionListener.DeviceConnected += p => Connected[p.DeviceId] = p;
-            IPhoneConnectionListener.DeviceDisconnected += p => Gone[p.DeviceId] = p;
-            Assert.True(IPhoneConnectionListener.StartListen());
-        }
+        IPhoneConnectionListener.DeviceConnected += p => Connected[p.DeviceId] = p;
+        IPhoneConnectionListener.DeviceDisconnected += p => Gone[p.DeviceId] = p;
+    }
 
-        public void Dispose()
-        {
-            IPhoneConnectionListener.StopListen();
-            Directory.Delete(Root, true);
-            Directory.Delete(Root + "-staging", true);
-        }
+    public DeviceTests()
+    {
+        Assert.True(IPhoneConnectionListener.StartListen());
     }
 
     static T WaitFor<T>(ConcurrentDictionary<string, T> seen, string udid)

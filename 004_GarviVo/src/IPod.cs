@@ -80,7 +80,7 @@ namespace GarviVo
             }
             else
             {
-                _podConnectType = IPhoneConnector.ConnetTypeEnum.USB;
+                _podConnectType = IPhoneConnector.ConnetTypeEnum.USBConnect;
             }
             LogMessager.WriteDebug("Excute Refresh() in structure start.");
             Refresh();
@@ -941,7 +941,7 @@ namespace GarviVo
             if (File.Exists(localSqlitePath))
             {
                 AbstractPhotoSqliteDB photoSqliteDB;
-                if (DeviceInfo.Version.StartsWith("5."))
+                if (int.Parse(DeviceInfo.Version.Split('.')[0]) >= 5)
                 {
                     photoSqliteDB = new Ios5PhotoSqliteDB(localSqlitePath);
                 }
@@ -1046,7 +1046,7 @@ namespace GarviVo
 
         public static IPod GetConnectedIPod(IPodLoadAction action)
         {
-            foreach (DeviceFileSystem fileSystem in GarviVo.RegisteredFileSystems)
+            foreach (DeviceFileSystem fileSystem in GarviVoLibrary.RegisteredFileSystems)
             {
                 DeviceFileSystem deviceFileSystem = fileSystem.GetDevice();
                 if (deviceFileSystem != null)
@@ -1060,7 +1060,7 @@ namespace GarviVo
         public static List<IPod> GetAllConnectedIPods(IPodLoadAction action)
         {
             List<IPod> deviceList = new List<IPod>();
-            foreach (DeviceFileSystem fileSystem in GarviVo.RegisteredFileSystems)
+            foreach (DeviceFileSystem fileSystem in GarviVoLibrary.RegisteredFileSystems)
             {
                 List<DeviceFileSystem> fileSystemList = fileSystem.GetAllDevices();
                 foreach (DeviceFileSystem deviceFileSystem in fileSystemList)
@@ -1085,7 +1085,7 @@ namespace GarviVo
 
         internal static DeviceFileSystem GetDeviceFileSystemForDrive(DriveInfo drive)
         {
-            foreach (DeviceFileSystem fileSystem in GarviVo.RegisteredFileSystems)
+            foreach (DeviceFileSystem fileSystem in GarviVoLibrary.RegisteredFileSystems)
             {
                 if (fileSystem is StandardFileSystem)
                 {
@@ -1157,6 +1157,8 @@ namespace GarviVo
         {
             get
             {
+                if (_photoDB == null)
+                    _photoDB = new PhotoDB(this);
                 return _photoDB.PhotoAlbumList;
             }
         }

@@ -4,8 +4,12 @@
  * INI files (ConfigReg.ini and the per-device trial counters), netapi32's NetUserEnum
  * and NetApiBufferFree (the accounts of /etc/passwd with a login shell), and advapi32's
  * GetUserName (the effective user). Section and key names compare without regard to
- * case, as on Windows.
+ * case, as on Windows. kernel32's LoadLibrary/GetProcAddress/FreeLibrary load the stand-in that
+ * serves a Windows DLL name (the names the assemblies' dllmaps use), from this library's folder,
+ * and hand out small handles, since the program keeps them in 32-bit ints.
  */
+#define _GNU_SOURCE
+#include <dlfcn.h>
 #include <pwd.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -184,5 +188,49 @@ int GetUserName(char *buffer, int *size)
     if (!pw || len + 1 > *size) return 0;
     memcpy(buffer, pw->pw_name, len + 1);
     *size = len + 1;
+    return 1;
+}
+
+/* Windows DLL names and the stand-ins that serve them, as in the assemblies' dllmaps. */
+static const char *dll_map[][2] = {
+    { "AirTrafficHost.dll", "libairtraffic_standin.so" },
+    { "CoreFoundation.dll", "libairtraffic_standin.so" },
+    { "iTunesMobileDevice.dll", "libmobiledevice_standin.so" },
+};
+#define MAX_LIBS 64
+static void *libs[MAX_LIBS];
+
+int LoadLibrary(const char *name)
+{
+    char path[4096], *slash;
+    const char *file = name;
+    Dl_info self;
+    void *h;
+    int i;
+    for (i = 0; i < (int)(sizeof dll_map / sizeof dll_map[0]); i++)
+        if (strcasecmp(name, dll_map[i][0]) == 0) file = dll_map[i][1];
+    path[0] = 0;
+    if (!strchr(file, '/') && dladdr((void *)LoadLibrary, &self) && self.dli_fname
+        && (slash = strrchr(self.dli_fname, '/')) != NULL && (size_t)(slash - self.dli_fname) + strlen(file) + 2 < sizeof path)
+        sprintf(path, "%.*s/%s", (int)(slash - self.dli_fname), self.dli_fname, file);
+    h = path[0] ? dlopen(path, RTLD_NOW) : NULL;
+    if (!h) h = dlopen(file, RTLD_NOW);
+    if (!h) return 0;
+    for (i = 0; i < MAX_LIBS; i++)
+        if (!libs[i]) { libs[i] = h; return i + 1; }
+    dlclose(h);
+    return 0;
+}
+
+void *GetProcAddress(int module, const char *name)
+{
+    return module > 0 && module <= MAX_LIBS && libs[module - 1] ? dlsym(libs[module - 1], name) : NULL;
+}
+
+int FreeLibrary(int module)
+{
+    if (module <= 0 || module > MAX_LIBS || !libs[module - 1]) return 0;
+    dlclose(libs[module - 1]);
+    libs[module - 1] = NULL;
     return 1;
 }

@@ -109,6 +109,24 @@ namespace ToolsHelper.RegisterInfo
         /// <summary>
         /// 免费
         /// </summary>
-        Free = 3
+        Free = 3,
+
+        /// <summary>
+        /// Editions of other builds of the program that the shared transfer code checks for; numbered
+        /// from 4, so no edition of this build equals them.
+        /// </summary>
+        TheFree = 4,
+        FREE_Version = 5,
+        Trial = 6,
+        Lite = 7,
+        PodLite = 8,
+        Limit = 9,
+        Online = 10,
+        Single_Version = 11,
+        SoftwareUpdate = 12,
+        SyncTunesBasic = 13,
+        JailBreakExportApp = 14,
+        IAP_STD = 15,
+        iBackupper = 16
     }
 }

@@ -9,7 +9,6 @@ using GarviVo.CommonEnum;
 using System.Threading;
 using System.Drawing;
 using ToolsHelper.Plist;
-using ToolsHelper.Ext;
 namespace GarviVo.Applications
 {
     public class ApplicationManager
@@ -562,7 +561,7 @@ namespace GarviVo.Applications
                     IsFinish = true;
                 }
                 IsFinish = false;
-                if (!_iPhone.CompressApplication(ArchiveTypeEnum.ArchiveTypeAppOnly, AppKey, socket_fd))
+                if (!_iPhone.CompressApplication(ArchiveTypeEnum.ApplicationOnly, AppKey, socket_fd))
                 {
                     result = false;
                 }
@@ -631,7 +630,7 @@ namespace GarviVo.Applications
             }
             if (AppCompleteEvent != null)
             {
-                AppCompleteEvent("MSG_App_Uninstall_Complete", ApplicationMode.ApplicationModeInstall, AppKey, false, existAppInfo != null ? existAppInfo.AppName : AppKey);
+                AppCompleteEvent("MSG_App_Uninstall_Complete", ApplicationMode.Install, AppKey, false, existAppInfo != null ? existAppInfo.AppName : AppKey);
             }
             return SuccessResult;
         }
@@ -689,7 +688,7 @@ namespace GarviVo.Applications
                     appInfo = existAppInfoList.First();
                 }
                 string fileNamePostfix = "";
-                if (archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument || archiveType == ArchiveTypeEnum.ArchiveTypeDocumentsOnly)
+                if (archiveType == ArchiveTypeEnum.All || archiveType == ArchiveTypeEnum.DocumentsOnly)
                 {
                     fileNamePostfix = "including docs";
                 }
@@ -788,7 +787,7 @@ namespace GarviVo.Applications
                     }
                     if (AppCompleteEvent != null)
                     {
-                        AppCompleteEvent("MSG_App_Backup_Complete", ApplicationMode.ApplicationModeBackup, AppKey, isLastDate, existAppInfo.AppName);
+                        AppCompleteEvent("MSG_App_Backup_Complete", ApplicationMode.Backup, AppKey, isLastDate, existAppInfo.AppName);
                     }
                 }
                 else
@@ -800,7 +799,7 @@ namespace GarviVo.Applications
 
                     if (AppCompleteEvent != null)
                     {
-                        AppCompleteEvent("MSG_App_Backup_Failed", ApplicationMode.ApplicationModeBackup, AppKey, isLastDate, existAppInfo.AppName);
+                        AppCompleteEvent("MSG_App_Backup_Failed", ApplicationMode.Backup, AppKey, isLastDate, existAppInfo.AppName);
                     }
                 }
             }
@@ -840,7 +839,7 @@ namespace GarviVo.Applications
             {
                 AppKey = "unknown";
             }
-            if (archiveType == ArchiveTypeEnum.ArchiveTypeDocumentsOnly)
+            if (archiveType == ArchiveTypeEnum.DocumentsOnly)
             {
                 if (UpdateSingleAppStepEvent != null)
                 {
@@ -890,7 +889,7 @@ namespace GarviVo.Applications
                     }
                     if (AppCompleteEvent != null)
                     {
-                        AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.ApplicationModeInstall, AppKey, false, AppName);
+                        AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.Install, AppKey, false, AppName);
                     }
                 }
             }
@@ -937,9 +936,9 @@ namespace GarviVo.Applications
                                     }
                                     else
                                     {
-                                        if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument)
+                                        if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.All)
                                         {
-                                            archiveType = ArchiveTypeEnum.ArchiveTypeAppOnly;
+                                            archiveType = ArchiveTypeEnum.ApplicationOnly;
                                         }
                                         ConfirmResult = true;
                                     }
@@ -950,9 +949,9 @@ namespace GarviVo.Applications
                             }
                             else if (existAppInfo.AppKey != null)
                             {
-                                if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument)
+                                if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.All)
                                 {
-                                    archiveType = ArchiveTypeEnum.ArchiveTypeAppOnly;
+                                    archiveType = ArchiveTypeEnum.ApplicationOnly;
                                 }
                                 ConfirmResult = true;
                             }
@@ -1024,7 +1023,7 @@ namespace GarviVo.Applications
                                 {
                                     UpdateSingleAppStepEvent();
                                 }
-                                if (archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument)
+                                if (archiveType == ArchiveTypeEnum.All)
                                 {
                                     if (!string.IsNullOrEmpty(ducumentPath))
                                     {
@@ -1059,14 +1058,14 @@ namespace GarviVo.Applications
                     }
                     if (AppCompleteEvent != null)
                     {
-                        AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.ApplicationModeInstall, AppKey, isLastDate, AppName);
+                        AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.Install, AppKey, isLastDate, AppName);
                     }
                 }
                 else
                 {
                     if (AppCompleteEvent != null)
                     {
-                        AppCompleteEvent("MSG_App_Install_Faild", ApplicationMode.ApplicationModeInstall, AppKey, isLastDate, AppName);
+                        AppCompleteEvent("MSG_App_Install_Faild", ApplicationMode.Install, AppKey, isLastDate, AppName);
                     }
                 }
             }
@@ -1124,7 +1123,7 @@ namespace GarviVo.Applications
                     }
                     if (AppCompleteEvent != null)
                     {
-                        AppCompleteEvent("MSG_App_Uninstall_Complete", ApplicationMode.ApplicationModeRemove, AppKey, isLastDate, existAppInfo.AppName);
+                        AppCompleteEvent("MSG_App_Uninstall_Complete", ApplicationMode.Uninstall, AppKey, isLastDate, existAppInfo.AppName);
                     }
                 }
                 else
@@ -1193,7 +1192,7 @@ namespace GarviVo.Applications
             if (existAppInfo != null)
             {
                 ToolsHelper.SysLog.LogMessager.WriteDebug(string.Format("install type is {0}", archiveType));
-                if (archiveType == ArchiveTypeEnum.ArchiveTypeDocumentsOnly)
+                if (archiveType == ArchiveTypeEnum.DocumentsOnly)
                 {
                     if (UpdateSingleAppStepEvent != null)
                     {
@@ -1249,7 +1248,7 @@ namespace GarviVo.Applications
                         }
                         if (AppCompleteEvent != null)
                         {
-                            AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.ApplicationModeInstall, AppKey, false, AppName);
+                            AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.Install, AppKey, false, AppName);
                         }
                     }
                 }
@@ -1303,9 +1302,9 @@ namespace GarviVo.Applications
                                         }
                                         else
                                         {
-                                            if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument)
+                                            if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.All)
                                             {
-                                                archiveType = ArchiveTypeEnum.ArchiveTypeAppOnly;
+                                                archiveType = ArchiveTypeEnum.ApplicationOnly;
                                             }
                                             ConfirmResult = true;
                                         }
@@ -1317,9 +1316,9 @@ namespace GarviVo.Applications
                                 }
                                 else if (existAppInfoB.AppKey != null)
                                 {
-                                    if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument)
+                                    if ((!appConfigPlistWrt.IsAppImportJustData) && archiveType == ArchiveTypeEnum.All)
                                     {
-                                        archiveType = ArchiveTypeEnum.ArchiveTypeAppOnly;
+                                        archiveType = ArchiveTypeEnum.ApplicationOnly;
                                     }
                                     ConfirmResult = true;
                                 }
@@ -1433,7 +1432,7 @@ namespace GarviVo.Applications
                                         UpdateSingleAppStepEvent();
                                     }
                                     progressStatus = "Copying App data to target device";
-                                    if (archiveType == ArchiveTypeEnum.ArchiveTypeAppWithDocument)
+                                    if (archiveType == ArchiveTypeEnum.All)
                                     {
                                         OnFileCopyProgress(0, 0, 0);
                                         sourceAppManager._iPhone.AppConnection(AppKey);
@@ -1475,14 +1474,14 @@ namespace GarviVo.Applications
                         }
                         if (AppCompleteEvent != null)
                         {
-                            AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.ApplicationModeInstall, AppKey, false, AppName);
+                            AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.Install, AppKey, false, AppName);
                         }
                     }
                     else
                     {
                         if (AppCompleteEvent != null)
                         {
-                            AppCompleteEvent("MSG_App_Install_Faild", ApplicationMode.ApplicationModeInstall, AppKey, false, AppName);
+                            AppCompleteEvent("MSG_App_Install_Faild", ApplicationMode.Install, AppKey, false, AppName);
                         }
                     }
                 }
@@ -1498,7 +1497,7 @@ namespace GarviVo.Applications
                 }
                 if (AppCompleteEvent != null)
                 {
-                    AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.ApplicationModeInstall, AppKey, false, AppName);
+                    AppCompleteEvent("MSG_App_Install_Complete", ApplicationMode.Install, AppKey, false, AppName);
                 }
             }
             ToolsHelper.SysLog.LogMessager.WriteInfo(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
@@ -1751,10 +1750,10 @@ namespace GarviVo.Applications
         private void CopyDocumentToDevice(string ducumentPath, IPod SIPod)
         {
             IPhoneConnector.IPhone SrcPhone = SIPod.ApplicationManager._iPhone;
-            List<IPhoneFileInfo> FileList = SrcPhone.GetItemsInDirectory(ducumentPath, DirectoryItems.DirectoryItemAll);
+            List<IPhoneFileInfo> FileList = SrcPhone.GetItemsInDirectory(ducumentPath, DirectoryItems.All);
             foreach (IPhoneFileInfo fInfo in FileList)
             {
-                if (fInfo.Type == FileType.File_Type_Directory)
+                if (fInfo.Type == FileType.Directory)
                 {
                     if (!_iPhone.ItemExists(fInfo.Path))
                     {

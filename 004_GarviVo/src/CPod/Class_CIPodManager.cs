@@ -97,7 +97,7 @@ namespace GarviVo.CPod
                     foreach (KeyValuePair<string, IPod> kv in CIPodPool)
                     {
                         IPod pod = kv.Value;
-                        if (!pod.DeviceInfo.IsIosDevice && pod != null && pod.DeviceInfo.SerialNumber == key)
+                        if (pod != null && !pod.DeviceInfo.IsIosDevice && pod.DeviceInfo.SerialNumber == key)
                         { retPod = pod; break; }
                     }
                 }
@@ -113,7 +113,8 @@ namespace GarviVo.CPod
         /// <param name="key"></param>
         public void DestoryCIPodByKey(string key)
         {
-            // The key is used as given here, without the trimming that AddCIPodToPool applies.
+            // Trimmed as AddCIPodToPool trims it, so the same key finds the entry.
+            key = key.Trim();
             if (CIPodPool.ContainsKey(key))
             {
                 IPod temp = CIPodPool[key];
@@ -175,7 +176,7 @@ namespace GarviVo.CPod
         /// <returns></returns>
         public bool CheckIPodExist(string key)
         {
-            if (CIPodPool.ContainsKey(key))
+            if (CIPodPool.ContainsKey(key.Trim()))
             { return true; }
             else
             { return false; }

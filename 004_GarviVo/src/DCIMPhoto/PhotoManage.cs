@@ -61,7 +61,7 @@ namespace GarviVo.DCIMPhoto
       try
       {
         //read DCIM Folder
-        List<IPhoneFileInfo> fileList = this._iPhone.GetItemsInDirectory("/DCIM", DirectoryItems.Dirs);
+        List<IPhoneFileInfo> fileList = this._iPhone.GetItemsInDirectory("/DCIM", DirectoryItems.Folders);
         if (fileList != null && fileList.Count > 0)
         {
           // Only the first matching thumbnail folder is removed. The upper-case name is compared
@@ -103,7 +103,7 @@ namespace GarviVo.DCIMPhoto
               }
               else
               {
-                List<IPhoneFileInfo> subSubItems = this._iPhone.GetItemsInDirectory(subItem.Path, DirectoryItems.None);
+                List<IPhoneFileInfo> subSubItems = this._iPhone.GetItemsInDirectory(subItem.Path, DirectoryItems.All);
                 this.GetFolderImage(subSubItems);
               }
             }

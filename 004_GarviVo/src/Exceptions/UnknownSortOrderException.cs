@@ -2,7 +2,6 @@
  * Signals that a playlist uses a sort order value that is not recognised, forwarding the message
  * id and parameters to the base exception.
  */
-using GarviVo.ToolsHelper.Language;
 
 namespace GarviVo.Exceptions
 {

@@ -2,7 +2,6 @@
  * Reports a device model that is not fully supported, passing a message id and its parameters on
  * to the base exception.
  */
-using GarviVo.ToolsHelper.Language;
 
 namespace GarviVo.Exceptions
 {

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using IPhoneConnector;
-using ToolsHelper.DataBase;
 using ToolsHelper.Plist;
 using System.Security.Cryptography;
 

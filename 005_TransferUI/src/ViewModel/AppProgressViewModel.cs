@@ -398,7 +398,7 @@ namespace TransferUI.ViewModel
                         }
 
                     }
-                    else if (AppMode == IPhoneConnector.ApplicationMode.UnInstall)
+                    else if (AppMode == IPhoneConnector.ApplicationMode.Uninstall)
                     {
                         if (_applicationVM.ApplicationCollection != null && _applicationVM.ApplicationCollection.Count() > 0)
                         {

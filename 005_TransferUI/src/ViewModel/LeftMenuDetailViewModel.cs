@@ -1631,7 +1631,7 @@ namespace TransferUI.ViewModel
 
                                     AppProgressView appImportWindow = new AppProgressView();
 
-                                    AbstractProgress appImporter = new AppInstall(this.IdentifyKey, data.ToList(), ArchiveTypeEnum.Local);
+                                    AbstractProgress appImporter = new AppInstall(this.IdentifyKey, data.ToList(), ArchiveTypeEnum.ARCHIVE_TYPE_IPA);
                                     AppProgressViewModel appProgressViewModel = new AppProgressViewModel(appImporter, appviewmodel, OperatingType.Import, this.IdentifyKey, appImportWindow);
                                     appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
                                     appImportWindow.DataContext = appProgressViewModel;

@@ -994,7 +994,7 @@ namespace TransferUI.ViewModel
                         CreateMenuItem(ref MenuCollection, IdentifyKey, LeftTreeNodesEnum.Category_iTunesU, "Image_iTunesU", true);
 
                     }
-                    if (pod.DeviceInfo.IsIosDevice && software.IsSupportApp && pod.PodConnectType != IPhoneConnector.ConnetTypeEnum.WiFi)
+                    if (pod.DeviceInfo.IsIosDevice && software.IsSupportApp && pod.PodConnectType != IPhoneConnector.ConnetTypeEnum.WifiConnect)
                     {
                         CreateMenuItem(ref MenuCollection, IdentifyKey, LeftTreeNodesEnum.Category_Applications, "Image_Applications", true);
                     }

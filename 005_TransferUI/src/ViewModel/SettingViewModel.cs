@@ -324,11 +324,11 @@ namespace TransferUI.ViewModel
                     ConfigPlist configPlist = new ConfigPlist(ipod);
 
                     //mpmg4 h264 none 按照mpeg 优化  按照h264 优化 无视频
-                    if (configPlist.MediaFormat == MediaFormatEnum.MPEG4Video)
+                    if (configPlist.MediaFormat == MediaFormatEnum.MPEG4)
                     {
                         _settingvm.MpegRadio.IsChecked = true;
                     }
-                    else if (configPlist.MediaFormat == MediaFormatEnum.H264Video)
+                    else if (configPlist.MediaFormat == MediaFormatEnum.H264)
                     {
                         _settingvm.H264Radio.IsChecked = true;
                     }
@@ -348,11 +348,11 @@ namespace TransferUI.ViewModel
                     }
 
 
-                    if (configPlist.AudioFormat == MediaFormatEnum.AACAudio)
+                    if (configPlist.AudioFormat == MediaFormatEnum.AAC)
                     {
                         _settingvm.AccRadio.IsChecked = true;
                     }
-                    else if (configPlist.AudioFormat == MediaFormatEnum.MP3Audio)
+                    else if (configPlist.AudioFormat == MediaFormatEnum.MP)
                     {
                         _settingvm.Mp3Radio.IsChecked = true;
                     }
@@ -361,7 +361,7 @@ namespace TransferUI.ViewModel
                         _settingvm.noneAudioRadio.IsChecked = true;
                     }
 
-                    if (configPlist.Quality == QualityTypeEnum.High)
+                    if (configPlist.Quality == QualityTypeEnum.HighQuality)
                     {
                         _settingvm.HighQualityRadio.IsChecked = true;
                     }
@@ -388,13 +388,13 @@ namespace TransferUI.ViewModel
                 {
                     RingtoneConfigPlist ringConfigPlist = new RingtoneConfigPlist(ipod);
                     this.StartTime = ringConfigPlist.StartSecond;
-                    if (ringConfigPlist.ConvertSize == RingtoneSizeEnum.TextRing)
+                    if (ringConfigPlist.ConvertSize == RingtoneSizeEnum.Sec25)
                     {
                         TexttoneTime = true;
                         RingtoneTime = false;
                         RingtoneRemainTime = false;
                     }
-                    else if (ringConfigPlist.ConvertSize == RingtoneSizeEnum.FullRing)
+                    else if (ringConfigPlist.ConvertSize == RingtoneSizeEnum.Sec40)
                     {
                         TexttoneTime = false;
                         RingtoneTime = true;
@@ -420,7 +420,7 @@ namespace TransferUI.ViewModel
             if (ipod != null)
             {
                 AppConfigPlist appConfigPlist = new AppConfigPlist(ipod);
-                if (appConfigPlist.AppExportToiTunesType == ArchiveTypeEnum.App)
+                if (appConfigPlist.AppExportToiTunesType == ArchiveTypeEnum.ApplicationOnly)
                 {
                     ExportAppToiTunesChecked = true;
                     ExportAllToiTunesChecked = false;
@@ -432,7 +432,7 @@ namespace TransferUI.ViewModel
                 }
 
 
-                if (appConfigPlist.AppExportToPCType == ArchiveTypeEnum.App)
+                if (appConfigPlist.AppExportToPCType == ArchiveTypeEnum.ApplicationOnly)
                 {
                     ExportAppToPCChecked = true;
                     ExportAllToPCChecked = false;
@@ -443,13 +443,13 @@ namespace TransferUI.ViewModel
                     ExportAllToPCChecked = true;
                 }
 
-                if (appConfigPlist.AppExportToDeviceType == ArchiveTypeEnum.App)
+                if (appConfigPlist.AppExportToDeviceType == ArchiveTypeEnum.ApplicationOnly)
                 {
                     ExportAppToDeviceChecked = true;
                     ExportDataToDeviceChecked = false;
                     ExportAllToDeviceChecked = false;
                 }
-                else if (appConfigPlist.AppExportToDeviceType == ArchiveTypeEnum.Data)
+                else if (appConfigPlist.AppExportToDeviceType == ArchiveTypeEnum.DocumentsOnly)
                 {
                     ExportAppToDeviceChecked = false;
                     ExportDataToDeviceChecked = true;
@@ -512,23 +512,23 @@ namespace TransferUI.ViewModel
                 {
                     ConfigPlist configPlist = new ConfigPlist(ipod);
 
-                    MediaFormatEnum videoType = MediaFormatEnum.MPEG4Video;
+                    MediaFormatEnum videoType = MediaFormatEnum.MPEG4;
                     bool IsAutoSize = false;
-                    MediaFormatEnum auidoType = MediaFormatEnum.AACAudio;
-                    QualityTypeEnum qualityType = QualityTypeEnum.High;
+                    MediaFormatEnum auidoType = MediaFormatEnum.AAC;
+                    QualityTypeEnum qualityType = QualityTypeEnum.HighQuality;
 
 
                     if (_settingvm.MpegRadio.IsChecked.Value)
                     {
-                        videoType = MediaFormatEnum.MPEG4Video;
+                        videoType = MediaFormatEnum.MPEG4;
                     }
                     else if (_settingvm.H264Radio.IsChecked.Value)
                     {
-                        videoType = MediaFormatEnum.H264Video;
+                        videoType = MediaFormatEnum.H264;
                     }
                     else if (_settingvm.NoneConvertRadio.IsChecked.Value)
                     {
-                        videoType = MediaFormatEnum.None;
+                        videoType = MediaFormatEnum.noMediaConvert;
                     }
 
                     if (_settingvm.AutoSizeRadio.IsChecked.Value)
@@ -542,25 +542,25 @@ namespace TransferUI.ViewModel
 
                     if (_settingvm.AccRadio.IsChecked.Value)
                     {
-                        auidoType = MediaFormatEnum.AACAudio;
+                        auidoType = MediaFormatEnum.AAC;
                     }
                     else if (_settingvm.Mp3Radio.IsChecked.Value)
                     {
-                        auidoType = MediaFormatEnum.MP3Audio;
+                        auidoType = MediaFormatEnum.MP;
                     }
                     else if (_settingvm.noneAudioRadio.IsChecked.Value)
                     {
-                        auidoType = MediaFormatEnum.NoneAudio;
+                        auidoType = MediaFormatEnum.noAudiaConvert;
                     }
 
 
                     if (_settingvm.HighQualityRadio.IsChecked.Value)
                     {
-                        qualityType = QualityTypeEnum.High;
+                        qualityType = QualityTypeEnum.HighQuality;
                     }
                     else if (_settingvm.LowQualityRadio.IsChecked.Value)
                     {
-                        qualityType = QualityTypeEnum.Low;
+                        qualityType = QualityTypeEnum.LowQuality;
 
                     }
 
@@ -582,18 +582,18 @@ namespace TransferUI.ViewModel
                 {
                     RingtoneConfigPlist ringConfigPlist = new RingtoneConfigPlist(ipod);
 
-                    RingtoneSizeEnum toneSizeEnum = RingtoneSizeEnum.FullRing;
+                    RingtoneSizeEnum toneSizeEnum = RingtoneSizeEnum.Sec40;
                     if (TexttoneTime)
                     {
-                        toneSizeEnum = RingtoneSizeEnum.TextRing;
+                        toneSizeEnum = RingtoneSizeEnum.Sec25;
                     }
                     else if (RingtoneTime)
                     {
-                        toneSizeEnum = RingtoneSizeEnum.FullRing;
+                        toneSizeEnum = RingtoneSizeEnum.Sec40;
                     }
                     else
                     {
-                        toneSizeEnum = RingtoneSizeEnum.RemainRing;
+                        toneSizeEnum = RingtoneSizeEnum.SecRest;
                     }
 
                     ringConfigPlist.CreateConfigFile(StartTime, toneSizeEnum,false);
@@ -623,7 +623,7 @@ namespace TransferUI.ViewModel
 
                 if (this.ExportAppToiTunesChecked)
                 {
-                    appExportToiTunesType = IPhoneConnector.ArchiveTypeEnum.App;
+                    appExportToiTunesType = IPhoneConnector.ArchiveTypeEnum.ApplicationOnly;
                 }
                 else
                 {
@@ -632,7 +632,7 @@ namespace TransferUI.ViewModel
 
                 if (this.ExportAppToPCChecked)
                 {
-                    appExportToPCType = IPhoneConnector.ArchiveTypeEnum.App;
+                    appExportToPCType = IPhoneConnector.ArchiveTypeEnum.ApplicationOnly;
                 }
                 else
                 {
@@ -641,11 +641,11 @@ namespace TransferUI.ViewModel
 
                 if (this.ExportAppToDeviceChecked)
                 {
-                    appExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.App;
+                    appExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.ApplicationOnly;
                 }
                 else if (this.ExportDataToDeviceChecked)
                 {
-                    appExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.Data;
+                    appExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.DocumentsOnly;
                 }
                 else
                 {

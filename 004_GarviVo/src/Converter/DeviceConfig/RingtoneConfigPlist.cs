@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ToolsHelper.Plist;
 using System.IO;
-using DorrolixAnalyze;
 
 namespace GarviVo.Converter.DeviceConfig
 {

@@ -37,28 +37,28 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
                 switch (convertmediatype)
                 {
                     case MediaFormatEnum.H264:
-                        if (qualitytype == QualityTypeEnum.lowQuality)
+                        if (qualitytype == QualityTypeEnum.LowQuality)
                             EncFormat = H264LowQuality(bitrate, size);
                         else
                             EncFormat = H264HighQuality(bitrate, size);
                         break;
 
                     case MediaFormatEnum.MPEG4:
-                        if (qualitytype == QualityTypeEnum.lowQuality)
+                        if (qualitytype == QualityTypeEnum.LowQuality)
                             EncFormat = MPEG4LowQuality(bitrate, size);
                         else
                             EncFormat = MPEG4HighQuality(bitrate, size);
                         break;
 
                     case MediaFormatEnum.MP:
-                        if (qualitytype == QualityTypeEnum.lowQuality)
+                        if (qualitytype == QualityTypeEnum.LowQuality)
                             EncFormat = MPLowQuality();
                         else
                             EncFormat = MPHighQuality();
                         break;
 
                     case MediaFormatEnum.AAC:
-                        if (qualitytype == QualityTypeEnum.lowQuality)
+                        if (qualitytype == QualityTypeEnum.LowQuality)
                             EncFormat = AACLowQuality();
                         else
                             EncFormat = AACHighQuality();
@@ -73,7 +73,7 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
             {
                 if (length >= Convert.ToDouble(40))
                 {
-                    if (qualitytype == QualityTypeEnum.lowQuality)
+                    if (qualitytype == QualityTypeEnum.LowQuality)
                         EncFormat = RingtoneLowQuality(startSec, length);
                     else
                         EncFormat = RingtoneHighQuality(startSec, length);
@@ -91,22 +91,22 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
 
         private static string H264LowQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 5 -b:v {0} -ab {1} -ar {2} -s {3} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
+            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 5 -b:v {0} -ab {1} -ar {2} -s {3} -acodec aac ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
         }
 
         private static string H264HighQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 3 -b:v {0} -ab {1} -s {2} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, size);
+            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 3 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, LQAudioBitrate, size);
         }
 
         private static string MPEG4LowQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 4 -b:v {0} -ab {1} -ar {2} -s {3} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
+            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 4 -b:v {0} -ab {1} -ar {2} -s {3} -acodec aac ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
         }
 
         private static string MPEG4HighQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 2 -b:v {0} -ab {1} -s {2} -acodec libvo_aacenc ", bitrate, LQAudioBitrate, size);
+            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 2 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, LQAudioBitrate, size);
         }
 
         private static string MPLowQuality()
@@ -131,17 +131,17 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
 
         private static string RingtoneLowQuality(double startSec, double length)
         {
-            return string.Format("-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec libvo_aacenc ", LQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
+            return string.Format("-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
         }
 
         private static string RingtoneHighQuality(double startSec, double length)
         {
-            return string.Format("-y -vn -ab {0} -ss {1} -t {2} -acodec libvo_aacenc ", HQAudioBitrate, startSec, length);
+            return string.Format("-y -vn -ab {0} -ss {1} -t {2} -acodec aac ", HQAudioBitrate, startSec, length);
         }
 
         private static string RingtoneLLowQuality(double startSec, double length)
         {
-            return string.Format("-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec libvo_aacenc ", LLQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
+            return string.Format("-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LLQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
         }
     }
 

@@ -11,6 +11,7 @@ using System;
 using System.Linq;
 using GarviVo.Converter.MediaEntity;
 using System.Text.RegularExpressions;
+using ToolsHelper.MediaInfo;
 namespace GarviVo.Converter.MediaInfo
 {
     public class MediaInfoTool:IDisposable

@@ -6,8 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalrivioHelper.DatabaseLib;
-using CalrivioHelper;
 
 namespace GarviVo.Parsers.Photo
 {

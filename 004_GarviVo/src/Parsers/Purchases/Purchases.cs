@@ -68,6 +68,7 @@ namespace GarviVo.Parsers.Purchases
                 var items = device.GetItemsInDirectory(purchasesPath, DirectoryItems.Files);
                 if (items != null)
                 {
+                    IdGenerator ids = _iPod.IdGenerator ?? new IdGenerator(_iPod);
                     foreach (IPhoneFileInfo fileItem in items)
                     {
                         // The try is per file, so one broken plist is logged at debug level and
@@ -82,6 +83,7 @@ namespace GarviVo.Parsers.Purchases
                                 Track track = ReadTrackPlist(fileItem.Name, fileItem.Path);
                                 if (null != track)
                                 {
+                                    track.DBId = ids.GetNewId();
                                     purchasesInfo.PurchasesTracks.Add(track);
                                 }
                             }
@@ -271,9 +273,7 @@ namespace GarviVo.Parsers.Purchases
             if (_iPod.FileSystem.GetProvider() != null)
             {
                 IPhone device = (IPhone)_iPod.FileSystem.GetProvider();
-                // The info file is looked up under ITunesFolderPath here, whereas GetPurchases
-                // looks under DriveLetter.
-                string purchasesInfoPath = Path.Combine(_iPod.FileSystem.ITunesFolderPath, "Purchases/StorePurchasesInfo.plist");
+                string purchasesInfoPath = Path.Combine(_iPod.FileSystem.DriveLetter, "Purchases/StorePurchasesInfo.plist");
                 if (_iPod.FileSystem.FileExists(purchasesInfoPath))
                 {
                     var fileInfo = device.GetFileInfo(purchasesInfoPath);

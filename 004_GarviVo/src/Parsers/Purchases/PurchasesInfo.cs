@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ToolsHelper.Tool.Images;
 using GarviVo.CommonEnum;
 using GarviVo.Parsers.iTunesDB;
 

@@ -282,7 +282,7 @@ namespace GarviVo.Parsers.Recordings
                                     record.Z_PK = sr["Z_PK"] != DBNull.Value ? Convert.ToInt32(sr["Z_PK"]) : 0;   //记录自身ID
                                     string zcustomlabel = sr["ZCUSTOMLABEL"] != DBNull.Value ? sr["ZCUSTOMLABEL"].ToString() : "";
                                     record.Path = sr["ZPATH"] != DBNull.Value ? FormatPath(sr["ZPATH"].ToString()) : "";         //存储路径
-                                    decimal zDate = sr.GetDecimal(4);
+                                    decimal zDate = sr.IsDBNull(4) ? 0 : sr.GetDecimal(4);
                                     // GetDate turns a zero value into an empty string.
                                     record.Recorded = GetDate(zDate);
                                     record.Timelength = sr["ZDURATION"] != DBNull.Value ? Convert.ToDouble(sr["ZDURATION"]) : 0;       //时间

@@ -9,7 +9,7 @@ using System;
 using System.Collections.Generic;
 using IPhoneConnector;
 using System.IO;
-using GarviVo.ToolsHelper.Plist;
+using ToolsHelper.Plist;
 using GarviVo.Parsers.iTunesDB;
 
 namespace GarviVo.Parsers.SyncPlaylist

@@ -2,7 +2,6 @@
  * Base for MHOD elements whose content is a string, read and written through Data.
  */
 using GarviVo.Parsers.iTunesDB;
-using GarviVo.Tools;
 using IPhoneConnector;
 
 namespace GarviVo.Parsers.iTunesDB

@@ -7,7 +7,6 @@ using GarviVo.Transfer.MediaTrans;
 using IPhoneConnector;
 using GarviVo.Applications;
 using ToolsHelper.RegisterInfo;
-using GarviVo.Utils;
 
 namespace GarviVo.Transfer.AppOperate
 {

@@ -5,9 +5,9 @@ using GarviVo.Applications;
 using GarviVo.IPodDevice;
 using IPhoneConnector;
 using ToolsHelper.SysLog;
+using ToolsHelper.Plist;
 using System.Threading;
 using GarviVo.CPod;
-using GarviVo.IPodDevice.AppArchives;
 using System.IO;
 using iTunesAnalyze.LibraryWriteData;
 using iTunesAnalyze.Entity;
@@ -15,7 +15,6 @@ using iTunesAnalyze.Util;
 using GarviVo.CommonEnum;
 using GarviVo.Transfer.MediaTrans;
 using ToolsHelper.RegisterInfo;
-using GarviVo.Exceptions.MediaTransExceptions;
 using GarviVo.Transfer.MediaOperate;
 using iTunesAnalyze.LibraryAnalyze;
 
@@ -137,8 +136,8 @@ namespace GarviVo.Transfer.AppOperate
                             
                             if (!IsExist)
                             {
-                                if (this.ArchiveType == ArchiveTypeEnum.Both)
-                                    this.ArchiveType = ArchiveTypeEnum.AppOnly;
+                                if (this.ArchiveType == ArchiveTypeEnum.All)
+                                    this.ArchiveType = ArchiveTypeEnum.ApplicationOnly;
                                 if (am.BackupApplication(this.ArchiveType, Item.AppKey, Item.AppName, m_ItunesMusicFolder, out NewFilePath, false))
                                 {
                                     this.successCount++;

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using GarviVo.CPod;
 
-using GarviVo.DataInterface;
 using GarviVo.Parsers.iTunesSD;
 
 using System.Data.SQLite;
@@ -17,10 +16,6 @@ using System.Security.Cryptography;
 using ToolsHelper.SysLog;
 using GarviVo.Parsers;
 using GarviVo.Parsers.iTunesDB;
-using ToolsHelper.AppXml;
-using GarviVo.Common.ImageTools.Album;
-using ToolsHelper.FileTools;
-using GarviVo.MediaInfo.Music;
 using System.Linq;
 
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Threading;
 using GarviVo.CPod;
 
-using GarviVo.DataInterface;
 using GarviVo.Parsers.iTunesSD;
 
 using System.Data.SQLite;
@@ -18,10 +17,6 @@ using System.Security.Cryptography;
 using ToolsHelper.SysLog;
 using GarviVo.Parsers;
 using GarviVo.Parsers.iTunesDB;
-using ToolsHelper.AppXml;
-using GarviVo.Common.ImageTools.Album;
-using ToolsHelper.FileTools;
-using GarviVo.MediaInfo.Music;
 using System.Linq;
 
 

@@ -14,16 +14,14 @@ using System.Collections.Generic;
 using GarviVo.Parsers.iTunesDB;
 using System.Threading;
 using ToolsHelper;
+using SysLog = ToolsHelper.SysLog;
 using ToolsHelper.RegisterInfo;
 using System.Runtime.Remoting.Messaging;
-using GarviVo.Metadata;
 using System.IO;
-using GarviVo.FileHanding.GetFileTag;
 using GarviVo.Exceptions;
 using GarviVo.CommonEnum;
 using GarviVo.Converter.ConvertTools;
 using System.Timers;
-using GarviVo.Base;
 
 namespace GarviVo.Transfer.MediaTrans
 {

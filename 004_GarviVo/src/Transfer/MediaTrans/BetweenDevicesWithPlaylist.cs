@@ -3,7 +3,6 @@ using GarviVo.CommonEnum;
 using ToolsHelper.SysLog;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Exceptions;
-using GarviVo.Utils;
 using ToolsHelper.RegisterInfo;
 
 namespace GarviVo.Transfer.MediaTrans

@@ -16,14 +16,10 @@ using System.Xml;
 using IPhoneConnector;
 
 using GarviVo.Exceptions;
-using GarviVo.Controls;
 using GarviVo.IPodDevice;
-using GarviVo.IPodDevice.Properties;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.IPodDevice.FileSystems;
 using GarviVo.Transfer.Util;
-using GarviVo.Comman;
-using GarviVo.Operate;
 
 namespace GarviVo.Transfer.MediaTrans
 {

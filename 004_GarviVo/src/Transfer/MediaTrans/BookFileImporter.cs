@@ -13,7 +13,6 @@ using System.Linq;
 using System.IO;
 using GarviVo.Transfer.Util;
 using GarviVo.Transfer.Entity;
-using GarviVo.Transfer.Enumerate;
 using GarviVo.Parsers.iTunesDB;
 using System.Xml;
 using GarviVo.CommonEnum;

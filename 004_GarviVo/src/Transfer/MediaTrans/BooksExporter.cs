@@ -15,7 +15,6 @@ using IPhoneConnector;
 using GarviVo.Transfer.MediaTrans;
 using GarviVo.CommonEnum;
 using GarviVo.Parsers.iTunesDB;
-using GarviVo.Tools;
 using ToolsHelper;
 
 namespace GarviVo.Transfer.MediaTrans

@@ -13,10 +13,8 @@ using System.IO;
 using System.Linq;
 using GarviVo.CommonEnum;
 using GarviVo.Parsers.iTunesDB;
-using GarviVo.Services;
 using IPhoneConnector;
 using GarviVo.Entity;
-using GarviVo.IPodDevice.DeviceInfos;
 using GarviVo.IPodDevice.FileSystems;
 using iTunesAnalyze;
 using iTunesAnalyze.LibraryWriteData;
@@ -378,7 +376,7 @@ namespace GarviVo.Transfer.MediaTrans
                 IPhone provider = pod.FileSystem.GetProvider() as IPhone;
                 if (provider != null)
                 {
-                    List<IPhoneFileInfo> phonFileInfo = provider.GetItemsInDirectory(bookPath, DirectoryItems.ShallowCopy);
+                    List<IPhoneFileInfo> phonFileInfo = provider.GetItemsInDirectory(bookPath, DirectoryItems.All);
                     return phonFileInfo;
                 }
             }
@@ -400,7 +398,7 @@ namespace GarviVo.Transfer.MediaTrans
             {
                 foreach (var itemMy in FileInfoList)
                 {
-                    if (itemMy.Type == FileType.Folder)
+                    if (itemMy.Type == FileType.Directory)
                     {
                         string myFolderPath = Path.Combine(FolderPath, itemMy.Name);
                         if (!IsPathInsideFolder(FolderPath, myFolderPath))

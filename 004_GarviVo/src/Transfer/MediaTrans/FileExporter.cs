@@ -4,14 +4,9 @@ using System.Linq;
 using System.Text;
 using System.IO;
 
-using GarviVo.DeviceCtrl;
 using GarviVo.IPodDevice;
 using GarviVo.CPod;
-using GarviVo.Wrapper;
 using GarviVo.Parsers.iTunesDB;
-using GarviVo.Parsers.Cover;
-using GarviVo.Parsers.Cover.ArtworkDb;
-using GarviVo.Parsers.CoverArtDb;
 using GarviVo.Parsers.Purchases;
 
 using ToolsHelper.Tool;

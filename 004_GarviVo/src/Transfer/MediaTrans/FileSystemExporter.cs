@@ -8,21 +8,15 @@
  * and CheckFileExists, which rename with a numbered suffix unless IsCover or IsAllCover is set.
  */
 using GarviVo.CommonEnum;
-using GarviVo.Conversions;
-using GarviVo.Log;
 using GarviVo.IPodDevice;
-using GarviVo.IPodDevice.Conversions;
 using GarviVo.IPodDevice.FileSystems;
-using GarviVo.IPodDevice.ImageResize;
 using IPhoneConnector;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using GarviVo.Utility;
 using GarviVo.CPod;
-using GarviVo.IPodDevice.DeviceSynchro;
 using System.Drawing;
 using ToolsHelper.Tool;
 namespace GarviVo.Transfer.MediaTrans
@@ -249,7 +243,7 @@ namespace GarviVo.Transfer.MediaTrans
                     if (iphone != null)
                     {
                         // An empty or null listing creates the folder but records no result.
-                        List<IPhoneFileInfo> fileListInfo = iphone.GetItemsInDirectory(sourcePath, DirectoryItems.AllRecursive);
+                        List<IPhoneFileInfo> fileListInfo = iphone.GetItemsInDirectory(sourcePath, DirectoryItems.All);
                         if (fileListInfo != null)
                         {
                             string desFilePath = "";
@@ -263,7 +257,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     break;
                                 }
                                 //如果该item是一个文件夹，则进行递归
-                                if (fileModel.Type == FileType.Folder)
+                                if (fileModel.Type == FileType.Directory)
                                 {
                                     ExportFolder(fileModel.Path, localCurrDir, false, ref driveRoot);
                                 }
@@ -520,7 +514,7 @@ namespace GarviVo.Transfer.MediaTrans
                     {
                         rtnSize += fileModel.Size;
                     }
-                    else if (fileModel.Type == IPhoneConnector.FileType.Folder)
+                    else if (fileModel.Type == IPhoneConnector.FileType.Directory)
                     {
                         rtnSize +=  GetFolderSize(fileModel.Path); 
                     }
@@ -535,7 +529,7 @@ namespace GarviVo.Transfer.MediaTrans
         private long GetFolderSize(string folderpath)
         {
             long rtnSize = 0;
-            List<IPhoneConnector.IPhoneFileInfo> subList = iphone.GetItemsInDirectory(folderpath, IPhoneConnector.DirectoryItems.AllRecursive);
+            List<IPhoneConnector.IPhoneFileInfo> subList = iphone.GetItemsInDirectory(folderpath, IPhoneConnector.DirectoryItems.All);
             if (subList != null && subList.Count() > 0)
             {
                 foreach (IPhoneConnector.IPhoneFileInfo fileInfo in subList)
@@ -544,7 +538,7 @@ namespace GarviVo.Transfer.MediaTrans
                     {
                         rtnSize += fileInfo.Size;
                     }
-                    else if (fileInfo.Type == IPhoneConnector.FileType.Folder)
+                    else if (fileInfo.Type == IPhoneConnector.FileType.Directory)
                     {
                         rtnSize += GetFolderSize(fileInfo.Path);
                     }

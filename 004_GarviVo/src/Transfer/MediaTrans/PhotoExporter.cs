@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.IO;   
 using System.Linq;   
 
-using GarviVo.Helper.PodHelper;
 using GarviVo.IPodDevice.FileSystems;
 using GarviVo.DCIMPhoto;
 using GarviVo.CommonEnum;

@@ -15,7 +15,6 @@ using System.IO;
 
 using System.Data.SQLite;
 
-using GarviVo.Sync;
 
 using ToolsHelper;
 using ToolsHelper.Plist;

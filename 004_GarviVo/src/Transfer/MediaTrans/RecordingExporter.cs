@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ToolsHelper;
+using SysLog = ToolsHelper.SysLog;
 using ToolsHelper.SysLog;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.Tool;

@@ -123,7 +123,7 @@ namespace GarviVo.Transfer.MediaTrans
         /// <param name="ResultStatus">Transfer result.</param>
         /// <param name="MessID">Result detail info message key in message.xml</param>
         /// <param name="Parms">result detail info parms.</param>
-        public void SetInformation(string FileName, ResultTypeEnum ResultStatus, string MessID, object[] Parms)
+        public void SetInformation(string FileName, ResultTypeEnum ResultStatus, string MessID, params object[] Parms)
         {
             // The message key is stored unformatted as ReasonText, and Parms is kept beside it as
             // FormatArgument; no text is built here.

@@ -111,7 +111,7 @@ namespace GarviVo.Transfer.MediaTrans
             this.PlaylistResultInfoList.Clear();
         }
 
-        public void RecordReult(string FileName, CommonEnum.ResultTypeEnum ResultStatus, string MessID,object[] Parms)
+        public void RecordReult(string FileName, CommonEnum.ResultTypeEnum ResultStatus, string MessID, params object[] Parms)
         {
             RsultInfoEntity ResultInfoEntity = _resultInfoList.Find(p => p.ProgressEventName == FileName && p.ReasonText == "MSG_Convert_Success");
 
@@ -144,7 +144,7 @@ namespace GarviVo.Transfer.MediaTrans
         /// @内容    : 将播放列表加入统计结果
         /// @参数    : PlaylistName 播放列表名称
         /// </summary>
-        public void RecordPlaylistReult(string PlaylistName, CommonEnum.ResultTypeEnum ResultStatus, string MessID, object[] Parms)
+        public void RecordPlaylistReult(string PlaylistName, CommonEnum.ResultTypeEnum ResultStatus, string MessID, params object[] Parms)
         {
             RsultInfoEntity ResultInfoEntity = _playlistResultInfoList.Find(p => p.ProgressEventName == PlaylistName);
 
@@ -171,7 +171,7 @@ namespace GarviVo.Transfer.MediaTrans
         /// @参数    : FileName 结果记录中的名称
         /// @返回值  : 是否成功
         /// </summary>
-        public Boolean ChangeItemStatus(string FileName, CommonEnum.ResultTypeEnum ResultStatus, string MessID, object[] Parms)
+        public Boolean ChangeItemStatus(string FileName, CommonEnum.ResultTypeEnum ResultStatus, string MessID, params object[] Parms)
         {
             Boolean result = false;
             RsultInfoEntity ResultInfoEntity = _resultInfoList.Find(p => p.ProgressEventName == FileName);

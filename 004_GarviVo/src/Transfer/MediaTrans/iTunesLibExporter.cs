@@ -15,7 +15,6 @@ using System.Threading;
 using System.IO;
 using System.Data;
 using GarviVo.CommonEnum;
-using ToolsHelper.Tool.Encryption;
 using GarviVo.Converter.ConvertTools;
 using GarviVo.Util;
 using iTunesAnalyze.Util;

@@ -13,7 +13,6 @@ using ToolsHelper.SysLog;
 using System.Threading;
 using GarviVo.Transfer.MediaTrans;
 using GarviVo.CommonEnum;
-using GarviVo.ResultSet;
 using ToolsHelper.RegisterInfo;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Exceptions;
@@ -164,7 +163,7 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 SingleProgressMessageEvent(messID, parms);
             }
         }
-        protected virtual void OnTotalProgressMessageEvent(String currenttypeinfo, String messID, params Object[] parms)
+        protected virtual void OnTotalProgressMessageEvent(String currenttypeinfo, String messID = null, params Object[] parms)
         {
             if (TotalProgressMessageEvent != null)
             {

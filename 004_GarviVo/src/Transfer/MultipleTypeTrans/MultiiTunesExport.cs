@@ -4,14 +4,11 @@ using System.Linq;
 using System.IO;
 using System.Windows.Forms;
 
-using DorrolixHelper.DorrolixDialog;
-using DorrolixHelper.DorrolixControls;
 using ToolsHelper.SysLog;
 using GarviVo.Transfer.MediaTrans;
 using iTunesAnalyze.Entity;
 using GarviVo.CommonEnum;
 using GarviVo.Parsers.iTunesDB;
-using GarviVo.Transfer.iBookTrans;
 
 namespace GarviVo.Transfer.MultipleTypeTrans
 {

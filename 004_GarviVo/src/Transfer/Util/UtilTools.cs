@@ -5,7 +5,6 @@ using System.IO;
 using iTunesAnalyze.Entity;
 using GarviVo.Transfer.Entity;
 using ToolsHelper.FileAttribute;
-using ToolsHelper.Sql;
 using GarviVo.ParsesSqlite;
 using System.Drawing;
 using GarviVo.Parsers.iTunesDB;
@@ -964,7 +963,7 @@ namespace GarviVo.Transfer.Util
                         retu = false;
                     }
 
-                    offset = Convert.ToInt32(DESEncode.DesDecrypt(value));
+                    offset = Convert.ToInt32(ToolsHelper.Tool.CustomDESEncode.DesDecrypt(value));
                 }
                 catch
                 {

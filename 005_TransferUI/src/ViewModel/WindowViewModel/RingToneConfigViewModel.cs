@@ -73,13 +73,13 @@ namespace TransferUI.ViewModel.WindowViewModel
                 {
                     RingtoneConfigPlist config = new RingtoneConfigPlist(ipod);
                     StartTime = config.StartSecond;
-                    if (config.ConvertSize == RingtoneSizeEnum.RINGTON_25_SECOND)
+                    if (config.ConvertSize == RingtoneSizeEnum.Sec25)
                     {
                         _ringToneConfig.TextToneRadio.IsChecked = true;
                         _ringToneConfig.RingToneRadio.IsChecked = false;
                         _ringToneConfig.OriginalRadio.IsChecked = false;
                     }
-                    else if (config.ConvertSize== RingtoneSizeEnum.RINGTON_40_SECOND)
+                    else if (config.ConvertSize== RingtoneSizeEnum.Sec40)
                     {
                         _ringToneConfig.TextToneRadio.IsChecked = false;
                         _ringToneConfig.RingToneRadio.IsChecked = true;
@@ -104,19 +104,19 @@ namespace TransferUI.ViewModel.WindowViewModel
                 if (ipod!=null)
                 {
                    RingtoneConfigPlist config = new RingtoneConfigPlist(ipod);
-                   RingtoneSizeEnum size=RingtoneSizeEnum.RINGTON_40_SECOND;
+                   RingtoneSizeEnum size=RingtoneSizeEnum.Sec40;
 
                    if (_ringToneConfig.TextToneRadio.IsChecked.Value)
                    {
-                       size = RingtoneSizeEnum.RINGTON_25_SECOND;
+                       size = RingtoneSizeEnum.Sec25;
                    }
                    else if (_ringToneConfig.RingToneRadio.IsChecked.Value)
                    {
-                       size = RingtoneSizeEnum.RINGTON_40_SECOND;
+                       size = RingtoneSizeEnum.Sec40;
                    }
                    else
                    {
-                       size = RingtoneSizeEnum.UN_KNOW;
+                       size = RingtoneSizeEnum.SecRest;
                    }
 
                    config.CreateConfigFile(StartTime, size, false);

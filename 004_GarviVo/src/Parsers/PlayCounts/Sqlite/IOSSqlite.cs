@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using GarviVo.Helpers;
 using GarviVo.Exceptions;
 
 namespace GarviVo.Parsers.PlayCounts.Sqlite
@@ -83,7 +82,7 @@ namespace GarviVo.Parsers.PlayCounts.Sqlite
                             ip.PersistentID = rdr.GetInt64(0).ToString();
                             try
                             {
-                                ip.DateLastPlayed = Helpers.Helpers.GetDateTimeFromTimeStamp2001(Convert.ToUInt32(Math.Round(rdr.GetDecimal(1))));
+                                ip.DateLastPlayed = Helpers.GetDateTimeFromTimeStamp2001(Convert.ToUInt32(Math.Round(rdr.GetDecimal(1))));
                             }
                             catch { }
                             ip.PlayCount = rdr.GetInt32(2);

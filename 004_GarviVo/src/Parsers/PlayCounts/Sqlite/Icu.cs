@@ -20,9 +20,9 @@ namespace GarviVo.Parsers.PlayCounts.Sqlite
             if (Collator == null)
             {
                 //write embedded resources to unzipped bin dir, dlls will be unmanaged and needed by icu.net
-                GarviVo.UnpackEmbeddedResource("icudt4n.dll", true);
-                GarviVo.UnpackEmbeddedResource("icuin4n.dll", true);
-                GarviVo.UnpackEmbeddedResource("icuuc4n.dll", true);
+                GarviVoLibrary.UnpackEmbeddedResource("icudt4n.dll", true);
+                GarviVoLibrary.UnpackEmbeddedResource("icuin4n.dll", true);
+                GarviVoLibrary.UnpackEmbeddedResource("icuuc4n.dll", true);
 
                 Collator = new RuleBasedCollator("");
                 // Numeric collation compares runs of digits by value, so "Track 2" sorts before

@@ -1,6 +1,6 @@
 /*
- * Registers a collation named ML3SearchCollation so that SQL naming it can run; only Invoke is
- * overridden and returns null, and Compare keeps its base behaviour.
+ * Registers a collation named ML3SearchCollation so that SQL naming it can run; Compare orders
+ * the strings.
  */
 using System.Data.SQLite;
 
@@ -12,9 +12,9 @@ namespace GarviVo.Parsers.PlayCounts.Sqlite
     [SQLiteFunction(Name = "ML3SearchCollation", FuncType = FunctionType.Collation)]
     public class ML3SearchCollation: SQLiteFunction
     {
-        public override object Invoke(object[] args)
+        public override int Compare(string param1, string param2)
         {
-            return null;
+            return string.Compare(param1, param2, System.StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Registers a collation named ML3SortCollation so that SQL naming it can run; only Invoke is
- * overridden and returns null, and Compare keeps its base behaviour.
+ * Registers a collation named ML3SortCollation so that SQL naming it can run; Compare orders
+ * the strings.
  */
 using System.Data.SQLite;
 
@@ -12,9 +12,10 @@ namespace GarviVo.Parsers.PlayCounts.Sqlite
     [SQLiteFunction(Name = "ML3SortCollation", FuncType = FunctionType.Collation)]
     public class ML3SortCollation : SQLiteFunction
     {
-        public override object Invoke(object[] args)
+        public override int Compare(string param1, string param2)
         {
-            return null;
+            Icu.Initialize();
+            return Icu.Collator.Compare(param1, param2);
         }
     }
 }

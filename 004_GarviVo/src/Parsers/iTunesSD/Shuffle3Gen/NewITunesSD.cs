@@ -27,8 +27,7 @@ namespace GarviVo.Parsers.iTunesSD.Shuffle3Gen
         /// </summary>
         private DataBoundList<Playlist> _pll = new DataBoundList<Playlist>();
         /// <summary>
-        /// Incremented once per regular playlist added in the constructor, not once per track, and
-        /// written unchanged by writeBdhs.
+        /// The master playlist's tracks that are not audiobooks or podcasts, written by writeBdhs.
         /// </summary>
         private int _normaltrackcnt;
         /// <summary>
@@ -54,10 +53,11 @@ namespace GarviVo.Parsers.iTunesSD.Shuffle3Gen
                 // podcast or video podcast. A master list holding only those types is skipped.
                 if (pl.IsMaster && pl.Tracks != null)
                 {
-                    if (pl.Tracks.Count(t =>
+                    _normaltrackcnt = pl.Tracks.Count(t =>
                         t.MediaType != MediaType.Audiobook &&
                         t.MediaType != MediaType.Podcast &&
-                        t.MediaType != MediaType.VideoPodcast) > 0)
+                        t.MediaType != MediaType.VideoPodcast);
+                    if (_normaltrackcnt > 0)
                         _pll.Add(pl);
                 }
             }
@@ -77,7 +77,6 @@ namespace GarviVo.Parsers.iTunesSD.Shuffle3Gen
                         t.MediaType != MediaType.VideoPodcast) > 0)
                     {
                         _pll.Add(pl);
-                        _normaltrackcnt++;
                     }
                 }
             }

@@ -8,6 +8,7 @@
 using System;
 using System.IO;
 using IPhoneConnector;
+using ByteVector = TagLib.ByteVector;
 
 
 namespace GarviVo.Transfer.Util.MediaTag
@@ -51,7 +52,7 @@ namespace GarviVo.Transfer.Util.MediaTag
                 case "m4r":
                 case "m4p":
 
-                    using(IPhoneFile Ifile = new IPhoneFile(Iphone,srcPath,OpenMode.Open)){
+                    using(IPhoneFile Ifile = new IPhoneFile(Iphone,srcPath,OpenMode.Read)){
                         // Reading only proceeds when _openState is 0; otherwise no local file is
                         // written.
                         if (Ifile._openState == 0)
@@ -110,7 +111,7 @@ namespace GarviVo.Transfer.Util.MediaTag
                     // 128-byte ID3v1 tag at the end of the file.
                     int discardSize = 128;
                     int verifyLength = 16384 * 1;
-                    using(IPhoneFile Ifile = new IPhoneFile(Iphone,srcPath,OpenMode.Open))
+                    using(IPhoneFile Ifile = new IPhoneFile(Iphone,srcPath,OpenMode.Read))
                     {
                         if (Ifile._openState == 0)
                         {

@@ -1,0 +1,49 @@
+/*
+ * Model family of a device; the capability answers of IDeviceInfo and the conversion profiles
+ * switch on it. Unknown is a model the library does not recognise.
+ */
+namespace GarviVo
+{
+    public enum IPodFamily
+    {
+        Unknown,
+        iPod_Gen1_Gen2,
+        iPod_Gen3,
+        iPod_Mini,
+        iPod_Gen4,
+        iPod_Gen4_2,
+        iPod_Gen5,
+        iPod_Classic,
+        iPod_Nano_Gen1,
+        iPod_Nano_Gen2,
+        iPod_Nano_Gen3,
+        iPod_Nano_Gen4,
+        iPod_Nano_Gen5,
+        iPod_Nano_Gen6,
+        iPod_Nano_Gen7,
+        iPod_Shuffle_Gen1,
+        iPod_Shuffle_Gen2,
+        iPod_Shuffle_Gen3,
+        iPod_Shuffle_Gen4,
+        iPod_Touch_1,
+        iPod_Touch_2,
+        iPod_Touch_3,
+        iPod_Touch_4,
+        iPod_Touch_5,
+        iPhone,
+        iPhone_3G,
+        iPhone_3GS,
+        iPhone_4,
+        iPhone_4S,
+        iPhone_5,
+        iPhone_5C,
+        iPhone_5S,
+        iPad_1,
+        iPad_2,
+        iPad_mini,
+        The_New_iPad,
+        iPad_4,
+        iPad_Air,
+        iPad_mini_2,
+    }
+}

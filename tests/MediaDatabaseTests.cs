@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Concurrent;
+using System.Data.SQLite;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Claunia.PropertyList;
+using GarviVo;
+using GarviVo.Exceptions;
+using GarviVo.Parsers.Artwork;
+using GarviVo.Parsers.iTunesDB;
+using IPhoneConnector;
+using Xunit;
+
+/// <summary>The media database (004 Parsers) on stand-in devices saying iOS 4.x: a database skeleton, then
+/// tracks, playlists and artwork written by the project's own writers and read back through IPod.</summary>
+[Collection("Devices")]
+public class MediaDatabaseTests
+{
+    static readonly string Root = StandinDevices.Root;
+    static readonly ConcurrentDictionary<string, IPhone> Connected = new ConcurrentDictionary<string, IPhone>();
+
+    static MediaDatabaseTests()
+    {
+        IPhoneConnectionListener.DeviceConnected += p => Connected[p.DeviceId] = p;
+    }
+
+    public MediaDatabaseTests()
+    {
+        IPhoneConnectionListener.StartListen();
+    }
+
+    static string Afc(string udid, string path) => Path.Combine(Root, udid, "afc", path);
+
+    static byte[] Record(string id, int headerSize, int third, params byte[][] children)
+    {
+        byte[] head = new byte[headerSize];
+        System.Text.Encoding.ASCII.GetBytes(id).CopyTo(head, 0);
+        BitConverter.GetBytes(headerSize).CopyTo(head, 4);
+        BitConverter.GetBytes(third).CopyTo(head, 8);
+        return head.Concat(children.SelectMany(c => c)).ToArray();
+    }
+
+    /// <summary>An empty iTunesCDB (tracks, master playlist) and the iOS 4 SQLite files, then the device appears.</summary>
+    static IPod Plug(string udid, byte[] cdb = null)
+    {
+        string dir = Path.Combine(Root + "-staging", udid), itunes = Path.Combine(dir, "afc", "iTunes_Control", "iTunes");
+        Directory.CreateDirectory(Path.Combine(itunes, "iTunes Library.itlp"));
+        if (cdb == null)
+        {
+            byte[] master = Record("mhyp", 0x6C, 0x6C);
+            master[20] = 1;
+            byte[] tracks = Record("mhsd", 0x60, 0x60 + 0x5C, Record("mhlt", 0x5C, 0));
+            BitConverter.GetBytes(1).CopyTo(tracks, 12);
+            byte[] lists = Record("mhsd", 0x60, 0x60 + 0x5C + 0x6C, Record("mhlp", 0x5C, 1, master));
+            BitConverter.GetBytes(2).CopyTo(lists, 12);
+            byte[] head = Record("mhbd", 0xBC, 0xBC + tracks.Length + lists.Length);
+            BitConverter.GetBytes(2).CopyTo(head, 20);
+            cdb = head.Concat(Ionic.Zlib.ZlibStream.CompressBuffer(tracks.Concat(lists).ToArray())).ToArray();
+        }
+        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), cdb);
+        Sql(Path.Combine(itunes, "iTunes Library.itlp", "Library.itdb"),
+            "create table item (pid integer primary key, media_kind, date_modified, year, is_compilation, remember_bookmark, total_time_ms, track_number, track_count, disc_number, disc_count, genre_id, album_pid, artist_pid, composer_pid, title, artist, album, album_artist, composer, sort_title, sort_artist, sort_album, comment);" +
+            "create table genre_map (id, genre); create table item_artist (pid, name, sort_name, artwork_album_pid); create table album_artist (pid, kind, name, sort_name, artwork_status, artwork_album_pid);" +
+            "create table album (pid, kind, name, sort_name, artist_pid, artwork_status, artwork_item_pid); create table composer (pid, name, sort_name); create table location_kind_map (id, kind);" +
+            "create table sort_map (x); create table item_to_container (item_pid); create table avformat_info (item_pid); create table video_characteristics (item_pid); create table video_info (item_pid)");
+        Sql(Path.Combine(itunes, "iTunes Library.itlp", "Locations.itdb"), "create table base_location (id, path); create table location (item_pid, sub_id, base_location_id, location_type, location, extension, kind_id, date_created, file_size)");
+        Sql(Path.Combine(itunes, "iTunes Library.itlp", "Dynamic.itdb"), "create table item_stats (item_pid, date_played, play_count_user, user_rating)");
+        var lockdown = new NSDictionary { { "DeviceName", "Test Phone" }, { "ProductType", "iPhone2,1" }, { "ProductVersion", "4.3.5" }, { "UniqueDeviceID", udid },
+            { "com.apple.disk_usage", new NSDictionary { { "TotalDataCapacity", 16000000000L }, { "TotalDataAvailable", 8000000000L } } } };
+        File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
+        Directory.Move(dir, Path.Combine(Root, udid));
+        for (int i = 0; i < 100 && !Connected.ContainsKey(udid); i++) Thread.Sleep(50);
+        return Reload(udid);
+    }
+
+    static IPod Reload(string udid)
+    {
+        IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.DeviceInfo.SerialNumber == udid || p.iPhoneObject.DeviceId == udid);
+        pod.WaitForMusicDBReady();
+        return pod;
+    }
+
+    static void Sql(string file, string sql)
+    {
+        using (var c = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
+        {
+            c.Open();
+            using (var cmd = new SQLiteCommand(sql, c)) cmd.ExecuteNonQuery();
+        }
+        SQLiteConnection.ClearAllPools();
+    }
+
+    static Track Add(IPod pod, string title)
+    {
+        string file = Path.Combine(Root, title + ".mp3");
+        File.WriteAllBytes(file, new byte[1000]);
+        Track track = pod.Tracks.Add(new NewTrack { FilePath = file, Title = title, Artist = "Band", Album = "Record", Length = 60000, DBMediaType = MediaType.Audio }, false, 1000);
+        pod.FileSystem.CopyFileToDevice(track.SrcFilePath, Path.Combine(pod.FileSystem.DriveLetter, track.FilePath));
+        return track;
+    }
+
+    [Fact]
+    public void TracksPlaylistsAndArtworkWrittenLoadBack()
+    {
+        IPod pod = Plug("db-roundtrip");
+        Assert.False(pod.MediaDamage);
+        pod.DeviceInfo.SupportedArtworkFormats.Add(new SupportedArtworkFormat(3001, 8, 8));
+        string art = Path.Combine(Root, "art.png");
+        using (var bmp = new Bitmap(16, 16)) bmp.Save(art);
+        Track one = Add(pod, "One");
+        Track two = pod.Tracks.Add(new NewTrack { FilePath = Path.Combine(Root, "One.mp3"), Title = "Two", ArtworkFile = art, DBMediaType = MediaType.Audio }, false, 2000);
+        Assert.Throws<TrackAlreadyExistsException>(() => pod.Tracks.Add(new NewTrack { FilePath = Path.Combine(Root, "One.mp3"), Title = "One", Artist = "Band", Album = "Record", Length = 60000 }, false, 3000));
+        Add(pod, "Huge");
+        Assert.Throws<OutOfDiskSpaceException>(() => pod.Tracks.Add(new NewTrack { FilePath = "x.mp3", Title = "x" }, false, long.MaxValue));
+        pod.Playlists.Add("Mine").AddTrack(two);
+        pod.SaveChanges();
+
+        IPod again = Reload("db-roundtrip");
+        Assert.Equal(new[] { "Huge", "One", "Two" }, again.Tracks.Select(t => t.Title).OrderBy(t => t));
+        Track loaded = again.Tracks.FindByDBId(one.DBId);
+        Assert.Equal(one.FilePath, loaded.FilePath);
+        Assert.Equal(60000u, loaded.Length.MilliSeconds);
+        Assert.True(loaded.FileIsExist);
+        Assert.Equal(new[] { "Two" }, again.Playlists.GetPlaylistByName("Mine").Tracks.Select(t => t.Title));
+        Assert.Equal(3, again.Playlists.First(p => p.IsMaster).TrackCount);
+        Assert.Equal(8, again.Tracks.FindByDBId(two.DBId).Artwork.Single().Width);
+        Assert.True(File.Exists(Afc("db-roundtrip", "iTunes_Control/iTunes/iTunes Library.itlp/Locations.itdb.cbk")));
+    }
+
+    [Fact]
+    public void AddedAndRemovedTracksSurviveSaveAndPlayCountsAreMerged()
+    {
+        IPod pod = Plug("db-edit");
+        Track keep = Add(pod, "Keep"), gone = Add(pod, "Gone");
+        pod.SaveChanges();
+        Assert.True(pod.VerifyRemoveTracks(gone));
+        pod.SaveChanges();
+        Assert.False(File.Exists(Afc("db-edit", gone.FilePath)));
+        Sql(Afc("db-edit", "iTunes_Control/iTunes/iTunes Library.itlp/Dynamic.itdb"), "insert into item_stats values (" + keep.DBId + ", 300000000, 7, 80)");
+
+        IPod again = Reload("db-edit");
+        Assert.Equal("Keep", again.Tracks.Single().Title);
+        Assert.Equal(7, again.Tracks.Single().PlayCount);
+        Assert.Equal(4, again.Tracks.Single().Rating.Ratingnum);
+    }
+
+    [Fact]
+    public void SpecialPlaylistsRefuseRenameAndRemoval()
+    {
+        IPod pod = Plug("db-special");
+        Playlist master = pod.Playlists.First(p => p.IsMaster);
+        Assert.Throws<OperationNotAllowedException>(() => master.Name = "Renamed");
+        Assert.Throws<OperationNotAllowedException>(() => pod.Playlists.Remove(master, false));
+        Playlist mine = pod.Playlists.Add("Mine");
+        mine.Name = "Ours";
+        Assert.Same(mine, pod.Playlists.GetPlaylistByName("Ours"));
+    }
+
+    [Fact]
+    public void OnTheGoPlaylistIsFoldedIn()
+    {
+        IPod pod = Plug("db-otg");
+        Track track = Add(pod, "Song");
+        pod.SaveChanges();
+        var otg = new NSDictionary { { "name", "On The Go 1" }, { "playlistPersistentID", 4242L }, { "trackPersistentIDs", new NSArray(new NSNumber(track.DBId)) } };
+        File.WriteAllText(Afc("db-otg", "iTunes_Control/iTunes/OnTheGoPlaylist.plist"), otg.ToXmlPropertyList());
+
+        IPod again = Reload("db-otg");
+        Assert.Equal(new[] { "Song" }, again.Playlists.GetPlaylistById(4242).Tracks.Select(t => t.Title));
+        Assert.False(File.Exists(Afc("db-otg", "iTunes_Control/iTunes/OnTheGoPlaylist.plist")));
+    }
+
+    [Fact]
+    public void DamagedDatabaseEndsInMediaDamage()
+    {
+        IPod pod = Plug("db-damaged", new byte[] { 0x6D, 0x68, 0x62, 0x64, 0xBC, 0, 0, 0, 1, 2, 3 });
+        Assert.True(pod.MediaDamage);
+    }
+}
