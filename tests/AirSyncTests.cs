@@ -16,15 +16,6 @@ public class AirSyncTests
         IPhoneConnector.IPhoneConnectionListener.StartListen();
     }
 
-    static byte[] Record(string id, int headerSize, int third, params byte[][] children)
-    {
-        byte[] head = new byte[headerSize];
-        System.Text.Encoding.ASCII.GetBytes(id).CopyTo(head, 0);
-        BitConverter.GetBytes(headerSize).CopyTo(head, 4);
-        BitConverter.GetBytes(third).CopyTo(head, 8);
-        return head.Concat(children.SelectMany(c => c)).ToArray();
-    }
-
     [Fact]
     public void RefreshRunsTheHandshakeAndWritesTheRevisionsSyncPlist()
     {
@@ -32,15 +23,7 @@ public class AirSyncTests
         string root = StandinDevices.Root, udid = "ios5-airsync";
         string dir = Path.Combine(root + "-staging", udid), itunes = Path.Combine(dir, "afc", "iTunes_Control", "iTunes");
         Directory.CreateDirectory(itunes);
-        byte[] master = Record("mhyp", 0x6C, 0x6C);
-        master[20] = 1;
-        byte[] tracks = Record("mhsd", 0x60, 0x60 + 0x5C, Record("mhlt", 0x5C, 0));
-        BitConverter.GetBytes(1).CopyTo(tracks, 12);
-        byte[] lists = Record("mhsd", 0x60, 0x60 + 0x5C + 0x6C, Record("mhlp", 0x5C, 1, master));
-        BitConverter.GetBytes(2).CopyTo(lists, 12);
-        byte[] head = Record("mhbd", 0xBC, 0xBC + tracks.Length + lists.Length);
-        BitConverter.GetBytes(2).CopyTo(head, 20);
-        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), head.Concat(Ionic.Zlib.ZlibStream.CompressBuffer(tracks.Concat(lists).ToArray())).ToArray());
+        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), StandinDevices.EmptyCdb());
         var lockdown = new NSDictionary { { "DeviceName", "Sync Phone" }, { "ProductType", "iPhone4,1" }, { "ProductVersion", "5.1.1" }, { "UniqueDeviceID", udid },
             { "com.apple.disk_usage", new NSDictionary { { "TotalDataCapacity", 16000000000L }, { "TotalDataAvailable", 8000000000L } } } };
         File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());

@@ -33,33 +33,12 @@ public class MediaDatabaseTests
 
     static string Afc(string udid, string path) => Path.Combine(Root, udid, "afc", path);
 
-    static byte[] Record(string id, int headerSize, int third, params byte[][] children)
-    {
-        byte[] head = new byte[headerSize];
-        System.Text.Encoding.ASCII.GetBytes(id).CopyTo(head, 0);
-        BitConverter.GetBytes(headerSize).CopyTo(head, 4);
-        BitConverter.GetBytes(third).CopyTo(head, 8);
-        return head.Concat(children.SelectMany(c => c)).ToArray();
-    }
-
     /// <summary>An empty iTunesCDB (tracks, master playlist) and the iOS 4 SQLite files, then the device appears.</summary>
     static IPod Plug(string udid, byte[] cdb = null)
     {
         string dir = Path.Combine(Root + "-staging", udid), itunes = Path.Combine(dir, "afc", "iTunes_Control", "iTunes");
         Directory.CreateDirectory(Path.Combine(itunes, "iTunes Library.itlp"));
-        if (cdb == null)
-        {
-            byte[] master = Record("mhyp", 0x6C, 0x6C);
-            master[20] = 1;
-            byte[] tracks = Record("mhsd", 0x60, 0x60 + 0x5C, Record("mhlt", 0x5C, 0));
-            BitConverter.GetBytes(1).CopyTo(tracks, 12);
-            byte[] lists = Record("mhsd", 0x60, 0x60 + 0x5C + 0x6C, Record("mhlp", 0x5C, 1, master));
-            BitConverter.GetBytes(2).CopyTo(lists, 12);
-            byte[] head = Record("mhbd", 0xBC, 0xBC + tracks.Length + lists.Length);
-            BitConverter.GetBytes(2).CopyTo(head, 20);
-            cdb = head.Concat(Ionic.Zlib.ZlibStream.CompressBuffer(tracks.Concat(lists).ToArray())).ToArray();
-        }
-        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), cdb);
+        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), cdb ?? StandinDevices.EmptyCdb());
         Sql(Path.Combine(itunes, "iTunes Library.itlp", "Library.itdb"),
             "create table item (pid integer primary key, media_kind, date_modified, year, is_compilation, remember_bookmark, total_time_ms, track_number, track_count, disc_number, disc_count, genre_id, album_pid, artist_pid, composer_pid, title, artist, album, album_artist, composer, sort_title, sort_artist, sort_album, comment);" +
             "create table genre_map (id, genre); create table item_artist (pid, name, sort_name, artwork_album_pid); create table album_artist (pid, kind, name, sort_name, artwork_status, artwork_album_pid);" +
@@ -82,14 +61,16 @@ public class MediaDatabaseTests
         return pod;
     }
 
-    static void Sql(string file, string sql)
+    static object Sql(string file, string sql)
     {
+        object result;
         using (var c = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
         {
             c.Open();
-            using (var cmd = new SQLiteCommand(sql, c)) cmd.ExecuteNonQuery();
+            using (var cmd = new SQLiteCommand(sql, c)) result = cmd.ExecuteScalar();
         }
         SQLiteConnection.ClearAllPools();
+        return result;
     }
 
     static Track Add(IPod pod, string title)
@@ -138,6 +119,7 @@ public class MediaDatabaseTests
         Assert.True(pod.VerifyRemoveTracks(gone));
         pod.SaveChanges();
         Assert.False(File.Exists(Afc("db-edit", gone.FilePath)));
+        Assert.Equal(1L, Sql(Afc("db-edit", "iTunes_Control/iTunes/iTunes Library.itlp/Library.itdb"), "select count(*) from item"));
         Sql(Afc("db-edit", "iTunes_Control/iTunes/iTunes Library.itlp/Dynamic.itdb"), "insert into item_stats values (" + keep.DBId + ", 300000000, 7, 80)");
 
         IPod again = Reload("db-edit");
@@ -156,6 +138,8 @@ public class MediaDatabaseTests
         Playlist mine = pod.Playlists.Add("Mine");
         mine.Name = "Ours";
         Assert.Same(mine, pod.Playlists.GetPlaylistByName("Ours"));
+        pod.Playlists.Remove(mine, false);
+        Assert.DoesNotContain(mine, pod.Playlists);
     }
 
     [Fact]
@@ -170,6 +154,7 @@ public class MediaDatabaseTests
         IPod again = Reload("db-otg");
         Assert.Equal(new[] { "Song" }, again.Playlists.GetPlaylistById(4242).Tracks.Select(t => t.Title));
         Assert.False(File.Exists(Afc("db-otg", "iTunes_Control/iTunes/OnTheGoPlaylist.plist")));
+        Assert.Equal(new[] { "Song" }, Reload("db-otg").Playlists.GetPlaylistById(4242).Tracks.Select(t => t.Title));
     }
 
     [Fact]

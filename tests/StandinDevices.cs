@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using IPhoneConnector;
 using Xunit;
 
@@ -18,6 +19,29 @@ public class StandinDevices : IDisposable
         // IPhoneFileSystem learns of devices from the listener once its static constructor has run, which the
         // program's CIPodConnect.StartListen does first; the classes that listen directly need the same order.
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GarviVo.IPodDevice.FileSystems.IPhoneFileSystem).TypeHandle);
+    }
+
+    /// <summary>An iTunesCDB with no tracks and the master playlist only, the way a freshly restored device holds it.</summary>
+    public static byte[] EmptyCdb()
+    {
+        byte[] master = Record("mhyp", 0x6C, 0x6C);
+        master[20] = 1;
+        byte[] tracks = Record("mhsd", 0x60, 0x60 + 0x5C, Record("mhlt", 0x5C, 0));
+        BitConverter.GetBytes(1).CopyTo(tracks, 12);
+        byte[] lists = Record("mhsd", 0x60, 0x60 + 0x5C + 0x6C, Record("mhlp", 0x5C, 1, master));
+        BitConverter.GetBytes(2).CopyTo(lists, 12);
+        byte[] head = Record("mhbd", 0xBC, 0xBC + tracks.Length + lists.Length);
+        BitConverter.GetBytes(2).CopyTo(head, 20);
+        return head.Concat(Ionic.Zlib.ZlibStream.CompressBuffer(tracks.Concat(lists).ToArray())).ToArray();
+    }
+
+    static byte[] Record(string id, int headerSize, int third, params byte[][] children)
+    {
+        byte[] head = new byte[headerSize];
+        System.Text.Encoding.ASCII.GetBytes(id).CopyTo(head, 0);
+        BitConverter.GetBytes(headerSize).CopyTo(head, 4);
+        BitConverter.GetBytes(third).CopyTo(head, 8);
+        return head.Concat(children.SelectMany(c => c)).ToArray();
     }
 
     /// <summary>Stops the stand-in's poll thread, or the test domain cannot unload.</summary>
