@@ -8,7 +8,6 @@ using System.Threading;
 using Claunia.PropertyList;
 using GarviVo;
 using GarviVo.Exceptions;
-using GarviVo.Parsers.Artwork;
 using GarviVo.Parsers.iTunesDB;
 using IPhoneConnector;
 using Xunit;
@@ -47,7 +46,8 @@ public class MediaDatabaseTests
         Sql(Path.Combine(itunes, "iTunes Library.itlp", "Locations.itdb"), "create table base_location (id, path); create table location (item_pid, sub_id, base_location_id, location_type, location, extension, kind_id, date_created, file_size)");
         Sql(Path.Combine(itunes, "iTunes Library.itlp", "Dynamic.itdb"), "create table item_stats (item_pid, date_played, play_count_user, user_rating)");
         var lockdown = new NSDictionary { { "DeviceName", "Test Phone" }, { "ProductType", "iPhone2,1" }, { "ProductVersion", "4.3.5" }, { "UniqueDeviceID", udid },
-            { "com.apple.disk_usage", new NSDictionary { { "TotalDataCapacity", 16000000000L }, { "TotalDataAvailable", 8000000000L } } } };
+            { "com.apple.disk_usage", new NSDictionary { { "TotalDataCapacity", 16000000000L }, { "TotalDataAvailable", 8000000000L } } },
+            { "com.apple.mobile.iTunes", new NSDictionary { { "ArtworkFormats", new NSArray(new NSDictionary { { "FormatId", 3001 }, { "RenderWidth", 8 }, { "RenderHeight", 8 } }) } } } };
         File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
         Directory.Move(dir, Path.Combine(Root, udid));
         for (int i = 0; i < 100 && !Connected.ContainsKey(udid); i++) Thread.Sleep(50);
@@ -87,7 +87,6 @@ public class MediaDatabaseTests
     {
         IPod pod = Plug("db-roundtrip");
         Assert.False(pod.MediaDamage);
-        pod.DeviceInfo.SupportedArtworkFormats.Add(new SupportedArtworkFormat(3001, 8, 8));
         string art = Path.Combine(Root, "art.png");
         using (var bmp = new Bitmap(16, 16)) bmp.Save(art);
         Track one = Add(pod, "One");

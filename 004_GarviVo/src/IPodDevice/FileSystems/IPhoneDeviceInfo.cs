@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using Claunia.PropertyList;
+using ToolsHelper.Plist;
 using GarviVo.Parsers.Artwork;
 using IPhoneConnector;
 
@@ -67,6 +67,14 @@ namespace GarviVo.IPodDevice.FileSystems
                     BarreyCharging = battery.ContainsKey("BatteryIsCharging") && true.Equals(battery["BatteryIsCharging"]);
                     CurrentCapacity = battery.ContainsKey("BatteryCurrentCapacity") ? Convert.ToInt64(battery["BatteryCurrentCapacity"]) : 0;
                 }
+                Dictionary<string, object> itunes = DomainValues("com.apple.mobile.iTunes");
+                if (itunes != null && itunes.ContainsKey("ArtworkFormats"))
+                {
+                    foreach (Dictionary<string, object> format in (List<object>)itunes["ArtworkFormats"])
+                    {
+                        _artworkFormats.Add(new SupportedArtworkFormat(Convert.ToInt32(format["FormatId"]), Convert.ToInt32(format["RenderWidth"]), Convert.ToInt32(format["RenderHeight"])));
+                    }
+                }
                 System.Version version;
                 _isairsync = System.Version.TryParse(Version, out version) && version.Major >= 5;
             }
@@ -91,17 +99,7 @@ namespace GarviVo.IPodDevice.FileSystems
         private Dictionary<string, object> DomainValues(string domain)
         {
             string xml = _phone.CopyValueForStr(null, domain);
-            NSDictionary dict = xml == null ? null : PropertyListParser.Parse(Encoding.UTF8.GetBytes(xml)) as NSDictionary;
-            if (dict == null)
-            {
-                return null;
-            }
-            Dictionary<string, object> values = new Dictionary<string, object>();
-            foreach (KeyValuePair<string, NSObject> pair in dict)
-            {
-                values[pair.Key] = pair.Value.ToObject();
-            }
-            return values;
+            return xml == null ? null : PListReadWrite.readPlist(Encoding.UTF8.GetBytes(xml)) as Dictionary<string, object>;
         }
 
         public override Exception ReadException { get { return _readException; } }
@@ -115,7 +113,7 @@ namespace GarviVo.IPodDevice.FileSystems
         public override string SerialNumberForHashing { get { return Value("UniqueDeviceID"); } }
         public override IPodFamily Family { get; }
         public override int FamilyId { get { return (int)Family; } }
-        /// <summary>No artwork format list is read from the device; the artwork code uses its defaults.</summary>
+        /// <summary>The artwork formats the device lists in its iTunes lockdown domain.</summary>
         public override List<SupportedArtworkFormat> SupportedArtworkFormats { get { return _artworkFormats; } }
         public override List<SupportedArtworkFormat> SupportedPhotoFormats { get { return _artworkFormats; } }
         public override string RawDeviceDescriptor { get { return _phone.CopyValueForStr(null, null); } }
