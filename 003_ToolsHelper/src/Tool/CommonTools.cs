@@ -396,7 +396,11 @@ namespace ToolsHelper.Tool
             Win95,
             Win98_2,
             Win98,
-            WinMe
+            WinMe,
+            /// <summary>
+            /// 64位Windows 7
+            /// </summary>
+            Windows7_64bit
         }
 
 

@@ -794,7 +794,7 @@ public class SplashWindowViewModel:ViewModelBase
                 if (!string.IsNullOrEmpty(dirpath))
                 {
                     string pt3_iTunesAppDll = Path.Combine(dirpath, "iTunes.dll");
-                    string itunesappdllpath = Path.Combine(CommonTools.iTunesFolderPath(FolderType.ProgramFiles), "iTunes.dll");
+                    string itunesappdllpath = Path.Combine(CommonTools.iTunesFolderPath(FolderType.ProgramFolder), "iTunes.dll");
 
                     if (File.Exists(pt3_iTunesAppDll))
                     {
