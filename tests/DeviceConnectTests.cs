@@ -9,6 +9,8 @@ using GarviVo;
 using GarviVo.CPod;
 using GarviVo.Exceptions;
 using GarviVo.IPodDevice.FileSystems;
+using GarviVo.Transfer.AppOperate;
+using ToolsHelper.RegisterInfo;
 using Xunit;
 
 /// <summary>Connecting devices (004): the mobile-device stand-in's device folders (DeviceTests' root) and a disk-mode iPod folder.</summary>
@@ -125,5 +127,21 @@ public class DeviceConnectTests : IDisposable
         {
             Process.Start("umount", drive).WaitForExit();
         }
+    }
+
+    [Fact]
+    public void AppsCopiedToADeviceThatRefusesInstallingEndAsFailed()
+    {
+        SoftwareInfo.ProgramAppName = "TransPhone";
+        foreach (string serial in new[] { "SER-APPSRC", "SER-APPDST" })
+            DeviceRegInfo.getInstence().GetDeviceRegIniInfoByKey(Plug(serial).DeviceInfo.SerialNumber, true);   // as the main window registers a device
+        object[] counts = null;
+        var done = new ManualResetEvent(false);
+        var job = new AppBetweenPodInstall("SER-APPSRC", "SER-APPDST", new System.Collections.Generic.List<GarviVo.Applications.ApplicationEntry>
+            { new GarviVo.Applications.ApplicationEntry { AppName = "Notes+", AppKey = "com.example.notes" } }, IPhoneConnector.ArchiveTypeEnum.ApplicationOnly);
+        job.AppAllCompleteEvent += (id, parms) => { counts = parms; done.Set(); };
+        job.startProgress();
+        Assert.True(done.WaitOne(20000));
+        Assert.Equal(new object[] { 0, 1, 0 }, counts);
     }
 }
