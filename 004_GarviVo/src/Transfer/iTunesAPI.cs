@@ -1,7 +1,7 @@
 /*
  * P/Invoke table of the iOS 5+ sync host (AirTrafficHost.dll: ATHostConnection*, ATCFMessage*)
- * and of the CoreFoundation.dll calls that build and read its messages, plus the kernel32 INI
- * read and the unpacking of an embedded resource that UtilTools uses. Connections and messages
+ * and of the CoreFoundation.dll calls that build and read its messages, plus the unpacking of an
+ * embedded resource that UtilTools uses. Connections and messages
  * are kept in ints, as the callers hold them.
  */
 using System;
@@ -131,9 +131,6 @@ namespace GarviVo.Transfer
         }
 
         #endregion
-
-        [DllImport("kernel32", CharSet = CharSet.Ansi)]
-        public static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
         /// <summary>
         /// Writes the embedded resource resourceName of this assembly to tempPath\fileName and

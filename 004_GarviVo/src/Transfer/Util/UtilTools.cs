@@ -952,7 +952,7 @@ namespace GarviVo.Transfer.Util
             if (System.IO.File.Exists(filePath))
             {
                 var temp = new System.Text.StringBuilder(255);
-                iTunesAPI.GetPrivateProfileString(Section, keyStr, null, temp, 255, filePath);
+                ToolsHelper.Tool.Win32API.GetPrivateProfileString(Section, keyStr, null, temp, 255, filePath);
                 string value = temp.ToString();
                 try
                 {
