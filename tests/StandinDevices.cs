@@ -16,9 +16,6 @@ public class StandinDevices : IDisposable
         Directory.CreateDirectory(Root);
         Directory.CreateDirectory(Root + "-staging");
         Environment.SetEnvironmentVariable("MOBILEDEVICE_STANDIN_ROOT", Root);
-        // IPhoneFileSystem learns of devices from the listener once its static constructor has run, which the
-        // program's CIPodConnect.StartListen does first; the classes that listen directly need the same order.
-        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GarviVo.IPodDevice.FileSystems.IPhoneFileSystem).TypeHandle);
     }
 
     /// <summary>An iTunesCDB with no tracks and the master playlist only, the way a freshly restored device holds it.</summary>

@@ -21,6 +21,18 @@ namespace IPhoneConnector
         private static IntPtr _notification;
         private static readonly Dictionary<IntPtr, IPhone> _phones = new Dictionary<IntPtr, IPhone>();
 
+        /// <summary>The devices connected now, as reported since listening began.</summary>
+        public static List<IPhone> ConnectedPhones
+        {
+            get
+            {
+                lock (_phones)
+                {
+                    return new List<IPhone>(_phones.Values);
+                }
+            }
+        }
+
         /// <summary>Subscribes to device notifications; every device already connected is reported too.</summary>
         public static bool StartListen()
         {

@@ -14,14 +14,6 @@ namespace GarviVo.IPodDevice.FileSystems
 {
     public class IPhoneFileSystem : DeviceFileSystem
     {
-        private static readonly List<IPhone> _connected = new List<IPhone>();
-
-        static IPhoneFileSystem()
-        {
-            IPhoneConnectionListener.DeviceConnected += phone => { lock (_connected) { _connected.Add(phone); } };
-            IPhoneConnectionListener.DeviceDisconnected += phone => { lock (_connected) { _connected.Remove(phone); } };
-        }
-
         public IPhoneFileSystem()
         {
             DriveLetter = "/";
@@ -53,10 +45,7 @@ namespace GarviVo.IPodDevice.FileSystems
 
         public override List<DeviceFileSystem> GetAllDevices()
         {
-            lock (_connected)
-            {
-                return _connected.ConvertAll(phone => (DeviceFileSystem)new IPhoneFileSystem(phone));
-            }
+            return IPhoneConnectionListener.ConnectedPhones.ConvertAll(phone => (DeviceFileSystem)new IPhoneFileSystem(phone));
         }
 
         public override IDeviceInfo QueryDeviceInfo(IPod pod)
