@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Concurrent;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Claunia.PropertyList;
+using GarviVo;
 using IPhoneConnector;
 using Xunit;
 
@@ -16,6 +21,55 @@ public class StandinDevices : IDisposable
         Directory.CreateDirectory(Root);
         Directory.CreateDirectory(Root + "-staging");
         Environment.SetEnvironmentVariable("MOBILEDEVICE_STANDIN_ROOT", Root);
+        IPhoneConnectionListener.DeviceConnected += p => Connected[p.DeviceId] = p;
+    }
+
+    public static readonly ConcurrentDictionary<string, IPhone> Connected = new ConcurrentDictionary<string, IPhone>();
+
+    public static string Afc(string udid, string path) => Path.Combine(Root, udid, "afc", path);
+
+    /// <summary>A device at iOS 3-4: an empty iTunesCDB (tracks, master playlist) and the iOS 4 SQLite files, the
+    /// lockdown values, then the device appears and its database is read. Call IPhoneConnectionListener.StartListen first.</summary>
+    public static IPod PlugPod(string udid, string productType = "iPhone2,1", string version = "4.3.5", byte[] cdb = null, Action<string> files = null)
+    {
+        string dir = Path.Combine(Root + "-staging", udid), itunes = Path.Combine(dir, "afc", "iTunes_Control", "iTunes");
+        Directory.CreateDirectory(Path.Combine(itunes, "iTunes Library.itlp"));
+        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), cdb ?? EmptyCdb());
+        Sql(Path.Combine(itunes, "iTunes Library.itlp", "Library.itdb"),
+            "create table item (pid integer primary key, media_kind, date_modified, year, is_compilation, remember_bookmark, total_time_ms, track_number, track_count, disc_number, disc_count, genre_id, album_pid, artist_pid, composer_pid, title, artist, album, album_artist, composer, sort_title, sort_artist, sort_album, comment);" +
+            "create table genre_map (id, genre); create table item_artist (pid, name, sort_name, artwork_album_pid); create table album_artist (pid, kind, name, sort_name, artwork_status, artwork_album_pid);" +
+            "create table album (pid, kind, name, sort_name, artist_pid, artwork_status, artwork_item_pid); create table composer (pid, name, sort_name); create table location_kind_map (id, kind);" +
+            "create table sort_map (x); create table item_to_container (item_pid); create table avformat_info (item_pid); create table video_characteristics (item_pid); create table video_info (item_pid)");
+        Sql(Path.Combine(itunes, "iTunes Library.itlp", "Locations.itdb"), "create table base_location (id, path); create table location (item_pid, sub_id, base_location_id, location_type, location, extension, kind_id, date_created, file_size)");
+        Sql(Path.Combine(itunes, "iTunes Library.itlp", "Dynamic.itdb"), "create table item_stats (item_pid, date_played, play_count_user, user_rating)");
+        var lockdown = new NSDictionary { { "DeviceName", "Test Phone" }, { "ProductType", productType }, { "ProductVersion", version }, { "UniqueDeviceID", udid },
+            { "com.apple.disk_usage", new NSDictionary { { "TotalDataCapacity", 16000000000L }, { "TotalDataAvailable", 8000000000L } } },
+            { "com.apple.mobile.iTunes", new NSDictionary { { "ArtworkFormats", new NSArray(new NSDictionary { { "FormatId", 3001 }, { "RenderWidth", 8 }, { "RenderHeight", 8 } }) } } } };
+        File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
+        files?.Invoke(dir);
+        Directory.Move(dir, Path.Combine(Root, udid));
+        for (int i = 0; i < 100 && !Connected.ContainsKey(udid); i++) Thread.Sleep(50);
+        return Reload(udid);
+    }
+
+    /// <summary>The device's database read again, as a new IPod.</summary>
+    public static IPod Reload(string udid)
+    {
+        IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.DeviceInfo.SerialNumber == udid || p.iPhoneObject.DeviceId == udid);
+        pod.WaitForMusicDBReady();
+        return pod;
+    }
+
+    public static object Sql(string file, string sql)
+    {
+        object result;
+        using (var c = new SQLiteConnection("Data Source=" + file + ";Version=3;"))
+        {
+            c.Open();
+            using (var cmd = new SQLiteCommand(sql, c)) result = cmd.ExecuteScalar();
+        }
+        SQLiteConnection.ClearAllPools();
+        return result;
     }
 
     /// <summary>An iTunesCDB with no tracks and the master playlist only, the way a freshly restored device holds it.</summary>
