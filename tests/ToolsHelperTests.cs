@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ToolsHelper;
+using ToolsHelper.KeygenKey;
 using ToolsHelper.Plist;
 using ToolsHelper.RegisterInfo;
+using ToolsHelper.Tool;
 using Xunit;
 
 namespace Tests
@@ -46,12 +48,20 @@ namespace Tests
         }
 
         [Fact]
-        public void AWrongLicenceCodeIsRefused()
+        public void EveryLicenceKeyIsRefused()
         {
-            Exception ex = Assert.Throws<Exception>(() => RegisterClass.getInstence().WriteRegIniLicence("ABCDE-FGHIJ-KLMNO-PQRST"));
+            string main = new string(SecretKey.main);
+            string key = string.Join("-", Enumerable.Range(0, 4).Select(i => main.Substring(i * 5, 5)));
+            Exception ex = Assert.Throws<Exception>(() => RegisterClass.getInstence().WriteRegIniLicence(key));
             Assert.Equal("ITIP022", ex.Message);
-            Assert.False(ActivateManager.CreateInstence().RegisterActivateSoftware("ABCDE-FGHIJ-KLMNO-PQRST", 'A', 'B'));
-            Assert.False(SoftwareInfo.getInstence().IsRegister);
+            Assert.False(ActivateManager.CreateInstence().RegisterActivateSoftware(key, 'A', 'B'));
+
+            SoftwareInfo software = SoftwareInfo.getInstence();
+            Win32API.WritePrivateProfileString(software.ProgramBaseInfo.AppName.ToString(), "RegCode", key, software.GetRegIniFilePath());
+            software.GetRegisterInfo();
+            Assert.False(software.IsRegister);
+            Assert.Null(AnalyzeLincense.getInstence().GetLicenseInfo());
+            Assert.Equal(50, software.ProgramBaseInfo.ImportNum);
         }
 
         [Fact]
