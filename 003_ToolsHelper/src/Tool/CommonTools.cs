@@ -197,6 +197,7 @@ namespace ToolsHelper.Tool
             {
                 switch (category)
                 {
+                    case "SummaryShow":
                     case "Category_AllMedia":
                         if (DeviceSupportVideo)
                         {
@@ -264,6 +265,7 @@ namespace ToolsHelper.Tool
             string supportFile = "";
             switch (category)
             {
+                case "SummaryShow":
                 case "Category_AllMedia":
                     if (DeviceSupportVideo)
                     {

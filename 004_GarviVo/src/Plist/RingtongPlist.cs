@@ -20,7 +20,8 @@ namespace GarviVo.Plist
                 temp.Add("Total Time", Song.Length.MilliSeconds);
 
                 string RTfileName = Song.FilePath;
-                int lastPos = RTfileName.LastIndexOf("\\");
+                // Track paths are '/'-separated on the device; '\\' is kept for paths built on Windows.
+                int lastPos = RTfileName.LastIndexOfAny(new char[] { '/', '\\' });
                 if (lastPos > 0)
                 {
                     rings.Add(RTfileName.Substring(lastPos + 1), temp);

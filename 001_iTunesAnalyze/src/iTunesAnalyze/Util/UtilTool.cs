@@ -334,7 +334,8 @@ namespace iTunesAnalyze.Util
         /// </summary>
         public static void KillProc(string ProcesssName)
         {
-            System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcesses();
+            // By name: under Mono, reading the name of a process that exits meanwhile throws.
+            System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcessesByName(ProcesssName);
             foreach (System.Diagnostics.Process pp in p)
             {
                 if (pp.ProcessName.ToString().ToLower() == ProcesssName.ToLower())
@@ -350,7 +351,7 @@ namespace iTunesAnalyze.Util
         public static bool ProcExsit(string ProcesssName)
         {
             bool hasExsit = false;
-            IEnumerable<System.Diagnostics.Process> items = System.Diagnostics.Process.GetProcesses().Where(p => p.ProcessName.ToString().ToLower() == ProcesssName.ToLower());
+            IEnumerable<System.Diagnostics.Process> items = System.Diagnostics.Process.GetProcessesByName(ProcesssName).Where(p => p.ProcessName.ToString().ToLower() == ProcesssName.ToLower());
             if (items != null)
             {
                 List<System.Diagnostics.Process> itemlist = items.ToList<System.Diagnostics.Process>();

@@ -76,6 +76,7 @@ namespace GarviVo.Parsers.iTunesDB
                 if (!IsUserDefinedPlaylist)
                     throw new OperationNotAllowedException("MSG_Playlist_Rename_Not_Allowed", Name);
                 SetName(value);
+                SetDirty();
             }
         }
 

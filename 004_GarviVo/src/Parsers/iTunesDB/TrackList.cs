@@ -174,7 +174,7 @@ namespace GarviVo.Parsers.iTunesDB
         }
 
         /// <summary>
-        /// Takes the track out of the database and every playlist and deletes its file.
+        /// Takes the track out of the database and every playlist and deletes its file (a book's folder).
         /// </summary>
         public bool Remove(Track trackItem)
         {
@@ -185,8 +185,8 @@ namespace GarviVo.Parsers.iTunesDB
             if (_iPod.ArtworkDB != null)
                 _iPod.ArtworkDB.RemoveArtwork(trackItem);
             string full = Path.Combine(_iPod.FileSystem.DriveLetter, trackItem.FilePath ?? string.Empty);
-            if (!string.IsNullOrEmpty(trackItem.FilePath) && _iPod.FileSystem.FileExists(full))
-                _iPod.FileSystem.DeleteFile(full);
+            if (!string.IsNullOrEmpty(trackItem.FilePath) && (_iPod.FileSystem.FileExists(full) || _iPod.FileSystem.DirectoryExists(full)))
+                _iPod.FileSystem.DeleteItem(full);
             _iPod.ITunesDB.IsDirty = true;
             return true;
         }

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Claunia.PropertyList;
+using GarviVo;
+using GarviVo.CommonEnum;
+using GarviVo.CPod;
+using GarviVo.Parsers.iTunesDB;
+using GarviVo.Transfer.MediaOperate;
+using GarviVo.Transfer.Entity;
+using GarviVo.Transfer.MediaTrans;
+using IPhoneConnector;
+using ToolsHelper.RegisterInfo;
+using Xunit;
+
+/// <summary>The media and playlist jobs of 004 (Transfer/MediaTrans, Transfer/MediaOperate), started with the
+/// arguments 005's view models pass, on stand-in devices at iOS 4.x; each change is checked after the device's
+/// database is read again.</summary>
+[Collection("Devices")]
+public class MediaJobsTests
+{
+    static readonly string Root = StandinDevices.Root;
+
+    public MediaJobsTests()
+    {
+        IPhoneConnectionListener.StartListen();
+        SoftwareInfo.ProgramAppName = "TransPhone"; // as App.OnStartup sets it
+    }
+
+    /// <summary>A device that arrives and is pooled by its serial and registered, as CIPodConnect and MainWindowViewModel do.</summary>
+    static IPod Plug(string serial, string productType = "iPhone2,1")
+    {
+        IPod pod = StandinDevices.PlugPod(serial, productType, files: dir =>
+        {
+            var lockdown = (NSDictionary)PropertyListParser.Parse(Path.Combine(dir, "lockdown.plist"));
+            lockdown["SerialNumber"] = new NSString(serial);
+            File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
+        });
+        CIPodManager.getInstence().AddCIPodToPool(serial, pod);
+        DeviceRegInfo.getInstence().GetDeviceRegIniInfoByKey(serial, true);
+        return pod;
+    }
+
+    static string Tone(string name, string ext, int seconds = 3)
+    {
+        string file = Path.Combine(Root, name + ext);
+        Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -y -f lavfi -i sine=duration=" + seconds + " -metadata title=\"" + name + "\" \"" + file + "\"") { UseShellExecute = false }).WaitForExit();
+        return file;
+    }
+
+    /// <summary>A track put on the device the way the importers do it, saved.</summary>
+    static Track Put(IPod pod, string title, MediaType kind, string ext = ".mp3")
+    {
+        string file = Path.Combine(Root, title + ext);
+        File.WriteAllBytes(file, new byte[1000]);
+        Track track = pod.Tracks.Add(new NewTrack { FilePath = file, Title = title, Length = 30000, DBMediaType = kind }, false, 1000);
+        pod.FileSystem.CopyFileToDevice(file, Path.Combine(pod.FileSystem.DriveLetter, track.FilePath));
+        pod.SaveChanges();
+        return track;
+    }
+
+    /// <summary>Runs a playlist job and answers it as ProcedureViewModel does; the error message ids it raised.</summary>
+    static List<string> Run(AbstractProcedure job, List<int> removed = null)
+    {
+        var errors = new List<string>();
+        var done = new ManualResetEvent(false);
+        job.ProcedureErrorEvent += (m, p) => errors.Add(m);
+        job.ProcedureCompeleteEvent += (m, p) => done.Set();
+        job.RemoveCollectionEvent += id => removed?.Add(id);
+        job.StartProcedure();
+        Assert.True(done.WaitOne(20000), job.GetType().Name + " did not complete");
+        return errors;
+    }
+
+    /// <summary>Runs a transfer and answers it as ProgressViewModel does (Stop prompts taken as OK, conversion end
+    /// released); the counts of its result event: success, exist, failed, ignored.</summary>
+    static int[] Run(AbstractProgress job, Action<Track> created = null)
+    {
+        object[] counts = null;
+        var done = new ManualResetEvent(false);
+        job.ProgressPopupEvent += (m, level, p) => { if (level == ErrorLevelEnum.Stop) { job.IsDo = true; job.detailCollectedEvent.Set(); } };
+        job.AllEncodeFinishedEvent += (m, p) => job.detailCollectedEvent.Set();
+        job.TrackCreateCompletedEvent += t => created?.Invoke(t);
+        job.FileProgressCompleteEvent += (m, close, p) => { counts = p; done.Set(); };
+        job.startProgress();
+        Assert.True(done.WaitOne(120000), job.GetType().Name + " did not complete");
+        return counts.Select(c => int.Parse(c.ToString())).ToArray();
+    }
+
+    [Fact]
+    public void PlaylistCreatedRenamedFilledEmptiedAndDeleted()
+    {
+        IPod pod = Plug("JOB-PLAYLIST");
+        Track onDevice = Put(pod, "Already There", MediaType.Audio);
+
+        Assert.Empty(Run(new AddPlaylist("JOB-PLAYLIST", "Road")));
+        Playlist road = StandinDevices.Reload("JOB-PLAYLIST").Playlists.GetPlaylistByName("Road");
+        Assert.True(road.IsUserDefinedPlaylist);
+        long id = road.Id;
+
+        Assert.Empty(Run(new RenamePlaylist("JOB-PLAYLIST", "Trip", id)));
+        Assert.Equal("Trip", StandinDevices.Reload("JOB-PLAYLIST").Playlists.GetPlaylistById(id).Name);
+
+        Assert.Empty(Run(new AddTrackToList("JOB-PLAYLIST", new List<Track> { onDevice }, id)));
+        string song = Tone("From PC", ".mp3");
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = song, IsVideo = false, MediaTypeInt = 0 } };
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-PLAYLIST", files, Nodes.SummaryShow, id, Root)));
+        IPod again = StandinDevices.Reload("JOB-PLAYLIST");
+        List<Track> tracks = again.Playlists.GetPlaylistById(id).Tracks;
+        Assert.Equal(new[] { "Already There", "From PC" }, tracks.Select(t => t.Title));
+        Assert.True(File.Exists(StandinDevices.Afc("JOB-PLAYLIST", tracks[1].FilePath)));
+
+        var removed = new List<int>();
+        tracks = pod.Playlists.GetPlaylistById(id).Tracks; // the pooled device's, which the list shows
+        Assert.Empty(Run(new RemoveTrackFromList("JOB-PLAYLIST", tracks, id), removed));
+        Assert.Equal(tracks.Select(t => t.Id), removed);
+        again = StandinDevices.Reload("JOB-PLAYLIST");
+        Assert.Empty(again.Playlists.GetPlaylistById(id).Tracks);
+        Assert.Equal(2, again.Tracks.Count);
+
+        Assert.Empty(Run(new DeletePlaylist("JOB-PLAYLIST", new List<long> { id })));
+        Assert.Null(StandinDevices.Reload("JOB-PLAYLIST").Playlists.GetPlaylistById(id));
+    }
+
+    [Fact]
+    public void DeletedTracksLeaveTheDeviceTheirPlaylistsAndTheRingtoneList()
+    {
+        IPod pod = Plug("JOB-DELETE");
+        Track song = Put(pod, "Song", MediaType.Audio), keepTone = Put(pod, "Bell", MediaType.Ringtone, ".m4r"), goneTone = Put(pod, "Buzz", MediaType.Ringtone, ".m4r");
+        pod.Playlists.Add("Mine").AddTrack(song);
+        pod.SaveChanges();
+
+        var removed = new List<int>();
+        // from the ringtone list, with a song among the selection: the node does not decide what is deleted
+        Assert.Empty(Run(new DeleteTrack("JOB-DELETE", new List<Track> { song, goneTone }, Nodes.Category_Ringtone), removed));
+        Assert.Equal(new[] { song.Id, goneTone.Id }, removed);
+
+        IPod again = StandinDevices.Reload("JOB-DELETE");
+        Assert.Equal(new[] { "Bell" }, again.Tracks.Select(t => t.Title));
+        Assert.Empty(again.Playlists.GetPlaylistByName("Mine").Tracks);
+        Assert.False(File.Exists(StandinDevices.Afc("JOB-DELETE", song.FilePath)));
+        Assert.False(File.Exists(StandinDevices.Afc("JOB-DELETE", goneTone.FilePath)));
+        var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
+        Assert.Equal(new[] { Path.GetFileName(keepTone.FilePath) }, rings.Keys);
+    }
+}
