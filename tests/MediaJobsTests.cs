@@ -9,6 +9,7 @@ using GarviVo;
 using GarviVo.CommonEnum;
 using GarviVo.CPod;
 using GarviVo.Parsers.iTunesDB;
+using GarviVo.Plist;
 using GarviVo.Transfer.MediaOperate;
 using GarviVo.Transfer.Entity;
 using GarviVo.Transfer.MediaTrans;
@@ -88,6 +89,39 @@ public class MediaJobsTests
         job.startProgress();
         Assert.True(done.WaitOne(120000), job.GetType().Name + " did not complete");
         return counts.Select(c => int.Parse(c.ToString())).ToArray();
+    }
+
+    [Fact]
+    public void SongsImportedOntoAnIPhone4AreListedAndTheWavIsConverted()
+    {
+        IPod pod = Plug("JOB-IMPORT", "iPhone3,1");
+        Assert.True(pod.DeviceInfo.NeedHashABChkSum);
+        var files = new[] { Tone("Plain", ".mp3"), Tone("Wave", ".wav") }.Select(f => new TrackImportEntity { FilePath = f }).ToList();
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new FileImporter("JOB-IMPORT", files, Nodes.Category_Music, Path.Combine(Root, "convert"))));
+
+        IPod again = StandinDevices.Reload("JOB-IMPORT");
+        Assert.Equal(new[] { "Plain", "Wave" }, again.Tracks.Select(t => t.Title).OrderBy(t => t));
+        Assert.All(again.Tracks, t => Assert.True(t.FileIsExist));
+        Assert.NotEqual(".wav", Path.GetExtension(again.Tracks.Single(t => t.Title == "Wave").FilePath));
+        // the Locations.itdb signature block: a stand-in signature of HashAB's 57 bytes, then the SHA-1s
+        long cbk = new FileInfo(StandinDevices.Afc("JOB-IMPORT", "iTunes_Control/iTunes/iTunes Library.itlp/Locations.itdb.cbk")).Length;
+        Assert.Equal(0, (cbk - 57) % 20);
+    }
+
+    [Fact]
+    public void RingtoneImportedBesideAnotherKeepsBothInTheRingtoneList()
+    {
+        IPod pod = Plug("JOB-RINGTONE");
+        Track old = Put(pod, "Bell", MediaType.Ringtone, ".m4r");
+        RingtongPlist.WriteRingtongPlist(StandinDevices.Afc("JOB-RINGTONE", "iTunes_Control/iTunes/Ringtones.plist"), new List<Track> { old });
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Chime", ".mp3", 50) } };
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-RINGTONE", files, Nodes.Category_Ringtone, Path.Combine(Root, "convert"))));
+
+        IPod again = StandinDevices.Reload("JOB-RINGTONE");
+        Track chime = again.Tracks.Single(t => t.Title == "Chime");
+        Assert.Equal(MediaType.Ringtone, chime.MediaType);
+        var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-RINGTONE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
+        Assert.Equal(new[] { old.FilePath, chime.FilePath }.Select(Path.GetFileName).OrderBy(n => n), rings.Keys.OrderBy(n => n));
     }
 
     [Fact]

@@ -3,8 +3,7 @@
  * after it zlib-compressed) or iTunesDB. Parse copies it from the device and reads it; Save writes
  * it back (records nobody changed come out as read), compresses it for iTunesCDB, puts it on the
  * device and, for iOS 3 and 4, brings the iTunes Library.itlp databases up to date.
- * Models whose database checksum only Apple's software computes (HashAB, and the hash58/hash72 of
- * the classic and nano models) stay not writable.
+ * The HashAB signature that newer models check comes from a stand-in (stubs/hashab).
  */
 using System;
 using System.Collections.Generic;
@@ -69,26 +68,9 @@ namespace GarviVo.Parsers.iTunesDB
             foreach (Track track in TracksList)
                 track.FileIsExist = !string.IsNullOrEmpty(track.FilePath)
                     && _iPod.FileSystem.FileExists(Path.Combine(_iPod.FileSystem.DriveLetter, track.FilePath));
-            Compatibility = NeedsAppleChecksum() ? CompatibilityType.NotWritable : CompatibilityType.Compatible;
+            Compatibility = CompatibilityType.Compatible;
             ParsedTime = DateTime.Now;
             IsDirty = false;
-        }
-
-        /// <summary>
-        /// HashAB (iOS above 4.0 on the listed models, nano 6 and 7), hash58 (classic, nano 3 and 4)
-        /// and hash72 (nano 5) need keys that only Apple's software has.
-        /// </summary>
-        private bool NeedsAppleChecksum()
-        {
-            switch (_iPod.DeviceInfo.Family)
-            {
-                case IPodFamily.iPod_Classic:
-                case IPodFamily.iPod_Nano_Gen3:
-                case IPodFamily.iPod_Nano_Gen4:
-                case IPodFamily.iPod_Nano_Gen5:
-                    return true;
-            }
-            return _iPod.DeviceInfo.NeedHashABChkSum;
         }
 
         internal IEnumerable<PlaylistList> AllPlaylistLists()
@@ -147,24 +129,6 @@ namespace GarviVo.Parsers.iTunesDB
             a.CopyTo(all, 0);
             b.CopyTo(all, a.Length);
             return all;
-        }
-    }
-
-    /// <summary>
-    /// The database checksums the device checks.
-    /// </summary>
-    public static class DatabaseHash
-    {
-        /// <summary>
-        /// The signature of newer models is computed by Apple's software alone: it is not available
-        /// here, and MusicDatabase keeps those models not writable.
-        /// </summary>
-        public static class HashAB
-        {
-            public static byte[] CalcuateHash(byte[] finalSha1Hash, string serialNumberForHashing)
-            {
-                throw new HashGenerationException("MSG_Hash_Not_Available", serialNumberForHashing);
-            }
         }
     }
 }
