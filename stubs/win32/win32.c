@@ -6,7 +6,8 @@
  * GetUserName (the effective user). Section and key names compare without regard to
  * case, as on Windows. kernel32's LoadLibrary/GetProcAddress/FreeLibrary load the stand-in that
  * serves a Windows DLL name (the names the assemblies' dllmaps use), from this library's folder,
- * and hand out small handles, since the program keeps them in 32-bit ints.
+ * and hand out small handles, since the program keeps them in 32-bit ints. setupapi's device
+ * enumeration answers with the devices this machine has as Windows devices: none.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -233,4 +234,26 @@ int FreeLibrary(int module)
     dlclose(libs[module - 1]);
     libs[module - 1] = NULL;
     return 1;
+}
+
+/* SetupAPI and the configuration manager: this machine has no Windows devices, so a class's device
+ * set is empty, and kernel32 knows no volume name for a mount point. */
+void *SetupDiGetClassDevs(const void *guid, const void *enumerator, void *hwnd, int flags)
+{
+    return (void *)1;
+}
+
+int SetupDiEnumDeviceInterfaces(void *set, void *info, const void *guid, int index, void *data)
+{
+    return 0;
+}
+
+int SetupDiDestroyDeviceInfoList(void *set)
+{
+    return 1;
+}
+
+int GetVolumeNameForVolumeMountPoint(const void *mountPoint, void *name, int length)
+{
+    return 0;
 }

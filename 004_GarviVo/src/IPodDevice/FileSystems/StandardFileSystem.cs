@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.IO;
 using GarviVo.Entity;
 using IPhoneConnector;
+using ToolsHelper.SysLog;
+using UsbEject.Library;
 
 namespace GarviVo.IPodDevice.FileSystems
 {
@@ -150,10 +152,24 @@ namespace GarviVo.IPodDevice.FileSystems
             return new FileInfoEntity { FilePath = path, FileName = Path.GetFileName(path) };
         }
 
-        /// <summary>Ends the sync; removing the volume itself is left to the system.</summary>
+        /// <summary>Ends the sync and ejects the volume mounted on the drive.</summary>
         public override void Eject()
         {
             EndSync();
+            string drive = DriveLetter.TrimEnd('/', '\\');
+            foreach (Volume volume in new VolumeDeviceClass().Devices)
+            {
+                if (string.Equals(volume.LogicalDrive, drive, StringComparison.OrdinalIgnoreCase))
+                {
+                    string veto = volume.Eject();
+                    if (veto != null)
+                    {
+                        LogMessager.Write("Eject " + drive + ": " + veto, LogMessager.LogMessageType.Error);
+                    }
+                    return;
+                }
+            }
+            LogMessager.Write("Eject " + drive + ": no volume found", LogMessager.LogMessageType.Error);
         }
 
         protected override Stream OpenRead(string path)
