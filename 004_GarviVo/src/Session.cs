@@ -1,7 +1,8 @@
 /*
  * Per-device working folder on the PC (under the program's temp folder, named by the device's
- * serial number) where device databases and plists are copied to be read or edited. Clear empties
- * it once the changes have been written back.
+ * serial number) where device databases and plists are copied to be read or edited. Clear deletes
+ * those copies once the changes have been written back; folders in it belong to the job that made
+ * them (an EPUB unpacked for import), which may still be copying them and deletes them itself.
  */
 using System.IO;
 using GarviVo.Util;
@@ -33,10 +34,6 @@ namespace GarviVo
             foreach (FileInfo file in folder.GetFiles())
             {
                 try { file.Delete(); } catch (IOException) { }
-            }
-            foreach (DirectoryInfo sub in folder.GetDirectories())
-            {
-                try { sub.Delete(true); } catch (IOException) { }
             }
         }
     }

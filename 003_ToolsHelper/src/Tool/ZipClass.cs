@@ -1,7 +1,7 @@
 /*
- * Zip archives: MakeZipFile packs files (at the archive's root) and folders (under their own names),
- * the UnMakeZip methods extract the whole archive, one entry or one folder. The int results are 0 on
- * success and -1 on failure; a null or empty password means none.
+ * Zip archives: MakeZipFile packs files (at the archive's root, an EPUB's mimetype first and stored)
+ * and folders (under their own names), the UnMakeZip methods extract the whole archive, one entry or
+ * one folder. The int results are 0 on success and -1 on failure; a null or empty password means none.
  */
 using System;
 using System.IO;
@@ -40,7 +40,9 @@ namespace ToolsHelper
                 {
                     zip.Password = password;
                 }
-                foreach (string path in filesPath)
+                // An EPUB's "mimetype" file must come first, stored, with no extra field, or readers
+                // refuse the book; entries are written in the order they are added.
+                foreach (string path in filesPath.OrderBy(p => Path.GetFileName(p) == "mimetype" && File.Exists(p) ? 0 : 1))
                 {
                     if (Directory.Exists(path))
                     {
@@ -48,7 +50,13 @@ namespace ToolsHelper
                     }
                     else if (File.Exists(path))
                     {
-                        zip.AddFile(path, "");
+                        ZipEntry entry = zip.AddFile(path, "");
+                        if (entry.FileName == "mimetype")
+                        {
+                            entry.CompressionMethod = CompressionMethod.None;
+                            entry.EmitTimesInWindowsFormatWhenSaving = false;
+                            entry.EmitTimesInUnixFormatWhenSaving = false;
+                        }
                     }
                 }
                 zip.Save(zipPath);

@@ -84,9 +84,9 @@ namespace GarviVo.DCIMPhoto
       {
         foreach (var item in FolderList)
         {
-          // Each entry is listed as a folder. Any child still typed Directory has its contents
-          // listed unfiltered and walked again as folders.
-          List<IPhoneFileInfo> subItems = this._iPhone.GetItemsInDirectory(item.Path, DirectoryItems.Files);
+          // Each entry is listed as a folder, files and folders both, so a nested folder is seen
+          // and walked as a folder in turn (a files-only listing never showed one).
+          List<IPhoneFileInfo> subItems = this._iPhone.GetItemsInDirectory(item.Path, DirectoryItems.All);
           if (subItems != null)
           {
             foreach (IPhoneFileInfo subItem in subItems)
@@ -103,8 +103,7 @@ namespace GarviVo.DCIMPhoto
               }
               else
               {
-                List<IPhoneFileInfo> subSubItems = this._iPhone.GetItemsInDirectory(subItem.Path, DirectoryItems.All);
-                this.GetFolderImage(subSubItems);
+                this.GetFolderImage(new List<IPhoneFileInfo> { subItem });
               }
             }
           }

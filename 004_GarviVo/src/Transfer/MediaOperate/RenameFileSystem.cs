@@ -50,23 +50,26 @@ namespace GarviVo.Transfer.MediaOperate
 
         protected override void DoProcedure()
         {
-            if (this.iphone.ItemExists(olderpath))
+            // Each failure is reported alone: a missing old path, a new path already taken, or a
+            // failed rename ends here without the success that used to follow every case.
+            if (!this.iphone.ItemExists(olderpath))
             {
-                if (!this.iphone.ItemExists(newpath))
-                {
-                    try
-                    {
-                        FileSystem.Rename(olderpath, newpath);
-                    }
-                    catch (Exception)
-                    {
-                        this.OnProcedureErrorEvent("MSG_NewFolder_Failed_UnKnown", this.newname);
-                    }
-                }
+                this.OnProcedureErrorEvent("MSG_NewFolder_Failed_UnKnown", this.newname);
+                return;
             }
-            else
+            if (this.iphone.ItemExists(newpath))
             {
                 this.OnProcedureErrorEvent("MSG_NewFolder_Failed_Exist", this.newname);
+                return;
+            }
+            try
+            {
+                FileSystem.Rename(olderpath, newpath);
+            }
+            catch (Exception)
+            {
+                this.OnProcedureErrorEvent("MSG_NewFolder_Failed_UnKnown", this.newname);
+                return;
             }
             this.OnProcedureCompeleteEvent("MSG_NewFolder_Success", this.newname);
         }

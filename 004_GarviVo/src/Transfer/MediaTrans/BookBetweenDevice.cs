@@ -469,7 +469,7 @@ namespace GarviVo.Transfer.MediaTrans
             tempTrack = UtilTools.AnalyCreateTrack(item, ContainRatingAndPlayCount);
             // The extension follows the media type, and matches the Path written into the book
             // list entry.
-            tempTrack.BookFileName = item.Title + (item.MediaType == MediaType.Books ? ".epub" : ".pdf");
+            tempTrack.BookFileName = BookFileName(item);
             //计算传输文件总的文件大小
             CalculateFileSize(item.FileSize.ReviseSize);
 
@@ -487,7 +487,8 @@ namespace GarviVo.Transfer.MediaTrans
                 // Counts this item and all later ones. Example: TotalCount 10 and CurrentIndex 6
                 // add 4.
                 faildCount += TotalCount - CurrentIndex;
-                ResultList.MediaFaildCount += faildCount;
+                // Adds this shortfall, not the running total of failures.
+                ResultList.MediaFaildCount += TotalCount - CurrentIndex;
                 ResultList.RecordReult(item.Title, CommonEnum.ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace");
                 // Takes currentFileSize back out of transTotalSize, since nothing will be copied
                 // for this item.
@@ -658,7 +659,7 @@ namespace GarviVo.Transfer.MediaTrans
             newTrackItemInfo.Add("Genre", trackItem.Genre);
             newTrackItemInfo.Add("Has Artwork", true);
             newTrackItemInfo.Add("Kind", "ebook");
-            newTrackItemInfo.Add("Path", trackItem.Title + ".epub");
+            newTrackItemInfo.Add("Path", BookFileName(trackItem));
 
             // The database id is written as uppercase hex; for example, 255 becomes "FF".
             newTrackItemInfo.Add("Persistent ID", trackItem.DBId.ToString("X"));
@@ -686,11 +687,21 @@ namespace GarviVo.Transfer.MediaTrans
             newTrackItemInfo.Add("Has Artwork", false);
             newTrackItemInfo.Add("Kind", "unknown");
             newTrackItemInfo.Add("Is Protected", false);
-            newTrackItemInfo.Add("Path", trackItem.Title + ".pdf");
+            newTrackItemInfo.Add("Path", BookFileName(trackItem));
             newTrackItemInfo.Add("Extension", "pdf");
             newTrackItemInfo.Add("MIME Type", "application/pdf");
 
             bookGroup.Add(newTrackItemInfo);
+        }
+
+        /// <summary>
+        /// The book's file name on the target: its title with the extension of its media type, which a
+        /// PDF's title (its original file name, "Manual.pdf") already has.
+        /// </summary>
+        private static string BookFileName(Track trackItem)
+        {
+            string extension = trackItem.MediaType == MediaType.Books ? ".epub" : ".pdf";
+            return trackItem.Title.EndsWith(extension, StringComparison.OrdinalIgnoreCase) ? trackItem.Title : trackItem.Title + extension;
         }
         #endregion
         /// <summary>

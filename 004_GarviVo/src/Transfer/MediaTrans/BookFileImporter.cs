@@ -317,7 +317,8 @@ namespace GarviVo.Transfer.MediaTrans
                                     // with isOutOfSpace set, every PDF after it is recorded with
                                     // the out-of-space message.
                                     faildCount = faildCount + (TotalItem - CurrentItem);
-                                    ResultList.MediaFaildCount += faildCount;
+                                    // Adds this shortfall, not the running total of failures.
+                                    ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                     this.ResultList.RecordReult(epub_info.BooksName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace", new object[0]);
                                     transTotalSize = transTotalSize - currentFileSize;
                                     this.OnProgressPopupEvent(diskException.MessageId, ErrorLevelEnum.Error, diskException.MsgParas);
@@ -441,7 +442,8 @@ namespace GarviVo.Transfer.MediaTrans
                         catch (OutOfDiskSpaceException diskException)
                         {
                             faildCount = faildCount + (TotalItem - CurrentItem);
-                            ResultList.MediaFaildCount += faildCount;
+                            // Adds this shortfall, not the running total of failures.
+                            ResultList.MediaFaildCount += TotalItem - CurrentItem;
                             // Error and duplicate results for PDFs are recorded under the
                             // generated device name, not the original file name.
                             this.ResultList.RecordReult(iBookName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace", new object[0]);

@@ -369,7 +369,7 @@ namespace GarviVo.Transfer.MediaTrans
                             if (driveSpace > (long)bookItem.FileSize.ByteCount * 2)
                             {
                                 CreateDirectory(itemList, emptyFolder);
-                                string epubFileName = bookItem.Title + ".epub";
+                                string epubFileName = bookItem.Title.EndsWith(".epub") ? bookItem.Title : bookItem.Title + ".epub";
 
                                 // Everything copied into the temporary folder is zipped into
                                 // "<Title>.epub" in ExportPath, and the temporary folder and its
@@ -389,13 +389,17 @@ namespace GarviVo.Transfer.MediaTrans
                                 // Every item not yet processed counts as failed; e.g. TotalItem 10
                                 // with CurrentItem 4 adds 6.
                                 faildCount += TotalItem - CurrentItem;
-                                ResultList.MediaFaildCount += faildCount;
+                                // Adds this shortfall, not the running total of failures.
+                                ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                 ResultList.RecordReult(bookItem.Title + ".epub", ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveRoot.Name);
                                 return false;
                             }
                         }
-
-
+                        else
+                        {
+                            // An empty or missing book folder has nothing to export: a failure, not a success.
+                            throw new FileNotFoundException("No book files on the device.", sourceFilePath);
+                        }
                     }
                     else if (bookItem.MediaType == MediaType.PDFBooks)
                     {
@@ -423,7 +427,8 @@ namespace GarviVo.Transfer.MediaTrans
                             {
                                 base.OnProgressPopupEvent("MSG_COM_System_Out_Of_Space", ErrorLevelEnum.Error, driveRoot.Name);
                                 faildCount += TotalItem - CurrentItem;
-                                ResultList.MediaFaildCount += faildCount;
+                                // Adds this shortfall, not the running total of failures.
+                                ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                 ResultList.RecordReult(bookItem.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace", null);
                                 return false;
                             }
@@ -450,7 +455,8 @@ namespace GarviVo.Transfer.MediaTrans
                 else
                     fileName = bookItem.Title;
 
-                ResultList.MediaFaildCount += faildCount;
+                // Adds this shortfall, not the running total of failures.
+                ResultList.MediaFaildCount += TotalItem - CurrentItem;
                 ResultList.RecordReult(fileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveRoot.Name);
                 return false;
             }

@@ -220,7 +220,8 @@ namespace GarviVo.Transfer.MediaTrans
                             transState = ExporterBooks(destDisk, track);
                             base.OnFileProgressMessageEvent("MSG_COM_Copying_File", track.Title);
                             base.OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
-                            successCount++;
+                            // Successes are counted by the library import (ImportFilesToiTunesLib) for
+                            // the files it adds, not here a second time.
                             transCount++;
                             trackExtension = Path.GetExtension(track.FilePath);
                             if (!string.IsNullOrEmpty(trackExtension))
@@ -508,7 +509,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 {
                                     CreateDirectory(fileInfoList, tempDirectoryPath);
                                     //递归创建文件夹 
-                                    string epubFileName = bookItem.Title + ".epub";
+                                    string epubFileName = bookItem.Title.EndsWith(".epub") ? bookItem.Title : bookItem.Title + ".epub";
                                     #region 压缩创建后的文件夹
                                     // The file list is taken before the archive is created. The
                                     // archive goes next to the temporary folder, not inside it.
@@ -549,7 +550,8 @@ namespace GarviVo.Transfer.MediaTrans
                                     // copies.
                                     base.OnProgressPopupEvent("MSG_TranResult_Failed_Driver_OutofSpace", ErrorLevelEnum.Error, driveRoot.Name);
                                     faildCount += TotalItem - CurrentItem;
-                                    ResultList.MediaFaildCount += faildCount;
+                                    // Adds this shortfall, not the running total of failures.
+                                    ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                     ResultList.RecordReult(bookItem.Title + ".epub", ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveRoot.Name);
                                     return false;
                                     #endregion
@@ -603,7 +605,8 @@ namespace GarviVo.Transfer.MediaTrans
                                     // tracks as failed.
                                     base.OnProgressPopupEvent("MSG_COM_System_Out_Of_Space", ErrorLevelEnum.Error, driveRoot.Name);
                                     faildCount += TotalItem - CurrentItem;
-                                    ResultList.MediaFaildCount += faildCount;
+                                    // Adds this shortfall, not the running total of failures.
+                                    ResultList.MediaFaildCount += TotalItem - CurrentItem;
                                     ResultList.RecordReult(bookItem.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace", null);
                                     return false;
                                     #endregion
@@ -638,7 +641,8 @@ namespace GarviVo.Transfer.MediaTrans
                     {
                         tempFileName = bookItem.Title;
                     }
-                    ResultList.MediaFaildCount += faildCount;
+                    // Adds this shortfall, not the running total of failures.
+                    ResultList.MediaFaildCount += TotalItem - CurrentItem;
                     ResultList.RecordReult(tempFileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", driveRoot.Name);
                     return false;
                     #endregion
@@ -668,7 +672,9 @@ namespace GarviVo.Transfer.MediaTrans
                         tempFile = bookItem.Title;
                     }
                 }
-                ResultList.MediaFaildCount += faildCount;
+                // A title already in the library counts as existing, not as the running failures.
+                exsitCount++;
+                ResultList.MediaExsitCount++;
                 // The skipped bytes count as copied, so the byte total can still be reached.
                 CopidByte += bookItem.FileSize.ByteCount;
                 ResultList.RecordReult(tempFile, ResultTypeEnum.Exist, "MSG_TranResult_Skiped_Existed", null);

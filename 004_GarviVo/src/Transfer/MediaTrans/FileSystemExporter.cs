@@ -403,11 +403,15 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     if (DirectoryExistsEvent != null)
                     {
-                        detailCollectedEvent.WaitOne();
                         DirectoryExistsEvent();
+                        detailCollectedEvent.WaitOne();
                     }
                 });
-                new Thread(tsStartCheckFileExists);
+                // The caller is asked, and answers by setting IsCover/IsAllCover and then
+                // detailCollectedEvent, before the clash is settled; the worker was never started.
+                Thread worker = new Thread(tsStartCheckFileExists);
+                worker.Start();
+                worker.Join();
             }
 
             // Overwrite uses up IsCover, so the next clash asks again unless IsAllCover is set.
@@ -453,11 +457,15 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     if (FileExistsEvent != null)
                     {
-                        detailCollectedEvent.WaitOne();
                         FileExistsEvent();
+                        detailCollectedEvent.WaitOne();
                     }
                 });
-                new Thread(tsStartCheckFileExists);
+                // The caller is asked, and answers by setting IsCover/IsAllCover and then
+                // detailCollectedEvent, before the clash is settled; the worker was never started.
+                Thread worker = new Thread(tsStartCheckFileExists);
+                worker.Start();
+                worker.Join();
 
                 if (IsCover || IsAllCover)
                 {

@@ -406,12 +406,16 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     if (OnDirectoryExistsEvent != null)
                     {
-                        detailCollectedEvent.WaitOne();
                         OnDirectoryExistsEvent();
+                        detailCollectedEvent.WaitOne();
                     }
 
                 };
                 Thread detailThraed = new Thread(handlerWorker);
+                // The caller is asked, and answers by setting IsCover/IsAllCover and then
+                // detailCollectedEvent, before the clash is settled; the worker was never started.
+                detailThraed.Start();
+                detailThraed.Join();
             }
             // This check runs whether or not a clash was found, so a set IsCover is used up by the
             // next folder even if that folder is new.
@@ -447,12 +451,16 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     if (OnFileExistsEvent != null)
                     {
-                        detailCollectedEvent.WaitOne();
                         OnFileExistsEvent();
+                        detailCollectedEvent.WaitOne();
                     }
 
                 };
                 Thread detailThraed = new Thread(handlerWorker);
+                // The caller is asked, and answers by setting IsCover/IsAllCover and then
+                // detailCollectedEvent, before the clash is settled; the worker was never started.
+                detailThraed.Start();
+                detailThraed.Join();
 
                 if ((IsCover == true)||(IsAllCover == true))
                 {

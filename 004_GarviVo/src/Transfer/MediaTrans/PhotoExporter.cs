@@ -359,7 +359,8 @@ namespace GarviVo.Transfer.MediaTrans
                     // All photos not yet counted, including this one, become failures, e.g.
                     // TotalItem 10 and CurrentItem 3 adds 7.
                     faildCount += TotalItem - CurrentItem;
-                    ResultList.MediaFaildCount += faildCount;
+                    // Adds this shortfall, not the running total of failures.
+                    ResultList.MediaFaildCount += TotalItem - CurrentItem;
                     ResultList.RecordReult(file.PhotoName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", new object[] { drive.Name });
                     break;
                 }

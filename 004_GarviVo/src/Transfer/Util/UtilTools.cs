@@ -975,12 +975,17 @@ namespace GarviVo.Transfer.Util
         }
         #endregion
 
+        private static readonly Random RandomID = new Random();
+
         public static string GenerateRandomID()
         {
             string ID = "";
-            Random ro = null;
-            ro = new Random(System.DateTime.Now.Millisecond);
-            ID = ro.Next().ToString();
+            // One generator for the process: a new one seeded by the millisecond drew the same id again
+            // for each call within that millisecond.
+            lock (RandomID)
+            {
+                ID = RandomID.Next().ToString();
+            }
             if (ID.Length > 8)
             {
                 ID = ID.Substring(0, 8);

@@ -91,6 +91,12 @@ namespace GarviVo.Transfer.Util
 			{
 				try
 				{
+					// A device with no book yet has no Books folder to copy the list into.
+					string booksFolder = System.IO.Path.Combine(pod.FileSystem.DriveLetter, "Books");
+					if (!pod.FileSystem.DirectoryExists(booksFolder))
+					{
+						pod.FileSystem.CreateDirectory(booksFolder);
+					}
 					pod.FileSystem.CopyFileToDevice(CachePath, DeviceiBookPlistPath);
 					if (pod.FileSystem.FileExists(DeviceiBookPlistPath + "_Backup"))
 					{
@@ -110,6 +116,8 @@ namespace GarviVo.Transfer.Util
 						}
 						pod.FileSystem.Rename(DeviceiBookPlistPath + "_Backup", DeviceiBookPlistPath);
 					}
+					// The callers' own failure paths mark the books not saved.
+					throw;
 				}
 			}
 			return saveFlag;

@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Claunia.PropertyList;
+using GarviVo;
+using GarviVo.CPod;
+using GarviVo.Parsers.iTunesDB;
+using GarviVo.Transfer.MediaTrans;
+using Ionic.Zip;
+using IPhoneConnector;
+using ToolsHelper.RegisterInfo;
+using Xunit;
+
+/// <summary>Books, photos, voice memos, device files and backups (004 jobs) on stand-in iOS 4 devices, each job
+/// started with the view models' arguments on a device registered as the main window registers it.</summary>
+[Collection("Devices")]
+public class BookPhotoTests
+{
+    public BookPhotoTests()
+    {
+        IPhoneConnectionListener.StartListen();
+    }
+
+    static string Afc(string udid, string path) => StandinDevices.Afc(udid, path);
+
+    /// <summary>Plugs a device whose serial is its udid and registers it as MainWindowViewModel does: in the device
+    /// pool and in the trial counters.</summary>
+    static IPod Plug(string udid, Action<string> files = null)
+    {
+        IPod pod = StandinDevices.PlugPod(udid, files: dir =>
+        {
+            var lockdown = (NSDictionary)PropertyListParser.Parse(Path.Combine(dir, "lockdown.plist"));
+            lockdown.Add("SerialNumber", udid);
+            File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
+            files?.Invoke(Path.Combine(dir, "afc"));
+        });
+        SoftwareInfo.ProgramAppName = "TransPhone";
+        DeviceRegInfo.getInstence().GetDeviceRegIniInfoByKey(udid, true);
+        CIPodManager.getInstence().AddCIPodToPool(udid, pod);
+        return pod;
+    }
+
+    /// <summary>Runs a job as ProgressViewModel does and returns the counts of its result (success, exist, failed, ...).</summary>
+    static object[] Run(AbstractProgress job)
+    {
+        object[] counts = null;
+        var done = new ManualResetEvent(false);
+        job.FileProgressCompleteEvent += (id, close, parms) => { counts = parms; done.Set(); };
+        job.startProgress();
+        Assert.True(done.WaitOne(30000), "job did not finish");
+        return counts;
+    }
+
+    static string Temp(string name)
+    {
+        string dir = Path.Combine(StandinDevices.Root + "-pc", name);
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    /// <summary>An EPUB as a zip: mimetype, container, content and the iTunesMetadata.plist that names it.</summary>
+    static string Epub(string folder)
+    {
+        string path = Path.Combine(folder, "novel.epub");
+        using (var zip = new ZipFile())
+        {
+            zip.AddEntry("mimetype", "application/epub+zip").CompressionMethod = CompressionMethod.None;
+            zip.AddEntry("META-INF/container.xml", "<container/>");
+            zip.AddEntry("OEBPS/content.opf", "<package/>");
+            zip.AddEntry("iTunesMetadata.plist", new NSDictionary { { "title", "Novel" }, { "artistName", "Ann" }, { "genre", "Fiction" } }.ToXmlPropertyList());
+            zip.Save(path);
+        }
+        return path;
+    }
+
+    static NSDictionary[] BooksPlist(string udid) =>
+        ((NSArray)((NSDictionary)PropertyListParser.Parse(Afc(udid, "Books/Books.plist")))["Books"]).Cast<NSDictionary>().ToArray();
+
+    /// <summary>J13: an EPUB and a PDF onto a device with no Books folder yet.</summary>
+    static IPod ImportBooks(string udid)
+    {
+        Plug(udid);
+        string pc = Temp(udid);
+        string pdf = Path.Combine(pc, "Manual.pdf");
+        File.WriteAllText(pdf, "%PDF-1.4 manual");
+        Assert.Equal(new object[] { "2", "0", "0", "0" }, Run(new BookFileImporter(udid, new[] { Epub(pc), pdf })));
+        return StandinDevices.Reload(udid);
+    }
+
+    [Fact]
+    public void BooksImportedOntoADeviceWithoutBooksFolderAreListedWithTheirContent()
+    {
+        IPod pod = ImportBooks("book-import");
+        Track novel = pod.Tracks.Single(t => t.MediaType == MediaType.Books), manual = pod.Tracks.Single(t => t.MediaType == MediaType.PDFBooks);
+        Assert.Equal(new[] { "Novel", "Ann", "Manual.pdf" }, new[] { novel.Title, novel.Artist, manual.Title });
+        NSDictionary[] books = BooksPlist("book-import");
+        Assert.Equal(new[] { "Novel.epub", Path.GetFileName(manual.FilePath) }, books.Select(b => b["Path"].ToString()));
+        Assert.Equal(novel.DBId.ToString("X"), books[0]["Persistent ID"].ToString());
+        Assert.Equal("<package/>", File.ReadAllText(Afc("book-import", "Books/Novel.epub/OEBPS/content.opf")));
+        Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Afc("book-import", manual.FilePath)));
+        Assert.Matches(@"^\d{8}\.pdf$", Path.GetFileName(manual.FilePath));
+    }
+
+    [Fact]
+    public void BooksExportedToAFolderArePdfAndEpubAgain()
+    {
+        IPod pod = ImportBooks("book-export");
+        List<Track> books = pod.Tracks.Where(t => t.MediaType == MediaType.Books || t.MediaType == MediaType.PDFBooks).ToList();
+        string folder = Temp("book-export-out");
+        Assert.Equal(new object[] { "2", "0", "0", "0" }, Run(new BooksExporter("book-export", books, folder)));
+        Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Path.Combine(folder, "Manual.pdf")));
+        using (var zip = ZipFile.Read(Path.Combine(folder, "Novel.epub")))
+        {
+            Assert.Equal("mimetype", zip[0].FileName);
+            Assert.Equal(CompressionMethod.None, zip[0].CompressionMethod);
+            Assert.Contains("OEBPS/content.opf", zip.EntryFileNames);
+        }
+    }
+
+    [Fact]
+    public void BookCopiedToASecondDeviceKeepsItsOwnName()
+    {
+        IPod src = ImportBooks("book-src");
+        Plug("book-dst");
+        Track manual = src.Tracks.Single(t => t.MediaType == MediaType.PDFBooks);
+        Assert.Equal("1", Run(new BookBetweenDevice("book-src", "book-dst", new List<Track> { manual }, GarviVo.CommonEnum.Nodes.Category_iBooks))[0]);
+        Track copied = StandinDevices.Reload("book-dst").Tracks.Single();
+        Assert.Equal("Books/Manual.pdf", copied.FilePath.TrimStart('/'));
+        Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Afc("book-dst", "Books/Manual.pdf")));
+        Assert.Equal("Manual.pdf", BooksPlist("book-dst").Single()["Path"].ToString());
+    }
+
+    static void Write(string file, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, text);
+    }
+
+    [Fact]
+    public void PhotosInNestedDcimFoldersAreListedAndExportedAndVideosSentToITunes()
+    {
+        Plug("photos", afc =>
+        {
+            Write(Path.Combine(afc, "DCIM/100APPLE/IMG_0001.JPG"), "photo one");
+            Write(Path.Combine(afc, "DCIM/100APPLE/Edited/IMG_0002.JPG"), "photo two");
+            Write(Path.Combine(afc, "DCIM/101APPLE/IMG_0003.MOV"), "a video");
+            Write(Path.Combine(afc, "DCIM/.THMB/IMG_0001.JPG"), "thumbnail");
+        });
+        var manage = new GarviVo.DCIMPhoto.PhotoManage("photos");
+        manage.ReadPhoto();
+        Assert.Equal(new[] { "IMG_0001", "IMG_0002", "IMG_0003" }, manage.PhotoList.Select(p => p.PhotoName).OrderBy(n => n));
+
+        string folder = Temp("photos-out");
+        Assert.Equal("3", Run(new PhotoExporter("photos", manage.PhotoList, folder))[0]);
+        string[] exported = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
+        Assert.Equal(new[] { "a video", "photo one", "photo two" }, exported.Select(File.ReadAllText).OrderBy(t => t));
+
+        // J27: the camera-roll videos (.MOV) into iTunes, as LeftMenuDetailViewModel.ImportToiTunes selects them.
+        string lib = Temp("photos-itunes");
+        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", lib);
+        var videos = manage.PhotoList.Where(p => p.PhotoType == "MOV").ToList();
+        Assert.Equal("1", Run(new PhotoExporter("photos", videos, Temp("photos-itunes-media"), "toItunes", new iTunesAnalyze.iTunesLibCom.TrackCOM()))[0]);
+        var added = Assert.Single(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(lib, "iTunes Music Library.xml")).AnalyzeData());
+        Assert.EndsWith("/iTunes%20Media/Music/IMG_0003.MOV", added.Location);
+        Assert.Equal("a video", File.ReadAllText(Path.Combine(lib, "iTunes Media", "Music", "IMG_0003.MOV")));
+    }
+
+    [Fact]
+    public void VoiceMemosAreListedExportedAndDeleted()
+    {
+        IPod pod = Plug("memos", afc =>
+        {
+            Write(Path.Combine(afc, "Recordings/20120101 120000.m4a"), "first memo");
+            Write(Path.Combine(afc, "Recordings/20120102 120000.m4a"), "second memo");
+            StandinDevices.Sql(Path.Combine(afc, "Recordings/Recordings.db"),
+                "create table ZRECORDING (Z_PK integer primary key, Z_ENT, ZCUSTOMLABEL, ZPATH, ZDURATION, ZDATE);" +
+                "create table Z_PRIMARYKEY (Z_ENT, Z_NAME, Z_SUPER, Z_MAX);" +
+                "insert into Z_PRIMARYKEY values (1, 'Recording', 0, 2);" +
+                "insert into ZRECORDING values (1, 1, 'Lecture', '/var/mobile/Media/Recordings/20120101 120000.m4a', 12.5, 347198400);" +
+                "insert into ZRECORDING values (2, 1, null, '/var/mobile/Media/Recordings/20120102 120000.m4a', 3, null)");
+        });
+        Assert.True(pod.IsExistRecordDB());
+        var memos = pod.RecordingList();
+        Assert.Equal(new[] { "Lecture", "20120102 120000" }, memos.Select(m => m.Name));
+        Assert.Equal(10, memos[0].Sizelength);
+
+        string folder = Temp("memos-out");
+        Assert.Equal("2", Run(new RecordingExporter("memos", memos, folder))[0]);
+        Assert.Equal(new[] { "first memo", "second memo" }, Directory.GetFiles(folder).Select(File.ReadAllText).OrderBy(t => t));
+
+        Assert.Equal(1, pod.DeleteRecord(new Dictionary<int, string> { { memos[0].Z_PK, memos[0].Path } }));
+        Assert.False(File.Exists(Afc("memos", "Recordings/20120101 120000.m4a")));
+        Assert.Equal(new[] { "20120102 120000" }, StandinDevices.Reload("memos").RecordingList().Select(m => m.Name));
+    }
+}
