@@ -138,9 +138,6 @@ public class DeviceTests
         Assert.Empty(phone.GetItemsInDirectory("/Books", DirectoryItems.All));
         Assert.NotEqual(0, new IPhoneFile(phone, "/Books/none.epub", OpenMode.Read)._openState);
         Assert.Throws<IOException>(() => phone.DeleteFile("/Books/none.epub"));
-        Assert.Null(phone.CreateMobileSync());
-        Assert.Null(phone.CreateFileRelay());
         Assert.Null(phone.CheckAppDirExsit("com.example.app", "/"));
-        Assert.Null(phone.AgentReadAppsInfo());
     }
 }

@@ -505,21 +505,27 @@ namespace IPhoneConnector
             return command;
         }
 
-        /// <summary>Installs the package at stagingPath (e.g. /PublicStaging/&lt;id&gt;.zip).</summary>
-        public void ApplicationInstall(string stagingPath, int socket_fd)
+        /// <summary>Installs the package at stagingPath (e.g. /PublicStaging/&lt;id&gt;.zip); false when the device refuses it.</summary>
+        public bool ApplicationInstall(string stagingPath, int socket_fd)
         {
-            ProxyCommand(socket_fd, Command("Install", "PackagePath", stagingPath, new Dictionary<string, object> { { "PackageType", "Customer" } }), null);
+            return ProxyCommand(socket_fd, Command("Install", "PackagePath", stagingPath, new Dictionary<string, object> { { "PackageType", "Customer" } }), null);
         }
 
-        public void ApplicationUninstall(string bundleId, int socket_fd)
+        public bool ApplicationUninstall(string bundleId, int socket_fd)
         {
-            ProxyCommand(socket_fd, Command("Uninstall", "ApplicationIdentifier", bundleId, null), null);
+            return ProxyCommand(socket_fd, Command("Uninstall", "ApplicationIdentifier", bundleId, null), null);
         }
 
-        /// <summary>Archives the application to /ApplicationArchives/&lt;id&gt;.zip; the enum names are the ArchiveType values.</summary>
+        /// <summary>Archives the application to /ApplicationArchives/&lt;id&gt;.zip; All, ApplicationOnly and DocumentsOnly
+        /// are the ArchiveType values, any other member leaves the device's default.</summary>
         public bool CompressApplication(ArchiveTypeEnum archiveType, string bundleId, int socket_fd)
         {
-            return ProxyCommand(socket_fd, Command("Archive", "ApplicationIdentifier", bundleId, new Dictionary<string, object> { { "ArchiveType", archiveType.ToString() } }), null);
+            Dictionary<string, object> options = new Dictionary<string, object>();
+            if (archiveType <= ArchiveTypeEnum.DocumentsOnly)
+            {
+                options["ArchiveType"] = archiveType.ToString();
+            }
+            return ProxyCommand(socket_fd, Command("Archive", "ApplicationIdentifier", bundleId, options), null);
         }
 
         public bool RemoveApplicationArchive(string bundleId, int socket_fd)

@@ -8,8 +8,13 @@
  *                   domain (e.g. "com.apple.disk_usage") holds that domain's dict
  *   afc/            the media partition, served as "com.apple.afc"
  *   afc2/           optional root file system, served as "com.apple.afc2"
- * Any other service is refused. Subscribing to notifications reports every folder present, then a
- * poll thread reports folders that appear or disappear.
+ *   apps.plist      the installed apps (bundle id -> Info.plist values), apps/<bundle id>/ their
+ *                   containers; served by the installation proxy, house_arrest and springboard services
+ *   relay/<source>/ the files the file relay hands out for that source, as cpio.gz
+ *   records.plist   the mobilesync records (data class -> record id -> record)
+ * Message services answer each property list the computer sends at once; Debian's 7z unpacks and
+ * packs app archives. Any other service is refused. Subscribing to notifications reports every
+ * folder present, then a poll thread reports folders that appear or disappear.
  *
  * The program keeps native handles in 32-bit ints, so every handle given out here (CF values,
  * devices, service connections, sockets, AFC connections) is a small number from one table, never
@@ -27,6 +32,9 @@
 
 enum { T_FREE, T_STRING, T_NUMBER, T_REAL, T_BOOL, T_DATA, T_DATE, T_DICT, T_ARRAY,
        T_DEVICE, T_CONN, T_AFC, T_DIR, T_INFO, T_FILE, T_NOTIFY };
+enum { S_AFC, S_PROXY, S_HOUSE, S_SPRING, S_RELAY, S_SYNC };   /* services */
+
+typedef struct { char *b; long n, cap; } buf;
 
 typedef struct obj {
     int type, refs;
@@ -38,6 +46,9 @@ typedef struct obj {
     FILE *f;              /* open AFC file */
     uint32_t dev;         /* owning device / connection */
     uint32_t self;        /* own handle */
+    int svc;              /* connection: the service */
+    buf in, out;          /* connection: bytes from the computer not yet read, replies not yet received */
+    long outpos;
 } obj;
 
 #define HBASE 0x10000u
@@ -105,7 +116,7 @@ void CFRelease(void *h)
     if (o->type == T_DICT || o->type == T_ARRAY)
         for (i = 0; i < o->n; i++) CFRelease(H(o->items[i]));
     if (o->f) fclose(o->f);
-    free(o->s); free(o->b); free(o->items);
+    free(o->s); free(o->b); free(o->items); free(o->in.b); free(o->out.b);
     pthread_mutex_lock(&lock);
     o->type = T_FREE;
     if ((int)((o->self - HBASE) / HSTEP) < hint) hint = (o->self - HBASE) / HSTEP;
@@ -310,8 +321,6 @@ void *CFPropertyListCreateFromXMLData(void *alloc, void *data, unsigned options,
     return H(parse_value(&r));
 }
 
-typedef struct { char *b; long n, cap; } buf;
-
 static void put(buf *w, const char *s, long n)
 {
     if (w->n + n + 1 > w->cap) { w->cap = 2 * (w->n + n + 1); w->b = realloc(w->b, w->cap); }
@@ -373,6 +382,14 @@ static int dict_find(obj *d, const char *key)
     for (i = 0; d && d->type == T_DICT && i + 1 < d->n; i += 2)
         if (!strcmp(O(d->items[i])->s, key)) return i;
     return -1;
+}
+
+/* sets (or replaces) a dict value; the dict takes over the value */
+static void put_key(obj *d, const char *key, uint32_t v)
+{
+    int i = dict_find(d, key);
+    if (i >= 0) { CFRelease(H(d->items[i + 1])); d->items[i + 1] = v; }
+    else { add_item(d, mkstr(T_STRING, key, strlen(key))); add_item(d, v); }
 }
 
 /* ---- devices and notifications ---- */
@@ -479,24 +496,45 @@ int AMDeviceValidatePairing(void *dev) { return AMDeviceConnect(dev); }
 int AMDeviceStartSession(void *dev) { return AMDeviceConnect(dev); }
 int AMDeviceStopSession(void *dev) { return 0; }
 
+static int read_file(const char *path, buf *w)
+{
+    FILE *f = fopen(path, "rb");
+    char chunk[4096];
+    size_t n;
+    if (!f) return 0;
+    while ((n = fread(chunk, 1, sizeof chunk, f)) > 0) put(w, chunk, n);
+    fclose(f);
+    return 1;
+}
+
+/* an XML plist file, or 0 */
+static uint32_t read_plist(const char *path)
+{
+    buf w = { 0 };
+    uint32_t h = 0;
+    if (read_file(path, &w)) {
+        void *data = CFDataCreate(NULL, (unsigned char *)w.b, w.n);
+        h = (uint32_t)(uintptr_t)CFPropertyListCreateFromXMLData(NULL, data, 0, NULL);
+        CFRelease(data);
+    }
+    free(w.b);
+    return h;
+}
+
+static int write_plist(const char *path, uint32_t h)
+{
+    void *xml = CFPropertyListCreateXMLData(NULL, H(h));
+    FILE *f = fopen(path, "wb");
+    if (f) { fwrite(CFDataGetBytePtr(xml), 1, CFDataGetLength(xml), f); fclose(f); }
+    CFRelease(xml);
+    return f != NULL;
+}
+
 static uint32_t read_lockdown(obj *dev)
 {
     char *p = devpath(dev, "lockdown.plist");
-    FILE *f = fopen(p, "rb");
-    uint32_t h = 0;
+    uint32_t h = read_plist(p);
     free(p);
-    if (f) {
-        buf w = { 0 };
-        char chunk[4096];
-        size_t n;
-        void *data;
-        while ((n = fread(chunk, 1, sizeof chunk, f)) > 0) put(&w, chunk, n);
-        fclose(f);
-        data = CFDataCreate(NULL, (unsigned char *)w.b, w.n);
-        h = (uint32_t)(uintptr_t)CFPropertyListCreateFromXMLData(NULL, data, 0, NULL);
-        CFRelease(data);
-        free(w.b);
-    }
     return h ? h : hnew(T_DICT);
 }
 
@@ -535,61 +573,411 @@ int AMDeviceSetValue(void *dev, void *domain, void *key, void *value)
     uint32_t root;
     int i;
     char *p;
-    FILE *f;
-    void *xml;
     if (!o || !dev_present(o) || !k || !get(value)) return (int)0xE8000007;
     root = read_lockdown(o);
     d = domain_dict(root, domain, 1);
-    CFRetain(value);
-    if ((i = dict_find(d, k->s)) >= 0) { CFRelease(H(d->items[i + 1])); d->items[i + 1] = (uint32_t)(uintptr_t)value; }
-    else { add_item(d, mkstr(T_STRING, k->s, strlen(k->s))); add_item(d, (uint32_t)(uintptr_t)value); }
-    xml = CFPropertyListCreateXMLData(NULL, H(root));
+    put_key(d, k->s, (uint32_t)(uintptr_t)CFRetain(value));
     p = devpath(o, "lockdown.plist");
-    if ((f = fopen(p, "wb")) != NULL) { fwrite(O((uint32_t)(uintptr_t)xml)->b, 1, CFDataGetLength(xml), f); fclose(f); }
+    i = write_plist(p, root);
     free(p);
-    CFRelease(xml);
     CFRelease(H(root));
-    return f ? 0 : (int)0xE8000001;
+    return i ? 0 : (int)0xE8000001;
 }
 
-/* ---- services: only the AFC ones are served ---- */
+/* ---- services ---- */
+
+static uint32_t str(const char *s) { return mkstr(T_STRING, s, strlen(s)); }
+static uint32_t num(long long v) { char t[24]; sprintf(t, "%lld", v); return mkstr(T_NUMBER, t, strlen(t)); }
+static obj *val(obj *d, const char *key) { int i = dict_find(d, key); return i < 0 ? NULL : get(H(d->items[i + 1])); }
+static const char *sval(obj *d, const char *key) { obj *v = val(d, key); return v && v->type == T_STRING ? v->s : NULL; }
+static const char *item(obj *a, int i) { obj *v = a && a->type == T_ARRAY && i < a->n ? O(a->items[i]) : NULL; return v && v->type == T_STRING ? v->s : NULL; }
+
+static char *cat(const char *dir, const char *name)
+{
+    char *p = malloc(strlen(dir) + strlen(name) + 2);
+    sprintf(p, "%s/%s", dir, name);
+    return p;
+}
+
+static char *archive(const char *afc, const char *id)
+{
+    char *p = malloc(strlen(afc) + strlen(id) + 26);
+    sprintf(p, "%s/ApplicationArchives/%s.zip", afc, id);
+    return p;
+}
+
+static char *container(obj *dev, const char *id) { char *t = cat("apps", id), *p = devpath(dev, t); free(t); return p; }
+
+/* runs a shell script (no single quotes in it) with up to three arguments as $1.. $3 */
+static int sh(const char *script, const char *a1, const char *a2, const char *a3)
+{
+    const char *args[3] = { a1, a2, a3 }, *p;
+    buf w = { 0 };
+    int i, rc;
+    PUTS(&w, "sh -c '"); PUTS(&w, script); PUTS(&w, "' sh");
+    for (i = 0; i < 3 && args[i]; i++) {
+        PUTS(&w, " '");
+        for (p = args[i]; *p; p++) if (*p == '\'') PUTS(&w, "'\\''"); else put(&w, p, 1);
+        PUTS(&w, "'");
+    }
+    put(&w, "", 1);
+    rc = system(w.b);
+    free(w.b);
+    return rc;
+}
+
+static long long du(const char *path)
+{
+    struct stat st;
+    long long n = 0;
+    DIR *d;
+    struct dirent *e;
+    if (lstat(path, &st) != 0) return 0;
+    if (!S_ISDIR(st.st_mode)) return st.st_size;
+    for (d = opendir(path); d && (e = readdir(d)) != NULL; ) {
+        char *p = cat(path, e->d_name);
+        if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..")) n += du(p);
+        free(p);
+    }
+    if (d) closedir(d);
+    return n;
+}
+
+/* the first "*.app" folder in dir, or NULL */
+static char *app_folder(const char *dir)
+{
+    DIR *d = dir ? opendir(dir) : NULL;
+    struct dirent *e;
+    char *p = NULL;
+    while (d && !p && (e = readdir(d)) != NULL)
+        if (strlen(e->d_name) > 4 && !strcmp(e->d_name + strlen(e->d_name) - 4, ".app")) p = cat(dir, e->d_name);
+    if (d) closedir(d);
+    return p;
+}
+
+/* queues one message for the computer (4-byte big-endian length, XML plist) and releases it */
+static void reply(obj *c, uint32_t msg)
+{
+    void *xml = CFPropertyListCreateXMLData(NULL, H(msg));
+    long n = CFDataGetLength(xml);
+    char len[4] = { (char)(n >> 24), (char)(n >> 16), (char)(n >> 8), (char)n };
+    put(&c->out, len, 4);
+    put(&c->out, (const char *)CFDataGetBytePtr(xml), n);
+    CFRelease(xml);
+    CFRelease(H(msg));
+}
+
+static void status(obj *c, const char *key, const char *text, int percent)
+{
+    uint32_t d = hnew(T_DICT);
+    put_key(O(d), key, str(text));
+    if (percent >= 0) put_key(O(d), "PercentComplete", num(percent));
+    reply(c, d);
+}
+
+/* com.apple.mobile.installation_proxy over apps.plist (bundle id -> Info.plist values) and the
+ * containers apps/<bundle id>/ (<name>.app, iTunesMetadata.plist, Documents, Library, tmp) */
+static void installation_proxy(obj *c, obj *msg)
+{
+    obj *dev = O(c->dev), *apps;
+    const char *cmd = sval(msg, "Command"), *id = sval(msg, "ApplicationIdentifier"), *type;
+    char *list = devpath(dev, "apps.plist"), *home = id ? container(dev, id) : NULL, *afc = devpath(dev, "afc"), *p, *a;
+    uint32_t h = read_plist(list), d, l;
+    int i, j, known;
+    if (!h) h = hnew(T_DICT);
+    apps = O(h);
+    known = id && dict_find(apps, id) >= 0;
+    if (!cmd) cmd = "";
+    if (!strcmp(cmd, "Browse")) {
+        for (l = hnew(T_ARRAY), i = 0; i + 1 < apps->n; i += 2) {
+            obj *app = O(apps->items[i + 1]);
+            char *dir = container(dev, O(apps->items[i])->s);
+            long long size = (a = app_folder(dir)) ? du(a) : 0;
+            add_item(O(l), d = hnew(T_DICT));
+            for (j = 0; app->type == T_DICT && j < app->n; j++) add_item(O(d), (uint32_t)(uintptr_t)CFRetain(H(app->items[j])));
+            put_key(O(d), "CFBundleIdentifier", str(O(apps->items[i])->s));
+            put_key(O(d), "StaticDiskUsage", num(size));
+            put_key(O(d), "DynamicDiskUsage", num(du(dir) - size));
+            free(dir); free(a);
+        }
+        put_key(O(d = hnew(T_DICT)), "CurrentList", l);
+        put_key(O(d), "Status", str("BrowsingApplications"));
+        reply(c, d);
+        status(c, "Status", "Complete", -1);
+    } else if (!strcmp(cmd, "Install") && sval(msg, "PackagePath")) {
+        char *pkg = cat(afc, sval(msg, "PackagePath")), *stage = devpath(dev, "staging"), *payload = cat(stage, "Payload"), *info;
+        status(c, "Status", "ExtractingPackage", 15);
+        sh("rm -rf \"$2\" && mkdir -p \"$2\" && 7z x -y -o\"$2\" \"$1\" >/dev/null", pkg, stage, NULL);
+        info = (a = app_folder(payload)) ? cat(a, "Info.plist") : NULL;
+        d = info ? read_plist(info) : 0;
+        if (!d || !sval(O(d), "CFBundleIdentifier")) status(c, "Error", "PackageInspectionFailed", -1);
+        else {
+            status(c, "Status", "InstallingApplication", 60);
+            home = container(dev, sval(O(d), "CFBundleIdentifier"));
+            sh("mkdir -p \"$1/Documents\" \"$1/Library\" \"$1/tmp\" && rm -rf \"$1\"/*.app && mv \"$2\" \"$1\"/ && "
+               "if [ -f \"$3/iTunesMetadata.plist\" ]; then cp \"$3/iTunesMetadata.plist\" \"$1\"/; fi", home, a, stage);
+            put_key(apps, sval(O(d), "CFBundleIdentifier"), (uint32_t)(uintptr_t)CFRetain(H(d)));
+            write_plist(list, h);
+            status(c, "Status", "Complete", -1);
+        }
+        sh("rm -rf \"$1\"", stage, NULL, NULL);
+        if (d) CFRelease(H(d));
+        free(pkg); free(stage); free(payload); free(info); free(a);
+    } else if (!strcmp(cmd, "Uninstall") && known) {
+        status(c, "Status", "RemovingApplication", 50);
+        sh("rm -rf \"$1\"", home, NULL, NULL);
+        i = dict_find(apps, id);
+        CFRelease(H(apps->items[i])); CFRelease(H(apps->items[i + 1]));
+        memmove(apps->items + i, apps->items + i + 2, (apps->n - i - 2) * sizeof(uint32_t));
+        apps->n -= 2;
+        write_plist(list, h);
+        status(c, "Status", "Complete", -1);
+    } else if (!strcmp(cmd, "Archive") && known) {
+        type = sval(val(msg, "ClientOptions"), "ArchiveType");
+        p = archive(afc, id);
+        status(c, "Status", "ArchivingApplication", 50);
+        i = sh("set -e; t=$(mktemp -d); cd \"$t\"; "
+               "if [ \"$3\" != DocumentsOnly ]; then mkdir Payload; cp -R \"$1\"/*.app Payload/; "
+               "if [ -f \"$1/iTunesMetadata.plist\" ]; then cp \"$1/iTunesMetadata.plist\" .; fi; fi; "
+               "if [ \"$3\" != ApplicationOnly ]; then mkdir Container; "
+               "for d in Documents Library tmp; do if [ -d \"$1/$d\" ]; then cp -R \"$1/$d\" Container/; fi; done; fi; "
+               "rm -f \"$2\"; 7z a -tzip \"$2\" * >/dev/null; cd /; rm -rf \"$t\"", home, p, type ? type : "All");
+        status(c, i ? "Error" : "Status", i ? "ArchiveFailed" : "Complete", -1);
+        free(p);
+    } else if (!strcmp(cmd, "RemoveArchive") && id) {
+        i = remove(p = archive(afc, id));
+        status(c, i ? "Error" : "Status", i ? "ArchiveNotFound" : "Complete", -1);
+        free(p);
+    } else status(c, "Error", known || !id ? "UnknownCommand" : "ApplicationNotFound", -1);
+    CFRelease(H(h));
+    free(list); free(home); free(afc);
+}
+
+/* com.apple.mobile.house_arrest: VendContainer roots the connection's AFC at the app's container */
+static void house_arrest(obj *c, obj *msg)
+{
+    const char *id = sval(msg, "Identifier");
+    char *list = devpath(O(c->dev), "apps.plist"), *home = id ? container(O(c->dev), id) : NULL;
+    uint32_t h = read_plist(list);
+    struct stat st;
+    if (h && id && dict_find(O(h), id) >= 0 && stat(home, &st) == 0 && S_ISDIR(st.st_mode)) {
+        free(c->s);
+        c->s = home;
+        home = NULL;
+        status(c, "Status", "Complete", -1);
+    } else status(c, "Error", "InstallationLookupFailed", -1);
+    if (h) CFRelease(H(h));
+    free(list); free(home);
+}
+
+/* com.apple.springboardservices: getIconPNGData answers the icon file named by the app's
+ * CFBundleIconFile (else Icon.png) */
+static void springboard(obj *c, obj *msg)
+{
+    const char *id = sval(msg, "bundleId");
+    char *home = id ? container(O(c->dev), id) : NULL, *app = app_folder(home), *info = app ? cat(app, "Info.plist") : NULL, *icon;
+    uint32_t d = hnew(T_DICT), plist = info ? read_plist(info) : 0;
+    buf w = { 0 };
+    if (app && sval(msg, "command") && !strcmp(sval(msg, "command"), "getIconPNGData")) {
+        icon = cat(app, plist && sval(O(plist), "CFBundleIconFile") ? sval(O(plist), "CFBundleIconFile") : "Icon.png");
+        if (read_file(icon, &w)) put_key(O(d), "pngData", (uint32_t)(uintptr_t)CFDataCreate(NULL, (unsigned char *)w.b, w.n));
+        free(icon); free(w.b);
+    }
+    reply(c, d);
+    if (plist) CFRelease(H(plist));
+    free(home); free(app); free(info);
+}
+
+/* one cpio (newc) entry */
+static void cpio_entry(buf *w, const char *name, const struct stat *st, const char *file)
+{
+    static const char zero[4];
+    char h[120];
+    long size = file && S_ISREG(st->st_mode) ? (long)st->st_size : 0, n = strlen(name) + 1;
+    buf data = { 0 };
+    sprintf(h, "070701%08X%08X%08X%08X%08X%08X%08X%08X%08X%08X%08X%08X%08X", (unsigned)st->st_ino, (unsigned)st->st_mode,
+            0u, 0u, 1u, (unsigned)st->st_mtime, (unsigned)size, 0u, 0u, 0u, 0u, (unsigned)n, 0u);
+    put(w, h, 110); put(w, name, n); put(w, zero, (4 - (110 + n) % 4) % 4);
+    if (size && read_file(file, &data)) put(w, data.b, size);
+    put(w, zero, (4 - size % 4) % 4);
+    free(data.b);
+}
+
+static void cpio_dir(buf *w, const char *root, const char *rel)
+{
+    char *dir = *rel ? cat(root, rel) : strdup(root);
+    DIR *d = opendir(dir);
+    struct dirent *e;
+    struct stat st;
+    while (d && (e = readdir(d)) != NULL) {
+        char *name = *rel ? cat(rel, e->d_name) : strdup(e->d_name), *file = cat(dir, e->d_name);
+        if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..") && stat(file, &st) == 0) {
+            cpio_entry(w, name, &st, file);
+            if (S_ISDIR(st.st_mode)) cpio_dir(w, root, name);
+        }
+        free(name); free(file);
+    }
+    if (d) closedir(d);
+    free(dir);
+}
+
+/* gzip of stored deflate blocks */
+static void gzip(buf *w, const unsigned char *d, long n)
+{
+    static const char head[10] = { 0x1f, (char)0x8b, 8, 0, 0, 0, 0, 0, 0, 3 };
+    unsigned long crc = 0xFFFFFFFFul;
+    long i, k, off = 0;
+    unsigned char t[8];
+    put(w, head, 10);
+    do {
+        k = n - off > 65535 ? 65535 : n - off;
+        t[0] = off + k == n; t[1] = k & 255; t[2] = k >> 8 & 255; t[3] = ~k & 255; t[4] = ~k >> 8 & 255;
+        put(w, (char *)t, 5); put(w, (const char *)d + off, k);
+        off += k;
+    } while (off < n);
+    for (i = 0; i < n; i++)
+        for (crc ^= d[i], k = 0; k < 8; k++) crc = crc & 1 ? crc >> 1 ^ 0xEDB88320ul : crc >> 1;
+    for (crc ^= 0xFFFFFFFFul, i = 0; i < 4; i++) { t[i] = crc >> 8 * i & 255; t[4 + i] = (unsigned long)n >> 8 * i & 255; }
+    put(w, (char *)t, 8);
+}
+
+/* com.apple.mobile.file_relay: each requested source is the folder relay/<source>; after the
+ * reply comes the cpio.gz stream of their files, then the connection ends */
+static void file_relay(obj *c, obj *msg)
+{
+    obj *sources = val(msg, "Sources");
+    buf cpio = { 0 }, gz = { 0 };
+    struct stat st;
+    int i;
+    for (i = 0; item(sources, i); i++) {
+        char *t = cat("relay", item(sources, i)), *dir = devpath(O(c->dev), t);
+        int found = stat(dir, &st) == 0 && S_ISDIR(st.st_mode);
+        if (found) cpio_dir(&cpio, dir, "");
+        free(t); free(dir);
+        if (!found) { status(c, "Error", "InvalidSource", -1); free(cpio.b); return; }
+    }
+    memset(&st, 0, sizeof st);
+    cpio_entry(&cpio, "TRAILER!!!", &st, NULL);
+    gzip(&gz, (unsigned char *)cpio.b, cpio.n);
+    status(c, "Status", "Acknowledged", -1);
+    put(&c->out, gz.b, gz.n);
+    free(cpio.b); free(gz.b);
+}
+
+/* com.apple.mobilesync: the device-link exchange over records.plist (data class -> record id -> record).
+ * The device's version exchange is queued at connect; each message then gets its answer, the
+ * records of GetAllRecords, and the changes the computer sends (a record, or a string to delete)
+ * are kept. */
+static void mobilesync(obj *c, obj *msg)
+{
+    const char *name = item(msg, 0);
+    char *file = devpath(O(c->dev), "records.plist");
+    uint32_t all = read_plist(file), r = hnew(T_ARRAY), cls;
+    obj *changes;
+    int i;
+    if (!all) all = hnew(T_DICT);
+    if (!name) name = "";
+    if (!strcmp(name, "SDMessageSyncDataClassWithDevice") && item(msg, 1)) { free(c->s); c->s = strdup(item(msg, 1)); }
+    if (c->s && !val(O(all), c->s)) put_key(O(all), c->s, hnew(T_DICT));
+    cls = c->s ? val(O(all), c->s)->self : 0;
+    if (!strcmp(name, "DLMessageVersionExchange")) add_item(O(r), str("DLMessageDeviceReady"));
+    else if (cls && !strcmp(name, "SDMessageSyncDataClassWithDevice")) {
+        add_item(O(r), str("SDMessageSyncDataClassWithComputer")); add_item(O(r), str(c->s));
+        add_item(O(r), str("SDSyncTypeSlow")); add_item(O(r), str("Device-Anchor"));
+    } else if (cls && (!strcmp(name, "SDMessageGetAllRecordsFromDevice") || !strcmp(name, "SDMessageGetChangesFromDevice"))) {
+        add_item(O(r), str("SDMessageProcessChanges")); add_item(O(r), str(c->s));
+        add_item(O(r), strstr(name, "All") ? (uint32_t)(uintptr_t)CFRetain(H(cls)) : hnew(T_DICT));
+        add_item(O(r), HBASE + 2 * HSTEP); add_item(O(r), hnew(T_DICT));
+    } else if (cls && !strcmp(name, "SDMessageAcknowledgeChangesFromDevice")) add_item(O(r), str("SDMessageDeviceReadyToReceiveChanges"));
+    else if (cls && !strcmp(name, "SDMessageProcessChanges") && msg->n > 2 && (changes = get(H(msg->items[2])))->type == T_DICT) {
+        for (i = 0; i + 1 < changes->n; i += 2) {
+            obj *rec = O(changes->items[i + 1]);
+            int at = dict_find(O(cls), O(changes->items[i])->s);
+            if (rec->type == T_DICT) put_key(O(cls), O(changes->items[i])->s, (uint32_t)(uintptr_t)CFRetain(H(rec->self)));
+            else if (at >= 0) {
+                CFRelease(H(O(cls)->items[at])); CFRelease(H(O(cls)->items[at + 1]));
+                memmove(O(cls)->items + at, O(cls)->items + at + 2, (O(cls)->n - at - 2) * sizeof(uint32_t));
+                O(cls)->n -= 2;
+            }
+        }
+        write_plist(file, all);
+        add_item(O(r), str("SDMessageRemapRecordIdentifiers")); add_item(O(r), str(c->s)); add_item(O(r), hnew(T_DICT));
+    } else if (cls && !strcmp(name, "SDMessageFinishSessionOnDevice")) {
+        add_item(O(r), str("SDMessageDeviceFinishedSession")); add_item(O(r), str(c->s));
+    }
+    if (O(r)->n) reply(c, r); else CFRelease(H(r));
+    CFRelease(H(all));
+    free(file);
+}
 
 int AMDeviceSecureStartService(void *dev, void *name, void *options, int *conn)
 {
+    static const char *names[] = { "com.apple.afc", "com.apple.mobile.installation_proxy", "com.apple.mobile.house_arrest",
+                                   "com.apple.springboardservices", "com.apple.mobile.file_relay", "com.apple.mobilesync" };
     obj *o = get(dev), *n = get(name);
-    const char *tree;
-    char *p;
+    char *p = NULL;
     struct stat st;
     uint32_t h;
+    int svc;
     if (!o || !n || AMDeviceConnect(dev)) return (int)0xE8000084;
-    tree = !strcmp(n->s, "com.apple.afc") ? "afc" : !strcmp(n->s, "com.apple.afc2") ? "afc2" : NULL;
-    if (!tree) return (int)0xE8000022;                       /* invalid service */
-    p = devpath(o, tree);
-    if (stat(p, &st) != 0 || !S_ISDIR(st.st_mode)) { free(p); return (int)0xE8000022; }
+    for (svc = 0; svc <= S_SYNC && strcmp(n->s, names[svc]); svc++) ;
+    if (!strcmp(n->s, "com.apple.afc2")) svc = S_AFC;
+    if (svc > S_SYNC) return (int)0xE8000022;                 /* invalid service */
+    if (svc == S_AFC) {
+        p = devpath(o, n->s[13] ? "afc2" : "afc");
+        if (stat(p, &st) != 0 || !S_ISDIR(st.st_mode)) { free(p); return (int)0xE8000022; }
+    }
     h = hnew(T_CONN);
     O(h)->s = p;
+    O(h)->svc = svc;
     O(h)->dev = (uint32_t)(uintptr_t)dev;
+    if (svc == S_SYNC) {                                       /* the device speaks first */
+        uint32_t r = hnew(T_ARRAY);
+        add_item(O(r), str("DLMessageVersionExchange")); add_item(O(r), num(300)); add_item(O(r), num(100));
+        reply(O(h), r);
+    }
     *conn = (int)h;
     return 0;
 }
 
 /* a connection is its own socket */
 int AMDServiceConnectionGetSocket(void *conn) { obj *o = get(conn); return o && o->type == T_CONN ? (int)(uintptr_t)conn : -1; }
+int AMDServiceConnectionCreate(void *sock, void *u1, void *u2) { obj *o = get(sock); return o && o->type == T_CONN ? (int)(uintptr_t)CFRetain(sock) : 0; }
+int AMDServiceConnectionInvalidate(void *conn) { obj *o = get(conn); if (!o || o->type != T_CONN) return 1; CFRelease(conn); return 0; }
 
-int AMDServiceConnectionCreate(void *sock, void *u1, void *u2)
+/* the computer's bytes: each whole message (4-byte big-endian length, XML plist) is answered at once */
+int AMDServiceConnectionSend(void *conn, const void *b, int len)
 {
-    obj *o = get(sock);
-    uint32_t h;
-    if (!o || o->type != T_CONN) return 0;
-    h = hnew(T_CONN);
-    O(h)->s = strdup(o->s);
-    O(h)->dev = o->dev;
-    return (int)h;
+    static void (*const serve[])(obj *, obj *) = { NULL, installation_proxy, house_arrest, springboard, file_relay, mobilesync };
+    obj *o = get(conn);
+    if (!o || o->type != T_CONN || o->svc == S_AFC || !dev_present(O(o->dev))) return -1;
+    put(&o->in, b, len);
+    while (o->in.n >= 4) {
+        unsigned char *q = (unsigned char *)o->in.b;
+        long n = (long)q[0] << 24 | q[1] << 16 | q[2] << 8 | q[3];
+        void *data, *msg;
+        if (o->in.n < 4 + n) break;
+        data = CFDataCreate(NULL, q + 4, (int)n);
+        msg = CFPropertyListCreateFromXMLData(NULL, data, 0, NULL);
+        if (get(msg)) serve[o->svc](o, get(msg));
+        CFRelease(msg); CFRelease(data);
+        memmove(o->in.b, o->in.b + 4 + n, o->in.n - 4 - n);
+        o->in.n -= 4 + n;
+    }
+    return len;
 }
 
-int AMDServiceConnectionInvalidate(void *conn) { obj *o = get(conn); if (!o || o->type != T_CONN) return 1; CFRelease(conn); return 0; }
-int AMDServiceConnectionSend(void *conn, const void *b, int len) { return -1; }   /* AFC is not a message service */
-int AMDServiceConnectionReceive(void *conn, void *b, int len) { return -1; }
+/* what the device has to say; 0 once it has said all */
+int AMDServiceConnectionReceive(void *conn, void *b, int len)
+{
+    obj *o = get(conn);
+    long n;
+    if (!o || o->type != T_CONN || o->svc == S_AFC) return -1;
+    n = o->out.n - o->outpos < len ? o->out.n - o->outpos : len;
+    memcpy(b, o->out.b + o->outpos, n);
+    o->outpos += n;
+    return (int)n;
+}
 
 /* ---- AFC over a folder ---- */
 
@@ -610,7 +998,7 @@ int AFCConnectionOpen(void *sock, unsigned timeout, void **afc)
 {
     obj *o = get(sock);
     uint32_t h;
-    if (!o || o->type != T_CONN) return AFC_BAD;
+    if (!o || o->type != T_CONN || !o->s) return AFC_BAD;
     h = hnew(T_AFC);
     O(h)->s = strdup(o->s);
     O(h)->dev = o->dev;

@@ -133,7 +133,8 @@ namespace ToolsHelper.Tool
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, command);
             if (!File.Exists(path))
             {
-                return flag;
+                // no 7z.exe beside the program: the 7z found on PATH (Debian's p7zip-full)
+                path = "7z";
             }
 
             ProcessStartInfo info = new ProcessStartInfo();

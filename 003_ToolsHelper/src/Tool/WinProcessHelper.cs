@@ -53,10 +53,16 @@ namespace ToolsHelper.Tool
             foreach (Process process in processes)
             {
                 // Process.ProcessName has no ".exe" extension, so the argument must leave it out.
-                // The comparison ignores case.
-                if (process.ProcessName.ToString().ToLower() == processname.ToLower())
+                // The comparison ignores case; a process that ends while the list is read is skipped.
+                try
                 {
-                    process.Kill();
+                    if (process.ProcessName.ToString().ToLower() == processname.ToLower())
+                    {
+                        process.Kill();
+                    }
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
         }

@@ -1014,7 +1014,7 @@ namespace GarviVo.Applications
                                 }
                                 IsFinish = false;
                                 _iPhone.AppProxyProgreeEvent += new IPhoneConnector.IPhone.AppProxyProgreeHandler(OnAppProxyProgressEvent);
-                                _iPhone.ApplicationInstall(appLocalPathB, socket_fd);
+                                bool installed = _iPhone.ApplicationInstall(appLocalPathB, socket_fd);
 
                                 _iPhone.AppProxyProgreeEvent -= new IPhoneConnector.IPhone.AppProxyProgreeHandler(OnAppProxyProgressEvent);
                                 IsFinish = true;
@@ -1031,7 +1031,7 @@ namespace GarviVo.Applications
                                     }
                                 }
                                 bool? installCheckRet = _iPhone.CheckAppDirExsit(AppKey, "/");
-                                if (installCheckRet.GetValueOrDefault() && installCheckRet.HasValue)
+                                if (installed && installCheckRet.GetValueOrDefault() && installCheckRet.HasValue)
                                 {
                                     SuccessResult = true;
                                     if (InstallSuccesEvent != null)
@@ -1104,15 +1104,15 @@ namespace GarviVo.Applications
                     }
                     IsFinish = false;
                     _iPhone.AppProxyProgreeEvent += new IPhoneConnector.IPhone.AppProxyProgreeHandler(OnAppProxyProgressEvent);
-                    _iPhone.ApplicationUninstall(AppKey, socket_fd);
+                    bool uninstalled = _iPhone.ApplicationUninstall(AppKey, socket_fd);
                     _iPhone.AppProxyProgreeEvent -= new IPhoneConnector.IPhone.AppProxyProgreeHandler(OnAppProxyProgressEvent);
                     IsFinish = true;
 
                     bool? checkResult = _iPhone.CheckAppDirExsit(AppKey, "/");
-                    if (checkResult.GetValueOrDefault() && checkResult.HasValue)
+                    if (!uninstalled || checkResult.GetValueOrDefault() && checkResult.HasValue)
                     {
                         SuccessResult = false;
-                        ResultList.MediaSuccessCount++;
+                        ResultList.MediaFaildCount++;
                         ResultList.RecordReult(AppName, ResultTypeEnum.Error, "MSG_App_Remove2", null);
                     }
                     else
@@ -1421,11 +1421,11 @@ namespace GarviVo.Applications
                                 }
                                 IsFinish = false;
                                 _iPhone.AppProxyProgreeEvent += new IPhoneConnector.IPhone.AppProxyProgreeHandler(OnAppProxyProgressEvent);
-                                _iPhone.ApplicationInstall(appLocalPathB, socket_fd);
+                                bool installed = _iPhone.ApplicationInstall(appLocalPathB, socket_fd);
                                 _iPhone.AppProxyProgreeEvent -= new IPhoneConnector.IPhone.AppProxyProgreeHandler(OnAppProxyProgressEvent);
                                 IsFinish = true;
                                 bool? installCheckRet = _iPhone.CheckAppDirExsit(AppKey, "/");
-                                if (installCheckRet.GetValueOrDefault() && installCheckRet.HasValue)
+                                if (installed && installCheckRet.GetValueOrDefault() && installCheckRet.HasValue)
                                 {
                                     if (UpdateSingleAppStepEvent != null)
                                     {
@@ -1763,7 +1763,7 @@ namespace GarviVo.Applications
                 }
                 else
                 {
-                    _iPhone.CopyFileDeviceBetween(fInfo.Path, fInfo.Path, pod.DriveLetter, SIPod.DriveLetter, SIPod.FileSystem.GetProvider());
+                    _iPhone.CopyFileDeviceBetween(fInfo.Path, fInfo.Path, SIPod.DriveLetter, pod.DriveLetter, SIPod.FileSystem.GetProvider());
                 }
             }
         }

@@ -177,7 +177,8 @@ namespace GarviVo.ConfigerPlists
                             // Matching uses lower-cased substrings and tests "all" before
                             // "applicationonly": stored "ApplicationOnly" becomes
                             // "applicationonly", which contains no "all", so it maps to
-                            // ApplicationOnly; "None" or any other text maps to None.
+                            // ApplicationOnly, and "DocumentsOnly" to DocumentsOnly; "None" or any
+                            // other text maps to None.
                             string checkString = "";
                             if (appConfigDic.ContainsKey("AppExportToiTunesType"))
                             {
@@ -186,6 +187,8 @@ namespace GarviVo.ConfigerPlists
                                     AppExportToiTunesType = IPhoneConnector.ArchiveTypeEnum.All;
                                 else if (checkString.Contains("applicationonly"))
                                     AppExportToiTunesType = IPhoneConnector.ArchiveTypeEnum.ApplicationOnly;
+                                else if (checkString.Contains("documentsonly"))
+                                    AppExportToiTunesType = IPhoneConnector.ArchiveTypeEnum.DocumentsOnly;
                                 else
                                     AppExportToiTunesType = IPhoneConnector.ArchiveTypeEnum.None;
                             }
@@ -200,6 +203,8 @@ namespace GarviVo.ConfigerPlists
                                     AppExportToPCType = IPhoneConnector.ArchiveTypeEnum.All;
                                 else if (checkString.Contains("applicationonly"))
                                     AppExportToPCType = IPhoneConnector.ArchiveTypeEnum.ApplicationOnly;
+                                else if (checkString.Contains("documentsonly"))
+                                    AppExportToPCType = IPhoneConnector.ArchiveTypeEnum.DocumentsOnly;
                                 else
                                     AppExportToPCType = IPhoneConnector.ArchiveTypeEnum.None;
                             }
@@ -214,6 +219,8 @@ namespace GarviVo.ConfigerPlists
                                     AppExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.All;
                                 else if (checkString.Contains("applicationonly"))
                                     AppExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.ApplicationOnly;
+                                else if (checkString.Contains("documentsonly"))
+                                    AppExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.DocumentsOnly;
                                 else
                                     AppExportToDeviceType = IPhoneConnector.ArchiveTypeEnum.None;
                             }

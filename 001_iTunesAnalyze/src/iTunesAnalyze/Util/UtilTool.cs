@@ -350,7 +350,8 @@ namespace iTunesAnalyze.Util
         public static bool ProcExsit(string ProcesssName)
         {
             bool hasExsit = false;
-            IEnumerable<System.Diagnostics.Process> items = System.Diagnostics.Process.GetProcesses().Where(p => p.ProcessName.ToString().ToLower() == ProcesssName.ToLower());
+            // a process that ends while the list is read has no name any more: it is not the one sought
+            IEnumerable<System.Diagnostics.Process> items = System.Diagnostics.Process.GetProcesses().Where(p => { try { return p.ProcessName.ToString().ToLower() == ProcesssName.ToLower(); } catch (InvalidOperationException) { return false; } });
             if (items != null)
             {
                 List<System.Diagnostics.Process> itemlist = items.ToList<System.Diagnostics.Process>();
