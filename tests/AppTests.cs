@@ -7,6 +7,7 @@ using System.Threading;
 using Claunia.PropertyList;
 using GarviVo;
 using GarviVo.Applications;
+using GarviVo.ConfigerPlists;
 using GarviVo.CPod;
 using GarviVo.Transfer.AppOperate;
 using IPhoneConnector;
@@ -160,5 +161,32 @@ public class AppTests : IDisposable
         Assert.Equal(new object[] { 1, 0, 0 }, Run(new AppRemove("APP-REMOVE", new List<ApplicationEntry> { chess })));
         Assert.Equal(new[] { "com.example.Diary" }, Listed(pod).Select(a => a.AppKey));
         Assert.False(Directory.Exists(Home("APP-REMOVE", "com.example.Chess")));
+    }
+
+    [Fact]
+    public void AppIsBackedUpToAnIpaAsTheSavedSettingSays()
+    {
+        IPod pod = Plug("APP-BACKUP", "com.example.Chess");
+        new AppConfigPlist(pod).CreateConfigFile(ArchiveTypeEnum.All, ArchiveTypeEnum.DocumentsOnly, ArchiveTypeEnum.All, true, true, false);
+        ArchiveTypeEnum type = new AppConfigPlist(pod).AppExportToPCType;   // as the export command reads the setting
+        string folder = Path.Combine(StandinDevices.Root, "backup");
+        Directory.CreateDirectory(folder);
+        Assert.Equal(new object[] { 1, 0, 0 }, Run(new AppBackup("APP-BACKUP", Listed(pod), folder, type)));
+
+        using (var ipa = Ionic.Zip.ZipFile.Read(Path.Combine(folder, "Chess(v1.0-including docs).ipa")))
+            Assert.Equal(new[] { "Container/Documents/save.dat" }, ipa.Entries.Where(e => !e.IsDirectory).Select(e => e.FileName));
+        Assert.False(File.Exists(StandinDevices.Afc("APP-BACKUP", "ApplicationArchives/com.example.Chess.zip")));
+    }
+
+    [Fact]
+    public void AppIsCopiedWithItsDocumentsToASecondDevice()
+    {
+        IPod source = Plug("APP-SOURCE", "com.example.Chess"), target = Plug("APP-TARGET", "com.example.Diary");
+        File.WriteAllText(Path.Combine(Home("APP-SOURCE", "com.example.Chess"), "Documents", "game.pgn"), "1. e4 e5");
+        Assert.Equal(new object[] { 1, 0, 0 }, Run(new AppBetweenPodInstall("APP-SOURCE", "APP-TARGET", Listed(source), ArchiveTypeEnum.All)));
+
+        Assert.Equal(new[] { "com.example.Chess", "com.example.Diary" }, Listed(target).Select(a => a.AppKey).OrderBy(k => k));
+        Assert.Equal("1. e4 e5", File.ReadAllText(Path.Combine(Home("APP-TARGET", "com.example.Chess"), "Documents", "game.pgn")));
+        Assert.True(File.Exists(Path.Combine(Home("APP-TARGET", "com.example.Chess"), "Chess.app", "Chess")));
     }
 }

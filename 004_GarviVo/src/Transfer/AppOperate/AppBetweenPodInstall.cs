@@ -54,6 +54,8 @@ namespace GarviVo.Transfer.AppOperate
                 this.TotolStep = this.TotalItem * this.SingleStep;
                 this.appManager = this.pod.ApplicationManager;
                 this.appManager.DeviceApplist = this.appManager.ParseAppList();
+                // the apps InstallAppBetweenIPod looks the chosen ones up in: the source device's list now
+                this.appManager.SourceAppList = this.sourcePod.ApplicationManager.ParseAppList();
                 foreach (ApplicationEntry app in AppList)
                 {
                     AppName = app.AppName;
