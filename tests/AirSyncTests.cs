@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Claunia.PropertyList;
 using GarviVo;
+using GarviVo.CPod;
 using GarviVo.Transfer;
 using Xunit;
 
@@ -13,27 +14,53 @@ public class AirSyncTests
 {
     public AirSyncTests()
     {
+        ToolsHelper.RegisterInfo.SoftwareInfo.ProgramAppName = "TransPhone"; // as App.OnStartup sets it
         IPhoneConnector.IPhoneConnectionListener.StartListen();
+    }
+
+    /// <summary>An iPhone 4S at iOS 5.1.1 arrives, its media is read and it is pooled under its serial number, as CIPodConnect pools it.</summary>
+    static IPod PlugAirSync(string udid)
+    {
+        IPod pod = StandinDevices.PlugPod(udid, "iPhone4,1", "5.1.1", files: dir =>
+        {
+            string path = Path.Combine(dir, "lockdown.plist");
+            var lockdown = (NSDictionary)PropertyListParser.Parse(path);
+            lockdown["SerialNumber"] = new NSString(udid);
+            File.WriteAllText(path, lockdown.ToXmlPropertyList());
+        });
+        Assert.True(pod.DeviceInfo.IsAirSync);
+        CIPodManager.getInstence().AddCIPodToPool(CIPodConnect.GetKey(pod), pod);
+        return pod;
+    }
+
+    /// <summary>Saves the database as a playlist edit does (AbstractProcedure.SaveDataChange) and waits for the device's SyncFinished.</summary>
+    static void SaveThroughAirSync(IPod pod)
+    {
+        var finished = new ManualResetEventSlim();
+        var sync = new AirSync(pod, SyncCtrType.Other);
+        sync.SyncFinishedEvent += finished.Set;
+        sync.StartSync();
+        Assert.True(finished.Wait(10000), "no SyncFinished");
+    }
+
+    [Fact]
+    public void TwoSessionsInARowBothFinishEachTimeTheDeviceIsConnectedAgain()
+    {
+        IPod pod = PlugAirSync("ios5-twice");
+        for (int round = 0; round < 8; round++)
+        {
+            SaveThroughAirSync(pod); // opens the host connection: the device's first message is SyncAllowed
+            SaveThroughAirSync(pod); // the same connection, already allowed
+            pod.ManualStopIOS5Service();
+            Assert.True(pod.ListenAthThread.Join(5000), "sync session still open");
+        }
     }
 
     [Fact]
     public void RefreshRunsTheHandshakeAndWritesTheRevisionsSyncPlist()
     {
-        ToolsHelper.RegisterInfo.SoftwareInfo.ProgramAppName = "TransPhone"; // as App.OnStartup sets it
         string root = StandinDevices.Root, udid = "ios5-airsync";
-        string dir = Path.Combine(root + "-staging", udid), itunes = Path.Combine(dir, "afc", "iTunes_Control", "iTunes");
-        Directory.CreateDirectory(itunes);
-        File.WriteAllBytes(Path.Combine(itunes, "iTunesCDB"), StandinDevices.EmptyCdb());
-        var lockdown = new NSDictionary { { "DeviceName", "Sync Phone" }, { "ProductType", "iPhone4,1" }, { "ProductVersion", "5.1.1" }, { "UniqueDeviceID", udid },
-            { "com.apple.disk_usage", new NSDictionary { { "TotalDataCapacity", 16000000000L }, { "TotalDataAvailable", 8000000000L } } } };
-        File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
-        Directory.Move(dir, Path.Combine(root, udid));
-        IPod pod = null;
-        for (int i = 0; i < 100 && pod == null; i++, Thread.Sleep(50))
-            pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).FirstOrDefault(p => p.iPhoneObject.DeviceId == udid);
-        pod.WaitForMusicDBReady();
-        Assert.True(pod.DeviceInfo.IsAirSync);
-
+        IPod pod = PlugAirSync(udid);
         var finished = new ManualResetEventSlim();
         var sync = new AirSync(pod, SyncCtrType.Refresh);
         sync.SyncFinishedEvent += finished.Set;

@@ -161,15 +161,15 @@ namespace GarviVo
             this.listenState = true;
             try
             {
-                this.ListenAthThread=new Thread(ReadMessage);
-                this.ListenAthThread.Name = "Listen Ath Message Thread";
-                this.ListenAthThread.Start();
                 while (this.messageDispatchHandler != null)
                 {
                     this.MessageDispatchEvent -= OnMessageDispatchEvent;
                     this.messageDispatchHandler = null;
                 }
                 this.MessageDispatchEvent += new MessageDispatchHandle(this.OnMessageDispatchEvent);
+                this.ListenAthThread=new Thread(ReadMessage);
+                this.ListenAthThread.Name = "Listen Ath Message Thread";
+                this.ListenAthThread.Start();
             }
             catch
             {

@@ -121,6 +121,13 @@ namespace GarviVo.Transfer
             }
             LogMessager.WriteInfo(string.Format("AirSync start: {0}, {1}, {2} tracks", _ctrType, _mediaType, _tracks.Count));
             _ipod.SyncHandleStep = 0;
+            // Subscribed before the host connection opens: the device's SyncAllowed may be read at
+            // once, and it sends the request; the step is not reset after that.
+            _ipod.SendSyncRequestEvent += new IPod.SendSyncRequestHandler(OnSendSyncRequestEvent);
+            _ipod.SendMetadataSyncEvent += new IPod.SendMetadataSyncHandler(OnSendMetadataSyncEvent);
+            _ipod.TransferMediaFileEvent += new IPod.TransferMediaFileHandler(OnTransferMediaFileEvent);
+            _ipod.SyncCompleteEvent += new IPod.SyncCompleteHandler(OnSyncCompleteEvent);
+            _ipod.SyncFailedEvent += new IPod.SyncFailedHandler(OnSyncFailedEvent);
             athEntity = _ipod.AthServiceInfo;
             bool resultValue = true;
             if (athEntity == null)
@@ -130,15 +137,10 @@ namespace GarviVo.Transfer
             }
             if (!resultValue)
             {
+                Unsubscribe();
                 Finish();
                 return;
             }
-            _ipod.SendSyncRequestEvent += new IPod.SendSyncRequestHandler(OnSendSyncRequestEvent);
-            _ipod.SendMetadataSyncEvent += new IPod.SendMetadataSyncHandler(OnSendMetadataSyncEvent);
-            _ipod.TransferMediaFileEvent += new IPod.TransferMediaFileHandler(OnTransferMediaFileEvent);
-            _ipod.SyncCompleteEvent += new IPod.SyncCompleteHandler(OnSyncCompleteEvent);
-            _ipod.SyncFailedEvent += new IPod.SyncFailedHandler(OnSyncFailedEvent);
-            _ipod.SyncHandleStep = 0;
             // When the device has not allowed syncing yet, its SyncAllowed message sends the request.
             if (_ipod.AllowAthSync)
             {
@@ -168,6 +170,7 @@ namespace GarviVo.Transfer
                 }
                 SyncStep = 1;
             }
+            athEntity = _ipod.AthServiceInfo;
             bool resultValue = false;
             int hmod = DLLWrapper.LoadLibrary("CoreFoundation.dll");
             if (hmod != 0)
