@@ -112,7 +112,7 @@ namespace ToolsHelper.RegisterInfo
         Free = 3,
 
         /// <summary>
-        /// Editions of other builds of the program that the shared transfer code checks for; numbered
+        /// Editions of other builds of the program that the shared transfer code and the UI check for; numbered
         /// from 4, so no edition of this build equals them.
         /// </summary>
         TheFree = 4,
@@ -127,6 +127,14 @@ namespace ToolsHelper.RegisterInfo
         SyncTunesBasic = 13,
         JailBreakExportApp = 14,
         IAP_STD = 15,
-        iBackupper = 16
+        iBackupper = 16,
+        ITransShare = 17,
+        Express = 18,
+        AppPro = 19,
+        TransAnyCopy = 20,
+        ADBFlashTool = 21,
+        TransferPicker = 22,
+        PSAll = 23,
+        Full = 24
     }
 }

@@ -112,16 +112,16 @@ namespace TransferUI.DataAccess
                             //音乐
                         case LeftTreeNodesEnum.Category_Music:
 
-                            TrackEntityList = TrackList.Where(t=>t.MediaType == MediaType.Audio || t.MediaType == MediaType.FavoriteMusic).Select(t=>new TrackEntity(t)).ToList();
+                            TrackEntityList = TrackList.Where(t=>t.MediaType == MediaType.Audio || t.MediaType == MediaType.AudioAndVideo).Select(t=>new TrackEntity(t)).ToList();
                             break;
                             //电影
                         case LeftTreeNodesEnum.Category_Movies:
 
-                            TrackEntityList = TrackList.Where(t=>t.MediaType == MediaType.Movie).Select(t=>new TrackEntity(t)).ToList();
+                            TrackEntityList = TrackList.Where(t=>t.MediaType == MediaType.Video).Select(t=>new TrackEntity(t)).ToList();
                             break;
                             //电视节目
                         case LeftTreeNodesEnum.Category_TVShow:
-                            TrackEntityList = TrackList.Where(t => t.MediaType == MediaType.TVShowFull || t.MediaType == MediaType.TVShowLite).Select(t => new TrackEntity(t)).ToList();
+                            TrackEntityList = TrackList.Where(t => t.MediaType == MediaType.TVShow || t.MediaType == MediaType.TVAndMusic).Select(t => new TrackEntity(t)).ToList();
                             break;
                             //MV
                         case LeftTreeNodesEnum.Category_MusicVideo:
@@ -133,9 +133,9 @@ namespace TransferUI.DataAccess
                             break;
                             //itunesu
                         case LeftTreeNodesEnum.Category_iTunesU:
-                            TrackEntityList = TrackList.Where(t=>t.MediaType == MediaType.AudiobookiTunesU 
+                            TrackEntityList = TrackList.Where(t=>t.MediaType == MediaType.iTunesUGroup 
                                 || t.MediaType == MediaType.iTunesU 
-                                || t.MediaType == MediaType.VideoiTunesU).Select(t=>new TrackEntity(t)).ToList();
+                                || t.MediaType == MediaType.iTunesUVideo).Select(t=>new TrackEntity(t)).ToList();
                             break;
                             //有声读物
                         case LeftTreeNodesEnum.Category_Audiobook:
@@ -147,8 +147,8 @@ namespace TransferUI.DataAccess
                             break;
                             //ibooks
                         case LeftTreeNodesEnum.Category_iBooks:
-                            TrackEntityList = TrackList.Where(t => t.MediaType == MediaType.IBooks 
-                                || t.MediaType == MediaType.Nook).Select(t => new TrackEntity(t)).ToList();
+                            TrackEntityList = TrackList.Where(t => t.MediaType == MediaType.Books 
+                                || t.MediaType == MediaType.PDFBooks).Select(t => new TrackEntity(t)).ToList();
                             break;
                             //播放列表
                         case LeftTreeNodesEnum.Category_Playlist:
@@ -237,16 +237,16 @@ namespace TransferUI.DataAccess
            if (searchText == null)
            {
                SelectedList = _playListMediaList.FindAll(t =>
-                                       t.MediaType != MediaType.IBooks
+                                       t.MediaType != MediaType.Books
                                        && t.MediaType != MediaType.Ringtone
-                                       && t.MediaType != MediaType.Nook);
+                                       && t.MediaType != MediaType.PDFBooks);
            }
 
            else
            {
-               SelectedList = _playListMediaList.FindAll(t => t.MediaType != MediaType.IBooks
+               SelectedList = _playListMediaList.FindAll(t => t.MediaType != MediaType.Books
                                       && t.MediaType != MediaType.Ringtone
-                                      && t.MediaType != MediaType.Nook
+                                      && t.MediaType != MediaType.PDFBooks
                                       &&t.Title.ToLower().Contains(searchText));
            }
            if (SelectedList != null && SelectedList.Count > 0)

@@ -6,7 +6,6 @@ using System.IO;
 using ToolsHelper.Plist;
 using System.Windows;
 using ToolsHelper;
-using JadHelper;
 using ToolsHelper.SysLog;
 
 namespace TransferUI.Utilities

@@ -20,7 +20,6 @@ using System.Windows;
 using Microsoft.Win32;
 
 using TransferUI.View.Dialog;
-using TransferUI.Resources;
 using TransferUI.View.Windows;
 using TransferUI.ViewModel;
 using TransferUI.Model.Entity;
@@ -33,8 +32,6 @@ using ToolsHelper.RegisterInfo;
 using ToolsHelper.Tool;
 
 using GarviVo.CommonEnum;
-using Config.DorrolixConnector;
-using DorrolixHelper;
 
 
 namespace TransferUI.Utilities
@@ -282,17 +279,17 @@ namespace TransferUI.Utilities
             {
                 return Nodes.SongsList;
             }
-            else if (Nodes.Movies.ToString() == EnumName)
+            else if (Nodes.Category_Movies.ToString() == EnumName)
             {
-                return Nodes.Movies;
+                return Nodes.Category_Movies;
             }
-            else if (Nodes.MusicVideos.ToString() == EnumName)
+            else if (Nodes.Category_MusicVideo.ToString() == EnumName)
             {
-                return Nodes.MusicVideos;
+                return Nodes.Category_MusicVideo;
             }
-            else if (Nodes.TVShows.ToString() == EnumName)
+            else if (Nodes.Category_TVShow.ToString() == EnumName)
             {
-                return Nodes.TVShows;
+                return Nodes.Category_TVShow;
             }
             else if (Nodes.Genius.ToString() == EnumName)
             {
@@ -302,9 +299,9 @@ namespace TransferUI.Utilities
             {
                 return Nodes.GeniusMixes;
             }
-            else if (Nodes.PodCasts.ToString() == EnumName)
+            else if (Nodes.Category_PodCasts.ToString() == EnumName)
             {
-                return Nodes.PodCasts;
+                return Nodes.Category_PodCasts;
             }
             else if(Nodes.Photos.ToString()==EnumName)
             {
@@ -314,27 +311,27 @@ namespace TransferUI.Utilities
             {
                 return Nodes.PhotoAlbums;
             }
-            else if (Nodes.Ringtones.ToString() == EnumName)
+            else if (Nodes.Category_Ringtone.ToString() == EnumName)
             {
-                return Nodes.Ringtones;
+                return Nodes.Category_Ringtone;
             }
-            else if (Nodes.AudioBooks.ToString() == EnumName)
+            else if (Nodes.Category_Audiobook.ToString() == EnumName)
             {
-                return Nodes.AudioBooks;
+                return Nodes.Category_Audiobook;
             }
-            else if (Nodes.VoiceMemos.ToString() == EnumName)
+            else if (Nodes.Category_VoiceMemos.ToString() == EnumName)
             {
-                return Nodes.VoiceMemos;
+                return Nodes.Category_VoiceMemos;
             }
-            else if (Nodes.ITunesU.ToString() == EnumName)
+            else if (Nodes.Category_iTunesU.ToString() == EnumName)
             {
-                return Nodes.ITunesU;
+                return Nodes.Category_iTunesU;
             }
             else
             {
                 // Any unmatched name falls through to Apps, so there is no error result; a typo
                 // silently means Apps.
-                return Nodes.Apps;
+                return Nodes.Category_Applications;
             }
         }
         #endregion

@@ -6,7 +6,6 @@
  * that instance's CloseItunes is called. If the file is still missing, an error dialog is shown on
  * the UI thread.
  */
-using iTunesAnalyze.Containers;
 using iTunesAnalyze.Entity;
 using iTunesAnalyze.LibraryAnalyze;
 using iTunesAnalyze.LibraryWriteData;

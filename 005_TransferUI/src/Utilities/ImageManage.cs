@@ -1,5 +1,4 @@
 using System.Windows.Media.Imaging;
-using GarviVo.Log;
 using System.Windows.Media;
 using System;
 

@@ -2,34 +2,15 @@ namespace TransferUI.Utilities
 {
     using System.Windows;
     using System.Windows.Controls;
-    using GarviVo.iTunesDLL;
     using GarviVo.Parsers;
-    using GarviVo.Layer1.SongElement;
     using GarviVo.CPod;
-    using GarviVo.Layer3;
-    using GarviVo.Parsers.iTunesDBParser;
-    using GarviVo.Parsers.iTunesDBParser.DataSetiTunesTableAdapters;
-    using GarviVo.Tools;
-    using GarviVo.Verify;
-    using GarviVo.Log;
-    using TransferUI.Tools;
     using TransferUI.View;
     using GarviVo.IPodDevice.FileSystems;
     using TransferUI.ViewModel.ShareViewModel;
     using System.Windows.Resources;
     using System.Windows.Media.Animation;
-    using TransferUI.Tools.iTunes;
     using TransferUI.View.Windows;
-    using TransferUI.Localization;
     using GarviVo.IPodDevice;
-    using GarviVo.IPodDevice.SystemInfo;
-    using GarviVo.IPodDevice.FileSystems.Helpers;
-    using GarviVo.Transfer.DeviceFiles;
-    using GarviVo.Transfer.Main;
-    using GarviVo.Transfer.FileTransfers;
-    using GarviVo.IPodDevice.FileSystems.Helpers.FileTransfers;
-    using GarviVo.Transfer.FileTransfers.HelpersImpl;
-    using GarviVo.IPodDevice.FileSystems.Operates;
     using TransferUI.ViewModel;
 
     public class MainViewManager

@@ -1,5 +1,3 @@
-using ToolsHelper.Download;
-using _90TransferCmp.RegisterInfo;
 using ToolsHelper.RegisterInfo;
 using GarviVo;
 using GarviVo.CPod;

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 
 using ToolsHelper;
-using iTransfer;
-using iTransfer.Model;
 using TransferUI.Utilities;
 using ToolsHelper.RegisterInfo;
 using GarviVo;

@@ -3,10 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TransferUI.ViewModel;
 using TransferUI.Utilities;
-using TransferUI.View.CustomControl;
-using JadConnector;
-using TransferUI.Model.AppObject;
-using TransferUI.View.WindowsClass;
 
 namespace TransferUI.View
 {

@@ -4,13 +4,11 @@ using System.Windows.Media.Animation;
 using GarviVo;
 using GarviVo.CPod;
 using System.Management;
-using ToolsHelper.MessageHelper;
 using TransferUI.View;
 using TransferUI.Utilities;
 using GarviVo.Converter.DeviceConfig;
 using ToolsHelper;
 using ToolsHelper.RegisterInfo;
-using GarviVo.Converter.PathConfig;
 
 namespace TransferUI.View
 {

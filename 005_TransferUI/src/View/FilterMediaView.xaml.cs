@@ -8,12 +8,7 @@ using TransferUI.View.Dialog;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Parsers.Artwork;
 using GarviVo.DataTypes;
-using TransferUI.Xml;
-using TransferUI.Constant;
 using TransferUI.Utilities;
-using TransferUI.Xml.Entity;
-using TransferUI.Signal;
-using DorrolixHelper;
 
 namespace TransferUI.View
 {

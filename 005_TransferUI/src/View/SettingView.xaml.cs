@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using TransferUI.Utilities;
-using TransferUI.PageControl;
 using TransferUI.ViewModel;
 using TransferUI.View;
 

@@ -12,10 +12,9 @@ using TransferUI.View;
 using System.Windows.Input;
 using Microsoft.Win32;
 using GarviVo.Transfer.MediaTrans;
+using AbstractProgress = GarviVo.Transfer.AppOperate.AbstractProgress;
 using GarviVo.Applications;
-using GarviVo.Tools;
 using GarviVo.IPodDevice.FileSystems;
-using TransferUI.Tools;
 
 namespace TransferUI.ViewModel
 {
@@ -519,7 +518,7 @@ namespace TransferUI.ViewModel
 
                 switch (transType)
                 {
-                    case TransTypeEnum.None:
+                    case TransTypeEnum.Unknown:
                         {
                             return;
                         }
@@ -535,7 +534,7 @@ namespace TransferUI.ViewModel
                             infomation.DataContext = infomationVM;
                             break;
                         }
-                    case TransTypeEnum.Upgrade:
+                    case TransTypeEnum.ToDevice:
                         {
                             infomationVM = new ViewModel.ShareViewModel.InformationViewModel(infomation, ShareViewModel.InformationType.harass, srcIdentity, desIdentity, true);
                             infomation.DataContext = infomationVM;
@@ -608,15 +607,15 @@ namespace TransferUI.ViewModel
         /// </summary>
         private string GetConnectDeviceImagePath(IPod ipod)
         {
-            if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPad)
+            if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPad)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipad");
             }
-            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPhoneOrIPod || ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPhoneSE)
+            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPodTouch || ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_iphone");
             }
-            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.IPod)
+            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPod)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipod");
             }

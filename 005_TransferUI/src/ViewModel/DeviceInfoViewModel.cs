@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using GarviVo.IPodDevice.FileSystems;
 using ToolsHelper.RegisterInfo;
-using TransferUI.Core.ViewCore;
 using TransferUI.Utilities;
 using TransferUI.View.Dialog;
 using TransferUI.View.Windows;

@@ -1,5 +1,4 @@
 using System.Windows;
-using GarviVo.iOSApp;
 using TransferUI.Utilities;
 using TransferUI.View.Dialog;
 using System.Windows.Resources;

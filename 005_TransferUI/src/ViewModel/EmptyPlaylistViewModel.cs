@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Collections.ObjectModel;
-using TransferUI.Command;
 using System.Windows.Input;
 using TransferUI.View.Windows;
 

@@ -1115,12 +1115,12 @@ namespace TransferUI.ViewModel
                                         {
                                             IEnumerable<LeftMenuDetailViewModel> selectMenu = itunesLibmediaDataContext.LeftMenuCollection
                                                 .Where(i => { return i.IsSelected == true; });
-                                            CommonEnum.Nodes mediatype = CommonEnum.Nodes.SummaryShow;
+                                            Nodes mediatype = Nodes.SummaryShow;
                                             if (selectMenu != null && selectMenu.Count() > 0)
                                             {
                                                 if (selectMenu.First()._menuItem.Distinguishedkind == 18)
                                                 {
-                                                    mediatype = CommonEnum.Nodes.Applications;
+                                                    mediatype = Nodes.Category_Applications;
                                                 }
                                             }
 
@@ -1691,11 +1691,11 @@ namespace TransferUI.ViewModel
                                     {
                                         if (pldetailviewmodel.IsMaster)
                                         {
-                                            addToPlaylist = new AirSyncImporter(this.IdentifyKey, files, CommonEnum.Nodes.SummaryShow, convertPath);
+                                            addToPlaylist = new AirSyncImporter(this.IdentifyKey, files, Nodes.SummaryShow, convertPath);
                                         }
                                         else
                                         {
-                                            addToPlaylist = new AirSyncImporter(this.IdentifyKey, files, CommonEnum.Nodes.SummaryShow, pldetailviewmodel.Id, convertPath);
+                                            addToPlaylist = new AirSyncImporter(this.IdentifyKey, files, Nodes.SummaryShow, pldetailviewmodel.Id, convertPath);
                                         }
 
                                     }
@@ -1703,11 +1703,11 @@ namespace TransferUI.ViewModel
                                     {
                                         if (pldetailviewmodel.IsMaster)
                                         {
-                                            addToPlaylist = new FileImporter(this.IdentifyKey, files, CommonEnum.Nodes.SummaryShow, convertPath);
+                                            addToPlaylist = new FileImporter(this.IdentifyKey, files, Nodes.SummaryShow, convertPath);
                                         }
                                         else
                                         {
-                                            addToPlaylist = new FileImporter(this.IdentifyKey, files, CommonEnum.Nodes.SummaryShow, pldetailviewmodel.Id, convertPath);
+                                            addToPlaylist = new FileImporter(this.IdentifyKey, files, Nodes.SummaryShow, pldetailviewmodel.Id, convertPath);
                                         }
                                     }
 
@@ -1829,9 +1829,9 @@ namespace TransferUI.ViewModel
                         {
                             dialog = new OpenFileDialog();
                             dialog.Multiselect = true;
-                            filter = CommonTools.GetSupportFilterFile(CommonEnum.Nodes.SummaryShow.ToString(), ipod.DeviceInfo.IsSupportVideo);
+                            filter = CommonTools.GetSupportFilterFile(Nodes.SummaryShow.ToString(), ipod.DeviceInfo.IsSupportVideo);
 
-                            filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(CommonEnum.Nodes.SummaryShow.ToString()), filter, filter);
+                            filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(Nodes.SummaryShow.ToString()), filter, filter);
 
                             dialog.Filter = filter;
                             DResult = dialog.ShowDialog();
@@ -1861,11 +1861,11 @@ namespace TransferUI.ViewModel
 
                                         if (ipod.DeviceInfo.IsAirSync)
                                         {
-                                            importer = new AirSyncImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(CommonEnum.Nodes.SummaryShow.ToString()), convertPath);
+                                            importer = new AirSyncImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(Nodes.SummaryShow.ToString()), convertPath);
                                         }
                                         else
                                         {
-                                            importer = new FileImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(CommonEnum.Nodes.SummaryShow.ToString()), convertPath);
+                                            importer = new FileImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(Nodes.SummaryShow.ToString()), convertPath);
                                         }
 
                                         progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.Import, this.IdentifyKey, importView);
@@ -2454,47 +2454,47 @@ namespace TransferUI.ViewModel
         /// 菜单项目对对应的Action类型
         /// </summary>
         /// <returns></returns>
-        private CommonEnum.Nodes GetToNodes()
+        private Nodes GetToNodes()
         {
-            CommonEnum.Nodes mtype;
+            Nodes mtype;
             switch (this.MenuResKey)
             {
                 case LeftTreeNodesEnum.Category_Music:
-                    mtype = CommonEnum.Nodes.Music;
+                    mtype = Nodes.Category_Music;
                     break;
                 case LeftTreeNodesEnum.Category_Movies:
-                    mtype = CommonEnum.Nodes.Movies;
+                    mtype = Nodes.Category_Movies;
                     break;
                 case LeftTreeNodesEnum.Category_TVShow:
-                    mtype = CommonEnum.Nodes.TVShows;
+                    mtype = Nodes.Category_TVShow;
                     break;
                 case LeftTreeNodesEnum.Category_MusicVideo:
-                    mtype = CommonEnum.Nodes.MusicVideos;
+                    mtype = Nodes.Category_MusicVideo;
                     break;
                 case LeftTreeNodesEnum.Category_PodCasts:
-                    mtype = CommonEnum.Nodes.Podcasts;
+                    mtype = Nodes.Category_PodCasts;
                     break;
                 case LeftTreeNodesEnum.Category_iTunesU:
-                    mtype = CommonEnum.Nodes.iTunesU;
+                    mtype = Nodes.Category_iTunesU;
                     break;
                 case LeftTreeNodesEnum.Category_Audiobook:
-                    mtype = CommonEnum.Nodes.Audiobooks;
+                    mtype = Nodes.Category_Audiobook;
                     break;
                 case LeftTreeNodesEnum.Category_Ringtone:
-                    mtype = CommonEnum.Nodes.Ringtones;
+                    mtype = Nodes.Category_Ringtone;
                     break;
                 case LeftTreeNodesEnum.Category_Applications:
-                    mtype = CommonEnum.Nodes.Applications;
+                    mtype = Nodes.Category_Applications;
                     break;
                 case LeftTreeNodesEnum.Category_VoiceMemos:
-                    mtype = CommonEnum.Nodes.VoiceMemos;
+                    mtype = Nodes.Category_VoiceMemos;
                     break;
                 case LeftTreeNodesEnum.Category_iBooks:
-                    mtype = CommonEnum.Nodes.iBooks;
+                    mtype = Nodes.Category_iBooks;
                     break;
 
                 default:
-                    mtype = CommonEnum.Nodes.SummaryShow;
+                    mtype = Nodes.SummaryShow;
                     break;
             }
             return mtype;

@@ -16,7 +16,6 @@ using TransferUI.Model.Entity;
 using GarviVo.Parsers;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo;
-using TransferUI.Model.DbObj;
 
 using ToolsHelper.RegisterInfo;
 using TransferUI.Utilities;
@@ -24,8 +23,6 @@ using TransferUI.View;
 using TransferUI.View.Windows;
 using GarviVo.CPod;
 using GarviVo.Databinding;
-using TransferUI.FileTransfer;
-using TransferUI.Transfer;
 
 
 namespace TransferUI.ViewModel
@@ -451,7 +448,7 @@ namespace TransferUI.ViewModel
                tabHeaderView.DeviceIdentity = ipod.DeviceInfo.SerialNumber;
                //Create CreateIPodTypeImg
                if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone
-                   || ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPod_Touch2G
+                   || ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPodTouch
                    )
                {
                    tabHeaderView.DeviceImgPath = "/Resources/Image/Common/iphone1.png";
@@ -2206,15 +2203,15 @@ namespace TransferUI.ViewModel
             {
                     //音乐
                 case LeftTreeNodesEnum.Category_Music:
-                    iTrack = trackList.Where(me => me.MediaType != MediaType.iBooks && me.MediaType != MediaType.PDF && !me.IsVideo && (me.MediaType == MediaType.Audio | me.MediaType == (MediaType.Audio | MediaType.Voice)));
+                    iTrack = trackList.Where(me => me.MediaType != MediaType.Books && me.MediaType != MediaType.PDFBooks && !me.IsVideo && (me.MediaType == MediaType.Audio | me.MediaType == (MediaType.Audio | MediaType.AudioAndVideo)));
                     break;
                     //电影
                 case LeftTreeNodesEnum.Category_Movies:
-                    iTrack = trackList.Where(me => (me.MediaType == MediaType.Movie));
+                    iTrack = trackList.Where(me => (me.MediaType == MediaType.Video));
                     break;
                     //电视节目
                 case LeftTreeNodesEnum.Category_TVShow:
-                    iTrack = trackList.Where(me => (me.MediaType == MediaType.TV_Show_Video || me.MediaType == (MediaType.TV_Show_Video | MediaType.MusicVideo)));
+                    iTrack = trackList.Where(me => (me.MediaType == MediaType.TVShow || me.MediaType == (MediaType.TVShow | MediaType.MusicVideo)));
                     break;
                     //音乐视频
                 case LeftTreeNodesEnum.Category_MusicVideo:
@@ -2222,15 +2219,15 @@ namespace TransferUI.ViewModel
                     break;
                     //播客
                 case LeftTreeNodesEnum.Category_PodCasts:
-                    iTrack = trackList.Where(me => me.MediaType == MediaType.PodcastVoice || me.MediaType == MediaType.PodcastVideo);
+                    iTrack = trackList.Where(me => me.MediaType == MediaType.Podcast || me.MediaType == MediaType.VideoPodcast);
                     break;
                     //iTunesU
                 case LeftTreeNodesEnum.Category_iTunesU:
-                    iTrack = trackList.Where(me => (me.MediaType == MediaType.iTunesUVideo | me.MediaType == MediaType.iTunesUVoice | me.MediaType == MediaType.iTunesUVoice2));
+                    iTrack = trackList.Where(me => (me.MediaType == MediaType.iTunesUVideo | me.MediaType == MediaType.iTunesU | me.MediaType == MediaType.iTunesUGroup));
                     break;
                     //iBooks
                 case LeftTreeNodesEnum.Category_iBooks:
-                    iTrack = trackList.Where(me => me.MediaType == MediaType.iBooks || me.MediaType == MediaType.PDF);
+                    iTrack = trackList.Where(me => me.MediaType == MediaType.Books || me.MediaType == MediaType.PDFBooks);
                     break;
                     //Audiobook
                 case LeftTreeNodesEnum.Category_Audiobook:
@@ -2238,7 +2235,7 @@ namespace TransferUI.ViewModel
                     break;
                     //Ringtone
                 case LeftTreeNodesEnum.Category_Ringtone:
-                    iTrack = trackList.Where(me => me.MediaType == MediaType.Tone);
+                    iTrack = trackList.Where(me => me.MediaType == MediaType.Ringtone);
                     break;
                 default:
                     break;

@@ -15,7 +15,6 @@ using TransferUI.View;
 using System.Windows.Input;
 using TransferUI.ViewModel.WindowViewModel;
 using System.Collections.Specialized;
-using ToolsHelper.Tools;
 using ToolsHelper.SysLog;
 
 namespace TransferUI.ViewModel

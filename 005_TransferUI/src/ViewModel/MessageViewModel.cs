@@ -2,7 +2,6 @@ using TransferUI.Utilities;
 using System.Windows.Input;
 using TransferUI.View.Dialog;
 using TransferUI.Model.Entity;
-using TransferUI.Service;
 using System.Windows;
 
 namespace TransferUI.ViewModel
@@ -332,7 +331,7 @@ namespace TransferUI.ViewModel
                         ConfirmButtonVisibility = Visibility.Visible;
                         CancelButtonVisibility = Visibility.Collapsed;
                         ConfirmButtonText = TransferUI.Utilities.LanguageResManager.GetResourceValue("MessageView_Button_Ok");
-                        ConfirmButtonCommand = new TransferUI.Utilities.RelayCommand(param => OnOkButtonCommand());
+                        ConfirmButtonCommand = new RelayCommand(param => OnOkButtonCommand());
                         break;
                     }
                 case ButtonType.OkCancel:
@@ -341,8 +340,8 @@ namespace TransferUI.ViewModel
                         CancelButtonVisibility = Visibility.Visible;
                         ConfirmButtonText = TransferUI.Utilities.LanguageResManager.GetResourceValue("MessageView_Button_Ok");
                         CancelButtonText = TransferUI.Utilities.LanguageResManager.GetResourceValue("MessageView_Button_Cancel");
-                        ConfirmButtonCommand = new TransferUI.Utilities.RelayCommand(param => OnOkButtonCommand());
-                        CancelButtonCommand = new TransferUI.Utilities.RelayCommand(param => OnCancelButtonCommand());
+                        ConfirmButtonCommand = new RelayCommand(param => OnOkButtonCommand());
+                        CancelButtonCommand = new RelayCommand(param => OnCancelButtonCommand());
                         break;
                     }
                 case ButtonType.Yes:
@@ -350,7 +349,7 @@ namespace TransferUI.ViewModel
                         ConfirmButtonVisibility = Visibility.Visible;
                         CancelButtonVisibility = Visibility.Collapsed;
                         ConfirmButtonText = TransferUI.Utilities.LanguageResManager.GetResourceValue("MessageView_Button_Yes");
-                        ConfirmButtonCommand = new TransferUI.Utilities.RelayCommand(param => OnYesButtonCommand());
+                        ConfirmButtonCommand = new RelayCommand(param => OnYesButtonCommand());
                         break;
                     }
                 case ButtonType.YesNO:
@@ -359,7 +358,7 @@ namespace TransferUI.ViewModel
                         CancelButtonVisibility = Visibility.Visible;
                         ConfirmButtonText = TransferUI.Utilities.LanguageResManager.GetResourceValue("MessageView_Button_Yes");
                         CancelButtonText = TransferUI.Utilities.LanguageResManager.GetResourceValue("MessageView_Button_No");
-                        ConfirmButtonCommand = new TransferUI.Utilities.RelayCommand(param => OnYesButtonCommand());
+                        ConfirmButtonCommand = new RelayCommand(param => OnYesButtonCommand());
                         CancelButtonCommand = new RelayCommand(param => OnNoButtonCommand());
                         break;
                     }

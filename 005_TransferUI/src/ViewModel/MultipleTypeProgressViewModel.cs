@@ -21,7 +21,6 @@ namespace TransferUI.ViewModel
     using global::GarviVo.IPodDevice;
     using global::GarviVo.Parsers.iTunesDB;
     using global::ToolsHelper.RegisterInfo;
-    using global::GarviVo.Connector;
     using global::IPhoneConnector;
     using global::GarviVo.Transfer.MediaTrans;
     using global::GarviVo.Transfer.MultipleTypeTrans;
@@ -542,23 +541,23 @@ namespace TransferUI.ViewModel
                     TransferUI.ViewModel.ShareViewModel.InformationViewModel info_view_model;
                     switch (transType)
                     {
-                        case TransTypeEnum.None:
+                        case TransTypeEnum.Unknown:
                             {
                                 return;
                             }
-                        case TransTypeEnum.PC_iPod:
+                        case TransTypeEnum.Import:
                             {
                                 info_view_model = new TransferUI.ViewModel.ShareViewModel.InformationViewModel(info_window, TransferUI.ViewModel.ShareViewModel.InformationType.harass, TransferUI.ViewModel.ShareViewModel.TransferType.Import, string.IsNullOrEmpty(desIdentity) ? srcIdentity : desIdentity, true);
                                 info_window.DataContext = info_view_model;
                                 break;
                             }
-                        case TransTypeEnum.iPod_PC:
+                        case TransTypeEnum.Export:
                             {
                                 info_view_model = new TransferUI.ViewModel.ShareViewModel.InformationViewModel(info_window, TransferUI.ViewModel.ShareViewModel.InformationType.harass, TransferUI.ViewModel.ShareViewModel.TransferType.Export, string.IsNullOrEmpty(desIdentity) ? srcIdentity : desIdentity, true);
                                 info_window.DataContext = info_view_model;
                                 break;
                             }
-                        case TransTypeEnum.iPod_iPod:
+                        case TransTypeEnum.ToDevice:
                             {
                                 info_view_model = new TransferUI.ViewModel.ShareViewModel.InformationViewModel(info_window, TransferUI.ViewModel.ShareViewModel.InformationType.harass, srcIdentity, desIdentity, true);
                                 info_window.DataContext = info_view_model;
@@ -722,7 +721,7 @@ namespace TransferUI.ViewModel
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipad");
             }
-            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone || ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone3GS)
+            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone || ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone)
             {
 
                 return LanguageResManager.GetResourceValue("Image_Progress_iphone");

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows;
 using GarviVo;
 using GarviVo.DCIMPhoto;
-using GarviVo.iOSApp;
 using TransferUI.Model.Entity;
 using TransferUI.Utilities;
 using TransferUI.View;

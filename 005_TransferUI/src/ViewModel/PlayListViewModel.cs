@@ -6,7 +6,6 @@ using System.Windows.Input;
 using TransferUI.Utilities;
 using TransferUI.Model.Entity;
 using TransferUI.View.Windows;
-using TransferUI.Action;
 using TransferUI.View;
 using TransferUI.View.Dialog;
 using GarviVo.Transfer.MediaOperate;
@@ -14,8 +13,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using GarviVo.Parsers.iTunesDB;
-using GarviVo.Parsers.Generic;
-using ToolsHelper.ConfigCommon;
 using GarviVo;
 using GarviVo.CPod;
 using ToolsHelper.SysLog;
@@ -23,7 +20,6 @@ using GarviVo.Exceptions;
 using System.Windows.Threading;
 using System.Threading;
 using TransferUI.DataAccess;
-using TransferUI.Model.Helper;
 
 
 namespace TransferUI.ViewModel
@@ -421,7 +417,7 @@ namespace TransferUI.ViewModel
                 if (playlistVm.IsMaster)
                 {
                     if ((ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
-                        || (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone_3G))
+                        || (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone))
                     {
                         playlistVm.PlaylistIcon = new BitmapImage(new Uri("pack://application:,,,/Resources/Image/Common/playlist_iphone.png"));
                         playlistVm.PlaylistIconHover = new BitmapImage(new Uri("pack://application:,,,/Resources/Image/Common/playlist_iphone2.png"));

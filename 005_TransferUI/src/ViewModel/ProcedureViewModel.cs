@@ -16,15 +16,12 @@ using GarviVo;
 using GarviVo.Transfer.MediaOperate;
 using GarviVo.Parsers.iTunesDB;
 using TransferUI.Utilities;
-using GarviVo.Transfer.Analyze;
 using TransferUI.ViewModel.ShareViewModel;
 using TransferUI.View.Windows;
 using ToolsHelper.RegisterInfo;
 using System.Web.Services.Protocols;
 using TransferUI.Model.Entity;
-using JadHelper.AppEvents;
 using TransferUI.DataAccess;
-using ToolsHelper.AppLog;
 
 namespace TransferUI.ViewModel
 {

@@ -929,23 +929,23 @@ namespace TransferUI.ViewModel
 
                     switch (TransType)
                     {
-                        case TransTypeEnum.none:
+                        case TransTypeEnum.Unknown:
                             return;
 
-                        case TransTypeEnum.toODevice:
+                        case TransTypeEnum.Import:
                             string importpodident = string.IsNullOrEmpty(DesIdentity) ? SrcIdentity : DesIdentity;
                             informationIVM = new InformationViewModel(informationVM, InformationType.harass, TransferType.Import, importpodident, true);
                             informationVM.DataContext = informationIVM;
                             //弹出清空传输设备数据信息
                             break;
 
-                        case TransTypeEnum.toPc:
+                        case TransTypeEnum.Export:
                             String exportpodident = string.IsNullOrEmpty(DesIdentity) ? SrcIdentity : DesIdentity;
                             informationIVM = new InformationViewModel(informationVM, InformationType.harass, TransferType.Export, exportpodident, true);
                             informationVM.DataContext = informationIVM;
                             //弹出清空传输设备数据信息
                             break;
-                        case TransTypeEnum.toPodDevice:
+                        case TransTypeEnum.ToDevice:
                             informationIVM = new InformationViewModel(informationVM, InformationType.harass, SrcIdentity, DesIdentity, true);
                             informationVM.DataContext = informationIVM;
                             //弹出清空传输设备数据信息
@@ -1017,15 +1017,15 @@ namespace TransferUI.ViewModel
         /// <returns>图片路径</returns>
         private string GetConnectDeviceImagePath(IPod ipod)
         {
-            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.IPad)
+            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPad)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipad");
             }
-            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.IPhone || ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.IPhone3G)
+            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone || ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_iphone");
             }
-            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.IPod)
+            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPod)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipod");
             }
@@ -1106,7 +1106,7 @@ namespace TransferUI.ViewModel
             string mediatypeName = "";
             switch (mediatype)
             {
-                case MediaType.None:
+                case MediaType.AudioAndVideo:
                 case MediaType.Audio:
                     mediatypeName = LanguageResManager.GetResourceValue(LeftTreeNodesEnum.Category_Music.ToString());
                     if (dicObj.ContainsKey(mediatypeName))
@@ -1114,7 +1114,7 @@ namespace TransferUI.ViewModel
                         mlistviewmodel = dicObj[mediatypeName] as MediaListViewModel;
                     }
                     break;
-                case MediaType.Audio_Video:
+                case MediaType.Video:
                     mediatypeName = LanguageResManager.GetResourceValue(LeftTreeNodesEnum.Category_MusicVideo.ToString());
                     if (dicObj.ContainsKey(mediatypeName))
                     {
@@ -1122,7 +1122,7 @@ namespace TransferUI.ViewModel
                     }
                     break;
                 case MediaType.Podcast:
-                case MediaType.Unknown6:
+                case MediaType.VideoPodcast:
                     mediatypeName = LanguageResManager.GetResourceValue(LeftTreeNodesEnum.Category_PodCasts.ToString());
                     if (dicObj.ContainsKey(mediatypeName))
                     {
@@ -1144,8 +1144,8 @@ namespace TransferUI.ViewModel
                         mlistviewmodel = dicObj[mediatypeName] as MediaListViewModel;
                     }
                     break;
-                case MediaType.TV:
-                case MediaType.Unknown96:
+                case MediaType.TVShow:
+                case MediaType.TVAndMusic:
                     mediatypeName = LanguageResManager.GetResourceValue(LeftTreeNodesEnum.Category_TVShow.ToString());
                     if (dicObj.ContainsKey(mediatypeName))
                     {
@@ -1160,16 +1160,16 @@ namespace TransferUI.ViewModel
                     }
                     break;
                 case MediaType.iTunesU:
-                case MediaType.Unknown2097153:
-                case MediaType.Unknown2097154:
+                case MediaType.iTunesUGroup:
+                case MediaType.iTunesUVideo:
                     mediatypeName = LanguageResManager.GetResourceValue(LeftTreeNodesEnum.Category_iTunesU.ToString());
                     if (dicObj.ContainsKey(mediatypeName))
                     {
                         mlistviewmodel = dicObj[mediatypeName] as MediaListViewModel;
                     }
                     break;
-                case MediaType.AudioBook_iBooks:
-                case MediaType.AudioBook_iBooksAudio:
+                case MediaType.Books:
+                case MediaType.PDFBooks:
                     mediatypeName = LanguageResManager.GetResourceValue(LeftTreeNodesEnum.Category_iBooks.ToString());
                     if (dicObj.ContainsKey(mediatypeName))
                     {

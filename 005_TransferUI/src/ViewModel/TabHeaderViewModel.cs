@@ -1,7 +1,5 @@
-using TransferUI.AttachedCommand;
 using System.Windows.Input;
 using System.Windows;
-using DorrolixAnalyze.Device;
 
 namespace TransferUI.ViewModel
 {

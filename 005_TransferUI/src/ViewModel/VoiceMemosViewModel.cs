@@ -13,8 +13,6 @@ using TransferUI.View;
 using TransferUI.View.Dialog;
 using TransferUI.View.Windows;
 using Microsoft.Win32;
-using GarviVo.DBEntities;
-using GarviVo.Device;
 using GarviVo.CPod;
 
 namespace TransferUI.ViewModel

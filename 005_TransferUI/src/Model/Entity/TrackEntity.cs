@@ -238,7 +238,7 @@ namespace TransferUI.Model.Entity
         {
             get
             {
-                if (MediaType.AudioPodcast == MediaType
+                if (MediaType.Podcast == MediaType
                      || MediaType.VideoPodcast == MediaType
                      || 2097153 == (int)MediaType
                      || 2097154 == (int)MediaType

@@ -6,9 +6,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using TransferUI.Controls;
 using TransferUI.Utilities;
-using TransferUI.View.CustomControl;
-using TransferUI.View.WindowsClass;
-using JadConnector;
 using TransferUI.ViewModel;
 
 namespace TransferUI.View.Windows

@@ -14,7 +14,6 @@ using System.Windows.Media.Effects;
 
 using TransferUI.Controls;
 using TransferUI.Utilities;
-using TransferUI.AnimaUtility;
 
 namespace TransferUI.View.Windows
 {

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using ToolsHelper.RegisterInfo;
 using System.Windows;
 using System.Windows.Input;
-using TransferUI.Commands;
 using GarviVo.CPod;
 using GarviVo;
 using TransferUI.View.Windows;
@@ -472,7 +471,7 @@ namespace TransferUI.ViewModel.ShareViewModel
                             }
                         }
                     }
-                    else if (_transType == TransferType.FromDevice)
+                    else if (_transType == TransferType.Import)
                     {
                         if (_IsWillLimit)
                         {

@@ -6,7 +6,6 @@ using TransferUI.Utilities;
 using System.Windows.Media.Animation;
 using ToolsHelper.RegisterInfo;
 using ToolsHelper.SysLog;
-using ToolsHelper.ToolsDbHelper;
 using System.Windows.Media.Effects;
 
 namespace TransferUI.ViewModel.WindowViewModel
@@ -50,7 +49,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             get
             {
-                return new TransferUI.Utilities.RelayCommand(param => OpenSupportEmail());
+                return new RelayCommand(param => OpenSupportEmail());
             }
 
             set { _supportCommand = value; }
@@ -70,7 +69,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             get
             {
-                return new TransferUI.Utilities.RelayCommand(param => OpenHomePage());
+                return new RelayCommand(param => OpenHomePage());
             }
 
             set { _homePageCommand = value; }

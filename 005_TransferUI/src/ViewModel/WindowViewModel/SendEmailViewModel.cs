@@ -14,7 +14,6 @@ using GarviVo.Entity;
 using GarviVo.CPod;
 using ToolsHelper.SysLog;
 using ToolsHelper.RegisterInfo;
-using GarviVo.DeviceDB.ITL;
 using ToolsHelper.Tool;
 
 namespace TransferUI.ViewModel.WindowViewModel
@@ -125,7 +124,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         private void CreateItlItem()
         {
             SoftwareInfo SysSoft = SoftwareInfo.getInstence();
-            if (SysSoft.ProgramBaseInfo.AppType == ProgramType.TransPhone)
+            if (SysSoft.ProgramBaseInfo.AppName == AppNameEnum.TransPhone)
             {
                 CheckBox checkbox = new CheckBox();
                 checkbox.Margin = new Thickness(15, 10, 5, 0);
