@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using GarviVo;
 using GarviVo.Converter;
 using GarviVo.Converter.MediaEntity;
@@ -94,9 +95,10 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
             return string.Format("-y -vcodec libx264 -r 30000/1001 -q 5 -b:v {0} -ab {1} -ar {2} -s {3} -acodec aac ", bitrate, LQAudioBitrate, LQAudioSamplingFrequency, size);
         }
 
+        // High quality presets take the high audio bitrate.
         private static string H264HighQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 3 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, LQAudioBitrate, size);
+            return string.Format("-y -vcodec libx264 -r 30000/1001 -q 3 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, HQAudioBitrate, size);
         }
 
         private static string MPEG4LowQuality(string bitrate, string size)
@@ -106,7 +108,7 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
 
         private static string MPEG4HighQuality(string bitrate, string size)
         {
-            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 2 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, LQAudioBitrate, size);
+            return string.Format("-y -vcodec mpeg4 -r 30000/1001 -q 2 -b:v {0} -ab {1} -s {2} -acodec aac ", bitrate, HQAudioBitrate, size);
         }
 
         private static string MPLowQuality()
@@ -129,19 +131,20 @@ namespace GarviVo.Converter.FFMPEGEncoderAsync
             return string.Format("-y -vn -ab {0} ", HQAudioBitrate);
         }
 
+        // Times with a "." whatever the culture: ffmpeg reads "40,01" as no time.
         private static string RingtoneLowQuality(double startSec, double length)
         {
-            return string.Format("-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
+            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
         }
 
         private static string RingtoneHighQuality(double startSec, double length)
         {
-            return string.Format("-y -vn -ab {0} -ss {1} -t {2} -acodec aac ", HQAudioBitrate, startSec, length);
+            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ss {1} -t {2} -acodec aac ", HQAudioBitrate, startSec, length);
         }
 
         private static string RingtoneLLowQuality(double startSec, double length)
         {
-            return string.Format("-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LLQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
+            return string.Format(CultureInfo.InvariantCulture, "-y -vn -ab {0} -ar {1} -ss {2} -t {3} -acodec aac ", LLQAudioBitrate, LQAudioSamplingFrequency, startSec, length);
         }
     }
 

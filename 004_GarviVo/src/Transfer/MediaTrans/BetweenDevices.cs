@@ -467,7 +467,10 @@ namespace GarviVo.Transfer.MediaTrans
                     else
                     {
                         LogMessager.WriteInfo("File Path Is Exist!");
-                        // 源文件不存在
+                        // 源文件不存在: counted and recorded as failed, like a file the target refuses
+                        faildCount++;
+                        ResultList.MediaFaildCount += 1;
+                        ResultList.RecordReult(item.Title + ext, ResultTypeEnum.Failed, "MSG_TranResult_Failed_Not_Existed");
                     }
                 }
                 else
@@ -563,7 +566,7 @@ namespace GarviVo.Transfer.MediaTrans
                    oodse.StackTrace,
                    oodse.Message), LogMessager.LogMessageType.Error);
                 faildCount += (TotalCount - CurrentIndex);
-                ResultList.MediaFaildCount += faildCount;
+                ResultList.MediaFaildCount += (TotalCount - CurrentIndex); // the files of this step, not the running total
                 ResultList.RecordReult(item.Title + ext,
                     ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace");
                 transTotalSize -= currentFileSize;
@@ -624,14 +627,7 @@ namespace GarviVo.Transfer.MediaTrans
                 else if (!software.IsRegister && (SuccessAnalyCount + MaxRefNum) >= software.ImportNum)
                 {
                     //产品限制
-                    if (DeviceImportNum < SourceDeviceExportNum)
-                    {
-                        OnProductLimitShowAEvent();
-                    }
-                    else
-                    {
-                        OnProductLimitShowAEvent();
-                    }
+                    OnProductLimitShowAEvent();
                     //设置文件传输状态
                     IsOutofSpace = false;
                     return false;
@@ -640,7 +636,11 @@ namespace GarviVo.Transfer.MediaTrans
             }
             else
             {
-                return false;
+                // No track could be built from this one: it fails alone, the transfer goes on.
+                faildCount++;
+                ResultList.MediaFaildCount += 1;
+                ResultList.RecordReult(item.Title + ext, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
+                transTotalSize -= currentFileSize;
             }
             return true;
         }

@@ -334,7 +334,7 @@ namespace GarviVo.Transfer.MediaTrans
                     OnProgressPopupEvent("MSG_TranResult_Failed_Driver_OutofSpace", ErrorLevelEnum.Error, new[] { exportDrive.Name });
 
                     faildCount += (TotalItem - CurrentItem);
-                    ResultList.MediaFaildCount += faildCount;
+                    ResultList.MediaFaildCount += (TotalItem - CurrentItem); // the files of this step, not the running total
                     ResultList.RecordReult(track.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", new[] { exportDrive.Name });
                     break;
                 }

@@ -540,7 +540,7 @@ namespace GarviVo.Transfer.MediaTrans
                                             ignoreCount += 1;
                                             entity = _importEntityList[i];
                                             otherlangName = System.IO.Path.GetFileName(entity.FilePath);
-                                            ResultList.MediaIgnoreCount += faildCount;
+                                            ResultList.MediaIgnoreCount += 1;
                                             ResultList.RecordReult(otherlangName, ResultTypeEnum.Failed, "MSG_TranResult_Failed_Device_OutofSpace", null);
                                         }
                                     }
@@ -554,7 +554,7 @@ namespace GarviVo.Transfer.MediaTrans
                                             ignoreCount += 1;
                                             entity = _importEntityList[i];
                                             otherlangName = System.IO.Path.GetFileName(entity.FilePath);
-                                            ResultList.MediaIgnoreCount += faildCount;
+                                            ResultList.MediaIgnoreCount += 1;
                                             ResultList.RecordReult(otherlangName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
                                         }
                                     }
@@ -685,7 +685,7 @@ namespace GarviVo.Transfer.MediaTrans
                 // Counts the current entity and all after it as failed, e.g. 10 entities with the
                 // failure at index 3 adds 7.
                 faildCount += (TotalCount - CurrentIndex);
-                ResultList.MediaFaildCount += faildCount;
+                ResultList.MediaFaildCount += (TotalCount - CurrentIndex); // the files of this step, not the running total
 
                 ResultList.RecordReult(trackInfo.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Device_OutofSpace", null);
                 transTotalSize = transTotalSize - currentFileSize;
@@ -732,8 +732,8 @@ namespace GarviVo.Transfer.MediaTrans
                 else
                 {
                     // Playlist import: the existing track is added to the playlist and counted as
-                    // a success. This branch does not return, so when the playlist exists the
-                    // existing track continues into the shared tail below.
+                    // a success. It is on the device already, so it does not go on to the shared
+                    // tail below (a second playlist entry and a copy with no new file).
                     Playlist pl = pod.Playlists.GetPlaylistById(_playlistID);
                     if (pl != null)
                     {
@@ -770,6 +770,8 @@ namespace GarviVo.Transfer.MediaTrans
                         
                     }
                     LogMessager.WriteInfo("Track exsit.");
+                    transTotalSize = transTotalSize - currentFileSize;
+                    return true;
                 }
                 
             }
@@ -849,7 +851,8 @@ namespace GarviVo.Transfer.MediaTrans
                         // Each pattern such as "*.mp3" becomes ".mp3" and is compared with exact,
                         // case-sensitive string equality to FileInfo.Extension; a missing file or
                         // an empty extension leaves the result false.
-                        if ((from e in supportExt where e.Replace('*', ' ').Trim() == fileExt select e).ToList().Count > 0)
+                        // Compared ignoring case, so "SONG.MP3" is taken as it is and not re-encoded.
+                        if ((from e in supportExt where string.Equals(e.Replace('*', ' ').Trim(), fileExt, StringComparison.OrdinalIgnoreCase) select e).ToList().Count > 0)
                         { ifSurpport = true; }
                         else
                         { ifSurpport = false; }

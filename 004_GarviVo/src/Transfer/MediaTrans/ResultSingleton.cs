@@ -174,7 +174,9 @@ namespace GarviVo.Transfer.MediaTrans
         public Boolean ChangeItemStatus(string FileName, CommonEnum.ResultTypeEnum ResultStatus, string MessID, params object[] Parms)
         {
             Boolean result = false;
-            RsultInfoEntity ResultInfoEntity = _resultInfoList.Find(p => p.ProgressEventName == FileName);
+            // Playlists are recorded in their own list (RecordPlaylistReult); ChangeCounter tells them apart.
+            RsultInfoEntity ResultInfoEntity = _resultInfoList.Find(p => p.ProgressEventName == FileName)
+                ?? _playlistResultInfoList.Find(p => p.ProgressEventName == FileName);
 
             if (ResultInfoEntity != null)
             {

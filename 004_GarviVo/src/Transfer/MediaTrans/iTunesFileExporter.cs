@@ -268,7 +268,7 @@ namespace GarviVo.Transfer.MediaTrans
 
                     //如果总共4000个文件，到1000个时就空间不足了，那么还有3000个文件并没有真正开始处理
                     faildCount += TotalItem - CurrentItem;
-                    ResultList.MediaFaildCount += faildCount;
+                    ResultList.MediaFaildCount += TotalItem - CurrentItem; // the files of this step, not the running total
                     ResultList.RecordReult(iTrack.Name, CommonEnum.ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", di.Name);
                     break;
                 }

@@ -507,7 +507,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     {
                                         OnProgressPopupEvent(@"MSG_TranResult_Failed_Driver_OutofSpace", ErrorLevelEnum.Remind, driver.Name);
                                         faildCount = faildCount + (TotalItem - CurrentItem);
-                                        ResultList.MediaFaildCount += faildCount;
+                                        ResultList.MediaFaildCount += (TotalItem - CurrentItem); // the files of this step, not the running total
                                         ResultList.RecordReult(descript.TrackName, ResultTypeEnum.Error, @"MSG_TranResult_Failed_Driver_OutofSpace", driver.Name);
                                         ToolsHelper.SysLog.LogMessager.WriteDebug("Drive OutofSpace");
                                         break;

@@ -157,7 +157,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     this.pod.FileSystem.SyncCancelled -= new EventHandler(base.OnSyncCancelled);
                                 }
                                 base.EndSync();
-                                base.OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, new object[] { this.successCount.ToString(), this.exsitCount.ToString(), this.faildCount.ToString(), (((this.TotalItem - this.successCount) - this.exsitCount) - this.ignoreCount).ToString(), this.ignoreCount.ToString() });
+                                base.OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, new object[] { this.successCount.ToString(), this.exsitCount.ToString(), this.faildCount.ToString(), this.ignoreCount.ToString() }); // success, exist, failed, ignored, as every job sends them
                             }
                         }
                         else
@@ -284,8 +284,9 @@ namespace GarviVo.Transfer.MediaTrans
                 }
                 base.OnProgressTextBoxEvent("MSG_COM_Transfer_Completed", null);
             }
-            else
+            else if ((this.pod == null) || this.pod.DeviceInfo.IsAirSync)
             {
+                // Other devices get the result once, below.
                 base.OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, new object[] { this.successCount.ToString(), this.exsitCount.ToString(), this.faildCount.ToString(), this.ignoreCount.ToString() });
             }
             if (!base.GetType().ToString().EndsWith("AirSyncImporter") && (this.pod != null) && !this.pod.DeviceInfo.IsAirSync)
@@ -312,7 +313,7 @@ namespace GarviVo.Transfer.MediaTrans
             }
             bool isAudio = false;
             bool isVideo = false;
-            string[] supportExt = CommonTools.GetSupportFile(Nodes.Category_AllMedia.ToString(), out isAudio, out isVideo, this.pod.DeviceInfo.IsSupportVideo).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] supportExt = CommonTools.GetSupportFile(Nodes.Category_AllMedia.ToString(), out isVideo, out isAudio, this.pod.DeviceInfo.IsSupportVideo).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             totalCount = this.iTunesTrackList.Count<SourceTrack>();
             bool isMediaConvert = this.configPlist.MediaFormat != MediaFormatEnum.noMediaConvert;
             bool isAudioConvert = this.configPlist.AudioFormat != MediaFormatEnum.noAudiaConvert;
@@ -327,7 +328,7 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     if (!IsConvert)
                     {
-                        needConvert = this.mediaConv.CheckDeviceConvert(this.pod, iTunesTrack.Location, isMediaConvert, isAudioConvert, isVideo, isVideo);
+                        needConvert = this.mediaConv.CheckDeviceConvert(this.pod, iTunesTrack.Location, isMediaConvert, isAudioConvert, isVideo, isAudio);
                     }
                     else
                     {
@@ -336,7 +337,7 @@ namespace GarviVo.Transfer.MediaTrans
                 }
                 if (!needConvert)
                 {
-                    recordText = "";
+                    recordText = Path.GetFileName(iTunesTrack.Location); // the name the unsupported file is recorded under
                     if (!this.threadBreak)
                     {
                         if (!string.IsNullOrEmpty(iTunesTrack.Location) && System.IO.File.Exists(iTunesTrack.Location))
@@ -380,6 +381,7 @@ namespace GarviVo.Transfer.MediaTrans
                                                 playlistByName = this.pod.Playlists.Add(playlist.Name);
                                                 this.ResultList.PlaylistSuccessCount++;
                                                 this.ResultList.RecordPlaylistReult(playlist.Name, ResultTypeEnum.Success, "MSG_PlaylistResult_Success", null);
+                                                this.CompletePlaylist.Add(playlist.Name);
                                             }
                                             else if ((playlistByName.IsMaster || playlistByName.IsSmartPlaylist) || (playlistByName.IsiTunesUPlaylist || playlistByName.IsPodcastPlaylist) || playlistByName.IsAudiobookPlaylist)
                                             {
@@ -389,6 +391,7 @@ namespace GarviVo.Transfer.MediaTrans
                                                     playlistByName = this.pod.Playlists.Add(playlist.Name + "1");
                                                     this.ResultList.PlaylistSuccessCount++;
                                                     this.ResultList.RecordPlaylistReult(playlist.Name, ResultTypeEnum.Success, "MSG_PlaylistResult_Success", null);
+                                                    this.CompletePlaylist.Add(playlist.Name);
                                                 }
                                             }
                                             if (track != null)
@@ -400,7 +403,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 }
                                 else if (this.software.IsSupportConverter)
                                 {
-                                    if (!this.mediaConv.CreateConvertInfo(iTunesTrack.Location, isMediaConvert, isAudioConvert, isAudio, isVideo))
+                                    if (!this.mediaConv.CreateConvertInfo(iTunesTrack.Location, isMediaConvert, isAudioConvert, isVideo, isAudio))
                                     {
                                         this.ignoreCount++;
                                         this.ResultList.MediaIgnoreCount++;
@@ -454,6 +457,7 @@ namespace GarviVo.Transfer.MediaTrans
                     playlistByName = this.pod.Playlists.Add(playlist.Name);
                     this.ResultList.PlaylistSuccessCount++;
                     this.ResultList.RecordPlaylistReult(playlist.Name, ResultTypeEnum.Success, "MSG_PlaylistResult_Success", null);
+                    this.CompletePlaylist.Add(playlist.Name);
                 }
                 else if (!playlistByName.IsUserDefinedPlaylist)
                 {
@@ -463,6 +467,7 @@ namespace GarviVo.Transfer.MediaTrans
                         this.pod.Playlists.Add(playlist.Name + "1");
                         this.ResultList.PlaylistSuccessCount++;
                         this.ResultList.RecordPlaylistReult(playlist.Name, ResultTypeEnum.Success, "MSG_PlaylistResult_Success", null);
+                        this.CompletePlaylist.Add(playlist.Name);
                     }
                     else
                     {
@@ -515,7 +520,7 @@ namespace GarviVo.Transfer.MediaTrans
             catch (OutOfDiskSpaceException spaceException)
             {
                 this.faildCount += TotalCount - CurrentIndex;
-                this.ResultList.MediaFaildCount += this.faildCount;
+                this.ResultList.MediaFaildCount += TotalCount - CurrentIndex; // the files of this step, not the running total
                 this.ResultList.RecordReult(item.Title, ResultTypeEnum.Failed, "MSG_TranResult_Failed_Device_OutofSpace", null);
                 this.transTotalSize -= this.currentFileSize;
                 base.OnProgressPopupEvent(spaceException.MessageId, ErrorLevelEnum.Error, spaceException.MsgParas);
@@ -656,14 +661,19 @@ namespace GarviVo.Transfer.MediaTrans
 
         protected override void OnFileProgressCompleteEvent(string messID, bool closeflag, params object[] parms)
         {
-            this.airSync.FileProgressMessageEvent -= new AbstractProgress.FileProgressMessageHandler(base.OnFileProgressMessageEvent);
-            this.airSync.FileTotalProgressMessageEvent -= new AbstractProgress.FileTotalProgressMessageHandler(base.OnFileTotalProgressMessageEvent);
-            this.airSync.FileProgressDetailEvent -= new AbstractProgress.FileProgressDetailHandler(base.OnFileProgressDetailEvent);
-            this.airSync.FileProgressCompleteEvent -= new AbstractProgress.FileProgressCompleteHandle(this.OnFileProgressCompleteEvent);
-            this.airSync.ProductLimitShowEvent -= new AbstractProgress.ProductLimitShowHandle(this.OnProductLimitShowEvent);
-            this.airSync.ProgressPopupEvent -= new AbstractProgress.ProgressPopupHandler(base.OnProgressPopupEvent);
-            this.airSync.ProgressTextBoxEvent -= new AbstractProgress.ProgressTextBoxHandler(base.OnProgressTextBoxEvent);
-            this.pod.EndSync();
+            // Only the AirSync's result has handlers to detach; an unknown device or a refused
+            // start ends here with no AirSync.
+            if (this.airSync != null)
+            {
+                this.airSync.FileProgressMessageEvent -= new AbstractProgress.FileProgressMessageHandler(base.OnFileProgressMessageEvent);
+                this.airSync.FileTotalProgressMessageEvent -= new AbstractProgress.FileTotalProgressMessageHandler(base.OnFileTotalProgressMessageEvent);
+                this.airSync.FileProgressDetailEvent -= new AbstractProgress.FileProgressDetailHandler(base.OnFileProgressDetailEvent);
+                this.airSync.FileProgressCompleteEvent -= new AbstractProgress.FileProgressCompleteHandle(this.OnFileProgressCompleteEvent);
+                this.airSync.ProductLimitShowEvent -= new AbstractProgress.ProductLimitShowHandle(this.OnProductLimitShowEvent);
+                this.airSync.ProgressPopupEvent -= new AbstractProgress.ProgressPopupHandler(base.OnProgressPopupEvent);
+                this.airSync.ProgressTextBoxEvent -= new AbstractProgress.ProgressTextBoxHandler(base.OnProgressTextBoxEvent);
+                this.pod.EndSync();
+            }
             base.OnFileProgressCompleteEvent(messID, closeflag, parms);
         }
     }

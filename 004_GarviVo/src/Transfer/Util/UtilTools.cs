@@ -435,7 +435,7 @@ namespace GarviVo.Transfer.Util
                 if (containRatingAndPlayCount)
                 {
                     newTrack.PlayCount = entity.Playcount;
-                    newTrack.Rating = entity.Rating;
+                    newTrack.Rating = entity.Rating / 20; // iTunes rates 0-100, as on the TagLib path
                     newTrack.LastPlayedInt = (uint)entity.Lastplaydate;
 
                 }
