@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Tests
 {
+    // In the "Devices" collection: the iTunes stand-in follows ITUNES_STANDIN_LIBRARY, one setting for the process, which MediaJobsTests points elsewhere.
+    [Collection("Devices")]
     public class ITunesLibraryTests
     {
         static byte[] Int(int v) { return Util.GetBytes(v, 4); }

@@ -14,6 +14,9 @@ using GarviVo.Transfer.MediaOperate;
 using GarviVo.Transfer.Entity;
 using GarviVo.Transfer.MediaTrans;
 using IPhoneConnector;
+using iTunesAnalyze.LibraryAnalyze;
+using iTunesAnalyze.LibraryWriteData;
+using iTunesAnalyze.Util;
 using ToolsHelper.RegisterInfo;
 using Xunit;
 
@@ -52,11 +55,22 @@ public class MediaJobsTests
         return file;
     }
 
+    /// <summary>The iTunes stand-in's library where the program looks on a PC: the user's Music/iTunes folder
+    /// (My Music moved into the test folder through the XDG user-dirs file that build.sh's XDG_CONFIG_HOME holds).</summary>
+    static string ITunesFolder()
+    {
+        File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_MUSIC_DIR=\"" + Path.Combine(Root, "Music") + "\"\n");
+        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
+        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", folder);
+        iTunesAppClass.getInstence();   // iTunes starts and keeps its library
+        return folder;
+    }
+
     /// <summary>A track put on the device the way the importers do it, saved.</summary>
-    static Track Put(IPod pod, string title, MediaType kind, string ext = ".mp3")
+    static Track Put(IPod pod, string title, MediaType kind, string ext = ".mp3", bool audio = false)
     {
         string file = Path.Combine(Root, title + ext);
-        File.WriteAllBytes(file, new byte[1000]);
+        if (audio) Tone(title, ext); else File.WriteAllBytes(file, new byte[1000]);
         Track track = pod.Tracks.Add(new NewTrack { FilePath = file, Title = title, Length = 30000, DBMediaType = kind }, false, 1000);
         pod.FileSystem.CopyFileToDevice(file, Path.Combine(pod.FileSystem.DriveLetter, track.FilePath));
         pod.SaveChanges();
@@ -78,14 +92,13 @@ public class MediaJobsTests
 
     /// <summary>Runs a transfer and answers it as ProgressViewModel does (Stop prompts taken as OK, conversion end
     /// released); the counts of its result event: success, exist, failed, ignored.</summary>
-    static int[] Run(AbstractProgress job, Action<Track> created = null)
+    static int[] Run(AbstractProgress job, List<string> messages = null)
     {
         object[] counts = null;
         var done = new ManualResetEvent(false);
         job.ProgressPopupEvent += (m, level, p) => { if (level == ErrorLevelEnum.Stop) { job.IsDo = true; job.detailCollectedEvent.Set(); } };
         job.AllEncodeFinishedEvent += (m, p) => job.detailCollectedEvent.Set();
-        job.TrackCreateCompletedEvent += t => created?.Invoke(t);
-        job.FileProgressCompleteEvent += (m, close, p) => { counts = p; done.Set(); };
+        job.FileProgressCompleteEvent += (m, close, p) => { messages?.Add(m); counts = p; done.Set(); };
         job.startProgress();
         Assert.True(done.WaitOne(120000), job.GetType().Name + " did not complete");
         return counts.Select(c => int.Parse(c.ToString())).ToArray();
@@ -179,5 +192,47 @@ public class MediaJobsTests
         Assert.False(File.Exists(StandinDevices.Afc("JOB-DELETE", goneTone.FilePath)));
         var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
         Assert.Equal(new[] { Path.GetFileName(keepTone.FilePath) }, rings.Keys);
+    }
+
+    [Fact]
+    public void TracksExportedIntoITunesAreInItsLibraryFile()
+    {
+        string itunes = ITunesFolder();
+        IPod pod = Plug("JOB-TOITUNES");
+        Track one = Put(pod, "First Song", MediaType.Audio, ".mp3", true), two = Put(pod, "Second Song", MediaType.Audio, ".mp3", true);
+        Assert.Equal(Path.Combine(itunes, "iTunes Library.itl"), UtilTool.GetiTunesLibraryItlFilePath().Replace('\\', '/'));
+
+        // songs, playlists, already there
+        Assert.Equal(new[] { 2, 0, 0 }, Run(new iTunesLibExporter("JOB-TOITUNES", new List<Track> { one, two }, UtilTool.GetiTunesMediaFolder())));
+        Library library = new ParseLibrary().parse(new FileInfo(UtilTool.GetiTunesLibraryItlFilePath()));
+        Assert.Equal(new[] { "First Song", "Second Song" }, library.Tracks.Select(t => t.Name).Where(n => n.EndsWith(" Song")).OrderBy(n => n));
+        Assert.All(library.Tracks, t => Assert.True(File.Exists(t.Location)));
+    }
+
+    [Fact]
+    public void ITunesLibraryItemsGoToAFolderAndToADeviceAndAnUnknownDeviceEndsInTheResult()
+    {
+        string itunes = ITunesFolder();
+        int added = 0;
+        List<UnitFileEntity> done;
+        iTunesAppClass.getInstence().ImportFilesToLibrary(new List<UnitFileEntity> { new UnitFileEntity { FileaPth = Tone("Library Tune", ".mp3"), TrackName = "Library Tune" } }, false, ref added, out done, DateTime.Now.AddMinutes(-1));
+        // as the iTunes page loads the library (CommoniTunes)
+        Library library = new ParseLibrary().parse(new FileInfo(UtilTool.GetiTunesLibraryItlFilePath()));
+        List<iTunesAnalyze.Entity.Track> picked = library.Tracks.Where(t => t.Name == "Library Tune").ToList();
+
+        string folder = Path.Combine(Root, "from-itunes");
+        Directory.CreateDirectory(folder);
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new iTunesFileExporter(picked, folder, true)));
+        Assert.Equal(File.ReadAllBytes(picked[0].Location), File.ReadAllBytes(Directory.GetFiles(folder, "*.mp3", SearchOption.AllDirectories).Single()));
+
+        Plug("JOB-FROMITUNES");
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new iTunesToDevice("JOB-FROMITUNES", picked, null, false, Path.Combine(Root, "convert"))));
+        Track onDevice = StandinDevices.Reload("JOB-FROMITUNES").Tracks.Single();
+        Assert.Equal("Library Tune", onDevice.Title);
+        Assert.True(onDevice.FileIsExist);
+
+        var messages = new List<string>();
+        Assert.Equal(new[] { 0, 0, 0, 0 }, Run(new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert")), messages));
+        Assert.Equal(new[] { "MSG_COM_Transfer_Result" }, messages);
     }
 }

@@ -8,7 +8,11 @@
  *    the user playlists; Search looks in name, artist, album as the search field asks;
  *  - every change is written at once to <folder>/iTunes Music Library.xml (LibraryXMLPath), the
  *    plist layout that iTunesMusicXmlRead reads, and the library is read back from that file
- *    when a process first opens the folder.
+ *    when a process first opens the folder;
+ *  - with it, <folder>/iTunes Library.itl, the binary library that 001's ParseLibrary reads, is
+ *    written with 001's own Hdfm writer (version 10 layout: music folder, the tracks, the library
+ *    playlist as master, the user playlists). Pointing the setting at <My Music>/iTunes puts it
+ *    where the program looks for it on a PC.
  * The browser window only keeps its flags; Quit keeps the library as it is. Linked into
  * 001_iTunesAnalyze by its csproj, since the iTunesLib interfaces are local to that assembly.
  */
@@ -17,6 +21,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using iTunesAnalyze.LibraryAnalyze;
 using iTunesLib;
 using ToolsHelper.Plist;
 
@@ -59,7 +64,7 @@ namespace iTunesStandin
     /// </summary>
     public class StandinLibrary : IITSource
     {
-        public readonly string Folder, XmlPath, MediaFolder;
+        public readonly string Folder, XmlPath, MediaFolder, ItlPath;
         public readonly LibraryPlaylist Main;
         public readonly List<StandinTrack> Tracks = new List<StandinTrack>();
         public readonly List<StandinPlaylist> AllPlaylists = new List<StandinPlaylist>();
@@ -70,6 +75,7 @@ namespace iTunesStandin
             Folder = folder;
             XmlPath = Path.Combine(folder, "iTunes Music Library.xml");
             MediaFolder = Path.Combine(folder, "iTunes Media", "Music");
+            ItlPath = Path.Combine(folder, "iTunes Library.itl");
             Directory.CreateDirectory(MediaFolder);
             Main = new LibraryPlaylist(this, "Library", NextId());
             AllPlaylists.Add(Main);
@@ -141,7 +147,7 @@ namespace iTunesStandin
                 {
                     { "Track ID", (long)t.Id }, { "Name", t.Name }, { "Artist", t.Artist }, { "Album", t.Album },
                     { "Kind", t.Kind }, { "Size", new FileInfo(t.Location).Length }, { "Date Modified", t.ModificationDate },
-                    { "Date Added", t.DateAdded }, { "Play Count", (long)t.PlayedCount }, { "Rating", (long)t.Rating },
+                    { "Date Added", t.DateAdded }, { "Play Count", (long)t.PlayedCount }, { "Rating", (long)t.Rating }, { "Total Time", (long)t.TotalTime },
                     { "Persistent ID", t.Id.ToString("X16") }, { "Track Type", "File" }, { "Location", ToUrl(t.Location) }
                 };
             }
@@ -157,6 +163,65 @@ namespace iTunesStandin
                 { "Tracks", tracks }, { "Playlists", playlists }
             };
             PListReadWrite.writeXml(root, XmlPath);
+            SaveItl();
+        }
+
+        private static readonly DateTime MacEpoch = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        private static byte[] Int(int v) { return Util.GetBytes(v, 4); }
+
+        private static byte[] Chunk(string tag, params byte[][] parts)
+        {
+            byte[] body = parts.SelectMany(p => p).ToArray();
+            return Int(Util.fromString(tag)).Concat(Int(body.Length + 8)).Concat(body).ToArray();
+        }
+
+        /// <summary>A text data chunk (UTF-8) of the track or playlist before it.</summary>
+        private static byte[] Text(int type, string text)
+        {
+            byte[] b = System.Text.Encoding.UTF8.GetBytes(text ?? "");
+            return Chunk("hohm", Int(type), Int(2), Int(b.Length), Int(0), b);
+        }
+
+        private static int MacTime(DateTime t) { return (int)(uint)Math.Max(0, (t.ToUniversalTime() - MacEpoch).TotalSeconds); }
+
+        /// <summary>An 8-byte persistent id from the library's number for the item.</summary>
+        private static byte[] Pid(int id) { return Int(0).Concat(Int(id)).ToArray(); }
+
+        private static byte[] PlaylistChunks(StandinPlaylist p, bool master)
+        {
+            return Chunk("hpim", Int(master ? 1 : 0), Int(p.playlistID), Int(0), Int(1), Pid(p.playlistID))
+                .Concat(Text(ParseLibrary.HOHM_PLAYLIST_NAME, p.Name))
+                .Concat(p.Items.SelectMany(t => Chunk("hptm", Int(t.Id)))).ToArray();
+        }
+
+        /// <summary>
+        /// Writes iTunes Library.itl: an inline hdfm header, the music folder, each track (htim and
+        /// its name, artist, album, kind and location), then the playlists with their entries.
+        /// </summary>
+        private void SaveItl()
+        {
+            byte[] inline = Int(0).Concat(Int(0)).Concat(Int(0)).Concat(new byte[] { 4 }).Concat(System.Text.Encoding.ASCII.GetBytes("10.0")).ToArray();
+            Hdfm header = Hdfm.readInline(new BinaryReader(new MemoryStream(inline)), inline.Length + 8, 8, true);
+            IEnumerable<byte> body = Chunk("hdfm", inline).Concat(Text(ParseLibrary.HOHM_LOCATION, ToUrl(Path.Combine(Folder, "iTunes Media")) + "/"));
+            foreach (StandinTrack t in Tracks)
+            {
+                string ext = Path.GetExtension(t.Location).ToLowerInvariant();
+                int kind = ext == ".mp4" || ext == ".m4v" || ext == ".mov" ? 2 : 1;
+                body = body.Concat(Chunk("htim", Int(t.Id), Int((int)new FileInfo(t.Location).Length), Int(t.TotalTime), Int(0), Int(0),
+                        Int(t.PlayedCount), Int(t.PlayedDate == default(DateTime) ? 0 : MacTime(t.PlayedDate)), Int(t.Rating), Int(kind),
+                        Int(MacTime(t.DateAdded)), Int(MacTime(t.ModificationDate)), Int(0), Int(0), new byte[2], Pid(t.Id)))
+                    .Concat(Text(ParseLibrary.HOHM_NAME, t.Name)).Concat(Text(ParseLibrary.HOHM_ARTIST, t.Artist))
+                    .Concat(Text(ParseLibrary.HOHM_ALBUM, t.Album)).Concat(Text(ParseLibrary.HOHM_KIND, t.Kind))
+                    .Concat(Text(ParseLibrary.HOHM_LOCATION, ToUrl(t.Location)));
+            }
+            foreach (StandinPlaylist p in AllPlaylists)
+            {
+                body = body.Concat(PlaylistChunks(p, p == Main));
+            }
+            header.fileData = body.ToArray();
+            header.compressContents = true;
+            header.write(new BinaryWriter(File.Create(ItlPath)));
         }
 
         private void Load()
@@ -172,6 +237,7 @@ namespace iTunesStandin
                 t.ModificationDate = (DateTime)d["Date Modified"];
                 t.PlayedCount = Convert.ToInt32(d["Play Count"]);
                 t.Rating = Convert.ToInt32(d["Rating"]);
+                t.TotalTime = d.ContainsKey("Total Time") ? Convert.ToInt32(d["Total Time"]) : 0;
                 byId[t.Id] = t;
                 Tracks.Add(t);
             }
@@ -217,6 +283,7 @@ namespace iTunesStandin
                 using (TagLib.File f = TagLib.File.Create(Location))
                 {
                     SetTags(string.IsNullOrEmpty(f.Tag.Title) ? Name : f.Tag.Title, f.Tag.FirstPerformer ?? "", f.Tag.Album ?? "", f.MimeType);
+                    TotalTime = (int)f.Properties.Duration.TotalMilliseconds;
                 }
             }
             catch (Exception)
@@ -227,6 +294,8 @@ namespace iTunesStandin
         public void SetTags(string name, string artist, string album, string kind) { Name = name; Artist = artist; Album = album; Kind = kind; }
 
         public string Kind;
+        /// <summary>Duration in milliseconds, from the file's properties.</summary>
+        public int TotalTime;
         public string Name { get; set; }
         public string Album { get; set; }
         public string Artist { get; set; }
