@@ -1,11 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Claunia.PropertyList;
 using GarviVo;
+using GarviVo.CommonEnum;
 using GarviVo.CPod;
+using GarviVo.Parsers.iTunesDB;
 using GarviVo.Transfer;
+using GarviVo.Transfer.Entity;
+using GarviVo.Transfer.MediaTrans;
 using Xunit;
 
 /// <summary>iOS 5+ sync (004 AirSync over IPod's message loop) against the sync-host stand-in (stubs/airtraffic).</summary>
@@ -18,10 +24,11 @@ public class AirSyncTests
         IPhoneConnector.IPhoneConnectionListener.StartListen();
     }
 
-    /// <summary>An iPhone 4S at iOS 5.1.1 arrives, its media is read and it is pooled under its serial number, as CIPodConnect pools it.</summary>
+    /// <summary>An iPhone 3GS at iOS 5.1.1 (its database needs no Apple checksum, so the host's own writer saves it too) arrives,
+    /// its media is read and it is pooled under its serial number, as CIPodConnect pools it.</summary>
     static IPod PlugAirSync(string udid)
     {
-        IPod pod = StandinDevices.PlugPod(udid, "iPhone4,1", "5.1.1", files: dir =>
+        IPod pod = StandinDevices.PlugPod(udid, "iPhone2,1", "5.1.1", files: dir =>
         {
             string path = Path.Combine(dir, "lockdown.plist");
             var lockdown = (NSDictionary)PropertyListParser.Parse(path);
@@ -30,7 +37,72 @@ public class AirSyncTests
         });
         Assert.True(pod.DeviceInfo.IsAirSync);
         CIPodManager.getInstence().AddCIPodToPool(CIPodConnect.GetKey(pod), pod);
+        ToolsHelper.RegisterInfo.DeviceRegInfo.getInstence().GetDeviceRegIniInfoByKey(pod.DeviceInfo.SerialNumber, true); // MainWindowViewModel.RegisterDevice
         return pod;
+    }
+
+    static readonly string Pc = Path.Combine(Path.GetTempPath(), "airsync-pc-" + Guid.NewGuid().ToString("N")), ConvertCache = Path.Combine(Pc, "convert");
+
+    /// <summary>A 3-second tone made by ffmpeg, with the title tag given.</summary>
+    static string Tone(string name, string title)
+    {
+        Directory.CreateDirectory(ConvertCache); // the program's settings name an existing folder
+        string path = Path.Combine(Pc, name);
+        Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -y -f lavfi -i sine=duration=3 -metadata title=" + title + " \"" + path + "\"") { UseShellExecute = false }).WaitForExit();
+        return path;
+    }
+
+    /// <summary>Runs the job as ProgressViewModel does and returns the parameters of its result event.</summary>
+    static object[] Run(AbstractProgress job)
+    {
+        object[] result = null;
+        var done = new ManualResetEventSlim();
+        job.FileProgressCompleteEvent += (id, close, parms) => { result = parms; done.Set(); };
+        job.startProgress();
+        Assert.True(done.Wait(30000), "the job never ended");
+        return result;
+    }
+
+    /// <summary>The operations of the sync plists the host left on the device, oldest first.</summary>
+    static NSDictionary[] SyncOperations(string udid)
+    {
+        string folder = StandinDevices.Afc(udid, "iTunes_Control/Sync/Media");
+        return Directory.GetFiles(folder, "Sync_*.plist").OrderBy(f => f)
+            .SelectMany(f => ((NSArray)((NSDictionary)PropertyListParser.Parse(f))["operations"]).Cast<NSDictionary>()).ToArray();
+    }
+
+    static List<TrackImportEntity> Files(params string[] paths) =>
+        paths.Select(f => new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
+
+    [Fact]
+    public void Mp3ImportedThroughAirSyncIsSentAndListedWhenTheDatabaseIsReadAgain()
+    {
+        string udid = "ios5-import";
+        PlugAirSync(udid);
+        var job = new AirSyncImporter(udid, Files(Tone("sunrise.mp3", "Sunrise")), Nodes.Category_Music, ConvertCache);
+        Assert.Equal("1", Run(job)[0]);
+
+        Track track = StandinDevices.Reload(udid).Tracks.Single(t => t.Title == "Sunrise");
+        Assert.Equal(MediaType.Audio, track.MediaType);
+        Assert.StartsWith("iTunes_Control/Music/F", track.FilePath);
+        Assert.Equal(new FileInfo(Path.Combine(Pc, "sunrise.mp3")).Length, new FileInfo(StandinDevices.Afc(udid, track.FilePath)).Length);
+        NSDictionary insert = SyncOperations(udid).Single(o => o["operation"].ToString() == "insert_track");
+        Assert.Equal(track.DBId, ((NSNumber)insert["pid"]).ToLong());
+        Assert.Equal("Sunrise", ((NSDictionary)insert["item"])["title"].ToString());
+    }
+
+    [Fact]
+    public void VoiceMemoImportedThroughAirSyncIsListedAsAVoiceMemo()
+    {
+        string udid = "ios5-memo";
+        PlugAirSync(udid);
+        var job = new AirSyncImporter(udid, Files(Tone("memo.m4a", "Meeting")), Nodes.Category_VoiceMemos, ConvertCache);
+        Assert.Equal("1", Run(job)[0]);
+
+        Track memo = StandinDevices.Reload(udid).Tracks.Single(t => t.Title == "Meeting");
+        Assert.Equal(MediaType.Voice, memo.MediaType);
+        Assert.True(File.Exists(StandinDevices.Afc(udid, memo.FilePath)));
+        Assert.Equal((long)MediaType.Voice, ((NSNumber)((NSDictionary)SyncOperations(udid).Single()["item"])["media_type"]).ToLong());
     }
 
     /// <summary>Saves the database as a playlist edit does (AbstractProcedure.SaveDataChange) and waits for the device's SyncFinished.</summary>

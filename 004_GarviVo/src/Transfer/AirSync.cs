@@ -19,6 +19,7 @@ using GarviVo.Parsers.iTunesDB;
 using GarviVo.Transfer.Entity;
 using GarviVo.Transfer.MediaTrans;
 using ToolsHelper.Plist;
+using ToolsHelper.RegisterInfo;
 using ToolsHelper.SysLog;
 
 namespace GarviVo.Transfer
@@ -48,6 +49,11 @@ namespace GarviVo.Transfer
         private IPod _ipod;
         /// <summary>Device the tracks are copied from; null when they come from local files.</summary>
         private IPod _sourcePod;
+        /// <summary>Identify keys of the devices, handed to ProductLimitShowEvent.</summary>
+        private string _identify, _sourceIdentify;
+        /// <summary>Files the trial had already let onto the device before this session; the trial stops the rest.</summary>
+        private int deviceImportNum;
+        private SoftwareInfo software = SoftwareInfo.getInstence();
         private SyncCtrType _ctrType = SyncCtrType.Other;
         private Nodes _mediaType = Nodes.Category_AllMedia;
         /// <summary>Tracks already added to the device's database whose files still have to be sent.</summary>
@@ -88,6 +94,7 @@ namespace GarviVo.Transfer
         public AirSync(string identifyKey, List<Track> createCompleteTrackList, string convertCacheFolder, long transTotalSize, int totalItem, int exsitCount, int ignoreCount)
         {
             _ipod = CIPodManager.getInstence().GetCIPodByKey(identifyKey);
+            _identify = identifyKey;
             _tracks = createCompleteTrackList;
             _cacheFolder = convertCacheFolder;
             this.transTotalSize = transTotalSize;
@@ -101,6 +108,7 @@ namespace GarviVo.Transfer
             : this(targetIdentify, completedTrackList, null, transTotalSize, totalItem, exsitCount, ignoreCount)
         {
             _sourcePod = CIPodManager.getInstence().GetCIPodByKey(sourceIdentify);
+            _sourceIdentify = sourceIdentify;
             _mediaType = selectedNode;
         }
 
@@ -367,6 +375,7 @@ namespace GarviVo.Transfer
                 {
                     _calculateTimer.Start();
                 }
+                deviceImportNum = DeviceRegInfo.getInstence().CheckIniUsedTime(_ipod.DeviceInfo.SerialNumber, RegKeyEnum.ImportNum);
                 _ipod.FileSystem.FileCopyProgress += OnFileCopyProgress;
                 foreach (ParamsAssetEntity asset in assets)
                 {
@@ -383,6 +392,15 @@ namespace GarviVo.Transfer
             Track track = long.TryParse(asset.AssetID, out pid) ? _tracks.Find(t => t.DBId == pid) : null;
             string title = track == null ? asset.AssetID : track.Title + Path.GetExtension(track.FilePath);
             ResultSingleton resultList = ResultSingleton.getInstence();
+            if (track != null && !threadBreak && software.IsNeedRegister && !software.IsRegister && successCount + deviceImportNum >= software.ImportNum)
+            {
+                // The trial's import count is used up: this file and the rest are not sent.
+                threadBreak = true;
+                if (ProductLimitShowEvent != null)
+                {
+                    ProductLimitShowEvent(_sourceIdentify, _identify, _sourcePod == null ? TransTypeEnum.Import : TransTypeEnum.ToDevice);
+                }
+            }
             if (track == null || threadBreak)
             {
                 if (track != null)
@@ -417,6 +435,8 @@ namespace GarviVo.Transfer
             catch (Exception ex)
             {
                 faildCount++;
+                resultList.MediaFaildCount++;
+                resultList.RecordReult(title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
                 OnProgressPopupEvent("MSG_COM_Transfer_Failed", ErrorLevelEnum.Remind, title);
                 iTunesAPI.ATHostConnectionSendFileError(athEntity.ThreadValue, CFString(asset.AssetID), CFString(asset.MediaTypeStr), (int)SendFileErrorType.FileTransferErrorETunesDBError);
@@ -475,6 +495,10 @@ namespace GarviVo.Transfer
             if (SyncFinishedEvent != null)
             {
                 SyncFinishedEvent();
+            }
+            if (_tracks.Count > 0 && software.IsNeedRegister && !software.IsRegister)
+            {
+                DeviceRegInfo.getInstence().WriteIniImportNumByKey(_ipod.DeviceInfo.SerialNumber, successCount);
             }
             if (_tracks.Count > 0 && FileProgressCompleteEvent != null)
             {

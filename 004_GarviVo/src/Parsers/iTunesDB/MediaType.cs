@@ -16,6 +16,8 @@ namespace GarviVo.Parsers.iTunesDB
         TVShow = 64,
         TVAndMusic = 96,
         Ringtone = 16384,
+        /// <summary>A voice memo: the kind the device lists its voice memos under.</summary>
+        Voice = 1048576,
         iTunesUGroup = 2097152,
         iTunesU = 2097153,
         iTunesUVideo = 2097154,
