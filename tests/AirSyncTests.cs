@@ -11,6 +11,7 @@ using GarviVo.CPod;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Transfer;
 using GarviVo.Transfer.Entity;
+using GarviVo.Transfer.MediaOperate;
 using GarviVo.Transfer.MediaTrans;
 using Xunit;
 
@@ -71,6 +72,15 @@ public class AirSyncTests
             .SelectMany(f => ((NSArray)((NSDictionary)PropertyListParser.Parse(f))["operations"]).Cast<NSDictionary>()).ToArray();
     }
 
+    /// <summary>Runs a playlist edit as ProcedureViewModel does, until it reports completion.</summary>
+    static void Run(AbstractProcedure procedure)
+    {
+        var done = new ManualResetEventSlim();
+        procedure.ProcedureCompeleteEvent += (id, parms) => done.Set();
+        procedure.StartProcedure();
+        Assert.True(done.Wait(30000), "the edit never completed");
+    }
+
     static List<TrackImportEntity> Files(params string[] paths) =>
         paths.Select(f => new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
 
@@ -89,6 +99,31 @@ public class AirSyncTests
         NSDictionary insert = SyncOperations(udid).Single(o => o["operation"].ToString() == "insert_track");
         Assert.Equal(track.DBId, ((NSNumber)insert["pid"]).ToLong());
         Assert.Equal("Sunrise", ((NSDictionary)insert["item"])["title"].ToString());
+    }
+
+    [Fact]
+    public void DeletedTrackAndAPlaylistCreatedThenEmptiedReachTheDevice()
+    {
+        string udid = "ios5-edit";
+        IPod pod = PlugAirSync(udid);
+        Assert.Equal("2", Run(new AirSyncImporter(udid, Files(Tone("keep.mp3", "Keep"), Tone("gone.mp3", "Gone")), Nodes.Category_Music, ConvertCache))[0]);
+        Track keep = pod.Tracks.Single(t => t.Title == "Keep"), gone = pod.Tracks.Single(t => t.Title == "Gone");
+
+        Playlist road = pod.Playlists.Add("Road"); // J20 names the playlist, J18 fills it, J24 empties it
+        Run(new AddTrackToList(udid, new List<Track> { keep, gone }, road.Id));
+        Run(new RemoveTrackFromList(udid, new List<Track> { keep, gone }, road.Id));
+        pod.Tracks.Remove(gone); // J17: the tracks leave the database, which is then saved
+        SaveThroughAirSync(pod);
+
+        string[] kept = File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log"));
+        Assert.Contains("delete_track " + gone.DBId, kept);
+        NSArray[] roadItems = SyncOperations(udid).Where(o => o["operation"].ToString() == "update_playlist" && ((NSNumber)o["pid"]).ToLong() == road.Id)
+            .Select(o => (NSArray)o["items"]).ToArray();
+        Assert.Equal(new[] { 2, 0, 0 }, roadItems.Select(a => a.Count));
+        IPod device = StandinDevices.Reload(udid);
+        Assert.Equal(new[] { "Keep" }, device.Tracks.Select(t => t.Title));
+        Assert.Empty(device.Playlists.GetPlaylistByName("Road").Tracks);
+        Assert.False(File.Exists(StandinDevices.Afc(udid, gone.FilePath)));
     }
 
     [Fact]

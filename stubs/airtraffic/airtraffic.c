@@ -11,10 +11,16 @@
  *   device gone      -> ConnectionInvalid (once, when its folder has left the devices folder)
  * The assets sent are the "insert_track" pids of the sync plist the host wrote for the new anchor,
  * read as XML from <MOBILEDEVICE_STANDIN_ROOT>/<device id>/afc/iTunes_Control/Sync/Media/.
+ * Like a device, it keeps in its folder (<root>/<device id>/) what the host sent: "anchors" holds
+ * the last anchor of each dataclass, so a later connection goes on from that revision (the sync
+ * plists stay), and "airtraffic.log" has one line for each thing the host told it: its host info,
+ * each operation of a sync plist (name and pid: inserts, removals, playlist changes), each asset
+ * completed or refused, a failed sync.
  * Messages are dictionaries {Command, Params}. Every handle is a small number from one table, never
  * a heap address, because the program keeps them in 32-bit ints. Plain C.
  */
 #include <stdio.h>
+#include <stdarg.h>
 #include <stdlib.h>
 #include <string.h>
 #include <stdint.h>
@@ -225,6 +231,54 @@ static void *message(const char *command, void *params)
 
 static void post(obj *c, void *msg) { add_item(c, (uint32_t)(uintptr_t)msg); }
 
+/* <root>/<device id>/<name> */
+static void device_file(char *path, size_t size, obj *c, const char *name)
+{
+    const char *root = getenv("MOBILEDEVICE_STANDIN_ROOT");
+    snprintf(path, size, "%s/%s/%s", root ? root : ".", c->s, name);
+}
+
+/* one line of the device's record of what the host sent */
+static void keep(obj *c, const char *format, ...)
+{
+    char path[4096];
+    va_list args;
+    FILE *f;
+    device_file(path, sizeof path, c, "airtraffic.log");
+    if (!(f = fopen(path, "a"))) return;
+    va_start(args, format);
+    vfprintf(f, format, args);
+    va_end(args);
+    fputc('\n', f);
+    fclose(f);
+}
+
+static const char *text_of(void *h) { obj *o = get(h, T_STRING); return o ? o->s : ""; }
+
+static void load_anchors(obj *c)
+{
+    char path[4096], name[256], value[64];
+    FILE *f;
+    device_file(path, sizeof path, c, "anchors");
+    if (!(f = fopen(path, "r"))) return;
+    while (fscanf(f, "%255s %63s", name, value) == 2)
+        CFDictionarySetValue(H(c->anchors), str(name), str(value));
+    fclose(f);
+}
+
+static void save_anchors(obj *c)
+{
+    char path[4096];
+    obj *a = get(H(c->anchors), T_DICT);
+    FILE *f;
+    int i;
+    device_file(path, sizeof path, c, "anchors");
+    if (!a || !(f = fopen(path, "w"))) return;
+    for (i = 0; i + 1 < a->n; i += 2)
+        fprintf(f, "%s %s\n", text_of(H(a->items[i])), text_of(H(a->items[i + 1])));
+    fclose(f);
+}
+
 int ATHostConnectionCreateWithLibrary(void *libraryId, void *deviceId, int options)
 {
     obj *id = get(deviceId, T_STRING);
@@ -233,6 +287,7 @@ int ATHostConnectionCreateWithLibrary(void *libraryId, void *deviceId, int optio
     if (!c) return 0;
     c->s = strdup(id ? id->s : "");
     c->anchors = (uint32_t)(uintptr_t)CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
+    load_anchors(c);
     return (int)h;
 }
 
@@ -243,6 +298,8 @@ int ATHostConnectionSendHostInfo(int conn, void *info)
 {
     obj *c = get(H(conn), T_CONN);
     if (!c || !get(info, T_DICT)) return 1;
+    keep(c, "HostInfo LibraryID=%s SyncHostName=%s Version=%s", text_of(value_of(info, "LibraryID")),
+         text_of(value_of(info, "SyncHostName")), text_of(value_of(info, "Version")));
     post(c, message("SyncAllowed", NULL));
     return 0;
 }
@@ -270,16 +327,16 @@ int ATHostConnectionSendSyncRequest(int conn, void *dataclasses, void *anchors, 
     return 0;
 }
 
-/* pids of the insert_track operations in the host's XML sync plist for this anchor */
+/* The operations of the host's XML sync plist for this anchor are kept; the pids of its
+ * insert_track operations are the assets asked for. */
 static void *assets_of(obj *c, const char *anchor)
 {
     void *list = CFArrayCreateMutable(NULL, 0, NULL);
-    const char *root = getenv("MOBILEDEVICE_STANDIN_ROOT");
-    char path[4096], *text, *p, *pid;
+    char path[4096], name[64], *text, *p, *next, *q;
     FILE *f;
     long len;
-    snprintf(path, sizeof path, "%s/%s/afc/iTunes_Control/Sync/Media/Sync_%08ld.plist",
-             root ? root : ".", c->s, strtol(anchor, NULL, 10));
+    snprintf(name, sizeof name, "afc/iTunes_Control/Sync/Media/Sync_%08ld.plist", strtol(anchor, NULL, 10));
+    device_file(path, sizeof path, c, name);
     if (!(f = fopen(path, "rb"))) return list;
     fseek(f, 0, SEEK_END);
     len = ftell(f);
@@ -287,13 +344,15 @@ static void *assets_of(obj *c, const char *anchor)
     text = calloc(len + 1, 1);
     len = (long)fread(text, 1, len, f);
     fclose(f);
-    for (p = text; (p = strstr(p, "<string>insert_track</string>")) != NULL; p++) {
-        char *next = strstr(p + 1, "<string>insert_track</string>");
-        if ((pid = strstr(p, "<key>pid</key>")) && (!next || pid < next)
-            && (pid = strstr(pid, "<integer>")) != NULL) {
+    for (p = strstr(text, "<key>operation</key>"); p; p = next) {
+        char op[64] = "", id[32] = "";
+        next = strstr(p + 1, "<key>operation</key>");
+        if ((q = strstr(p, "<string>")) != NULL) sscanf(q + 8, "%63[^<]", op);
+        if ((q = strstr(p, "<key>pid</key>")) && (!next || q < next) && (q = strstr(q, "<integer>")) != NULL)
+            snprintf(id, sizeof id, "%lld", strtoll(q + 9, NULL, 10));
+        keep(c, "%s %s", op, id);
+        if (!strcmp(op, "insert_track") && *id) {
             void *asset = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
-            char id[32];
-            snprintf(id, sizeof id, "%lld", strtoll(pid + 9, NULL, 10));
             CFDictionarySetValue(asset, str("AssetID"), str(id));
             CFArrayAppendValue(list, asset);
         }
@@ -321,6 +380,7 @@ int ATHostConnectionSendMetadataSyncFinished(int conn, void *syncTypes, void *an
     }
     params = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
     CFDictionarySetValue(params, str("AssetManifest"), manifest);
+    save_anchors(c);
     c->pending = count;
     post(c, message("AssetManifest", params));
     if (count == 0) post(c, message("SyncFinished", NULL));
@@ -335,14 +395,28 @@ static int asset_done(int conn)
     return 0;
 }
 
-int ATHostConnectionSendAssetCompleted(int conn, void *assetId, void *dataclass, void *path) { return asset_done(conn); }
-int ATHostConnectionSendFileError(int conn, void *assetId, void *dataclass, int error) { return asset_done(conn); }
+int ATHostConnectionSendAssetCompleted(int conn, void *assetId, void *dataclass, void *path)
+{
+    obj *c = get(H(conn), T_CONN);
+    if (c) keep(c, "AssetCompleted %s %s %s", text_of(dataclass), text_of(assetId), text_of(path));
+    return asset_done(conn);
+}
+
+int ATHostConnectionSendFileError(int conn, void *assetId, void *dataclass, int error)
+{
+    obj *c = get(H(conn), T_CONN);
+    if (c) keep(c, "FileError %s %s %d", text_of(dataclass), text_of(assetId), error);
+    return asset_done(conn);
+}
 
 /* the host gave up: nothing more is expected of this sync */
 int ATHostConnectionSendSyncFailed(int conn, int error)
 {
     obj *c = get(H(conn), T_CONN);
-    if (c) c->pending = 0;
+    if (c) {
+        c->pending = 0;
+        keep(c, "SyncFailed %d", error);
+    }
     return c ? 0 : 1;
 }
 

@@ -1,12 +1,14 @@
 /*
  * Drives one media sync session with an iOS 5+ device through the callbacks raised by the IPod's
- * sync-host message loop, in the same way as PhotoSync. StartSync opens the host connection when
- * there is none, subscribes the handlers and sends the sync request for the Media dataclass when
+ * sync-host message loop, in the same way as PhotoSync. StartSync subscribes the handlers, opens
+ * the host connection when there is none and sends the sync request for the Media dataclass when
  * the device already allowed syncing. On ReadyForSync the device's database is saved, the sync plist
- * of the new revision (the tracks to insert, the track statistics and the playlists) is written
- * to /iTunes_Control/Sync/Media and the metadata reply names the new anchor. On AssetManifest each
- * asset asked for is copied from its source to the track's device path and reported completed,
- * with the same progress events as AbstractProgress. SyncFinished from the device ends the session.
+ * of the new revision (the tracks to insert, the tracks and playlists removed since the last sync,
+ * the track statistics and the playlists) is written to /iTunes_Control/Sync/Media and the
+ * metadata reply names the new anchor. On AssetManifest each asset asked for is copied from its
+ * source to the track's device path and reported completed (a failed one goes into the results),
+ * with the same progress events as AbstractProgress; the trial's import count stops the rest.
+ * SyncFinished from the device ends the session.
  */
 using System;
 using System.Collections.Generic;
@@ -295,6 +297,15 @@ namespace GarviVo.Transfer
                     { "location", new Dictionary<string, object> { { "path", track.FilePath ?? "" }, { "kind", track.FileType ?? "" } } },
                 });
             }
+            MusicDatabase database = _ipod.ITunesDB;
+            foreach (long pid in database.RemovedTrackIds)
+            {
+                operations.Add(new Dictionary<string, object> { { "operation", "delete_track" }, { "pid", pid } });
+            }
+            foreach (long pid in database.RemovedPlaylistIds)
+            {
+                operations.Add(new Dictionary<string, object> { { "operation", "delete_playlist" }, { "pid", pid } });
+            }
             if (_ctrType == SyncCtrType.Refresh)
             {
                 foreach (Track track in _ipod.Tracks)
@@ -341,6 +352,9 @@ namespace GarviVo.Transfer
             }
             _ipod.FileSystem.CopyFileToDevice(localPath, SyncPlistFolder + "/" + fileName);
             File.Delete(localPath);
+            // The device has been told of these removals.
+            database.RemovedTrackIds.Clear();
+            database.RemovedPlaylistIds.Clear();
         }
 
         /// <summary>

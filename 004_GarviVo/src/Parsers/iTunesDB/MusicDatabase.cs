@@ -32,6 +32,9 @@ namespace GarviVo.Parsers.iTunesDB
         public TrackList TracksList { get; private set; }
         public PlaylistList PlaylistsList { get; private set; }
         public bool IsDirty { get; set; }
+
+        /// <summary>Ids of the tracks and playlists removed since the last iOS 5 sync, which AirSync names in its sync plist.</summary>
+        internal readonly List<long> RemovedTrackIds = new List<long>(), RemovedPlaylistIds = new List<long>();
         internal DateTime ParsedTime { get; private set; }
         public CompatibilityType Compatibility { get; set; }
 

@@ -82,7 +82,10 @@ namespace GarviVo.Parsers.iTunesDB
                 foreach (Track track in pl.Tracks)
                     _iPod.Tracks.Remove(track);
             if (_playlists.Remove(pl))
+            {
+                _iPod.ITunesDB.RemovedPlaylistIds.Add(pl.Id);
                 _iPod.ITunesDB.IsDirty = true;
+            }
         }
 
         public Playlist GetPlaylistById(long playlistPersistentID)

@@ -180,6 +180,7 @@ namespace GarviVo.Parsers.iTunesDB
         {
             if (!_tracks.Remove(trackItem))
                 return false;
+            _iPod.ITunesDB.RemovedTrackIds.Add(trackItem.DBId);
             foreach (PlaylistList list in _iPod.ITunesDB.AllPlaylistLists())
                 list.RemoveTrackEverywhere(trackItem);
             if (_iPod.ArtworkDB != null)

@@ -644,6 +644,16 @@ namespace GarviVo.Transfer.MediaTrans
             return this.CheckSupportMediaType((int) itunesTrack.MediaType, itunesTrack.IsVideo);
         }
 
+        /// <summary>Stopping the job also stops its sync session, so the files not yet sent are cancelled.</summary>
+        public override bool SyncCancel()
+        {
+            if (this.airSync != null)
+            {
+                this.airSync.SyncCancel();
+            }
+            return base.SyncCancel();
+        }
+
         protected void OnSyncFinishedEvent()
         {
             if (this.pod.DeviceInfo.IsAirSync && (this.airSync != null))
