@@ -117,6 +117,10 @@ public class BookPhotoTests
             Assert.Equal(CompressionMethod.None, zip[0].CompressionMethod);
             Assert.Contains("OEBPS/content.opf", zip.EntryFileNames);
         }
+        // A book folder emptied on the device has nothing to export: a failure, not a success.
+        Directory.Delete(Afc("book-export", "Books/Novel.epub"), true);
+        Directory.CreateDirectory(Afc("book-export", "Books/Novel.epub"));
+        Assert.Equal(new object[] { "0", "0", "1", "0" }, Run(new BooksExporter("book-export", books.Where(b => b.MediaType == MediaType.Books).ToList(), Temp("book-export-again"))));
     }
 
     [Fact]
@@ -193,5 +197,68 @@ public class BookPhotoTests
         Assert.Equal(1, pod.DeleteRecord(new Dictionary<int, string> { { memos[0].Z_PK, memos[0].Path } }));
         Assert.False(File.Exists(Afc("memos", "Recordings/20120101 120000.m4a")));
         Assert.Equal(new[] { "20120102 120000" }, StandinDevices.Reload("memos").RecordingList().Select(m => m.Name));
+    }
+
+    [Fact]
+    public void DeviceFolderExportedAndAFileImportedOverAnExistingOneAndRenamed()
+    {
+        Plug("files", afc =>
+        {
+            Write(Path.Combine(afc, "Documents/notes/a.txt"), "note a");
+            Write(Path.Combine(afc, "Documents/notes/deep/b.txt"), "note b");
+            Write(Path.Combine(afc, "Documents/old.txt"), "old text");
+        });
+        string folder = Temp("files-out");
+        Run(new FileSystemExporter("files", new List<string> { "/Documents/notes" }, folder, false));
+        Assert.Equal("note b", File.ReadAllText(Path.Combine(folder, "notes", "deep", "b.txt")));
+
+        // The clash is put to the caller, who answers "overwrite" as the progress window does.
+        string local = Path.Combine(Temp("files-in"), "old.txt");
+        File.WriteAllText(local, "new text");
+        var importer = new FileSystemImporter("files", new List<string> { local }, "/Documents", false);
+        int asked = 0;
+        importer.FileExistsEvent += () => { asked++; importer.IsCover = true; importer.detailCollectedEvent.Set(); };
+        Run(importer);
+        Assert.Equal(1, asked);
+        Assert.Equal("new text", File.ReadAllText(Afc("files", "Documents/old.txt")));
+        Assert.Equal(new[] { "notes", "old.txt" }, Directory.GetFileSystemEntries(Afc("files", "Documents")).Select(Path.GetFileName).OrderBy(n => n));
+
+        Assert.Equal(new[] { "MSG_NewFolder_Success" }, Rename("/Documents/old.txt", "/Documents/kept.txt"));
+        Assert.Equal("new text", File.ReadAllText(Afc("files", "Documents/kept.txt")));
+        Assert.Equal(new[] { "error MSG_NewFolder_Failed_UnKnown" }, Rename("/Documents/missing.txt", "/Documents/other.txt"));
+        Assert.Equal(new[] { "error MSG_NewFolder_Failed_Exist" }, Rename("/Documents/kept.txt", "/Documents/notes"));
+    }
+
+    /// <summary>Renames on the "files" device as a caller of RenameFileSystem would, and returns what it reported.</summary>
+    static string[] Rename(string from, string to)
+    {
+        var reported = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        var done = new ManualResetEvent(false);
+        var rename = new GarviVo.Transfer.MediaOperate.RenameFileSystem("files", from, to, Path.GetFileName(to), false);
+        rename.ProcedureCompeleteEvent += (id, parms) => { reported.Enqueue(id); done.Set(); };
+        rename.ProcedureErrorEvent += (id, parms) => { reported.Enqueue("error " + id); done.Set(); };
+        rename.StartProcedure();
+        Assert.True(done.WaitOne(10000));
+        Thread.Sleep(500);
+        return reported.ToArray();
+    }
+
+    [Fact]
+    public void DeviceDatabasesAreBackedUpAndRestored()
+    {
+        IPod pod = Plug("backup");
+        byte[] cdb = File.ReadAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunesCDB"));
+        byte[] library = File.ReadAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunes Library.itlp/Library.itdb"));
+        GarviVo.DBFileBackUp.getInstence().BackupDBFile(pod);
+        var folders = GarviVo.DBFileBackUp.getInstence().GetAllBackupFolderName(pod);
+        Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd") + "-original", Assert.Single(folders).FileName);
+
+        File.WriteAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunesCDB"), new byte[] { 1, 2, 3 });
+        File.Delete(Afc("backup", "iTunes_Control/iTunes/iTunes Library.itlp/Library.itdb"));
+        Assert.True(StandinDevices.Reload("backup").MediaDamage);
+        Assert.True(GarviVo.DBFileBackUp.getInstence().RestoreBackupFile(pod, folders[0]));
+        Assert.Equal(cdb, File.ReadAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunesCDB")));
+        Assert.Equal(library, File.ReadAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunes Library.itlp/Library.itdb")));
+        Assert.False(StandinDevices.Reload("backup").MediaDamage);
     }
 }
