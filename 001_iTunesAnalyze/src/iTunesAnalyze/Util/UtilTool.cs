@@ -337,9 +337,16 @@ namespace iTunesAnalyze.Util
             System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcesses();
             foreach (System.Diagnostics.Process pp in p)
             {
-                if (pp.ProcessName.ToString().ToLower() == ProcesssName.ToLower())
+                try
                 {
-                    pp.Kill();
+                    if (pp.ProcessName.ToString().ToLower() == ProcesssName.ToLower())
+                    {
+                        pp.Kill();
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // ended while the list was read
                 }
             }
         }
