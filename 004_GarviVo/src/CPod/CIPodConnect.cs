@@ -5,6 +5,8 @@
  * background when asked to (IPodLoadAction.WaitJudgeIsLoad) and raises OnIPodCreatedFinished(key);
  * a device that leaves is dropped from the pool and OnIPodDisconnected is raised (sender: the key).
  * iOS devices come from IPhoneConnectionListener; disk-mode iPods from the window's drive messages.
+ * A device whose IPod cannot be made raises NeedCreateXMLEvent, so that the UI asks for its device
+ * info to be restored. VerifyCigSupport tells whether the hidden-path companion library is there.
  */
 using System;
 using System.IO;
@@ -16,6 +18,8 @@ using ToolsHelper.SysLog;
 
 namespace GarviVo.CPod
 {
+    public delegate void NeedCreateXMLEventHandler(ref bool runHelperExe);
+
     public class CIPodConnect
     {
         private static CIPodConnect _instance;
@@ -25,6 +29,10 @@ namespace GarviVo.CPod
         public event EventHandler OnIPodConnected;
         public event EventHandler OnIPodDisconnected;
         public event Action<string> OnIPodCreatedFinished;
+        public event NeedCreateXMLEventHandler NeedCreateXMLEvent;
+
+        /// <summary>Whether the library's Config.ini resource and its hidden-path companion are present (VerifyCigSupport).</summary>
+        public bool IsCigSupport { get; private set; }
 
         private CIPodConnect()
         {
@@ -81,6 +89,13 @@ namespace GarviVo.CPod
             }
         }
 
+        public void VerifyCigSupport()
+        {
+            string iniPath;
+            string cigPath;
+            IsCigSupport = Transfer.Util.UtilTools.InitResource(Util.GlobalTools.GetAppDataTempPath(), out iniPath, out cigPath) && File.Exists(cigPath);
+        }
+
         /// <summary>Receives the window's drive messages, so that disk-mode iPods are found as they are plugged in.</summary>
         public void ListenForDeviceChanges(IntPtr windowHandle)
         {
@@ -102,6 +117,11 @@ namespace GarviVo.CPod
                 catch (Exception ex)
                 {
                     LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+                    bool runHelperExe = false;
+                    if (NeedCreateXMLEvent != null)
+                    {
+                        NeedCreateXMLEvent(ref runHelperExe);
+                    }
                 }
             });
         }

@@ -26,7 +26,7 @@ namespace TransferUI.Utilities
             System.Threading.Thread th = new System.Threading.Thread(new System.Threading.ThreadStart(delegate()
             {
                 MainViewManager mainview = MainViewManager.getInstence();
-                LibraryAnalyze.Library lib = CommoniTunes.getInstence(true).Library;
+                iTunesAnalyze.LibraryAnalyze.Library lib = CommoniTunes.getInstence(true).Library;
                 if (lib != null)
                 {
                     System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>

@@ -1432,7 +1432,7 @@ namespace TransferUI.ViewModel
         /// </summary>
         private void LoadBattery()
         {
-            int capacity = ipod.DeviceInfo.CurrentCapacity;
+            int capacity = (int)ipod.DeviceInfo.CurrentCapacity;
             if (ipod.DeviceInfo.BarreyCharging)
             {
                 Battery = "Charging " + ipod.DeviceInfo.CurrentCapacity + "%";
@@ -1472,8 +1472,8 @@ namespace TransferUI.ViewModel
                     }
                 }
                 //声音容量
-                MusicTotalSize = tracks.Where(me => (me.MediaType != iTunesDB.MediaDescData.TYPE_PODCAST)
-                    && (me.MediaType != iTunesDB.MediaDescData.TYPE_AUDIOBOOK)
+                MusicTotalSize = tracks.Where(me => (me.MediaType != iTunesDB.MediaType.Podcast)
+                    && (me.MediaType != iTunesDB.MediaType.Audiobook)
                     && (me.IsVideo == false) && me.FileIsExist).Sum(p => p.FileSize.ByteCount);
                 //视频容量
                 MovieTotalSize = tracks.Where(me => me.IsVideo && me.FileIsExist).Sum(p => p.FileSize.ByteCount);
@@ -1481,10 +1481,10 @@ namespace TransferUI.ViewModel
                 if (ipod.DeviceInfo.IsIosDevice)
                 {
                     //电子书
-                    BooksTotalSize = tracks.Where(me => ((me.MediaType == iTunesDB.MediaDescData.TYPE_PODCAST)
-                        || (me.MediaType == iTunesDB.MediaDescData.TYPE_AUDIOBOOK)) && me.FileIsExist).Sum(p => p.FileSize.ByteCount);
+                    BooksTotalSize = tracks.Where(me => ((me.MediaType == iTunesDB.MediaType.Podcast)
+                        || (me.MediaType == iTunesDB.MediaType.Audiobook)) && me.FileIsExist).Sum(p => p.FileSize.ByteCount);
                     //铃声
-                    RingTonesSize = tracks.Where(me => (me.MediaType == iTunesDB.MediaDescData.TYPE_ALARM) && me.FileIsExist).Sum(r => r.FileSize.ByteCount);
+                    RingTonesSize = tracks.Where(me => (me.MediaType == iTunesDB.MediaType.Ringtone) && me.FileIsExist).Sum(r => r.FileSize.ByteCount);
                 }
             }
         }

@@ -324,7 +324,7 @@ namespace TransferUI.ViewModel
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     IPod ipod = CIPodManager.getInstence().GetCIPodByKey(this.IdentifyKey);
-                    AbstractProgress importer = null;
+                    GarviVo.Transfer.MediaTrans.AbstractProgress importer = null;
                     ProgressView importView = new ProgressView();
                     ProgressViewModel progressViewModel = null;
 
@@ -438,7 +438,7 @@ namespace TransferUI.ViewModel
                                         }
 
                                         AppProgressView appImportWindow = new AppProgressView();
-                                        AbstractProgress importerApp = new AppInstall(this.IdentifyKey, data.ToList(), appviewmodel.ExportToPCType);
+                                        GarviVo.Transfer.AppOperate.AbstractProgress importerApp = new AppInstall(this.IdentifyKey, data.ToList(), appviewmodel.ExportToPCType);
 
                                         AppProgressViewModel appProgressViewModel = new AppProgressViewModel(importerApp, appviewmodel, OperatingType.Import, this.IdentifyKey, appImportWindow);
                                         appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
@@ -520,7 +520,7 @@ namespace TransferUI.ViewModel
                                    {
                                        ProgressView exporterWindow = new ProgressView();
                                        string path = CommonTool.ExportDefaultiTunesPath();
-                                       AbstractProgress exporter = null;
+                                       GarviVo.Transfer.MediaTrans.AbstractProgress exporter = null;
 
                                        if (this.MenuResKey == LeftTreeNodesEnum.Category_iBooks)
                                        {
@@ -644,7 +644,7 @@ namespace TransferUI.ViewModel
                                                 AppProgressView appExportWindow = new AppProgressView();
                                                 string path = CommonTool.ExportDefaultiTunesPath();
                                                 AppConfigPlist appPlist = new AppConfigPlist(ipod);
-                                                AbstractProgress AppExporterToiTunes = new ExportAppToiTunes(this.IdentifyKey, appentryList, path, appPlist.AppExportToiTunesType);
+                                                GarviVo.Transfer.AppOperate.AbstractProgress AppExporterToiTunes = new ExportAppToiTunes(this.IdentifyKey, appentryList, path, appPlist.AppExportToiTunesType);
                                                 AppProgressViewModel appProgressViewModel = new AppProgressViewModel(AppExporterToiTunes, null, OperatingType.toiTunes, this.IdentifyKey, appExportWindow);
                                                 appExportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
                                                 appExportWindow.DataContext = appProgressViewModel;
@@ -923,7 +923,7 @@ namespace TransferUI.ViewModel
                                         bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
                                         if (flag2)
                                         {
-                                            AbstractProgress BetweenDevice = null;
+                                            GarviVo.Transfer.MediaTrans.AbstractProgress BetweenDevice = null;
                                             ProgressView siDeviceTransfer = new ProgressView();
                                             
                                             BetweenDevice = new BetweenDevices(this.IdentifyKey, didentify, selectMediaTracks, this.GetToNodes());
@@ -977,7 +977,7 @@ namespace TransferUI.ViewModel
                                         bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
                                         if (flag2)
                                         {
-                                            AbstractProgress BooksBetweenDevice = null;
+                                            GarviVo.Transfer.MediaTrans.AbstractProgress BooksBetweenDevice = null;
                                             ProgressView siDeviceTransfer = new ProgressView();
 
                                             BooksBetweenDevice = new BookBetweenDevice(this.IdentifyKey, didentify, selectMediaTracks, this.GetToNodes());
@@ -1048,14 +1048,14 @@ namespace TransferUI.ViewModel
                                         #region 导入书籍
 
                                         string[] importBooks = itunesLibMediaList
-                                            .Where(d => d._track._mediaTypeInt == (int)ITunesMediaType.iBooks || d._track._mediaTypeInt == (int)ITunesMediaType.Podcasts)
+                                            .Where(d => d._track._mediaTypeInt == (int)iTunesAnalyze.Entity.ItlMediaType.Books || d._track._mediaTypeInt == (int)iTunesAnalyze.Entity.ItlMediaType.Podcast)
                                             .Select(d => d.Location).ToArray();
 
                                         if (importBooks != null && importBooks.Count() > 0 && ipod != null)
                                         {
                                             if (ipod.DeviceInfo.IsSupportIBook)
                                             {
-                                                AbstractProgress importer = new BookFileImporter(didentify, importBooks);
+                                                GarviVo.Transfer.MediaTrans.AbstractProgress importer = new BookFileImporter(didentify, importBooks);
                                                 ProgressView importView = new ProgressView();
                                                 ProgressViewModel progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.toDevice, this.IdentifyKey, didentify, importView);
                                                 importView.DataContext = progressViewModel;
@@ -1076,7 +1076,7 @@ namespace TransferUI.ViewModel
 
                                         #region 铃声
                                         List<TrackImportEntity> importRings = itunesLibMediaList
-                                            .Where(d => d._track._mediaTypeInt == (int)ITunesMediaType.Ringtones)
+                                            .Where(d => d._track._mediaTypeInt == (int)iTunesAnalyze.Entity.ItlMediaType.Ringtone)
                                             .Select(d => new TrackImportEntity()
                                             {
                                                 FilePath = d.Location,
@@ -1099,9 +1099,9 @@ namespace TransferUI.ViewModel
                                         #region 其他的媒体类型
 
                                         List<TrackImportEntity> audioVideos = itunesLibMediaList
-                                            .Where(d => d._track._mediaTypeInt != (int)ITunesMediaType.iBooks
-                                                && d._track._mediaTypeInt != (int)ITunesMediaType.Podcasts
-                                                && d._track._mediaTypeInt != (int)ITunesMediaType.Ringtones)
+                                            .Where(d => d._track._mediaTypeInt != (int)iTunesAnalyze.Entity.ItlMediaType.Books
+                                                && d._track._mediaTypeInt != (int)iTunesAnalyze.Entity.ItlMediaType.Podcast
+                                                && d._track._mediaTypeInt != (int)iTunesAnalyze.Entity.ItlMediaType.Ringtone)
                                             .Select(d => new TrackImportEntity()
                                             {
                                                 FilePath = d.Location,
@@ -1183,7 +1183,7 @@ namespace TransferUI.ViewModel
                                                 }
 
                                                 AppConfigPlist appPlist = new AppConfigPlist(currentpod);
-                                                AbstractProgress AppExporterBetweenPad = new AppBetweenPodInstall(this.IdentifyKey, didentify, appentryList, appPlist.AppExportToDeviceType);
+                                                GarviVo.Transfer.AppOperate.AbstractProgress AppExporterBetweenPad = new AppBetweenPodInstall(this.IdentifyKey, didentify, appentryList, appPlist.AppExportToDeviceType);
                                                 AppProgressViewModel progressViewModel = new AppProgressViewModel(AppExporterBetweenPad, appviewmodel,
                                                     OperatingType.toDevice, this.IdentifyKey, didentify, AppImporter);
                                                 AppImporter.Owner = MainViewManager.getInstence().MainWindowObject as Window;
@@ -1235,7 +1235,7 @@ namespace TransferUI.ViewModel
                                                 break;
                                             }
 
-                                            AbstractProgress BetweenDevice = null;
+                                            GarviVo.Transfer.MediaTrans.AbstractProgress BetweenDevice = null;
 
                                             bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
                                             if (flag2)
@@ -1290,7 +1290,7 @@ namespace TransferUI.ViewModel
         {
             bool flagAirSync = false;
             ProgressViewModel teransViewModel = null;
-            AbstractProgress transfer = null;
+            GarviVo.Transfer.MediaTrans.AbstractProgress transfer = null;
 
             ProgressView progress = new ProgressView();
             if (pod != null && pod.DeviceInfo.IsAirSync)
@@ -1337,7 +1337,7 @@ namespace TransferUI.ViewModel
                     }
                     if(appviewmodel != null)
                     {
-                        AbstractProgress AppImportBetweenPad = new AppInstall(dInfinity, files, appviewmodel.ExportToPCType);
+                        GarviVo.Transfer.AppOperate.AbstractProgress AppImportBetweenPad = new AppInstall(dInfinity, files, appviewmodel.ExportToPCType);
                         AppProgressViewModel progressViewModel = new AppProgressViewModel(AppImportBetweenPad, appviewmodel,
                             OperatingType.toDevice, "", dInfinity, AppImporter);
                         AppImporter.Owner = MainViewManager.getInstence().MainWindowObject as Window;
@@ -1446,7 +1446,7 @@ namespace TransferUI.ViewModel
             IPod ipod = CIPodManager.getInstence().GetCIPodByKey(this.IdentifyKey);
             OpenFileDialog dialog = null;
             DialogResult DResult;
-            AbstractProgress importer = null;
+            GarviVo.Transfer.MediaTrans.AbstractProgress importer = null;
             ProgressView importView = null;
             ProgressViewModel progressViewModel = null;
             bool checkALAC = false;
@@ -1631,7 +1631,7 @@ namespace TransferUI.ViewModel
 
                                     AppProgressView appImportWindow = new AppProgressView();
 
-                                    AbstractProgress appImporter = new AppInstall(this.IdentifyKey, data.ToList(), ArchiveTypeEnum.ARCHIVE_TYPE_IPA);
+                                    GarviVo.Transfer.AppOperate.AbstractProgress appImporter = new AppInstall(this.IdentifyKey, data.ToList(), ArchiveTypeEnum.ARCHIVE_TYPE_IPA);
                                     AppProgressViewModel appProgressViewModel = new AppProgressViewModel(appImporter, appviewmodel, OperatingType.Import, this.IdentifyKey, appImportWindow);
                                     appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
                                     appImportWindow.DataContext = appProgressViewModel;
@@ -1680,7 +1680,7 @@ namespace TransferUI.ViewModel
                                     }).ToList();
 
                                     string convertPath = Settings.Default.ConvertCachePath.Trim();
-                                    AbstractProgress addToPlaylist = null;
+                                    GarviVo.Transfer.MediaTrans.AbstractProgress addToPlaylist = null;
                                     bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
                                     if (!flag2)
                                     {
@@ -1893,7 +1893,7 @@ namespace TransferUI.ViewModel
         {
             MediaListViewModel mediaModel = this.GetMediaViewModel();
             string folderPath = "";
-            AbstractProgress exporter = null;
+            GarviVo.Transfer.MediaTrans.AbstractProgress exporter = null;
 
             ProgressView exportWindow = new ProgressView();
             Window mainWindow = MainViewManager.getInstence().MainWindowObject;
@@ -1994,8 +1994,8 @@ namespace TransferUI.ViewModel
                             {
                                 AppConfigPlist appPlist = new AppConfigPlist(ipod);
                                 AppProgressView appExportWindow = new AppProgressView();
-                                exporter = new AppBackup(this.IdentifyKey, appentryList, folderPath,appPlist.AppExportToPCType);
-                                AppProgressViewModel appProgressViewModel = new AppProgressViewModel(exporter, appviewmodel, OperatingType.toPC, this.IdentifyKey, appExportWindow);
+                                var appExporter = new AppBackup(this.IdentifyKey, appentryList, folderPath,appPlist.AppExportToPCType);
+                                AppProgressViewModel appProgressViewModel = new AppProgressViewModel(appExporter, appviewmodel, OperatingType.toPC, this.IdentifyKey, appExportWindow);
                                 appExportWindow.DataContext = appProgressViewModel;
                                 appExportWindow.Owner = mainWindow;
                                 appExportWindow.ShowDialog();
@@ -2326,7 +2326,7 @@ namespace TransferUI.ViewModel
                             }
 
                             ProcedureView appDeleteProcedure = new ProcedureView(); 
-                            AbstractProgress appRemover = new AppRemove(this.IdentifyKey, appentryList);
+                            GarviVo.Transfer.AppOperate.AbstractProgress appRemover = new AppRemove(this.IdentifyKey, appentryList);
                             AppProgressViewModel appProgressViewModel = new AppProgressViewModel(appRemover, appviewmodel,
                                 OperatingType.Import, this.IdentifyKey, appDeleteProcedure);
                             appDeleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject as Window;

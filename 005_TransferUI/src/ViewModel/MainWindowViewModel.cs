@@ -2203,7 +2203,7 @@ namespace TransferUI.ViewModel
             {
                     //音乐
                 case LeftTreeNodesEnum.Category_Music:
-                    iTrack = trackList.Where(me => me.MediaType != MediaType.Books && me.MediaType != MediaType.PDFBooks && !me.IsVideo && (me.MediaType == MediaType.Audio | me.MediaType == (MediaType.Audio | MediaType.AudioAndVideo)));
+                    iTrack = trackList.Where(me => me.MediaType != MediaType.Books && me.MediaType != MediaType.PDFBooks && !me.IsVideo && (me.MediaType == MediaType.Audio | me.MediaType == (MediaType.Audio | MediaType.Voice)));
                     break;
                     //电影
                 case LeftTreeNodesEnum.Category_Movies:

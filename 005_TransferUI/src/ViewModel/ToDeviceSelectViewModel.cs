@@ -113,7 +113,7 @@ namespace TransferUI.ViewModel
                     {
                         ToDeviceSelectDetailViewModel model = new ToDeviceSelectDetailViewModel();
                         model.DeviceIdentity = Identity;
-                        model.DeviceName = ipod.DeviceInfo.DeviceName + LanguageResManager.GetResourceValue("Message_ToDevice_FreeSpace") + ipod.DeviceInfo.TotalDataAvailable.GetFileSizeString(2, true);
+                        model.DeviceName = ipod.DeviceInfo.DeviceName + LanguageResManager.GetResourceValue("Message_ToDevice_FreeSpace") + CommonTool.GetFileSizeString(ipod.DeviceInfo.TotalDataAvailable, 2, true);
                         if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone || ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPod)
                         {
                             model.DeviceIconPath = "/Resources/Image/Common/iphone1.png";

@@ -782,7 +782,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             try
             {
-                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.ITUNES_CONTROL.ToString()];
+                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.iTunesCDB.ToString()];
                 string itunesControlFilePath = Path.Combine(ipod.FileSystem.DriveLetter, ipod.FileSystem.ITunesFolderPath);
                 if (ipod.FileSystem.DirectoryExists(itunesControlFilePath))
                 {
@@ -802,7 +802,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             try
             {
-                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.IOS5_SQLDB.ToString()];
+                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.IOS5SqliteDB.ToString()];
                 string itunesControlFilePath = Path.Combine(ipod.FileSystem.DriveLetter, ipod.FileSystem.ITunesFolderPath);
                 if (ipod.FileSystem.DirectoryExists(itunesControlFilePath))
                 {
@@ -822,7 +822,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             try
             {
-                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.ARTWORKDB.ToString()];
+                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.ArtworkDB.ToString()];
                 string itunesControlFilePath = Path.Combine(ipod.FileSystem.DriveLetter, ipod.FileSystem.ITunesFolderPath);
                 if (ipod.FileSystem.DirectoryExists(itunesControlFilePath))
                 {
@@ -842,7 +842,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             try
             {
-                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.ITUNESDB.ToString()];
+                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.iTunesDB.ToString()];
                 string itunesControlFilePath = Path.Combine(ipod.FileSystem.DriveLetter, ipod.FileSystem.ITunesFolderPath);
                 if (ipod.FileSystem.DirectoryExists(itunesControlFilePath))
                 {
@@ -862,7 +862,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             try
             {
-                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.RINGTONES.ToString()];
+                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.Ringtone.ToString()];
                 string itunesControlFilePath = Path.Combine(iPod.FileSystem.DriveLetter, iPod.FileSystem.ITunesFolderPath);
                 if (iPod.FileSystem.DirectoryExists(itunesControlFilePath))
                 {
@@ -882,7 +882,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         {
             try
             {
-                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.ITUNESSD.ToString()];
+                List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.iTunesSD.ToString()];
                 string itunesControlFilePath = Path.Combine(iPod.FileSystem.DriveLetter, iPod.FileSystem.ITunesFolderPath);
                 if (iPod.FileSystem.DirectoryExists(itunesControlFilePath))
                 {
@@ -900,7 +900,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         /// </summary>
         private void ReadSqliteDB(IPod iPod, string DirectoryFolderPath)
         {
-            List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.SQLDB.ToString()];
+            List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.SqliteDB.ToString()];
             string itlpFileFolder = Path.Combine(iPod.FileSystem.DriveLetter, iPod.FileSystem.ITunesFolderPath);
             if (iPod.FileSystem.DirectoryExists(itlpFileFolder))
             {
@@ -922,7 +922,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         /// </summary>
         private void ReadiBooks(IPod iPod, string DirectoryFolderPath)
         {
-            List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.IBOOKS.ToString()];
+            List<string> FileItem = this.BDFileDictionary[DBFileBackUp.BackUpFileEnum.iBooks.ToString()];
             string iBooksFilePath = Path.Combine(iPod.FileSystem.DriveLetter, "Books"); //IBook存储目录
             if (iPod.FileSystem.DirectoryExists(iBooksFilePath))
             {
