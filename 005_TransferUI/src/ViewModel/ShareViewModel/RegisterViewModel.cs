@@ -58,8 +58,7 @@ namespace TransferUI.ViewModel.ShareViewModel
         {
             try
             {
-                // The sample text of the empty field is no key.
-                if (string.IsNullOrEmpty(RegisterCode) || RegisterCode.Contains("xxxx-xxxx"))
+                if (string.IsNullOrEmpty(RegisterCode))
                 {
                     ShowMessage(LanguageResManager.GetResourceValue("MSG_Register_registerCode"));
                     return;
