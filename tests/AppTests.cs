@@ -169,7 +169,7 @@ public class AppTests : IDisposable
         IPod pod = Plug("APP-BACKUP", "com.example.Chess");
         new AppConfigPlist(pod).CreateConfigFile(ArchiveTypeEnum.All, ArchiveTypeEnum.DocumentsOnly, ArchiveTypeEnum.All, true, true, false);
         ArchiveTypeEnum type = new AppConfigPlist(pod).AppExportToPCType;   // as the export command reads the setting
-        string folder = Path.Combine(StandinDevices.Root, "backup");
+        string folder = Path.Combine(StandinDevices.Root + "-staging", "backup");
         Directory.CreateDirectory(folder);
         Assert.Equal(new object[] { 1, 0, 0 }, Run(new AppBackup("APP-BACKUP", Listed(pod), folder, type)));
 

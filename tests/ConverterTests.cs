@@ -10,6 +10,8 @@ using Xunit;
 namespace Tests
 {
     // Needs Debian's ffmpeg (on PATH) and libmediainfo.
+    // The converter is one instance a process, which the device import jobs use too: run with them, one at a time.
+    [Collection("Devices")]
     public class ConverterTests
     {
         [Fact]
