@@ -235,4 +235,43 @@ public class MediaJobsTests
         Assert.Equal(new[] { 0, 0, 0, 0 }, Run(new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert")), messages));
         Assert.Equal(new[] { "MSG_COM_Transfer_Result" }, messages);
     }
+
+    [Fact]
+    public void TracksExportedToAFolderKeepTheirContent()
+    {
+        IPod pod = Plug("JOB-EXPORT");
+        Track one = Put(pod, "Morning", MediaType.Audio, ".mp3", true), two = Put(pod, "Evening", MediaType.Audio, ".mp3", true);
+        string folder = Path.Combine(Root, "exported");
+        Directory.CreateDirectory(folder);
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new FileExporter("JOB-EXPORT", new List<Track> { one, two }, folder)));
+        Assert.Equal(new[] { "Evening.mp3", "Morning.mp3" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-EXPORT", one.FilePath)), File.ReadAllBytes(Path.Combine(folder, "Morning.mp3")));
+    }
+
+    [Fact]
+    public void TracksCopiedToASecondDeviceAreInItsDatabase()
+    {
+        IPod source = Plug("JOB-COPYSRC");
+        Plug("JOB-COPYDST", "iPhone3,1");
+        Track song = Put(source, "Shared", MediaType.Audio, ".mp3", true);
+        Assert.Equal(new[] { 1, 0, 0 }, Run(new BetweenDevices("JOB-COPYSRC", "JOB-COPYDST", new List<Track> { song }, Nodes.Category_Music)).Take(3));
+
+        Track copy = StandinDevices.Reload("JOB-COPYDST").Tracks.Single();
+        Assert.Equal("Shared", copy.Title);
+        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-COPYSRC", song.FilePath)), File.ReadAllBytes(StandinDevices.Afc("JOB-COPYDST", copy.FilePath)));
+    }
+
+    [Fact]
+    public void ImportCancelledMidwayKeepsNothingAndRecordsTheFilesAsCancelled()
+    {
+        Plug("JOB-CANCEL");
+        var files = new[] { "One", "Two", "Three" }.Select(n => new TrackImportEntity { FilePath = Tone(n, ".mp3") }).ToList();
+        var job = new FileImporter("JOB-CANCEL", files, Nodes.Category_Music, Path.Combine(Root, "convert"));
+        job.TrackCreateCompletedEvent += t => job.SyncCancel();   // the user stops the transfer once the first track is made
+        int[] counts = Run(job);
+
+        Assert.Equal(0, counts[0]);
+        Assert.Equal(new[] { "One.mp3", "Three.mp3", "Two.mp3" }, job.ResultList.ResultInfoList.Where(r => r.ReasonText == "MSG_TranResult_Cancelled").Select(r => r.ProgressEventName).OrderBy(n => n));
+        Assert.Empty(StandinDevices.Reload("JOB-CANCEL").Tracks);
+    }
 }
