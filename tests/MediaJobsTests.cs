@@ -274,4 +274,20 @@ public class MediaJobsTests
         Assert.Equal(new[] { "One.mp3", "Three.mp3", "Two.mp3" }, job.ResultList.ResultInfoList.Where(r => r.ReasonText == "MSG_TranResult_Cancelled").Select(r => r.ProgressEventName).OrderBy(n => n));
         Assert.Empty(StandinDevices.Reload("JOB-CANCEL").Tracks);
     }
+
+    [Fact]
+    public void StorePurchaseIsListedOnceAndStaysAfterAReload()
+    {
+        IPod pod = Plug("JOB-PURCHASE");
+        var purchase = new NSDictionary { { "itemName", "Bought Song" }, { "artistName", "Seller" },
+            { "com.apple.iTunesStore.downloadInfo", new NSDictionary { { "mediaAssetFilename", "bought.m4a" } } } };
+        Directory.CreateDirectory(StandinDevices.Afc("JOB-PURCHASE", "Purchases"));
+        File.WriteAllText(StandinDevices.Afc("JOB-PURCHASE", "Purchases/1.plist"), purchase.ToXmlPropertyList());
+        File.WriteAllBytes(StandinDevices.Afc("JOB-PURCHASE", "Purchases/bought.m4a"), new byte[100]);
+        pod = StandinDevices.Reload("JOB-PURCHASE");
+        Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);
+
+        pod.RefreshMusicWithAirSync();   // the list's reload
+        Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);
+    }
 }

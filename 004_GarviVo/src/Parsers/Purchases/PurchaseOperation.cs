@@ -1,10 +1,12 @@
 /*
  * The purchases the device's own music database records: the tracks of its "Purchased" playlists
- * (distinguished kind 19). IPod adds to them the downloads that Purchases reads from the Purchases
- * folder. LastUpdateTime is the time the database was read; CheckForUpdate is true once the
- * database has been read again since.
+ * (distinguished kind 19) that its track list does not hold, since those are listed already. IPod
+ * adds to them the downloads that Purchases reads from the Purchases folder. LastUpdateTime is
+ * the latest time stamp of those playlists; CheckForUpdate is true once the database holds a later
+ * one, so reading the same database again keeps the purchases gathered before.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GarviVo.Parsers.iTunesDB;
 
@@ -20,22 +22,33 @@ namespace GarviVo.Parsers.Purchases
             _iPod = pod;
         }
 
+        private List<Playlist> PurchasedPlaylists()
+        {
+            MusicDatabase db = _iPod.ITunesDB;
+            if (db == null || db.PlaylistsList == null)
+                return new List<Playlist>();
+            return db.PlaylistsList.Where(p => p.DistinguishedKind == PurchasedKind).ToList();
+        }
+
+        private DateTime LastChange()
+        {
+            List<Playlist> lists = PurchasedPlaylists();
+            return lists.Count == 0 ? DateTime.MinValue : Helpers.GetDateTimeFromTimeStamp(lists.Max(p => p.TimeStamp));
+        }
+
         public PurchasesInfo GetPurchases()
         {
             PurchasesInfo info = new PurchasesInfo();
-            MusicDatabase db = _iPod.ITunesDB;
-            if (db == null || db.PlaylistsList == null)
-                return info;
-            info.LastUpdateTime = db.ParsedTime;
-            info.PurchasesTracks = db.PlaylistsList.Where(p => p.DistinguishedKind == PurchasedKind)
-                                     .SelectMany(p => p.Tracks).Distinct().ToList();
+            info.LastUpdateTime = LastChange();
+            info.PurchasesTracks = PurchasedPlaylists().SelectMany(p => p.Tracks)
+                                     .Where(t => _iPod.ITunesDB.TracksList.FindByDBId(t.DBId) == null).Distinct().ToList();
             info.HasPurchases = info.PurchasesTracks.Count > 0;
             return info;
         }
 
         public bool CheckForUpdate(DateTime lastUpdateTime)
         {
-            return _iPod.ITunesDB != null && _iPod.ITunesDB.ParsedTime > lastUpdateTime;
+            return LastChange() > lastUpdateTime;
         }
     }
 }

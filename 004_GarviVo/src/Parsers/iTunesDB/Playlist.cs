@@ -64,6 +64,8 @@ namespace GarviVo.Parsers.iTunesDB
 
         public long Id { get { return DbBytes.Get64(_head, 28); } set { DbBytes.Set64(_head, 28, value); } }
 
+        internal uint TimeStamp { get { return (uint)DbBytes.Get32(_head, 24); } }
+
         public string Name
         {
             get
