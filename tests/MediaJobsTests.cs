@@ -173,17 +173,24 @@ public class MediaJobsTests
     }
 
     [Fact]
-    public void DeletedTracksLeaveTheDeviceTheirPlaylistsAndTheRingtoneList()
+    public void DeletedTracksLeaveTheDeviceTheirPlaylistsAndTheRingtoneAndBookLists()
     {
         IPod pod = Plug("JOB-DELETE");
         Track song = Put(pod, "Song", MediaType.Audio), keepTone = Put(pod, "Bell", MediaType.Ringtone, ".m4r"), goneTone = Put(pod, "Buzz", MediaType.Ringtone, ".m4r");
         pod.Playlists.Add("Mine").AddTrack(song);
+        // an EPUB book: an unzipped folder under Books/ and its entry in Books.plist
+        Track book = pod.Tracks.Add(new NewTrack { FilePath = Path.Combine(Root, "Tale.epub"), Title = "Tale", DBMediaType = MediaType.Books, BookFileName = "12345678.epub" }, false, 0);
+        Directory.CreateDirectory(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub/OEBPS"));
+        File.WriteAllText(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub/OEBPS/page.xhtml"), "<html/>");
+        var books = new NSDictionary { { "Books", new NSArray(new NSDictionary { { "Name", "Tale" }, { "Persistent ID", book.DBId.ToString("X") }, { "Path", "12345678.epub" } },
+            new NSDictionary { { "Name", "Other" }, { "Persistent ID", "ABC" }, { "Path", "other.pdf" } }) } };
+        File.WriteAllText(StandinDevices.Afc("JOB-DELETE", "Books/Books.plist"), books.ToXmlPropertyList());
         pod.SaveChanges();
 
         var removed = new List<int>();
-        // from the ringtone list, with a song among the selection: the node does not decide what is deleted
-        Assert.Empty(Run(new DeleteTrack("JOB-DELETE", new List<Track> { song, goneTone }, Nodes.Category_Ringtone), removed));
-        Assert.Equal(new[] { song.Id, goneTone.Id }, removed);
+        // from the ringtone list, with a song and a book among the selection: the node does not decide what is deleted
+        Assert.Empty(Run(new DeleteTrack("JOB-DELETE", new List<Track> { song, goneTone, book }, Nodes.Category_Ringtone), removed));
+        Assert.Equal(new[] { song.Id, goneTone.Id, book.Id }, removed);
 
         IPod again = StandinDevices.Reload("JOB-DELETE");
         Assert.Equal(new[] { "Bell" }, again.Tracks.Select(t => t.Title));
@@ -192,6 +199,9 @@ public class MediaJobsTests
         Assert.False(File.Exists(StandinDevices.Afc("JOB-DELETE", goneTone.FilePath)));
         var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
         Assert.Equal(new[] { Path.GetFileName(keepTone.FilePath) }, rings.Keys);
+        Assert.False(Directory.Exists(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub")));
+        var left = (NSArray)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "Books/Books.plist")))["Books"];
+        Assert.Equal(new[] { "Other" }, left.Select(b => ((NSDictionary)b)["Name"].ToString()));
     }
 
     [Fact]

@@ -197,7 +197,7 @@ namespace ToolsHelper.Tool
             {
                 switch (category)
                 {
-                    case "SummaryShow":
+                    case "SummaryShow": // files added from the summary page or into a playlist: all media
                     case "Category_AllMedia":
                         if (DeviceSupportVideo)
                         {
@@ -265,7 +265,7 @@ namespace ToolsHelper.Tool
             string supportFile = "";
             switch (category)
             {
-                case "SummaryShow":
+                case "SummaryShow": // files added from the summary page or into a playlist: all media
                 case "Category_AllMedia":
                     if (DeviceSupportVideo)
                     {

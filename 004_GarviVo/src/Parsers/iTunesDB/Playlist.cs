@@ -78,7 +78,7 @@ namespace GarviVo.Parsers.iTunesDB
                 if (!IsUserDefinedPlaylist)
                     throw new OperationNotAllowedException("MSG_Playlist_Rename_Not_Allowed", Name);
                 SetName(value);
-                SetDirty();
+                SetDirty(); // a rename is saved like any other change
             }
         }
 

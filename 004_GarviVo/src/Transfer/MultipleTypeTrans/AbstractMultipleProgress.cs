@@ -360,7 +360,7 @@ namespace GarviVo.Transfer.MultipleTypeTrans
         public void DosomethingAboutError(bool isok)
         {
             //根据当前的传输类型调用对应的操作类
-            if (this.CurrentStepType == MultipleTransType.Medias)
+            if (this.CurrentStepType == MultipleTransType.Medias) // the step name the media steps set
             {
                 // The worker for the current type is waiting on detailCollectedEvent after asking
                 // the user whether to continue. Set releases it, and IsDo receives the isok
@@ -426,7 +426,7 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                     itunesappprogress.SyncCancel();
                 }
             }
-            else if (this.CurrentStepType == MultipleTransType.Medias)
+            else if (this.CurrentStepType == MultipleTransType.Medias) // the step name the media steps set
             {
                 // Each branch forwards the cancel only to the object matching CurrentStepType.
                 // Objects for other kinds that already ran or have not started are not told.
