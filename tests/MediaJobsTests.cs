@@ -173,17 +173,24 @@ public class MediaJobsTests
     }
 
     [Fact]
-    public void DeletedTracksLeaveTheDeviceTheirPlaylistsAndTheRingtoneList()
+    public void DeletedTracksLeaveTheDeviceTheirPlaylistsAndTheRingtoneAndBookLists()
     {
         IPod pod = Plug("JOB-DELETE");
         Track song = Put(pod, "Song", MediaType.Audio), keepTone = Put(pod, "Bell", MediaType.Ringtone, ".m4r"), goneTone = Put(pod, "Buzz", MediaType.Ringtone, ".m4r");
         pod.Playlists.Add("Mine").AddTrack(song);
+        // an EPUB book: an unzipped folder under Books/ and its entry in Books.plist
+        Track book = pod.Tracks.Add(new NewTrack { FilePath = Path.Combine(Root, "Tale.epub"), Title = "Tale", DBMediaType = MediaType.Books, BookFileName = "12345678.epub" }, false, 0);
+        Directory.CreateDirectory(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub/OEBPS"));
+        File.WriteAllText(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub/OEBPS/page.xhtml"), "<html/>");
+        var books = new NSDictionary { { "Books", new NSArray(new NSDictionary { { "Name", "Tale" }, { "Persistent ID", book.DBId.ToString("X") }, { "Path", "12345678.epub" } },
+            new NSDictionary { { "Name", "Other" }, { "Persistent ID", "ABC" }, { "Path", "other.pdf" } }) } };
+        File.WriteAllText(StandinDevices.Afc("JOB-DELETE", "Books/Books.plist"), books.ToXmlPropertyList());
         pod.SaveChanges();
 
         var removed = new List<int>();
-        // from the ringtone list, with a song among the selection: the node does not decide what is deleted
-        Assert.Empty(Run(new DeleteTrack("JOB-DELETE", new List<Track> { song, goneTone }, Nodes.Category_Ringtone), removed));
-        Assert.Equal(new[] { song.Id, goneTone.Id }, removed);
+        // from the ringtone list, with a song and a book among the selection: the node does not decide what is deleted
+        Assert.Empty(Run(new DeleteTrack("JOB-DELETE", new List<Track> { song, goneTone, book }, Nodes.Category_Ringtone), removed));
+        Assert.Equal(new[] { song.Id, goneTone.Id, book.Id }, removed);
 
         IPod again = StandinDevices.Reload("JOB-DELETE");
         Assert.Equal(new[] { "Bell" }, again.Tracks.Select(t => t.Title));
@@ -192,6 +199,9 @@ public class MediaJobsTests
         Assert.False(File.Exists(StandinDevices.Afc("JOB-DELETE", goneTone.FilePath)));
         var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
         Assert.Equal(new[] { Path.GetFileName(keepTone.FilePath) }, rings.Keys);
+        Assert.False(Directory.Exists(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub")));
+        var left = (NSArray)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "Books/Books.plist")))["Books"];
+        Assert.Equal(new[] { "Other" }, left.Select(b => ((NSDictionary)b)["Name"].ToString()));
     }
 
     [Fact]
@@ -234,5 +244,60 @@ public class MediaJobsTests
         var messages = new List<string>();
         Assert.Equal(new[] { 0, 0, 0, 0 }, Run(new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert")), messages));
         Assert.Equal(new[] { "MSG_COM_Transfer_Result" }, messages);
+    }
+
+    [Fact]
+    public void TracksExportedToAFolderKeepTheirContent()
+    {
+        IPod pod = Plug("JOB-EXPORT");
+        Track one = Put(pod, "Morning", MediaType.Audio, ".mp3", true), two = Put(pod, "Evening", MediaType.Audio, ".mp3", true);
+        string folder = Path.Combine(Root, "exported");
+        Directory.CreateDirectory(folder);
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new FileExporter("JOB-EXPORT", new List<Track> { one, two }, folder)));
+        Assert.Equal(new[] { "Evening.mp3", "Morning.mp3" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-EXPORT", one.FilePath)), File.ReadAllBytes(Path.Combine(folder, "Morning.mp3")));
+    }
+
+    [Fact]
+    public void TracksCopiedToASecondDeviceAreInItsDatabase()
+    {
+        IPod source = Plug("JOB-COPYSRC");
+        Plug("JOB-COPYDST", "iPhone3,1");
+        Track song = Put(source, "Shared", MediaType.Audio, ".mp3", true);
+        Assert.Equal(new[] { 1, 0, 0 }, Run(new BetweenDevices("JOB-COPYSRC", "JOB-COPYDST", new List<Track> { song }, Nodes.Category_Music)).Take(3));
+
+        Track copy = StandinDevices.Reload("JOB-COPYDST").Tracks.Single();
+        Assert.Equal("Shared", copy.Title);
+        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-COPYSRC", song.FilePath)), File.ReadAllBytes(StandinDevices.Afc("JOB-COPYDST", copy.FilePath)));
+    }
+
+    [Fact]
+    public void ImportCancelledMidwayKeepsNothingAndRecordsTheFilesAsCancelled()
+    {
+        Plug("JOB-CANCEL");
+        var files = new[] { "One", "Two", "Three" }.Select(n => new TrackImportEntity { FilePath = Tone(n, ".mp3") }).ToList();
+        var job = new FileImporter("JOB-CANCEL", files, Nodes.Category_Music, Path.Combine(Root, "convert"));
+        job.TrackCreateCompletedEvent += t => job.SyncCancel();   // the user stops the transfer once the first track is made
+        int[] counts = Run(job);
+
+        Assert.Equal(0, counts[0]);
+        Assert.Equal(new[] { "One.mp3", "Three.mp3", "Two.mp3" }, job.ResultList.ResultInfoList.Where(r => r.ReasonText == "MSG_TranResult_Cancelled").Select(r => r.ProgressEventName).OrderBy(n => n));
+        Assert.Empty(StandinDevices.Reload("JOB-CANCEL").Tracks);
+    }
+
+    [Fact]
+    public void StorePurchaseIsListedOnceAndStaysAfterAReload()
+    {
+        IPod pod = Plug("JOB-PURCHASE");
+        var purchase = new NSDictionary { { "itemName", "Bought Song" }, { "artistName", "Seller" },
+            { "com.apple.iTunesStore.downloadInfo", new NSDictionary { { "mediaAssetFilename", "bought.m4a" } } } };
+        Directory.CreateDirectory(StandinDevices.Afc("JOB-PURCHASE", "Purchases"));
+        File.WriteAllText(StandinDevices.Afc("JOB-PURCHASE", "Purchases/1.plist"), purchase.ToXmlPropertyList());
+        File.WriteAllBytes(StandinDevices.Afc("JOB-PURCHASE", "Purchases/bought.m4a"), new byte[100]);
+        pod = StandinDevices.Reload("JOB-PURCHASE");
+        Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);
+
+        pod.RefreshMusicWithAirSync();   // the list's reload
+        Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);
     }
 }
