@@ -127,6 +127,33 @@ public class AirSyncTests
     }
 
     [Fact]
+    public void PhotoFolderSyncedThroughPhotoSyncNamesItsPhotosAndAnAlbumToTheDevice()
+    {
+        string udid = "ios5-photos", cache = Path.Combine(Pc, "PhotoLibrary.plist");
+        IPod pod = PlugAirSync(udid);
+        // The caller's library of a photo folder: its album, then one entry per photo.
+        var updates = new NSArray(new NSDictionary { { "albumName", "My Pictures" }, { "itemType", "Album" }, { "subclass", 5 }, { "uuid", "00000000-0000-0000-0000-000000000064" }, { "albumKey", 0 } },
+            new NSDictionary { { "itemType", "Photo" }, { "uuid", "00000000-0000-0000-0000-000000000061" }, { "path", Path.Combine(Pc, "IMG_0001.JPG") } },
+            new NSDictionary { { "itemType", "Photo" }, { "uuid", "00000000-0000-0000-0000-000000000062" }, { "path", Path.Combine(Pc, "IMG_0002.JPG") } });
+        PropertyListParser.SaveAsBinary(new NSDictionary { { "libraryKind", "Folder" }, { "libraryUUID", Guid.NewGuid().ToString() }, { "updates", updates } }, new FileInfo(cache));
+
+        var finished = new ManualResetEventSlim();
+        var sync = new PhotoSync(pod, cache, Pc);
+        sync.SyncFinishedEvent += finished.Set;
+        sync.StartSyncPhotoData();
+        Assert.True(finished.Wait(10000), "no SyncFinished");
+
+        var sent = (NSDictionary)PropertyListParser.Parse(StandinDevices.Afc(udid, "Photos/Sync/PhotoLibrary.plist"));
+        NSDictionary album = ((NSArray)sent["updates"]).Cast<NSDictionary>().Last();
+        Assert.Equal("New Album", album["albumName"].ToString());
+        Assert.Equal("00000000-0000-0000-0000-000000000065", album["uuid"].ToString());
+        // PhotoSync sends no photo file: each photo the device asks for is refused.
+        string[] kept = File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log"));
+        Assert.Equal(new[] { "FileError Photo 00000000-0000-0000-0000-000000000061 0", "FileError Photo 00000000-0000-0000-0000-000000000062 0" },
+            kept.Where(l => l.StartsWith("FileError")));
+    }
+
+    [Fact]
     public void VoiceMemoImportedThroughAirSyncIsListedAsAVoiceMemo()
     {
         string udid = "ios5-memo";
@@ -183,5 +210,6 @@ public class AirSyncTests
             Directory.Delete(Path.Combine(root, udid), true); // the device leaves: the host reports ConnectionInvalid
         }
         Assert.True(pod.ListenAthThread.Join(5000), "sync session still open");
+        for (int i = 0; i < 100 && IPhoneConnector.IPhoneConnectionListener.ConnectedPhones.Any(p => p.DeviceId == udid); i++) Thread.Sleep(50); // gone for the next test
     }
 }

@@ -9,7 +9,9 @@ using Xunit;
 
 namespace Tests
 {
-    // Needs Debian's ffmpeg (on PATH) and libmediainfo.
+    // Needs Debian's ffmpeg (on PATH) and libmediainfo. The converter is one instance for the process, which the
+    // import jobs of the Devices collection reset: the two don't run at once.
+    [Collection("Devices")]
     public class ConverterTests
     {
         [Fact]

@@ -10,7 +10,9 @@
  *   every asset done -> SyncFinished (right after AssetManifest when it lists none)
  *   device gone      -> ConnectionInvalid (once, when its folder has left the devices folder)
  * The assets sent are the "insert_track" pids of the sync plist the host wrote for the new anchor,
- * read as XML from <MOBILEDEVICE_STANDIN_ROOT>/<device id>/afc/iTunes_Control/Sync/Media/.
+ * read as XML from <MOBILEDEVICE_STANDIN_ROOT>/<device id>/afc/iTunes_Control/Sync/Media/; for the
+ * Photo dataclass they are the photos that the binary afc/Photos/Sync/PhotoLibrary.plist names (the
+ * uuid of each entry of its "updates" that is not an album).
  * Like a device, it keeps in its folder (<root>/<device id>/) what the host sent: "anchors" holds
  * the last anchor of each dataclass, so a later connection goes on from that revision (the sync
  * plists stay), and "airtraffic.log" has one line for each thing the host told it: its host info,
@@ -361,6 +363,107 @@ static void *assets_of(obj *c, const char *anchor)
     return list;
 }
 
+/* ---- the binary plist (bplist00) PhotoSync writes, read as far as its photo list needs ---- */
+
+typedef struct { const unsigned char *b; long len; int refsize; long count; long *offsets; } bplist;
+
+static uint64_t be(const unsigned char *p, int n)
+{
+    uint64_t v = 0;
+    while (n-- > 0) v = v << 8 | *p++;
+    return v;
+}
+
+/* where the contents of object i start; its type, and its length or number of entries */
+static const unsigned char *bp_object(bplist *bp, uint64_t i, int *type, long *n)
+{
+    const unsigned char *p;
+    if (i >= (uint64_t)bp->count || bp->offsets[i] < 8 || bp->offsets[i] >= bp->len - 32) return NULL;
+    p = bp->b + bp->offsets[i];
+    *type = p[0] >> 4;
+    *n = p[0] & 15;
+    p++;
+    if (*n == 15 && *type >= 4) {
+        int size = 1 << (p[0] & 15);
+        *n = (long)be(p + 1, size);
+        p += 1 + size;
+    }
+    return p + *n * (*type == 6 ? 2 : *type == 13 ? 2 * bp->refsize : *type == 10 ? bp->refsize : 1) <= bp->b + bp->len ? p : NULL;
+}
+
+/* object i as text: an ASCII or UTF-16 string (other characters become '?') */
+static void bp_text(bplist *bp, uint64_t i, char *out, int size)
+{
+    int type, k;
+    long n;
+    const unsigned char *p = bp_object(bp, i, &type, &n);
+    for (k = 0; p && (type == 5 || type == 6) && k < n && k < size - 1; k++)
+        out[k] = type == 5 ? p[k] : p[2 * k] ? '?' : p[2 * k + 1];
+    out[k] = 0;
+}
+
+/* the value of key in dictionary i, or an index past the end */
+static uint64_t bp_get(bplist *bp, uint64_t i, const char *key)
+{
+    int type;
+    long n, k;
+    char name[256];
+    const unsigned char *p = bp_object(bp, i, &type, &n);
+    for (k = 0; p && type == 13 && k < n; k++) {
+        bp_text(bp, be(p + k * bp->refsize, bp->refsize), name, sizeof name);
+        if (!strcmp(name, key)) return be(p + (n + k) * bp->refsize, bp->refsize);
+    }
+    return (uint64_t)-1;
+}
+
+static void *photos_of(obj *c)
+{
+    void *list = CFArrayCreateMutable(NULL, 0, NULL);
+    char path[4096], kind[64], id[128];
+    unsigned char *data;
+    const unsigned char *t, *p;
+    bplist bp;
+    long i, n;
+    int type, offsize;
+    uint64_t table, item;
+    FILE *f;
+    device_file(path, sizeof path, c, "afc/Photos/Sync/PhotoLibrary.plist");
+    if (!(f = fopen(path, "rb"))) return list;
+    fseek(f, 0, SEEK_END);
+    bp.len = ftell(f);
+    rewind(f);
+    data = malloc(bp.len + 1);
+    bp.len = (long)fread(data, 1, bp.len, f);
+    fclose(f);
+    bp.b = data;
+    bp.offsets = NULL;
+    t = data + bp.len - 32;
+    if (bp.len > 40 && !memcmp(data, "bplist00", 8)) {
+        offsize = t[6];
+        bp.refsize = t[7];
+        bp.count = (long)be(t + 8, 8);
+        table = be(t + 24, 8);
+        if (bp.count > 0 && table + (uint64_t)bp.count * offsize <= (uint64_t)bp.len) {
+            bp.offsets = malloc(bp.count * sizeof(long));
+            for (i = 0; i < bp.count; i++) bp.offsets[i] = (long)be(data + table + i * offsize, offsize);
+            p = bp_object(&bp, bp_get(&bp, be(t + 16, 8), "updates"), &type, &n);
+            for (i = 0; p && type == 10 && i < n; i++) {
+                item = be(p + i * bp.refsize, bp.refsize);
+                bp_text(&bp, bp_get(&bp, item, "itemType"), kind, sizeof kind);
+                bp_text(&bp, bp_get(&bp, item, "uuid"), id, sizeof id);
+                if (strcmp(kind, "Album") && *id) {
+                    void *asset = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
+                    CFDictionarySetValue(asset, str("AssetID"), str(id));
+                    CFArrayAppendValue(list, asset);
+                }
+            }
+        }
+    }
+    free(bp.offsets);
+    free(data);
+    return list;
+}
+
 /* The device keeps the host's new anchors and asks for the assets of the new revision. */
 int ATHostConnectionSendMetadataSyncFinished(int conn, void *syncTypes, void *anchors)
 {
@@ -374,7 +477,7 @@ int ATHostConnectionSendMetadataSyncFinished(int conn, void *syncTypes, void *an
         void *list;
         if (!(k = get(H(a->items[i]), T_STRING)) || !v) continue;
         CFDictionarySetValue(H(c->anchors), H(a->items[i]), H(a->items[i + 1]));
-        list = strcmp(k->s, "Media") ? CFArrayCreateMutable(NULL, 0, NULL) : assets_of(c, v->s);
+        list = !strcmp(k->s, "Media") ? assets_of(c, v->s) : !strcmp(k->s, "Photo") ? photos_of(c) : CFArrayCreateMutable(NULL, 0, NULL);
         count += (int)CFArrayGetCount(list);
         CFDictionarySetValue(manifest, H(a->items[i]), list);
     }

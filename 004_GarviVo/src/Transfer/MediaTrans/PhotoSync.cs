@@ -152,12 +152,11 @@ namespace GarviVo.Transfer.MediaTrans
                     this._ipod.TransferMediaFileErrorEvent += new IPod.TransferMediaFileErrorHandler(OnTransferMediaFileErrorEvent);
                     this._ipod.SyncCompleteEvent += new IPod.SyncCompleteHandler(OnSyncCompleteEvent);
 
-                    this._ipod.SyncHandleStep = 0;
-
 
                     // When AllowAthSync is false, nothing is sent here and the method returns with
-                    // the handlers still subscribed.
-                    if (this._ipod.AllowAthSync)
+                    // the handlers still subscribed. The device's SyncAllowed, read while the
+                    // connection opened, may already have sent the request.
+                    if (this._ipod.AllowAthSync && this.SyncStep == 0)
                     {
                         OnSendSyncRequestEvent();
                     }
