@@ -162,12 +162,12 @@ public class BookPhotoTests
         Assert.Equal(new[] { "a video", "photo one", "photo two" }, exported.Select(File.ReadAllText).OrderBy(t => t));
 
         // J27: the camera-roll videos (.MOV) into iTunes, as LeftMenuDetailViewModel.ImportToiTunes selects them.
-        string lib = Temp("photos-itunes");
-        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", lib);
+        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", Temp("photos-itunes"));
+        var itunes = new iTunesAnalyze.iTunesLibCom.TrackCOM();
         var videos = manage.PhotoList.Where(p => p.PhotoType == "MOV").ToList();
-        Assert.Equal("1", Run(new PhotoExporter("photos", videos, Temp("photos-itunes-media"), "toItunes", new iTunesAnalyze.iTunesLibCom.TrackCOM()))[0]);
-        var added = Assert.Single(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(lib, "iTunes Music Library.xml")).AnalyzeData());
-        Assert.EndsWith("/iTunes%20Media/Music/IMG_0003.MOV", added.Location);
+        Assert.Equal("1", Run(new PhotoExporter("photos", videos, Temp("photos-itunes-media"), "toItunes", itunes))[0]);
+        string lib = Path.GetDirectoryName(itunes.itApp.LibraryXMLPath);
+        Assert.Contains(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(itunes.itApp.LibraryXMLPath).AnalyzeData(), t => t.Location.EndsWith("/iTunes%20Media/Music/IMG_0003.MOV"));
         Assert.Equal("a video", File.ReadAllText(Path.Combine(lib, "iTunes Media", "Music", "IMG_0003.MOV")));
     }
 
@@ -260,5 +260,27 @@ public class BookPhotoTests
         Assert.Equal(cdb, File.ReadAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunesCDB")));
         Assert.Equal(library, File.ReadAllBytes(Afc("backup", "iTunes_Control/iTunes/iTunes Library.itlp/Library.itdb")));
         Assert.False(StandinDevices.Reload("backup").MediaDamage);
+    }
+
+    [Fact]
+    public void DiskModeIPodEjectEndsTheSyncAndLooksUpItsVolume()
+    {
+        // J4 on a disk-mode iPod: the volume is looked up through SetupAPI, which knows no Windows devices here.
+        string folder = Path.Combine(Path.GetTempPath(), "eject-" + Guid.NewGuid().ToString("N")), drive = folder + "-drive";
+        Write(Path.Combine(folder, "iPod_Control", "Device", "SysInfo"), "ModelNumStr: xB029\npszSerialNumber: 8K4321\n");
+        Directory.CreateDirectory(Path.Combine(folder, "iPod_Control", "iTunes"));
+        Directory.CreateDirectory(drive);
+        System.Diagnostics.Process.Start("mount", "--bind " + folder + " " + drive).WaitForExit();
+        try
+        {
+            IPod pod = IPod.GetiPodByDrive(drive, IPodLoadAction.NoSync);
+            pod.FileSystem.StartSync();
+            pod.Eject();
+            Assert.False(pod.FileSystem.IsSyncing);
+        }
+        finally
+        {
+            System.Diagnostics.Process.Start("umount", drive).WaitForExit();
+        }
     }
 }

@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>In the "Devices" collection, whose tests also set the iTunes stand-in's library folder (a setting of the process).</summary>
+    [Collection("Devices")]
     public class ITunesLibraryTests
     {
         static byte[] Int(int v) { return Util.GetBytes(v, 4); }
