@@ -34,12 +34,19 @@ namespace UsbEject.Library
 			}
 		}
 
-		/// <summary>Asks the system to eject the device; null when it did, else the name of what vetoed it.</summary>
+		/// <summary>Asks the system to eject the device through its parent (for a disk, the USB storage device
+		/// that holds it, which is what can be removed); null when it did, else what vetoed it.</summary>
 		public virtual string Eject()
 		{
+			int parent;
+			int result = Native.CM_Get_Parent(out parent, _deviceInfoData.devInst, 0);
+			if (result != Native.CR_SUCCESS)
+			{
+				return "CM_Get_Parent " + result;
+			}
 			StringBuilder vetoName = new StringBuilder(Native.MAX_PATH);
 			int vetoType;
-			int result = Native.CM_Request_Device_Eject(_deviceInfoData.devInst, out vetoType, vetoName, vetoName.Capacity, 0);
+			result = Native.CM_Request_Device_Eject(parent, out vetoType, vetoName, vetoName.Capacity, 0);
 			if (result != Native.CR_SUCCESS)
 			{
 				return "CM_Request_Device_Eject " + result;

@@ -1,6 +1,6 @@
 /*
  * The Windows calls the device classes make: SetupAPI enumeration of the device interfaces of a class,
- * the configuration manager's device id and eject request, and kernel32's volume name and the disk
+ * the configuration manager's device id, parent and eject request, and kernel32's volume name and the disk
  * extents of a volume.
  */
 using System;
@@ -15,7 +15,6 @@ namespace UsbEject.Library
 		internal const int DIGCF_DEVICEINTERFACE = 0x10;
 		internal const int MAX_PATH = 260;
 		internal const int CR_SUCCESS = 0;
-		internal const uint GENERIC_READ = 0x80000000;
 		internal const int FILE_SHARE_READ = 1;
 		internal const int FILE_SHARE_WRITE = 2;
 		internal const int OPEN_EXISTING = 3;
@@ -64,6 +63,9 @@ namespace UsbEject.Library
 		[DllImport("cfgmgr32.dll", CharSet = CharSet.Auto)]
 		internal static extern int CM_Get_Device_ID(int devInst, StringBuilder buffer, int bufferLen, int flags);
 
+		[DllImport("cfgmgr32.dll")]
+		internal static extern int CM_Get_Parent(out int parentDevInst, int devInst, int flags);
+
 		[DllImport("cfgmgr32.dll", CharSet = CharSet.Auto)]
 		internal static extern int CM_Request_Device_Eject(int devInst, out int vetoType, StringBuilder vetoName, int nameLength, int flags);
 
@@ -71,7 +73,7 @@ namespace UsbEject.Library
 		internal static extern bool GetVolumeNameForVolumeMountPoint(string volumeMountPoint, StringBuilder volumeName, int bufferLength);
 
 		[DllImport("kernel32", CharSet = CharSet.Auto, SetLastError = true)]
-		internal static extern IntPtr CreateFile(string fileName, uint desiredAccess, int shareMode, IntPtr securityAttributes, int creationDisposition, int flagsAndAttributes, IntPtr templateFile);
+		internal static extern IntPtr CreateFile(string fileName, int desiredAccess, int shareMode, IntPtr securityAttributes, int creationDisposition, int flagsAndAttributes, IntPtr templateFile);
 
 		[DllImport("kernel32", SetLastError = true)]
 		internal static extern bool DeviceIoControl(IntPtr device, int ioControlCode, IntPtr inBuffer, int inBufferSize, IntPtr outBuffer, int outBufferSize, out int bytesReturned, IntPtr overlapped);

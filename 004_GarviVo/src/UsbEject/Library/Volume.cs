@@ -61,7 +61,8 @@ namespace UsbEject.Library
 		private List<int> DiskNumbers()
 		{
 			List<int> numbers = new List<int>();
-			IntPtr handle = Native.CreateFile(Path, Native.GENERIC_READ, Native.FILE_SHARE_READ | Native.FILE_SHARE_WRITE, IntPtr.Zero, Native.OPEN_EXISTING, 0, IntPtr.Zero);
+			// No access right is needed to ask for the disk extents.
+			IntPtr handle = Native.CreateFile(Path, 0, Native.FILE_SHARE_READ | Native.FILE_SHARE_WRITE, IntPtr.Zero, Native.OPEN_EXISTING, 0, IntPtr.Zero);
 			if (handle == Native.INVALID_HANDLE_VALUE)
 			{
 				return numbers;
