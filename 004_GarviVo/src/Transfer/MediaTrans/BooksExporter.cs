@@ -110,6 +110,11 @@ namespace GarviVo.Transfer.MediaTrans
                             if (CanExporter)
                             {
                                 CanExporter = ExporterBooks(driveInfo, bookItem);
+                                // A book refused for lack of space is recorded failed there, not exported.
+                                if (!CanExporter)
+                                {
+                                    continue;
+                                }
                                 base.OnFileProgressMessageEvent("MSG_COM_Copying_File", bookItem.Title);
                                 base.OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
                                 successCount++;
