@@ -55,7 +55,7 @@ public class BookPhotoTests
 
     static string Temp(string name)
     {
-        string dir = Path.Combine(StandinDevices.Root + "-pc", name);
+        string dir = Path.Combine(StandinDevices.Root + "-staging", "pc", name);   // removed with the devices folder
         Directory.CreateDirectory(dir);
         return dir;
     }
