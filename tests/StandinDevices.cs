@@ -55,7 +55,7 @@ public class StandinDevices : IDisposable
     /// <summary>The device's database read again, as a new IPod.</summary>
     public static IPod Reload(string udid)
     {
-        IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.DeviceInfo.SerialNumber == udid || p.iPhoneObject.DeviceId == udid);
+        IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.iPhoneObject != null && (p.DeviceInfo.SerialNumber == udid || p.iPhoneObject.DeviceId == udid));
         pod.WaitForMusicDBReady();
         return pod;
     }

@@ -887,7 +887,7 @@ static void mobilesync(obj *c, obj *msg)
     } else if (cls && (!strcmp(name, "SDMessageGetAllRecordsFromDevice") || !strcmp(name, "SDMessageGetChangesFromDevice"))) {
         add_item(O(r), str("SDMessageProcessChanges")); add_item(O(r), str(c->s));
         add_item(O(r), strstr(name, "All") ? (uint32_t)(uintptr_t)CFRetain(H(cls)) : hnew(T_DICT));
-        add_item(O(r), HBASE + 2 * HSTEP); add_item(O(r), hnew(T_DICT));
+        add_item(O(r), HBASE + 2 * HSTEP); add_item(O(r), str("___EmptyParameterString___"));   /* no more changes */
     } else if (cls && !strcmp(name, "SDMessageAcknowledgeChangesFromDevice")) add_item(O(r), str("SDMessageDeviceReadyToReceiveChanges"));
     else if (cls && !strcmp(name, "SDMessageProcessChanges") && msg->n > 2 && (changes = get(H(msg->items[2])))->type == T_DICT) {
         for (i = 0; i + 1 < changes->n; i += 2) {

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Claunia.PropertyList;
+using GarviVo;
+using GarviVo.MessageManaager;
+using IPhoneConnector;
+using Xunit;
+
+/// <summary>Contacts, notes and bookmarks (004 MessageManaager) on stand-in devices: the file relay hands out the
+/// address book, mobilesync the records of records.plist, keeping the changes sent to it.</summary>
+[Collection("Devices")]
+public class MessageTests
+{
+    public MessageTests()
+    {
+        IPhoneConnectionListener.StartListen();
+    }
+
+    [Fact]
+    public void ContactsAreReadFromTheRelayedAddressBook()
+    {
+        IPod pod = StandinDevices.PlugPod("msg-contacts", files: dir =>
+        {
+            string book = Path.Combine(dir, "relay", "UserDatabases", "var", "mobile", "Library", "AddressBook");
+            Directory.CreateDirectory(book);
+            StandinDevices.Sql(Path.Combine(book, "AddressBook.sqlitedb"), "create table ABPerson (ROWID integer primary key, First, Last, Middle, FirstPhonetic, MiddlePhonetic, " +
+                "LastPhonetic, Organization, Department, Note, Kind, Birthday, JobTitle, Nickname, Prefix, Suffix); insert into ABPerson (First, Last, Organization) values ('Ann', 'Lee', 'Acme')");
+        });
+        var contacts = new ContactManagercs(pod);
+        contacts.GetContactSqlitePathFileRelay();
+        contacts.QueryAllPersionBaseInfoFromSqlite();
+        contacts.CloseSqliteConnection();
+        var ann = (Dictionary<string, object>)((Dictionary<string, object>)Assert.Single(contacts.AllPersionDicFromSqlite).Value)[ContactManagercs.DOMAIN_CONTACT];
+        Assert.Equal(new object[] { "Ann", "Lee", "Acme" }, new[] { ann["first name"], ann["last name"], ann["company name"] });
+    }
+
+    [Fact]
+    public void NoteAddedInOneSessionIsReadBackInTheNext()
+    {
+        IPod pod = StandinDevices.PlugPod("msg-notes");
+        var notes = new NotesManager(pod);
+        notes.OpenMobileSync();
+        Assert.True(notes.IsValid);
+        notes.InsertNotes("Buy milk", "Ann");
+        notes.CloseMobileSync();
+
+        notes = new NotesManager(pod);
+        notes.OpenMobileSync();
+        notes.QueryAllNotes();
+        notes.CloseMobileSync();
+        var note = (Dictionary<string, object>)Assert.Single(notes.AllNotesDic).Value;
+        Assert.Equal(new object[] { "Buy milk", "Ann" }, new[] { note["content"], note["author"] });
+    }
+
+    [Fact]
+    public void BookmarksAreListedAndOneDeleted()
+    {
+        var records = new NSDictionary { { "com.apple.Bookmarks", new NSDictionary {
+            { "Bookmark/1", new NSDictionary { { "name", "News" }, { "url", "http://news.example/" } } },
+            { "Bookmark/2", new NSDictionary { { "name", "Maps" }, { "url", "http://maps.example/" } } } } } };
+        IPod pod = StandinDevices.PlugPod("msg-bookmarks", files: dir => File.WriteAllText(Path.Combine(dir, "records.plist"), records.ToXmlPropertyList()));
+        var bookmarks = new BookmarksManager(pod);
+        System.Func<IEnumerable<string>> listed = () =>
+        {
+            bookmarks.OpenMobileSync();
+            bookmarks.QueryAllBookmarks();
+            bookmarks.CloseMobileSync();
+            return bookmarks.AllBookmarksDic.Keys.OrderBy(k => k).ToList();
+        };
+        Assert.Equal(new[] { "Bookmark/1", "Bookmark/2" }, listed());
+        bookmarks.OpenMobileSync();
+        Assert.True(bookmarks.DelBookmarks(new List<object> { "Bookmark/1" }));
+        bookmarks.CloseMobileSync();
+        Assert.Equal(new[] { "Bookmark/2" }, listed());
+    }
+}
