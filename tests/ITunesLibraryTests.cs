@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Devices")]   // the iTunes stand-in's library is the process's, as AppTests' export into iTunes uses it too
     public class ITunesLibraryTests
     {
         static byte[] Int(int v) { return Util.GetBytes(v, 4); }
@@ -28,7 +29,7 @@ namespace Tests
         }
 
         // A version 10 library (big-endian) written by Hdfm.write: music folder, one track, one playlist.
-        static string WriteItl()
+        internal static string WriteItl()
         {
             byte[] inline = Int(0).Concat(Int(7)).Concat(Int(30)).Concat(new byte[] { 4 }).Concat(Encoding.ASCII.GetBytes("10.0")).Concat(new byte[] { 0, 1, 2 }).ToArray();
             Hdfm hdr = Hdfm.readInline(new BinaryReader(new MemoryStream(inline)), inline.Length + 8, 8, true);
