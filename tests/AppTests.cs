@@ -194,17 +194,9 @@ public class AppTests : IDisposable
     public void AppIsExportedIntoITunes()
     {
         IPod pod = Plug("APP-ITUNES", "com.example.Chess");
-        string library = Path.Combine(StandinDevices.Root, "iTunes"), folder = Path.Combine(StandinDevices.Root, "export");
-        string prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer", "iTunes");
-        Directory.CreateDirectory(library);
-        Directory.CreateDirectory(prefs);
-        File.Copy(Tests.ITunesLibraryTests.WriteItl(), Path.Combine(library, "iTunes Library.itl"));
-        File.WriteAllText(Path.Combine(prefs, "iTunesPrefs.xml"), new NSDictionary { { "User Preferences", new NSDictionary {
-            { "iTunes Library Location:1", new NSData(System.Text.Encoding.Unicode.GetBytes(library)) } } } }.ToXmlPropertyList());
-        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", library);
+        string library = StandinDevices.ITunesFolder(), folder = Path.Combine(StandinDevices.Root + "-staging", "export");
         Assert.Equal(new object[] { false, 1, 0, 0 }, Run(new ExportAppToiTunes("APP-ITUNES", Listed(pod), folder, new AppConfigPlist(pod).AppExportToiTunesType)));
         Assert.True(File.Exists(Path.Combine(folder, "Mobile Applications", "Chess(v1.0-app only).ipa")));
-        var track = Assert.Single(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(library, "iTunes Music Library.xml")).AnalyzeData());
-        Assert.EndsWith(".ipa", track.Location);
+        Assert.Contains(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(library, "iTunes Music Library.xml")).AnalyzeData(), t => t.Location.EndsWith("Chess(v1.0-app%20only).ipa") || t.Location.EndsWith("Chess(v1.0-app only).ipa"));
     }
 }

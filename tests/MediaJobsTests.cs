@@ -55,17 +55,6 @@ public class MediaJobsTests
         return file;
     }
 
-    /// <summary>The iTunes stand-in's library where the program looks on a PC: the user's Music/iTunes folder
-    /// (My Music moved into the test folder through the XDG user-dirs file that build.sh's XDG_CONFIG_HOME holds).</summary>
-    static string ITunesFolder()
-    {
-        File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_MUSIC_DIR=\"" + Path.Combine(Root, "Music") + "\"\n");
-        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
-        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", folder);
-        iTunesAppClass.getInstence();   // iTunes starts and keeps its library
-        return folder;
-    }
-
     /// <summary>A track put on the device the way the importers do it, saved.</summary>
     static Track Put(IPod pod, string title, MediaType kind, string ext = ".mp3", bool audio = false)
     {
@@ -207,7 +196,7 @@ public class MediaJobsTests
     [Fact]
     public void TracksExportedIntoITunesAreInItsLibraryFile()
     {
-        string itunes = ITunesFolder();
+        string itunes = StandinDevices.ITunesFolder();
         IPod pod = Plug("JOB-TOITUNES");
         Track one = Put(pod, "First Song", MediaType.Audio, ".mp3", true), two = Put(pod, "Second Song", MediaType.Audio, ".mp3", true);
         Assert.Equal(Path.Combine(itunes, "iTunes Library.itl"), UtilTool.GetiTunesLibraryItlFilePath().Replace('\\', '/'));
@@ -222,7 +211,7 @@ public class MediaJobsTests
     [Fact]
     public void ITunesLibraryItemsGoToAFolderAndToADeviceAndAnUnknownDeviceEndsInTheResult()
     {
-        string itunes = ITunesFolder();
+        string itunes = StandinDevices.ITunesFolder();
         int added = 0;
         List<UnitFileEntity> done;
         iTunesAppClass.getInstence().ImportFilesToLibrary(new List<UnitFileEntity> { new UnitFileEntity { FileaPth = Tone("Library Tune", ".mp3"), TrackName = "Library Tune" } }, false, ref added, out done, DateTime.Now.AddMinutes(-1));

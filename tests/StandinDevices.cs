@@ -60,6 +60,17 @@ public class StandinDevices : IDisposable
         return pod;
     }
 
+    /// <summary>The iTunes stand-in's library where the program looks on a PC: the user's Music/iTunes folder
+    /// (My Music moved into the test folder through the XDG user-dirs file that build.sh's XDG_CONFIG_HOME holds).</summary>
+    public static string ITunesFolder()
+    {
+        File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_MUSIC_DIR=\"" + Path.Combine(Root, "Music") + "\"\n");
+        string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
+        Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", folder);
+        iTunesAnalyze.LibraryWriteData.iTunesAppClass.getInstence();   // iTunes starts and keeps its library
+        return folder;
+    }
+
     public static object Sql(string file, string sql)
     {
         object result;
