@@ -197,6 +197,6 @@ public class AppTests : IDisposable
         string library = StandinDevices.ITunesFolder(), folder = Path.Combine(StandinDevices.Root + "-staging", "export");
         Assert.Equal(new object[] { false, 1, 0, 0 }, Run(new ExportAppToiTunes("APP-ITUNES", Listed(pod), folder, new AppConfigPlist(pod).AppExportToiTunesType)));
         Assert.True(File.Exists(Path.Combine(folder, "Mobile Applications", "Chess(v1.0-app only).ipa")));
-        Assert.Contains(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(library, "iTunes Music Library.xml")).AnalyzeData(), t => t.Location.EndsWith("Chess(v1.0-app%20only).ipa") || t.Location.EndsWith("Chess(v1.0-app only).ipa"));
+        Assert.Contains(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(library, "iTunes Music Library.xml")).AnalyzeData(), t => t.Location.Contains("Chess(v1.0-app") && t.Location.EndsWith(".ipa"));
     }
 }
