@@ -62,6 +62,7 @@ public class MediaJobsTests
         File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_MUSIC_DIR=\"" + Path.Combine(Root, "Music") + "\"\n");
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
         Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", folder);
+        iTunesAppClass.getInstence().ReleaseCom();   // an iTunes started on another library before is let go
         iTunesAppClass.getInstence();   // iTunes starts and keeps its library
         return folder;
     }
