@@ -52,10 +52,10 @@ public class StandinDevices : IDisposable
         return Reload(udid);
     }
 
-    /// <summary>The device's database read again, as a new IPod.</summary>
+    /// <summary>The device's database read again, as a new IPod (a device leaving meanwhile comes without its values).</summary>
     public static IPod Reload(string udid)
     {
-        IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.DeviceInfo.SerialNumber == udid || p.iPhoneObject.DeviceId == udid);
+        IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.DeviceInfo?.SerialNumber == udid || p.iPhoneObject?.DeviceId == udid);
         pod.WaitForMusicDBReady();
         return pod;
     }
