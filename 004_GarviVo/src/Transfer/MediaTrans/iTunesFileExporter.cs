@@ -118,6 +118,8 @@ namespace GarviVo.Transfer.MediaTrans
                 // exsitCount is never changed in this class.
                 this.OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, successCount.ToString(), exsitCount.ToString(), faildCount.ToString(), ignoreCount.ToString());
             }
+            // Stops the speed timer, as the other jobs do when they end.
+            this.EndSync();
         }
         #endregion AbstructProgress  interface
 
