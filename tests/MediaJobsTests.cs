@@ -290,13 +290,27 @@ public class MediaJobsTests
     public void StorePurchaseIsListedOnceAndStaysAfterAReload()
     {
         IPod pod = Plug("JOB-PURCHASE");
+        // a song bought earlier, which the database holds in its "Purchased" playlist (distinguished kind 19)
+        Track bought = Put(pod, "Synced Purchase", MediaType.Audio);
+        long purchased = pod.Playlists.Add("Purchased").Id;
+        pod.Playlists.GetPlaylistById(purchased).AddTrack(bought);
+        pod.SaveChanges();
+        string cdbPath = StandinDevices.Afc("JOB-PURCHASE", "iTunes_Control/iTunes/iTunesCDB");
+        byte[] cdb = File.ReadAllBytes(cdbPath);
+        int headSize = BitConverter.ToInt32(cdb, 4);
+        byte[] body = Ionic.Zlib.ZlibStream.UncompressBuffer(cdb.Skip(headSize).ToArray());
+        int at = Enumerable.Range(0, body.Length - 88).First(i => body[i] == 'm' && body[i + 1] == 'h' && body[i + 2] == 'y' && body[i + 3] == 'p' && BitConverter.ToInt64(body, i + 28) == purchased);
+        body[at + 80] = 19;
+        File.WriteAllBytes(cdbPath, cdb.Take(headSize).Concat(Ionic.Zlib.ZlibStream.CompressBuffer(body)).ToArray());
         var purchase = new NSDictionary { { "itemName", "Bought Song" }, { "artistName", "Seller" },
             { "com.apple.iTunesStore.downloadInfo", new NSDictionary { { "mediaAssetFilename", "bought.m4a" } } } };
         Directory.CreateDirectory(StandinDevices.Afc("JOB-PURCHASE", "Purchases"));
         File.WriteAllText(StandinDevices.Afc("JOB-PURCHASE", "Purchases/1.plist"), purchase.ToXmlPropertyList());
         File.WriteAllBytes(StandinDevices.Afc("JOB-PURCHASE", "Purchases/bought.m4a"), new byte[100]);
         pod = StandinDevices.Reload("JOB-PURCHASE");
-        Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);
+        Assert.Equal(19, pod.Playlists.GetPlaylistById(purchased).DistinguishedKind);
+        Assert.Equal(new[] { "Synced Purchase" }, pod.Tracks.Select(t => t.Title));
+        Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);   // the synced one is listed once, among the tracks
 
         pod.RefreshMusicWithAirSync();   // the list's reload
         Assert.Equal("Bought Song", pod.Purchase.PurchasesTracks.Single().Title);
