@@ -244,7 +244,9 @@ public class MediaJobsTests
 
         var messages = new List<string>();
         Assert.Equal(new[] { 0, 0, 0, 0 }, Run(new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert")), messages));
-        Assert.Equal(new[] { "MSG_COM_Transfer_Result" }, messages);
+        Run(new iTunesToDevice("JOB-FROMITUNES", new List<iTunesAnalyze.Entity.Track>(), null, false, Path.Combine(Root, "convert")), messages);
+        Thread.Sleep(500);
+        Assert.Equal(new[] { "MSG_COM_Transfer_Result", "MSG_COM_Transfer_Result" }, messages);   // one result each, an empty selection too
     }
 
     [Fact]
