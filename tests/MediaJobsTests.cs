@@ -169,6 +169,12 @@ public class MediaJobsTests
         Assert.Empty(again.Playlists.GetPlaylistById(id).Tracks);
         Assert.Equal(2, again.Tracks.Count);
 
+        // the same PC file again: it is on the device already, so it joins the list once and is not copied
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-PLAYLIST", files, Nodes.SummaryShow, id, Root)));
+        again = StandinDevices.Reload("JOB-PLAYLIST");
+        Assert.Equal(new[] { "From PC" }, again.Playlists.GetPlaylistById(id).Tracks.Select(t => t.Title));
+        Assert.Equal(2, again.Tracks.Count);
+
         Assert.Empty(Run(new DeletePlaylist("JOB-PLAYLIST", new List<long> { id })));
         Assert.Null(StandinDevices.Reload("JOB-PLAYLIST").Playlists.GetPlaylistById(id));
     }
