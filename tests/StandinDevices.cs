@@ -52,7 +52,7 @@ public class StandinDevices : IDisposable
         return Reload(udid);
     }
 
-    /// <summary>The device's database read again, as a new IPod.</summary>
+    /// <summary>The device's database read again, as a new IPod (a device leaving meanwhile comes without its values).</summary>
     public static IPod Reload(string udid)
     {
         IPod pod = IPod.GetAllConnectedIPods(IPodLoadAction.NoSync).Single(p => p.DeviceInfo?.SerialNumber == udid || p.iPhoneObject?.DeviceId == udid);
@@ -67,6 +67,7 @@ public class StandinDevices : IDisposable
         File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_MUSIC_DIR=\"" + Path.Combine(Root, "Music") + "\"\n");
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
         Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", folder);
+        iTunesAnalyze.LibraryWriteData.iTunesAppClass.getInstence().ReleaseCom();   // an iTunes started on another library before is let go
         iTunesAnalyze.LibraryWriteData.iTunesAppClass.getInstence();   // iTunes starts and keeps its library
         return folder;
     }
