@@ -1343,7 +1343,7 @@ namespace GarviVo.Transfer.MediaTrans
 
                     if (PopWindow != null && PopWindow == true && ShowAccessFailed < 1)
                     {
-                        this.OnProgressPopupEvent(@"MSG_iTunesLisExporter_iTunes_Access_Failed", ErrorLevelEnum.Stop, @"Raldavo TransPhone"); // Stop: the level whose answer releases detailCollectedEvent (ProgressViewModel)
+                        this.OnProgressPopupEvent(@"MSG_iTunesLisExporter_iTunes_Access_Failed", ErrorLevelEnum.Confrim, @"Raldavo TransPhone");
                         ShowAccessFailed += 1;
                         this.detailCollectedEvent.WaitOne();
                     }
@@ -1390,7 +1390,7 @@ namespace GarviVo.Transfer.MediaTrans
                     ToolsHelper.SysLog.LogMessager.WriteDebug(string.Format(@"______________ex Message:{0},StackTrace:{1}_________", e.Message, e.StackTrace));
                     if (ShowAccessFailed < 1)
                     {
-                        this.OnProgressPopupEvent(@"MSG_iTunesLisExporter_iTunes_Access_Failed", ErrorLevelEnum.Stop, @"Raldavo TransPhone"); // Stop: the level whose answer releases detailCollectedEvent (ProgressViewModel)
+                        this.OnProgressPopupEvent(@"MSG_iTunesLisExporter_iTunes_Access_Failed", ErrorLevelEnum.Confrim, @"Raldavo TransPhone");
                         ShowAccessFailed += 1;
                         this.detailCollectedEvent.WaitOne();
                         if (this.IsDo)
