@@ -72,13 +72,16 @@ public class AirSyncTests
             .SelectMany(f => ((NSArray)((NSDictionary)PropertyListParser.Parse(f))["operations"]).Cast<NSDictionary>()).ToArray();
     }
 
-    /// <summary>Runs a playlist edit as ProcedureViewModel does, until it reports completion.</summary>
+    /// <summary>Runs a playlist edit or a delete as ProcedureViewModel does, until it reports completion, with no error raised.</summary>
     static void Run(AbstractProcedure procedure)
     {
         var done = new ManualResetEventSlim();
+        var errors = new List<string>();
+        procedure.ProcedureErrorEvent += (id, parms) => errors.Add(id);
         procedure.ProcedureCompeleteEvent += (id, parms) => done.Set();
         procedure.StartProcedure();
         Assert.True(done.Wait(30000), "the edit never completed");
+        Assert.Empty(errors);
     }
 
     static List<TrackImportEntity> Files(params string[] paths) =>
@@ -106,20 +109,20 @@ public class AirSyncTests
     {
         string udid = "ios5-edit";
         IPod pod = PlugAirSync(udid);
-        Assert.Equal("2", Run(new AirSyncImporter(udid, Files(Tone("keep.mp3", "Keep"), Tone("gone.mp3", "Gone")), Nodes.Category_Music, ConvertCache))[0]);
+        Assert.Equal("1", Run(new AirSyncImporter(udid, Files(Tone("gone.mp3", "Gone")), Nodes.Category_Music, ConvertCache))[0]);
+        Run(new AddPlaylist(udid, "Road")); // J20 names the playlist, J23 and J18 fill it, J24 empties it
+        Playlist road = pod.Playlists.GetPlaylistByName("Road");
+        Assert.Equal("1", Run(new AirSyncImporter(udid, Files(Tone("keep.mp3", "Keep")), Nodes.SummaryShow, road.Id, ConvertCache))[0]);
         Track keep = pod.Tracks.Single(t => t.Title == "Keep"), gone = pod.Tracks.Single(t => t.Title == "Gone");
-
-        Playlist road = pod.Playlists.Add("Road"); // J20 names the playlist, J18 fills it, J24 empties it
-        Run(new AddTrackToList(udid, new List<Track> { keep, gone }, road.Id));
+        Run(new AddTrackToList(udid, new List<Track> { gone }, road.Id));
         Run(new RemoveTrackFromList(udid, new List<Track> { keep, gone }, road.Id));
-        pod.Tracks.Remove(gone); // J17: the tracks leave the database, which is then saved
-        SaveThroughAirSync(pod);
+        Run(new DeleteTrack(udid, new List<Track> { gone }, Nodes.Category_Music)); // J17, from the music list
 
         string[] kept = File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log"));
         Assert.Contains("delete_track " + gone.DBId, kept);
         NSArray[] roadItems = SyncOperations(udid).Where(o => o["operation"].ToString() == "update_playlist" && ((NSNumber)o["pid"]).ToLong() == road.Id)
             .Select(o => (NSArray)o["items"]).ToArray();
-        Assert.Equal(new[] { 2, 0, 0 }, roadItems.Select(a => a.Count));
+        Assert.Equal(new[] { 0, 1, 2, 0, 0 }, roadItems.Select(a => a.Count));
         IPod device = StandinDevices.Reload(udid);
         Assert.Equal(new[] { "Keep" }, device.Tracks.Select(t => t.Title));
         Assert.Empty(device.Playlists.GetPlaylistByName("Road").Tracks);
