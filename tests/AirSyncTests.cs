@@ -116,7 +116,7 @@ public class AirSyncTests
         Track keep = pod.Tracks.Single(t => t.Title == "Keep"), gone = pod.Tracks.Single(t => t.Title == "Gone");
         Run(new AddTrackToList(udid, new List<Track> { gone }, road.Id));
         Run(new RemoveTrackFromList(udid, new List<Track> { keep, gone }, road.Id));
-        Run(new DeleteTrack(udid, new List<Track> { gone }, Nodes.Category_Music)); // J17, from the music list
+        Run(new DeleteTrack(udid, new List<Track> { gone }, Nodes.Category_Applications)); // J17, from the music list, whose name ConvertNodesEnumByName turns into this node
 
         string[] kept = File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log"));
         Assert.Contains("delete_track " + gone.DBId, kept);

@@ -90,7 +90,7 @@ public class BookPhotoTests
     }
 
     [Fact]
-    public void BooksImportedOntoADeviceWithoutBooksFolderAreListedWithTheirContent()
+    public void BooksImportedOntoADeviceWithoutBooksFolderAreListedWithTheirContentAndOneDeletedAgain()
     {
         IPod pod = ImportBooks("book-import");
         Track novel = pod.Tracks.Single(t => t.MediaType == MediaType.Books), manual = pod.Tracks.Single(t => t.MediaType == MediaType.PDFBooks);
@@ -101,13 +101,29 @@ public class BookPhotoTests
         Assert.Equal("<package/>", File.ReadAllText(Afc("book-import", "Books/Novel.epub/OEBPS/content.opf")));
         Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Afc("book-import", manual.FilePath)));
         Assert.Matches(@"^\d{8}\.pdf$", Path.GetFileName(manual.FilePath));
+
+        // J17 from the books list, whose name CommonTool.ConvertNodesEnumByName turns into the Applications node.
+        var deleted = new ManualResetEvent(false);
+        var delete = new GarviVo.Transfer.MediaOperate.DeleteTrack("book-import", new List<Track> { manual }, GarviVo.CommonEnum.Nodes.Category_Applications);
+        delete.ProcedureCompeleteEvent += (id, parms) => deleted.Set();
+        delete.StartProcedure();
+        Assert.True(deleted.WaitOne(10000), "delete did not finish");
+        Assert.Equal(new[] { "Novel" }, StandinDevices.Reload("book-import").Tracks.Select(t => t.Title));
+        Assert.Equal(new[] { "Novel.epub" }, BooksPlist("book-import").Select(b => b["Path"].ToString()));
+        Assert.False(File.Exists(Afc("book-import", manual.FilePath)));
     }
 
     [Fact]
-    public void BooksExportedToAFolderArePdfAndEpubAgain()
+    public void BooksExportedToAFolderArePdfAndEpubAgainAndIntoITunesAreInItsLibrary()
     {
         IPod pod = ImportBooks("book-export");
         List<Track> books = pod.Tracks.Where(t => t.MediaType == MediaType.Books || t.MediaType == MediaType.PDFBooks).ToList();
+        // J15, into the folder the settings name by default (CommonTool.ExportDefaultiTunesPath): success, exist, failed, ignored
+        StandinDevices.ITunesFolder();
+        Assert.Equal(new object[] { "2", "0", "0", "0" }, Run(new ExportiBookToiTunes("book-export", books, iTunesAnalyze.Util.UtilTool.GetiTunesMediaFolder())));
+        var library = new iTunesAnalyze.LibraryAnalyze.ParseLibrary().parse(new FileInfo(iTunesAnalyze.Util.UtilTool.GetiTunesLibraryItlFilePath()));
+        Assert.Equal("%PDF-1.4 manual", File.ReadAllText(library.Tracks.Single(t => t.Name == "Manual").Location));
+        using (var epub = ZipFile.Read(library.Tracks.Single(t => t.Name == "Novel").Location)) Assert.Equal("mimetype", epub[0].FileName);
         string folder = Temp("book-export-out");
         Assert.Equal(new object[] { "2", "0", "0", "0" }, Run(new BooksExporter("book-export", books, folder)));
         Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Path.Combine(folder, "Manual.pdf")));
