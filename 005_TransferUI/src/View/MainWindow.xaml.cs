@@ -1037,5 +1037,17 @@ namespace TransferUI.View
             MenuItmes.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
             MenuItmes.Width = 186;
         }
+
+        /// <summary>
+        /// PC files dropped on the view go to the selected category's import
+        /// </summary>
+        private void ControlView_Drop(object sender, DragEventArgs e)
+        {
+            MainWindowViewModel vm = this.DataContext as MainWindowViewModel;
+            if (vm != null && vm.DropCommand != null)
+            {
+                vm.DropCommand.Execute(e.Data);
+            }
+        }
     }
 }
