@@ -91,6 +91,12 @@ namespace TransferUI.View
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             isLoaded = true;
+            PlayListViewModel playListModel = this.DataContext as PlayListViewModel;
+            if (playListModel != null)
+            {
+                // its context menu gets the "add to playlist" items
+                playListModel.mediaListview = PlayListDateView;
+            }
             MainViewManager normalView = MainViewManager.getInstence();
             addBtn.IsEnabled = delBtn.IsEnabled = normalView.IsCDBDamage ? false : true;
         }
