@@ -585,7 +585,7 @@ namespace TransferUI.View
             {
                 SendEmailWindow window = new SendEmailWindow();
 
-                IntPtr hwnd = new WindowInteropHelper(window).Handle;
+                IntPtr hwnd = new WindowInteropHelper(window).EnsureHandle();
 
                 SendEmailViewModel vm = new SendEmailViewModel(hwnd, vmodel, window.DevicePanel);
 

@@ -57,6 +57,13 @@ namespace TransferUI.View.Dialog
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
+            // a running job is cancelled by its view model, which asks first and then closes this window
+            TransferUI.ViewModel.AppProgressViewModel progressViewModel = this.DataContext as TransferUI.ViewModel.AppProgressViewModel;
+            if (progressViewModel != null)
+            {
+                progressViewModel.CloseCommand.Execute(null);
+                return;
+            }
             this.Close();
         }
 
