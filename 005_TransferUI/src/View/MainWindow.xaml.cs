@@ -585,7 +585,7 @@ namespace TransferUI.View
             {
                 SendEmailWindow window = new SendEmailWindow();
 
-                IntPtr hwnd = new WindowInteropHelper(window).Handle;
+                IntPtr hwnd = new WindowInteropHelper(window).EnsureHandle();
 
                 SendEmailViewModel vm = new SendEmailViewModel(hwnd, vmodel, window.DevicePanel);
 
@@ -1036,6 +1036,18 @@ namespace TransferUI.View
             MenuItmes.PlacementTarget = MenuBtn;
             MenuItmes.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
             MenuItmes.Width = 186;
+        }
+
+        /// <summary>
+        /// PC files dropped on the view go to the selected category's import
+        /// </summary>
+        private void ControlView_Drop(object sender, DragEventArgs e)
+        {
+            MainWindowViewModel vm = this.DataContext as MainWindowViewModel;
+            if (vm != null && vm.DropCommand != null)
+            {
+                vm.DropCommand.Execute(e.Data);
+            }
         }
     }
 }
