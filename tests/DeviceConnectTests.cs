@@ -130,7 +130,7 @@ public class DeviceConnectTests : IDisposable
     }
 
     [Fact]
-    public void AppsCopiedToADeviceThatRefusesInstallingEndAsFailed()
+    public void AnAppTheSourceDeviceLacksEndsAsFailedWhenCopied()
     {
         SoftwareInfo.ProgramAppName = "TransPhone";
         foreach (string serial in new[] { "SER-APPSRC", "SER-APPDST" })
