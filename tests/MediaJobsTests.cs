@@ -90,13 +90,13 @@ public class MediaJobsTests
         return errors;
     }
 
-    /// <summary>Runs a transfer and answers it as ProgressViewModel does (Stop prompts taken as OK, conversion end
+    /// <summary>Runs a transfer and answers it as ProgressViewModel does (Stop and Confrim prompts taken as OK, conversion end
     /// released); the counts of its result event: success, exist, failed, ignored.</summary>
     static int[] Run(AbstractProgress job, List<string> messages = null)
     {
         object[] counts = null;
         var done = new ManualResetEvent(false);
-        job.ProgressPopupEvent += (m, level, p) => { if (level == ErrorLevelEnum.Stop) { job.IsDo = true; job.detailCollectedEvent.Set(); } };
+        job.ProgressPopupEvent += (m, level, p) => { if (level == ErrorLevelEnum.Stop || level == ErrorLevelEnum.Confrim) { job.IsDo = true; job.detailCollectedEvent.Set(); } };
         job.AllEncodeFinishedEvent += (m, p) => job.detailCollectedEvent.Set();
         job.FileProgressCompleteEvent += (m, close, p) => { messages?.Add(m); counts = p; done.Set(); };
         job.startProgress();

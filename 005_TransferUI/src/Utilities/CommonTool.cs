@@ -279,6 +279,18 @@ namespace TransferUI.Utilities
             {
                 return Nodes.SongsList;
             }
+            else if (Nodes.Category_Music.ToString() == EnumName)
+            {
+                return Nodes.Category_Music;
+            }
+            else if (Nodes.Category_AllMedia.ToString() == EnumName)
+            {
+                return Nodes.Category_AllMedia;
+            }
+            else if (Nodes.SummaryShow.ToString() == EnumName)
+            {
+                return Nodes.SummaryShow;
+            }
             else if (Nodes.Category_Movies.ToString() == EnumName)
             {
                 return Nodes.Category_Movies;

@@ -1330,9 +1330,9 @@ namespace TransferUI.ViewModel
                     if (DevicesViewModel.DictionaryDeviceControl.ContainsKey(dInfinity))
                     {
                         Dictionary<string, ViewModelBase> keyCollection = DevicesViewModel.DictionaryDeviceControl[dInfinity];
-                        if (keyCollection.ContainsKey(MenuTitle))
+                        if (keyCollection.ContainsKey(LeftTreeNodesEnum.Category_Applications.ToString()))
                         {
-                            appviewmodel = keyCollection[MenuTitle] as ApplicationViewModel;
+                            appviewmodel = keyCollection[LeftTreeNodesEnum.Category_Applications.ToString()] as ApplicationViewModel;
                         }
                     }
                     if(appviewmodel != null)

@@ -49,7 +49,7 @@ namespace TransferUI.ViewModel
        private string _windowIcon = "";
        public string WindowIcon { get { return _windowIcon; } set { _windowIcon = value; OnPropertyChanged("WindowIcon"); } }
 
-       private DowniTunesType _downiTunes;
+       internal DowniTunesType _downiTunes;
        public MainWindow _mainWinObj;
 
        #region choose control event
@@ -578,6 +578,7 @@ namespace TransferUI.ViewModel
        /// <param name="identify">current selected</param>
        public void DisconnetionDevice(string identify)
         {
+            ConnDevicesManager.getInstence().RemoveConnDevicesSerialnumber(identify);
             try
             {
                 IPod ipod = CIPodManager.getInstence().GetCIPodByKey(identify);

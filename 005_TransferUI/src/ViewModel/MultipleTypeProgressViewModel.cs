@@ -259,6 +259,7 @@ namespace TransferUI.ViewModel
         {
             switch (errLevel)
             {
+                case ErrorLevelEnum.Confrim:
                 case ErrorLevelEnum.Warning:
                     {
                         App.Current.Dispatcher.BeginInvoke(new Action(() =>

@@ -368,6 +368,7 @@ namespace TransferUI.ViewModel
             switch (errLevel)
             {
                 //提示窗口,停止传输
+                case ErrorLevelEnum.Confrim:
                 case ErrorLevelEnum.Stop:
                        
                     //进度条弹出
@@ -667,6 +668,7 @@ namespace TransferUI.ViewModel
             switch (errLevel)
             {
                 //提示窗口,停止传输
+                case ErrorLevelEnum.Confrim:
                 case ErrorLevelEnum.Stop:
                     //进度条弹出
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>

@@ -218,6 +218,7 @@ public class SplashWindowViewModel:ViewModelBase
                 if (running)
                 {
                     CheckiTunesBackup();
+                    _mainWindowViewModel._downiTunes = downiTunes;
 
                     _conn.OnIPodConnected += OnMonitorConnected;
                     _conn.OnIPodDisconnected += OnMonitorCloseConnected;

@@ -165,6 +165,7 @@ namespace TransferUI.ViewModel
             }
             else
                 VoiceMemosCount = 0;
+            LoadVoiceMemosData();
         }
         #endregion
 
