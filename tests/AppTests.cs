@@ -189,4 +189,18 @@ public class AppTests : IDisposable
         Assert.Equal("1. e4 e5", File.ReadAllText(Path.Combine(Home("APP-TARGET", "com.example.Chess"), "Documents", "game.pgn")));
         Assert.True(File.Exists(Path.Combine(Home("APP-TARGET", "com.example.Chess"), "Chess.app", "Chess")));
     }
+
+    [Fact]
+    public void AppExportedIntoITunesIsAnIpaInItsLibrary()
+    {
+        MediaJobsTests.ITunesFolder();
+        IPod pod = Plug("APP-TOITUNES", "com.example.Chess");
+        // as the apps page's "to iTunes" passes it: iTunes' media folder (CommonTool.ExportDefaultiTunesPath) and the saved setting
+        string media = iTunesAnalyze.Util.UtilTool.GetiTunesMediaFolder();
+        Assert.Equal(new object[] { false, 1, 0, 0 }, Run(new ExportAppToiTunes("APP-TOITUNES", Listed(pod), media, new AppConfigPlist(pod).AppExportToiTunesType)));
+
+        string ipa = Directory.GetFiles(Path.Combine(media, "Mobile Applications"), "*.ipa").Single();
+        var library = new iTunesAnalyze.LibraryAnalyze.ParseLibrary().parse(new FileInfo(iTunesAnalyze.Util.UtilTool.GetiTunesLibraryItlFilePath()));
+        Assert.Equal(ipa.Replace('\\', '/'), library.Tracks.Single(t => t.AppKey == "com.example.Chess").Location);
+    }
 }

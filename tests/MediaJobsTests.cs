@@ -57,7 +57,7 @@ public class MediaJobsTests
 
     /// <summary>The iTunes stand-in's library where the program looks on a PC: the user's Music/iTunes folder
     /// (My Music moved into the test folder through the XDG user-dirs file that build.sh's XDG_CONFIG_HOME holds).</summary>
-    static string ITunesFolder()
+    internal static string ITunesFolder()
     {
         File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "user-dirs.dirs"), "XDG_MUSIC_DIR=\"" + Path.Combine(Root, "Music") + "\"\n");
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic), "iTunes");
@@ -192,6 +192,38 @@ public class MediaJobsTests
         Assert.False(File.Exists(StandinDevices.Afc("JOB-DELETE", goneTone.FilePath)));
         var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
         Assert.Equal(new[] { Path.GetFileName(keepTone.FilePath) }, rings.Keys);
+    }
+
+    [Fact]
+    public void TracksExportedToAFolderAreTheDeviceFilesAndCountAgainstTheTrial()
+    {
+        IPod pod = Plug("JOB-TOPC");
+        Track one = Put(pod, "First Song", MediaType.Audio, ".mp3", true), two = Put(pod, "Second Song", MediaType.Audio, ".mp3", true);
+        int exported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TOPC", RegKeyEnum.ExportNum);
+        string folder = Path.Combine(Root, "to-pc");
+        Directory.CreateDirectory(folder);
+
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new FileExporter("JOB-TOPC", new List<Track> { one, two }, folder)));
+        foreach (Track track in new[] { one, two })
+            Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-TOPC", track.FilePath)), File.ReadAllBytes(Path.Combine(folder, track.Title + ".mp3")));
+        Assert.Equal(exported + 2, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TOPC", RegKeyEnum.ExportNum));
+    }
+
+    [Fact]
+    public void TracksCopiedToASecondDeviceAreListedThereAndCountOnBothDevices()
+    {
+        IPod source = Plug("JOB-TODEV-SRC"), target = Plug("JOB-TODEV-DST");
+        Track song = Put(source, "Travelling Song", MediaType.Audio, ".mp3", true);
+        int exported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-SRC", RegKeyEnum.ExportNum);
+        int imported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-DST", RegKeyEnum.ImportNum);
+
+        // as the music page's "to device" passes it (GetToNodes)
+        Assert.Equal(new[] { 1, 0, 0, 0, 0 }, Run(new BetweenDevices("JOB-TODEV-SRC", "JOB-TODEV-DST", new List<Track> { song }, Nodes.Category_Music)));
+        Track copied = StandinDevices.Reload("JOB-TODEV-DST").Tracks.Single();
+        Assert.Equal("Travelling Song", copied.Title);
+        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-SRC", song.FilePath)), File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-DST", copied.FilePath)));
+        Assert.Equal(exported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-SRC", RegKeyEnum.ExportNum));
+        Assert.Equal(imported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-DST", RegKeyEnum.ImportNum));
     }
 
     [Fact]
