@@ -8,6 +8,7 @@ using Claunia.PropertyList;
 using GarviVo;
 using GarviVo.CommonEnum;
 using GarviVo.CPod;
+using GarviVo.Converter.DeviceConfig;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Plist;
 using GarviVo.Transfer.MediaOperate;
@@ -135,6 +136,19 @@ public class MediaJobsTests
         Assert.Equal(MediaType.Ringtone, chime.MediaType);
         var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-RINGTONE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
         Assert.Equal(new[] { old.FilePath, chime.FilePath }.Select(Path.GetFileName).OrderBy(n => n), rings.Keys.OrderBy(n => n));
+    }
+
+    [Fact]
+    public void RingtoneImportedAfterTheRingtoneSettingIsSavedIsCutToIt()
+    {
+        IPod pod = Plug("JOB-RINGCUT");
+        new RingtoneConfigPlist(pod).CreateConfigFile(5, RingtoneSizeEnum.Sec25, false);   // as the ringtone prompt's OK saves it
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Short Chime", ".mp3", 50) } };
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-RINGCUT", files, Nodes.Category_Ringtone, Path.Combine(Root, "convert"))));
+
+        Track chime = StandinDevices.Reload("JOB-RINGCUT").Tracks.Single();
+        Assert.Equal(MediaType.Ringtone, chime.MediaType);
+        Assert.InRange(chime.Length.MilliSeconds, 24500u, 25500u);
     }
 
     [Fact]

@@ -1412,7 +1412,7 @@ namespace TransferUI.ViewModel
                 iTunesLibViewModel itunesvm = this.GetiTunesLibViewModel();
                 bool isAudiobook = false;
                 string MenuItem_Audiobook = LanguageResManager.GetResourceValue("iTunesLibrary_Menu_Audiobook");
-                if (MenuTitle == MenuItem_Audiobook)
+                if (MenuDisplayTitle == MenuItem_Audiobook)
                 {
                     isAudiobook = true;
                 }
@@ -1497,6 +1497,11 @@ namespace TransferUI.ViewModel
                                 if(isReturn)
                                 {
                                     return;
+                                }
+
+                                if (this.MenuResKey == LeftTreeNodesEnum.Category_Ringtone && this.GetMediaViewModel() != null)
+                                {
+                                    this.GetMediaViewModel().DialogRingToneConfigWindow(this.IdentifyKey);
                                 }
                                 
                                 importView = new ProgressView();

@@ -1349,7 +1349,7 @@ namespace TransferUI.ViewModel
                                         Dictionary<string, ViewModelBase> ctlsApp = this.DevicesViewModel.DictionaryDeviceControl[SelLeftMenu.IdentifyKey];
                                         if (ctlsApp != null)
                                         {
-                                            string categoryTitle = LanguageResManager.GetResourceValue("Category_Applications");
+                                            string categoryTitle = LeftTreeNodesEnum.Category_Applications.ToString();
                                             if (ctlsApp.ContainsKey(categoryTitle))
                                             {
                                                 ApplicationViewModel appViewModel = ctlsApp[categoryTitle] as ApplicationViewModel;
@@ -1786,13 +1786,13 @@ namespace TransferUI.ViewModel
                         if (IsToiTunesData)
                         {
                             bool IsSelAudiobookType = false;
-                            string audiobookCategoryTitle = LeftTreeNodesEnum.Category_Audiobook.ToString();
+                            string audiobookCategoryTitle = LanguageResManager.GetResourceValue("iTunesLibrary_Menu_Audiobook");
                             //Load Selected Title
                             var selLeftMenuVMs = iTuneslibVM.LeftMenuCollection.Where(p => p.IsSelected == true);
                             if (selLeftMenuVMs != null)
                             {
                                 var selLeftMenuVM = selLeftMenuVMs.First();
-                                if (selLeftMenuVM.MenuTitle == audiobookCategoryTitle) IsSelAudiobookType = true;
+                                if (selLeftMenuVM.MenuDisplayTitle == audiobookCategoryTitle) IsSelAudiobookType = true;
                                 iTuneslibVM.RefreshiTunesLibInfo(selLeftMenuVM.IdentifyKey, IsSelAudiobookType, IsToiTunesData);
                             }
 
