@@ -106,6 +106,24 @@ public class MediaJobsTests
     }
 
     [Fact]
+    public void RefreshedSummaryShowsTheDeviceAsItIsNow()
+    {
+        IPod pod = Plug("JOB-REFRESH");
+        Put(StandinDevices.Reload("JOB-REFRESH"), "Synced Elsewhere", MediaType.Audio);   // the device changed since it was read
+        string lockdownFile = Path.Combine(Root, "JOB-REFRESH", "lockdown.plist");
+        var lockdown = (NSDictionary)PropertyListParser.Parse(lockdownFile);
+        ((NSDictionary)lockdown["com.apple.disk_usage"])["TotalDataAvailable"] = new NSNumber(7000000000L);
+        File.WriteAllText(lockdownFile, lockdown.ToXmlPropertyList());
+
+        // as the summary page's reload does it (DeviceInfoViewModel.LoadDeviceCapacityDetail)
+        pod.RefreshDeviceInfo();
+        pod.RefreshMusic();
+        pod.EndSync();
+        Assert.Equal(7000000000L, pod.DeviceInfo.TotalDataAvailable);
+        Assert.Equal(new[] { "Synced Elsewhere" }, pod.Tracks.Select(t => t.Title));
+    }
+
+    [Fact]
     public void SongsImportedOntoAnIPhone4AreListedAndTheWavIsConverted()
     {
         IPod pod = Plug("JOB-IMPORT", "iPhone3,1");
@@ -221,6 +239,23 @@ public class MediaJobsTests
         foreach (Track track in new[] { one, two })
             Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-TOPC", track.FilePath)), File.ReadAllBytes(Path.Combine(folder, track.Title + ".mp3")));
         Assert.Equal(exported + 2, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TOPC", RegKeyEnum.ExportNum));
+    }
+
+    [Fact]
+    public void ExportCancelledAtItsFirstFileLeavesTheRestCancelledAndCountsOnlyThatFile()
+    {
+        IPod pod = Plug("JOB-CANCEL");
+        List<Track> tracks = new[] { "One", "Two", "Three" }.Select(t => Put(pod, t, MediaType.Audio)).ToList();
+        int exported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-CANCEL", RegKeyEnum.ExportNum);
+        string folder = Path.Combine(Root, "cancelled");
+        Directory.CreateDirectory(folder);
+        var job = new FileExporter("JOB-CANCEL", tracks, folder);
+        // the progress window's close button answered Yes while the first file is copied (ProgressViewModel.CloseProgressWindow)
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") job.SyncCancel(); };
+
+        Assert.Equal(new[] { 1, 0, 0, 2 }, Run(job));
+        Assert.Equal(new[] { "One.mp3" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        Assert.Equal(exported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-CANCEL", RegKeyEnum.ExportNum));
     }
 
     [Fact]

@@ -50,6 +50,7 @@ namespace GarviVo.IPodDevice.FileSystems
 
         public override IDeviceInfo QueryDeviceInfo(IPod pod)
         {
+            Phone.RefreshAppUsage();
             return new IPhoneDeviceInfo(Phone);
         }
 
