@@ -141,6 +141,20 @@ public class MediaJobsTests
     }
 
     [Fact]
+    public void SongImportedAfterTheAudioSettingIsSavedIsConvertedToIt()
+    {
+        IPod pod = Plug("JOB-SETTING");
+        // as the setting page saves "MP3, low quality" (SettingViewModel.SetConfigInfo)
+        new ConfigPlist(pod).CreateConfigFile(GarviVo.Converter.MediaEntity.MediaFormatEnum.MPEG4, true, GarviVo.Converter.MediaEntity.MediaFormatEnum.MP, GarviVo.Converter.MediaEntity.QualityTypeEnum.LowQuality);
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Setting Wave", ".wav") } };
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-SETTING", files, Nodes.Category_Music, Path.Combine(Root, "convert"))));
+
+        Track song = StandinDevices.Reload("JOB-SETTING").Tracks.Single();
+        Assert.Equal(".mp3", Path.GetExtension(song.FilePath));
+        Assert.True(File.Exists(StandinDevices.Afc("JOB-SETTING", song.FilePath)));
+    }
+
+    [Fact]
     public void RingtoneImportedBesideAnotherKeepsBothInTheRingtoneList()
     {
         IPod pod = Plug("JOB-RINGTONE");

@@ -193,6 +193,7 @@ namespace TransferUI.ViewModel
 
            this._mainWinObj = mainWindow;
            CheckRegister();
+           SetWindowTitleAndMenuName();
            // Add no connected message
            NoConnectViewModel noConnVM = new NoConnectViewModel();
            NoConnectView noConnView = new NoConnectView();
