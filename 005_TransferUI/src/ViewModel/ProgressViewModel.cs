@@ -396,13 +396,13 @@ namespace TransferUI.ViewModel
                         mv.ShowDialog();
                         if (MVM.DiaResult == true)
                         {
-                            this.Progress.detailCollectedEvent.Set();
                             this.Progress.IsDo = true;
+                            this.Progress.detailCollectedEvent.Set();
                         }
                         else
                         {
-                            this.Progress.detailCollectedEvent.Set();
                             this.Progress.IsDo = false;
+                            this.Progress.detailCollectedEvent.Set();
                         }
                     }));
                     break;
