@@ -155,6 +155,22 @@ public class MediaJobsTests
     }
 
     [Fact]
+    public void ImportIsRefusedOnceTheTrialsImportsAreUsedUp()
+    {
+        Plug("JOB-QUOTA");
+        DeviceRegInfo reg = DeviceRegInfo.getInstence();
+        reg.WriteIniImportNumByKey("JOB-QUOTA", SoftwareInfo.getInstence().ImportNum - reg.CheckIniUsedTime("JOB-QUOTA", RegKeyEnum.ImportNum));
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Over Quota", ".mp3") } };
+        var job = new FileImporter("JOB-QUOTA", files, Nodes.Category_Music, Path.Combine(Root, "convert"));
+        var limits = new List<string>();
+        job.ProductLimitShowEvent += (src, dst, type) => limits.Add(type.ToString());   // ProgressViewModel opens the trial window
+
+        Assert.Equal(new[] { 0, 0, 0, 0 }, Run(job));
+        Assert.Equal(new[] { "Import" }, limits);
+        Assert.Empty(StandinDevices.Reload("JOB-QUOTA").Tracks);
+    }
+
+    [Fact]
     public void RingtoneImportedBesideAnotherKeepsBothInTheRingtoneList()
     {
         IPod pod = Plug("JOB-RINGTONE");
