@@ -154,6 +154,21 @@ public class AppTests : IDisposable
     }
 
     [Fact]
+    public void IpaInstallIsRefusedOnceTheTrialsImportsAreUsedUp()
+    {
+        IPod pod = Plug("APP-QUOTA", "com.example.Chess");
+        DeviceRegInfo reg = DeviceRegInfo.getInstence();
+        reg.WriteIniImportNumByKey("APP-QUOTA", SoftwareInfo.getInstence().ImportNum - reg.CheckIniUsedTime("APP-QUOTA", RegKeyEnum.ImportNum));
+        var job = new AppInstall("APP-QUOTA", new List<string> { Ipa("com.example.Maps", "Maps", "3.0") }, ArchiveTypeEnum.ARCHIVE_TYPE_IPA);
+        var limits = new List<string>();
+        job.ProductLimitShowEvent += (src, dst, type) => limits.Add(type.ToString());   // AppProgressViewModel opens the trial window
+
+        Assert.Equal(new object[] { 0, 0, 0 }, Run(job));
+        Assert.Equal(new[] { "Import" }, limits);
+        Assert.Equal(new[] { "com.example.Chess" }, Listed(pod).Select(a => a.AppKey));
+    }
+
+    [Fact]
     public void UninstalledAppIsGoneFromTheListAndItsContainerRemoved()
     {
         IPod pod = Plug("APP-REMOVE", "com.example.Chess", "com.example.Diary");

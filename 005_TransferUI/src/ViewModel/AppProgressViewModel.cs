@@ -241,8 +241,8 @@ namespace TransferUI.ViewModel
             ProgressViewObject = progressViewObject;
             ElapsedTime = Helpers.GetProgressTimeString(0);
             SetFromImgAndToImg();
-            progress.startProgress();
             RegistMethod();
+            progress.startProgress();
         }
 
         public AppProgressViewModel(AbstractProgress progress, ApplicationViewModel appVM, OperatingType operate, string Identify, AppProgressView progressViewObject)
@@ -253,8 +253,8 @@ namespace TransferUI.ViewModel
             _operate = operate;
             ProgressViewObject = progressViewObject;
             SetFromImgAndToImg();
-            progress.startProgress();
             RegistMethod();
+            progress.startProgress();
         }
 
         public AppProgressViewModel(AbstractProgress progress, ApplicationViewModel appVM, OperatingType operate, string Identify, string dIdentify, AppProgressView progressViewObject)
@@ -266,8 +266,8 @@ namespace TransferUI.ViewModel
             _operate = operate;
             ProgressViewObject = progressViewObject;
             SetFromImgAndToImg();
-            progress.startProgress();
             RegistMethod();
+            progress.startProgress();
         }
 
         public AppProgressViewModel(AbstractProgress progress, ApplicationViewModel appVM, OperatingType operate, string Identify, ProcedureView progressViewObject)
@@ -278,8 +278,8 @@ namespace TransferUI.ViewModel
             _operate = operate;
             ProcedureViewObj = progressViewObject;
             SetFromImgAndToImg();
-            progress.startProgress();
             RegistMethod();
+            progress.startProgress();
         }
 
         #endregion
