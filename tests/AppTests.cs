@@ -154,6 +154,21 @@ public class AppTests : IDisposable
     }
 
     [Fact]
+    public void IpaInstallIsRefusedOnceTheTrialsImportsAreUsedUp()
+    {
+        IPod pod = Plug("APP-QUOTA", "com.example.Chess");
+        DeviceRegInfo reg = DeviceRegInfo.getInstence();
+        reg.WriteIniImportNumByKey("APP-QUOTA", SoftwareInfo.getInstence().ImportNum - reg.CheckIniUsedTime("APP-QUOTA", RegKeyEnum.ImportNum));
+        var job = new AppInstall("APP-QUOTA", new List<string> { Ipa("com.example.Maps", "Maps", "3.0") }, ArchiveTypeEnum.ARCHIVE_TYPE_IPA);
+        var limits = new List<string>();
+        job.ProductLimitShowEvent += (src, dst, type) => limits.Add(type.ToString());   // AppProgressViewModel opens the trial window
+
+        Assert.Equal(new object[] { 0, 0, 0 }, Run(job));
+        Assert.Equal(new[] { "Import" }, limits);
+        Assert.Equal(new[] { "com.example.Chess" }, Listed(pod).Select(a => a.AppKey));
+    }
+
+    [Fact]
     public void UninstalledAppIsGoneFromTheListAndItsContainerRemoved()
     {
         IPod pod = Plug("APP-REMOVE", "com.example.Chess", "com.example.Diary");
@@ -191,12 +206,16 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void AppIsExportedIntoITunes()
+    public void AppExportedIntoITunesIsAnIpaInItsLibrary()
     {
-        IPod pod = Plug("APP-ITUNES", "com.example.Chess");
-        string library = StandinDevices.ITunesFolder(), folder = Path.Combine(StandinDevices.Root + "-staging", "export");
-        Assert.Equal(new object[] { false, 1, 0, 0 }, Run(new ExportAppToiTunes("APP-ITUNES", Listed(pod), folder, new AppConfigPlist(pod).AppExportToiTunesType)));
-        Assert.True(File.Exists(Path.Combine(folder, "Mobile Applications", "Chess(v1.0-app only).ipa")));
-        Assert.Contains(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(Path.Combine(library, "iTunes Music Library.xml")).AnalyzeData(), t => t.Location.Contains("Chess(v1.0-app") && t.Location.EndsWith(".ipa"));
+        StandinDevices.ITunesFolder();
+        IPod pod = Plug("APP-TOITUNES", "com.example.Chess");
+        // as the apps page's "to iTunes" passes it: iTunes' media folder (CommonTool.ExportDefaultiTunesPath) and the saved setting
+        string media = iTunesAnalyze.Util.UtilTool.GetiTunesMediaFolder();
+        Assert.Equal(new object[] { false, 1, 0, 0 }, Run(new ExportAppToiTunes("APP-TOITUNES", Listed(pod), media, new AppConfigPlist(pod).AppExportToiTunesType)));
+
+        string ipa = Directory.GetFiles(Path.Combine(media, "Mobile Applications"), "*.ipa").Single();
+        var library = new iTunesAnalyze.LibraryAnalyze.ParseLibrary().parse(new FileInfo(iTunesAnalyze.Util.UtilTool.GetiTunesLibraryItlFilePath()));
+        Assert.Equal(ipa.Replace('\\', '/'), library.Tracks.Single(t => t.AppKey == "com.example.Chess").Location);
     }
 }

@@ -8,6 +8,7 @@ using Claunia.PropertyList;
 using GarviVo;
 using GarviVo.CommonEnum;
 using GarviVo.CPod;
+using GarviVo.Converter.DeviceConfig;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Plist;
 using GarviVo.Transfer.MediaOperate;
@@ -94,6 +95,24 @@ public class MediaJobsTests
     }
 
     [Fact]
+    public void RefreshedSummaryShowsTheDeviceAsItIsNow()
+    {
+        IPod pod = Plug("JOB-REFRESH");
+        Put(StandinDevices.Reload("JOB-REFRESH"), "Synced Elsewhere", MediaType.Audio);   // the device changed since it was read
+        string lockdownFile = Path.Combine(Root, "JOB-REFRESH", "lockdown.plist");
+        var lockdown = (NSDictionary)PropertyListParser.Parse(lockdownFile);
+        ((NSDictionary)lockdown["com.apple.disk_usage"])["TotalDataAvailable"] = new NSNumber(7000000000L);
+        File.WriteAllText(lockdownFile, lockdown.ToXmlPropertyList());
+
+        // as the summary page's reload does it (DeviceInfoViewModel.LoadDeviceCapacityDetail)
+        pod.RefreshDeviceInfo();
+        pod.RefreshMusic();
+        pod.EndSync();
+        Assert.Equal(7000000000L, pod.DeviceInfo.TotalDataAvailable);
+        Assert.Equal(new[] { "Synced Elsewhere" }, pod.Tracks.Select(t => t.Title));
+    }
+
+    [Fact]
     public void SongsImportedOntoAnIPhone4AreListedAndTheWavIsConverted()
     {
         IPod pod = Plug("JOB-IMPORT", "iPhone3,1");
@@ -111,6 +130,36 @@ public class MediaJobsTests
     }
 
     [Fact]
+    public void SongImportedAfterTheAudioSettingIsSavedIsConvertedToIt()
+    {
+        IPod pod = Plug("JOB-SETTING");
+        // as the setting page saves "MP3, low quality" (SettingViewModel.SetConfigInfo)
+        new ConfigPlist(pod).CreateConfigFile(GarviVo.Converter.MediaEntity.MediaFormatEnum.MPEG4, true, GarviVo.Converter.MediaEntity.MediaFormatEnum.MP, GarviVo.Converter.MediaEntity.QualityTypeEnum.LowQuality);
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Setting Wave", ".wav") } };
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-SETTING", files, Nodes.Category_Music, Path.Combine(Root, "convert"))));
+
+        Track song = StandinDevices.Reload("JOB-SETTING").Tracks.Single();
+        Assert.Equal(".mp3", Path.GetExtension(song.FilePath));
+        Assert.True(File.Exists(StandinDevices.Afc("JOB-SETTING", song.FilePath)));
+    }
+
+    [Fact]
+    public void ImportIsRefusedOnceTheTrialsImportsAreUsedUp()
+    {
+        Plug("JOB-QUOTA");
+        DeviceRegInfo reg = DeviceRegInfo.getInstence();
+        reg.WriteIniImportNumByKey("JOB-QUOTA", SoftwareInfo.getInstence().ImportNum - reg.CheckIniUsedTime("JOB-QUOTA", RegKeyEnum.ImportNum));
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Over Quota", ".mp3") } };
+        var job = new FileImporter("JOB-QUOTA", files, Nodes.Category_Music, Path.Combine(Root, "convert"));
+        var limits = new List<string>();
+        job.ProductLimitShowEvent += (src, dst, type) => limits.Add(type.ToString());   // ProgressViewModel opens the trial window
+
+        Assert.Equal(new[] { 0, 0, 0, 0 }, Run(job));
+        Assert.Equal(new[] { "Import" }, limits);
+        Assert.Empty(StandinDevices.Reload("JOB-QUOTA").Tracks);
+    }
+
+    [Fact]
     public void RingtoneImportedBesideAnotherKeepsBothInTheRingtoneList()
     {
         IPod pod = Plug("JOB-RINGTONE");
@@ -124,6 +173,19 @@ public class MediaJobsTests
         Assert.Equal(MediaType.Ringtone, chime.MediaType);
         var rings = (NSDictionary)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-RINGTONE", "iTunes_Control/iTunes/Ringtones.plist")))["Ringtones"];
         Assert.Equal(new[] { old.FilePath, chime.FilePath }.Select(Path.GetFileName).OrderBy(n => n), rings.Keys.OrderBy(n => n));
+    }
+
+    [Fact]
+    public void RingtoneImportedAfterTheRingtoneSettingIsSavedIsCutToIt()
+    {
+        IPod pod = Plug("JOB-RINGCUT");
+        new RingtoneConfigPlist(pod).CreateConfigFile(5, RingtoneSizeEnum.Sec25, false);   // as the ringtone prompt's OK saves it
+        var files = new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Short Chime", ".mp3", 50) } };
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-RINGCUT", files, Nodes.Category_Ringtone, Path.Combine(Root, "convert"))));
+
+        Track chime = StandinDevices.Reload("JOB-RINGCUT").Tracks.Single();
+        Assert.Equal(MediaType.Ringtone, chime.MediaType);
+        Assert.InRange(chime.Length.MilliSeconds, 24500u, 25500u);
     }
 
     [Fact]
@@ -194,6 +256,55 @@ public class MediaJobsTests
     }
 
     [Fact]
+    public void TracksExportedToAFolderAreTheDeviceFilesAndCountAgainstTheTrial()
+    {
+        IPod pod = Plug("JOB-TOPC");
+        Track one = Put(pod, "First Song", MediaType.Audio, ".mp3", true), two = Put(pod, "Second Song", MediaType.Audio, ".mp3", true);
+        int exported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TOPC", RegKeyEnum.ExportNum);
+        string folder = Path.Combine(Root, "to-pc");
+        Directory.CreateDirectory(folder);
+
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new FileExporter("JOB-TOPC", new List<Track> { one, two }, folder)));
+        foreach (Track track in new[] { one, two })
+            Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-TOPC", track.FilePath)), File.ReadAllBytes(Path.Combine(folder, track.Title + ".mp3")));
+        Assert.Equal(exported + 2, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TOPC", RegKeyEnum.ExportNum));
+    }
+
+    [Fact]
+    public void ExportCancelledAtItsFirstFileLeavesTheRestCancelledAndCountsOnlyThatFile()
+    {
+        IPod pod = Plug("JOB-CANCEL-EXPORT");
+        List<Track> tracks = new[] { "One", "Two", "Three" }.Select(t => Put(pod, t, MediaType.Audio)).ToList();
+        int exported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-CANCEL-EXPORT", RegKeyEnum.ExportNum);
+        string folder = Path.Combine(Root, "cancelled");
+        Directory.CreateDirectory(folder);
+        var job = new FileExporter("JOB-CANCEL-EXPORT", tracks, folder);
+        // the progress window's close button answered Yes while the first file is copied (ProgressViewModel.CloseProgressWindow)
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") job.SyncCancel(); };
+
+        Assert.Equal(new[] { 1, 0, 0, 2 }, Run(job));
+        Assert.Equal(new[] { "One.mp3" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        Assert.Equal(exported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-CANCEL-EXPORT", RegKeyEnum.ExportNum));
+    }
+
+    [Fact]
+    public void TracksCopiedToASecondDeviceAreListedThereAndCountOnBothDevices()
+    {
+        IPod source = Plug("JOB-TODEV-SRC"), target = Plug("JOB-TODEV-DST", "iPhone3,1");
+        Track song = Put(source, "Travelling Song", MediaType.Audio, ".mp3", true);
+        int exported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-SRC", RegKeyEnum.ExportNum);
+        int imported = DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-DST", RegKeyEnum.ImportNum);
+
+        // as the music page's "to device" passes it (GetToNodes)
+        Assert.Equal(new[] { 1, 0, 0, 0, 0 }, Run(new BetweenDevices("JOB-TODEV-SRC", "JOB-TODEV-DST", new List<Track> { song }, Nodes.Category_Music)));
+        Track copied = StandinDevices.Reload("JOB-TODEV-DST").Tracks.Single();
+        Assert.Equal("Travelling Song", copied.Title);
+        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-SRC", song.FilePath)), File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-DST", copied.FilePath)));
+        Assert.Equal(exported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-SRC", RegKeyEnum.ExportNum));
+        Assert.Equal(imported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-DST", RegKeyEnum.ImportNum));
+    }
+
+    [Fact]
     public void TracksExportedIntoITunesAreInItsLibraryFile()
     {
         string itunes = StandinDevices.ITunesFolder();
@@ -233,31 +344,6 @@ public class MediaJobsTests
         var messages = new List<string>();
         Assert.Equal(new[] { 0, 0, 0, 0 }, Run(new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert")), messages));
         Assert.Equal(new[] { "MSG_COM_Transfer_Result" }, messages);
-    }
-
-    [Fact]
-    public void TracksExportedToAFolderKeepTheirContent()
-    {
-        IPod pod = Plug("JOB-EXPORT");
-        Track one = Put(pod, "Morning", MediaType.Audio, ".mp3", true), two = Put(pod, "Evening", MediaType.Audio, ".mp3", true);
-        string folder = Path.Combine(Root, "exported");
-        Directory.CreateDirectory(folder);
-        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new FileExporter("JOB-EXPORT", new List<Track> { one, two }, folder)));
-        Assert.Equal(new[] { "Evening.mp3", "Morning.mp3" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
-        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-EXPORT", one.FilePath)), File.ReadAllBytes(Path.Combine(folder, "Morning.mp3")));
-    }
-
-    [Fact]
-    public void TracksCopiedToASecondDeviceAreInItsDatabase()
-    {
-        IPod source = Plug("JOB-COPYSRC");
-        Plug("JOB-COPYDST", "iPhone3,1");
-        Track song = Put(source, "Shared", MediaType.Audio, ".mp3", true);
-        Assert.Equal(new[] { 1, 0, 0 }, Run(new BetweenDevices("JOB-COPYSRC", "JOB-COPYDST", new List<Track> { song }, Nodes.Category_Music)).Take(3));
-
-        Track copy = StandinDevices.Reload("JOB-COPYDST").Tracks.Single();
-        Assert.Equal("Shared", copy.Title);
-        Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-COPYSRC", song.FilePath)), File.ReadAllBytes(StandinDevices.Afc("JOB-COPYDST", copy.FilePath)));
     }
 
     [Fact]

@@ -49,7 +49,7 @@ namespace TransferUI.ViewModel
        private string _windowIcon = "";
        public string WindowIcon { get { return _windowIcon; } set { _windowIcon = value; OnPropertyChanged("WindowIcon"); } }
 
-       private DowniTunesType _downiTunes;
+       internal DowniTunesType _downiTunes;
        public MainWindow _mainWinObj;
 
        #region choose control event
@@ -193,6 +193,7 @@ namespace TransferUI.ViewModel
 
            this._mainWinObj = mainWindow;
            CheckRegister();
+           SetWindowTitleAndMenuName();
            // Add no connected message
            NoConnectViewModel noConnVM = new NoConnectViewModel();
            NoConnectView noConnView = new NoConnectView();
@@ -578,6 +579,7 @@ namespace TransferUI.ViewModel
        /// <param name="identify">current selected</param>
        public void DisconnetionDevice(string identify)
         {
+            ConnDevicesManager.getInstence().RemoveConnDevicesSerialnumber(identify);
             try
             {
                 IPod ipod = CIPodManager.getInstence().GetCIPodByKey(identify);
@@ -1348,7 +1350,7 @@ namespace TransferUI.ViewModel
                                         Dictionary<string, ViewModelBase> ctlsApp = this.DevicesViewModel.DictionaryDeviceControl[SelLeftMenu.IdentifyKey];
                                         if (ctlsApp != null)
                                         {
-                                            string categoryTitle = LanguageResManager.GetResourceValue("Category_Applications");
+                                            string categoryTitle = LeftTreeNodesEnum.Category_Applications.ToString();
                                             if (ctlsApp.ContainsKey(categoryTitle))
                                             {
                                                 ApplicationViewModel appViewModel = ctlsApp[categoryTitle] as ApplicationViewModel;
@@ -1785,13 +1787,13 @@ namespace TransferUI.ViewModel
                         if (IsToiTunesData)
                         {
                             bool IsSelAudiobookType = false;
-                            string audiobookCategoryTitle = LeftTreeNodesEnum.Category_Audiobook.ToString();
+                            string audiobookCategoryTitle = LanguageResManager.GetResourceValue("iTunesLibrary_Menu_Audiobook");
                             //Load Selected Title
                             var selLeftMenuVMs = iTuneslibVM.LeftMenuCollection.Where(p => p.IsSelected == true);
                             if (selLeftMenuVMs != null)
                             {
                                 var selLeftMenuVM = selLeftMenuVMs.First();
-                                if (selLeftMenuVM.MenuTitle == audiobookCategoryTitle) IsSelAudiobookType = true;
+                                if (selLeftMenuVM.MenuDisplayTitle == audiobookCategoryTitle) IsSelAudiobookType = true;
                                 iTuneslibVM.RefreshiTunesLibInfo(selLeftMenuVM.IdentifyKey, IsSelAudiobookType, IsToiTunesData);
                             }
 
