@@ -27,13 +27,14 @@ public class AirSyncTests
 
     /// <summary>An iPhone 3GS at iOS 5.1.1 (its database needs no Apple checksum, so the host's own writer saves it too) arrives,
     /// its media is read and it is pooled under its serial number, as CIPodConnect pools it.</summary>
-    static IPod PlugAirSync(string udid)
+    static IPod PlugAirSync(string udid, bool passcodeLocked = false)
     {
         IPod pod = StandinDevices.PlugPod(udid, "iPhone2,1", "5.1.1", files: dir =>
         {
             string path = Path.Combine(dir, "lockdown.plist");
             var lockdown = (NSDictionary)PropertyListParser.Parse(path);
             lockdown["SerialNumber"] = new NSString(udid);
+            lockdown["PasswordProtected"] = new NSNumber(passcodeLocked);
             File.WriteAllText(path, lockdown.ToXmlPropertyList());
         });
         Assert.True(pod.DeviceInfo.IsAirSync);
@@ -151,6 +152,18 @@ public class AirSyncTests
         string[] kept = File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log"));
         Assert.Equal(new[] { "FileError Photo 00000000-0000-0000-0000-000000000061 0", "FileError Photo 00000000-0000-0000-0000-000000000062 0" },
             kept.Where(l => l.StartsWith("FileError")));
+    }
+
+    [Fact]
+    public void ImportOntoADeviceThatRefusesToSyncEndsWithTheFileFailed()
+    {
+        string udid = "ios5-locked";
+        PlugAirSync(udid, passcodeLocked: true);
+        object[] result = Run(new AirSyncImporter(udid, Files(Tone("refused.mp3", "Refused")), Nodes.Category_Music, ConvertCache));
+        Assert.Equal(new object[] { "0", "0", "1" }, result.Take(3));
+        Assert.Contains(ResultSingleton.getInstence().ResultInfoList, r => r.ProgressEventName == "Refused.mp3" && r.ReasonText == "MSG_TranResult_Failed_Unknown_Erorr");
+        Assert.Contains("SyncFailed 0", File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log")));
+        Assert.DoesNotContain(StandinDevices.Reload(udid).Tracks, t => t.Title == "Refused");
     }
 
     [Fact]

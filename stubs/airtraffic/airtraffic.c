@@ -5,7 +5,8 @@
  *
  * A connection answers the sync handshake in order, one queued message per step:
  *   host info        -> SyncAllowed
- *   sync request     -> ReadyForSync (Params: DataclassAnchors, DeviceInfo.Grappa)
+ *   sync request     -> ReadyForSync (Params: DataclassAnchors, DeviceInfo.Grappa), or SyncFailed
+ *                       when the device is locked with a passcode (PasswordProtected in its lockdown.plist)
  *   metadata done    -> AssetManifest (Params.AssetManifest.<dataclass>: the assets sent)
  *   every asset done -> SyncFinished (right after AssetManifest when it lists none)
  *   device gone      -> ConnectionInvalid (once, when its folder has left the devices folder)
@@ -306,7 +307,24 @@ int ATHostConnectionSendHostInfo(int conn, void *info)
     return 0;
 }
 
-/* The device answers with its anchor for each dataclass asked for and a Grappa nonce. */
+/* PasswordProtected is true in the device's lockdown values */
+static int locked(obj *c)
+{
+    char path[4096], text[65536], *p;
+    size_t len;
+    FILE *f;
+    device_file(path, sizeof path, c, "lockdown.plist");
+    if (!(f = fopen(path, "rb"))) return 0;
+    len = fread(text, 1, sizeof text - 1, f);
+    fclose(f);
+    text[len] = 0;
+    if (!(p = strstr(text, "<key>PasswordProtected</key>"))) return 0;
+    for (p += 28; *p == ' ' || *p == '\t' || *p == '\r' || *p == '\n'; p++) ;
+    return !strncmp(p, "<true/>", 7);
+}
+
+/* The device answers with its anchor for each dataclass asked for and a Grappa nonce; a locked
+ * device refuses to sync. */
 int ATHostConnectionSendSyncRequest(int conn, void *dataclasses, void *anchors, void *hostInfo)
 {
     obj *c = get(H(conn), T_CONN);
@@ -314,6 +332,10 @@ int ATHostConnectionSendSyncRequest(int conn, void *dataclasses, void *anchors, 
     unsigned char grappa[83];
     long i, n = CFArrayGetCount(dataclasses);
     if (!c || n == 0) return 1;
+    if (locked(c)) {
+        post(c, message("SyncFailed", NULL));
+        return 0;
+    }
     mine = CFDictionaryCreateMutable(NULL, 0, NULL, NULL);
     for (i = 0; i < n; i++) {
         void *name = CFArrayGetValueAtIndex(dataclasses, i), *a = CFDictionaryGetValue(H(c->anchors), name);

@@ -60,6 +60,8 @@ namespace GarviVo.Transfer
         private Nodes _mediaType = Nodes.Category_AllMedia;
         /// <summary>Tracks already added to the device's database whose files still have to be sent.</summary>
         private List<Track> _tracks = new List<Track>();
+        /// <summary>Tracks the device has asked for in this session.</summary>
+        private HashSet<Track> _asked = new HashSet<Track>();
         /// <summary>Local folder where the sync plist is written before it is copied to the device.</summary>
         private string _cacheFolder;
 
@@ -147,8 +149,7 @@ namespace GarviVo.Transfer
             }
             if (!resultValue)
             {
-                Unsubscribe();
-                Finish();
+                StopIOS5Sync();
                 return;
             }
             // When the device has not allowed syncing yet, its SyncAllowed message sends the request.
@@ -404,6 +405,10 @@ namespace GarviVo.Transfer
         {
             long pid;
             Track track = long.TryParse(asset.AssetID, out pid) ? _tracks.Find(t => t.DBId == pid) : null;
+            if (track != null)
+            {
+                _asked.Add(track);
+            }
             string title = track == null ? asset.AssetID : track.Title + Path.GetExtension(track.FilePath);
             ResultSingleton resultList = ResultSingleton.getInstence();
             if (track != null && !threadBreak && software.IsNeedRegister && !software.IsRegister && successCount + deviceImportNum >= software.ImportNum)
@@ -479,6 +484,14 @@ namespace GarviVo.Transfer
         {
             _ipod.SyncHandleStep = 4;
             Unsubscribe();
+            // The session ended before the device asked for these files: they failed.
+            foreach (Track track in _tracks.FindAll(t => !_asked.Contains(t)))
+            {
+                faildCount++;
+                ResultSingleton.getInstence().MediaFaildCount++;
+                ResultSingleton.getInstence().RecordReult(track.Title + Path.GetExtension(track.FilePath), ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
+                _asked.Add(track);
+            }
             if (athEntity != null && athEntity.ThreadValue > 0)
             {
                 iTunesAPI.ATHostConnectionSendSyncFailed(athEntity.ThreadValue, (int)SendSyncFaildErrorType.NotEnoughSpace);
