@@ -90,8 +90,11 @@ public class AirSyncTests
     {
         string udid = "ios5-import";
         PlugAirSync(udid);
+        var trial = ToolsHelper.RegisterInfo.DeviceRegInfo.getInstence();
+        int imported = trial.CheckIniUsedTime(udid, ToolsHelper.RegisterInfo.RegKeyEnum.ImportNum);
         var job = new AirSyncImporter(udid, Files(Tone("sunrise.mp3", "Sunrise")), Nodes.Category_Music, ConvertCache);
         Assert.Equal("1", Run(job)[0]);
+        Assert.Equal(imported + 1, trial.CheckIniUsedTime(udid, ToolsHelper.RegisterInfo.RegKeyEnum.ImportNum)); // the trial counts it
 
         Track track = StandinDevices.Reload(udid).Tracks.Single(t => t.Title == "Sunrise");
         Assert.Equal(MediaType.Audio, track.MediaType);
