@@ -10,12 +10,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using GarviVo.CommonEnum;
 using GarviVo.Parsers.iTunesDB;
 using GarviVo.Transfer.Entity;
 using ToolsHelper.SysLog;
-using ToolsHelper.Tool;
 
 namespace GarviVo.Transfer.MediaTrans
 {
@@ -48,19 +46,7 @@ namespace GarviVo.Transfer.MediaTrans
                 return;
             }
             fh = new GarviVo.Converter.DeviceConfig.ConfigPlist(pod);
-            TotalItem = _importEntityList.Count();
-            List<Track> trackList = PrepareTrack(false);
-            if (mediaConv.ConvertDescrQueue.Length > 0)
-            {
-                StartConvertMedia(_selectedNode == Nodes.Category_Ringtone);
-                OnStartConvert();
-                detailCollectedEvent.WaitOne();
-                if (this.OutputFileArr != null && this.OutputFileArr.Count > 0)
-                {
-                    this._importEntityList = this.OutputFileArr.Select(f => new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
-                    trackList.AddRange(PrepareTrack(true));
-                }
-            }
+            List<Track> trackList = PrepareAndConvertTracks();
 
             if (this.threadBreak)
             {
@@ -73,22 +59,7 @@ namespace GarviVo.Transfer.MediaTrans
                 OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, successCount.ToString(), exsitCount.ToString(), faildCount.ToString(), ignoreCount.ToString());
                 return;
             }
-            if (this.ignoreMediaTypeSet != null && this.ignoreMediaTypeSet.Count > 0)
-            {
-                StringBuilder sb = new StringBuilder();
-                foreach (string mt in ignoreMediaTypeSet)
-                {
-                    sb.Append(mt + ",");
-                }
-                OnProgressPopupEvent("MSG_IMP_Device_Supported_Media", ErrorLevelEnum.Remind, pod.DeviceInfo.DeviceName, sb.ToString().TrimEnd(','));
-            }
-            else
-            {
-                string mediaType = _selectedNode.ToString();
-                mediaType = mediaType.Substring(mediaType.IndexOf('_') + 1);
-                bool isConvertM, isConvertA;
-                OnProgressPopupEvent("MSG_IMP_MediaType_Supported_Media", ErrorLevelEnum.Remind, mediaType, CommonTools.GetSupportFile(_selectedNode.ToString(), out isConvertM, out isConvertA, pod.DeviceInfo.IsSupportVideo));
-            }
+            ShowSupportedMediaMessage();
             try
             {
                 SaveRingtonePlist();

@@ -187,69 +187,11 @@ namespace GarviVo.Transfer.MediaTrans
 
                 fh = new GarviVo.Converter.DeviceConfig.ConfigPlist(pod);
                 
-                // Fixed from the original selection and used as the denominator of the
-                // copy-progress message, even after conversion changes the list.
-                TotalItem = _importEntityList.Count();
-                // First pass: files the converter flags are not turned into tracks here; the
-                // converter queue length below decides whether conversion runs.
-                List<Track> trackList = PrepareTrack(false);
-                //第一次碰转换的
-                LogMessager.WriteDebug(string.Format("Convert count is {0} (FileImporter)",mediaConv.ConvertDescrQueue.Length));
-                if (mediaConv.ConvertDescrQueue.Length > 0)
-                {
-                    // Only the ringtone category asks for audio-only conversion.
-                    bool SupportAudio = _selectedNode == Nodes.Category_Ringtone ? true : false;
-                    LogMessager.WriteDebug("start convert (FileImporter)");
-                    StartConvertMedia(SupportAudio);
-                    OnStartConvert();
-                    // Blocks until the conversion stage signals detailCollectedEvent;
-                    // OutputFileArr is read only after that.
-                    detailCollectedEvent.WaitOne();
-                    LogMessager.WriteDebug("end convert (FileImporter)");
-                    if (this.OutputFileArr != null && this.OutputFileArr.Count > 0)
-                    {
-                        // Converted outputs replace the original entities as non-video with media
-                        // type 0; from here on, the failure handler for the database save also
-                        // reads this list.
-                        this._importEntityList = this.OutputFileArr.Select(f => new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
-                        if (_importEntityList != null && _importEntityList.Count > 0)
-                        {
-
-                            // Second pass with IsConvert true, so converted files go straight to
-                            // track creation without another conversion check.
-                            trackList.AddRange(PrepareTrack(true));
-                        }
-                        else
-                        {
-                            trackList = PrepareTrack(true);
-                        }
-                    }
-                }
+                List<Track> trackList = PrepareAndConvertTracks();
 
                 if (!this.threadBreak)
                 {
-                    if (this.ignoreMediaTypeSet != null && this.ignoreMediaTypeSet.Count > 0)
-                    {
-                        StringBuilder sb = new StringBuilder();
-                        foreach (string mt in ignoreMediaTypeSet)
-                        {
-                            // Builds a comma list, e.g. {"avi","mkv"} gives "avi,mkv," and TrimEnd
-                            // leaves "avi,mkv".
-                            sb.Append(mt + ",");
-                        }
-                        OnProgressPopupEvent("MSG_IMP_Device_Supported_Media", ErrorLevelEnum.Remind, pod.DeviceInfo.DeviceName, sb.ToString().TrimEnd(','));
-                    }
-                    else
-                    {
-                        string mediaType = _selectedNode.ToString();
-                        // Keeps the text after the first underscore, e.g. "Category_Ringtone"
-                        // gives "Ringtone"; with no underscore IndexOf returns -1, so the whole
-                        // name is kept.
-                        mediaType = mediaType.Substring(mediaType.IndexOf('_') + 1);
-                        bool isConvertM = false;
-                        bool isConvertA = false;
-                        OnProgressPopupEvent("MSG_IMP_MediaType_Supported_Media", ErrorLevelEnum.Remind, mediaType, CommonTools.GetSupportFile(_selectedNode.ToString(),out isConvertM,out isConvertA,pod.DeviceInfo.IsSupportVideo));
-                    }
+                    ShowSupportedMediaMessage();
                     if (!this.threadBreak)
                     {
                         OnFileProgressMessageEvent("MSG_COM_Update_DataBase", null);
@@ -617,6 +559,83 @@ namespace GarviVo.Transfer.MediaTrans
             return trackList;
         }
         
+
+        /// <summary>
+        /// Turns the chosen files into device tracks: the files the converter flags are converted
+        /// first and then made into tracks too.
+        /// </summary>
+        protected List<Track> PrepareAndConvertTracks()
+        {
+            // Fixed from the original selection and used as the denominator of the
+            // copy-progress message, even after conversion changes the list.
+            TotalItem = _importEntityList.Count();
+            // First pass: files the converter flags are not turned into tracks here; the
+            // converter queue length below decides whether conversion runs.
+            List<Track> trackList = PrepareTrack(false);
+            //第一次碰转换的
+            LogMessager.WriteDebug(string.Format("Convert count is {0} (FileImporter)",mediaConv.ConvertDescrQueue.Length));
+            if (mediaConv.ConvertDescrQueue.Length > 0)
+            {
+                // Only the ringtone category asks for audio-only conversion.
+                bool SupportAudio = _selectedNode == Nodes.Category_Ringtone ? true : false;
+                LogMessager.WriteDebug("start convert (FileImporter)");
+                StartConvertMedia(SupportAudio);
+                OnStartConvert();
+                // Blocks until the conversion stage signals detailCollectedEvent;
+                // OutputFileArr is read only after that.
+                detailCollectedEvent.WaitOne();
+                LogMessager.WriteDebug("end convert (FileImporter)");
+                if (this.OutputFileArr != null && this.OutputFileArr.Count > 0)
+                {
+                    // Converted outputs replace the original entities as non-video with media
+                    // type 0; from here on, the failure handler for the database save also
+                    // reads this list.
+                    this._importEntityList = this.OutputFileArr.Select(f => new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();
+                    if (_importEntityList != null && _importEntityList.Count > 0)
+                    {
+
+                        // Second pass with IsConvert true, so converted files go straight to
+                        // track creation without another conversion check.
+                        trackList.AddRange(PrepareTrack(true));
+                    }
+                    else
+                    {
+                        trackList = PrepareTrack(true);
+                    }
+                }
+            }
+            return trackList;
+        }
+
+        /// <summary>
+        /// Tells the user which of the chosen media types the device refused, or else which types
+        /// the category takes.
+        /// </summary>
+        protected void ShowSupportedMediaMessage()
+        {
+            if (this.ignoreMediaTypeSet != null && this.ignoreMediaTypeSet.Count > 0)
+            {
+                StringBuilder sb = new StringBuilder();
+                foreach (string mt in ignoreMediaTypeSet)
+                {
+                    // Builds a comma list, e.g. {"avi","mkv"} gives "avi,mkv," and TrimEnd
+                    // leaves "avi,mkv".
+                    sb.Append(mt + ",");
+                }
+                OnProgressPopupEvent("MSG_IMP_Device_Supported_Media", ErrorLevelEnum.Remind, pod.DeviceInfo.DeviceName, sb.ToString().TrimEnd(','));
+            }
+            else
+            {
+                string mediaType = _selectedNode.ToString();
+                // Keeps the text after the first underscore, e.g. "Category_Ringtone"
+                // gives "Ringtone"; with no underscore IndexOf returns -1, so the whole
+                // name is kept.
+                mediaType = mediaType.Substring(mediaType.IndexOf('_') + 1);
+                bool isConvertM = false;
+                bool isConvertA = false;
+                OnProgressPopupEvent("MSG_IMP_MediaType_Supported_Media", ErrorLevelEnum.Remind, mediaType, CommonTools.GetSupportFile(_selectedNode.ToString(),out isConvertM,out isConvertA,pod.DeviceInfo.IsSupportVideo));
+            }
+        }
 
         /// <summary>
         /// Runs only for the ringtone category. It gathers every ringtone track on the device, not
