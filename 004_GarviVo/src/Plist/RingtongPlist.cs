@@ -30,5 +30,17 @@ namespace GarviVo.Plist
             dict.Add("Ringtones", rings);
             PListReadWrite.writeXml(dict, Path);
         }
+
+        /// <summary>
+        /// Gathers every ringtone track on the device, writes the plist to the session temp folder
+        /// and copies it over the device's ringtone plist.
+        /// </summary>
+        public static void SaveToDevice(IPod pod)
+        {
+            List<Track> tracks = pod.Tracks.FindAll(t => t.MediaType == MediaType.Ringtone);
+            string rplistpath = System.IO.Path.Combine(pod.Session.TempFilesPath, "Ringtones.plist");
+            WriteRingtongPlist(rplistpath, tracks);
+            pod.FileSystem.CopyFileToDevice(rplistpath, pod.FileSystem.DriveLetter + @"iTunes_Control/iTunes/Ringtones.plist");
+        }
     }
 }

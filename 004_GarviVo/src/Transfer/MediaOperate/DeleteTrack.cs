@@ -6,7 +6,6 @@
  * The node is handed on to the save.
  */
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using GarviVo.CommonEnum;
 using GarviVo.CPod;
@@ -79,10 +78,7 @@ namespace GarviVo.Transfer.MediaOperate
                 }
                 if (ringtones)
                 {
-                    List<Track> tracks = pod.Tracks.FindAll(t => t.MediaType == MediaType.Ringtone);
-                    string rplistpath = Path.Combine(pod.Session.TempFilesPath, "Ringtones.plist");
-                    RingtongPlist.WriteRingtongPlist(rplistpath, tracks);
-                    pod.FileSystem.CopyFileToDevice(rplistpath, pod.FileSystem.DriveLetter + @"iTunes_Control/iTunes/Ringtones.plist");
+                    RingtongPlist.SaveToDevice(pod);
                 }
                 if (books.Count > 0)
                 {

@@ -638,19 +638,15 @@ namespace GarviVo.Transfer.MediaTrans
         }
 
         /// <summary>
-        /// Runs only for the ringtone category. It gathers every ringtone track on the device, not
-        /// just the new ones, writes the plist to the session temp folder and copies it over the
-        /// device's ringtone plist.
+        /// Runs only for the ringtone category. The plist lists every ringtone track on the device,
+        /// not just the new ones (RingtongPlist.SaveToDevice).
         /// </summary>
         protected void SaveRingtonePlist()
         {
             if (this._selectedNode == Nodes.Category_Ringtone)
             {
                 OnFileProgressMessageEvent("MSG_COM_Update_DataBase", null);
-                List<Track> tracks = pod.Tracks.FindAll(t => t.MediaType == MediaType.Ringtone);
-                string rplistpath = Path.Combine(pod.Session.TempFilesPath, "Ringtones.plist");
-                RingtongPlist.WriteRingtongPlist(rplistpath, tracks);
-                pod.FileSystem.CopyFileToDevice(rplistpath, pod.FileSystem.DriveLetter + @"iTunes_Control/iTunes/Ringtones.plist");
+                RingtongPlist.SaveToDevice(pod);
             }
         }
 
