@@ -334,8 +334,7 @@ namespace iTunesAnalyze.Util
         /// </summary>
         public static void KillProc(string ProcesssName)
         {
-            // By name: under Mono, reading the name of a process that exits meanwhile throws.
-            System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcessesByName(ProcesssName);
+            System.Diagnostics.Process[] p = System.Diagnostics.Process.GetProcesses();
             foreach (System.Diagnostics.Process pp in p)
             {
                 try
@@ -347,7 +346,7 @@ namespace iTunesAnalyze.Util
                 }
                 catch (InvalidOperationException)
                 {
-                    // ended while the list was read
+                    // a process that ends while the list is read has no name any more: it is not the one sought
                 }
             }
         }
