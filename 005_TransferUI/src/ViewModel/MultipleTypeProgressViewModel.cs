@@ -722,7 +722,7 @@ namespace TransferUI.ViewModel
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipad");
             }
-            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone || ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone)
+            else if (ipod.DeviceInfo.DeviceType == DeviceTypeEnum.iPhone)
             {
 
                 return LanguageResManager.GetResourceValue("Image_Progress_iphone");

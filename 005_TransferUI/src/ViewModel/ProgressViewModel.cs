@@ -1023,7 +1023,7 @@ namespace TransferUI.ViewModel
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_ipad");
             }
-            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone || ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
+            if (ipod.DeviceInfo.DeviceType == GarviVo.IPodDevice.FileSystems.DeviceTypeEnum.iPhone)
             {
                 return LanguageResManager.GetResourceValue("Image_Progress_iphone");
             }

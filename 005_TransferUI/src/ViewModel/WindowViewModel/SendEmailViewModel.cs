@@ -159,10 +159,6 @@ namespace TransferUI.ViewModel.WindowViewModel
                 this.fileBuilder.Clear();
             }
             this.IsCancel = false;
-            if (this._windowIntPtr == IntPtr.Zero && this._devicesPanel != null)
-            {
-                this._windowIntPtr = new System.Windows.Interop.WindowInteropHelper(Window.GetWindow(this._devicesPanel)).Handle;
-            }
             this.GetSendInfo();
         }
 
