@@ -54,17 +54,6 @@ public class AirSyncTests
         return path;
     }
 
-    /// <summary>Runs the job as ProgressViewModel does and returns the parameters of its result event.</summary>
-    static object[] Run(AbstractProgress job)
-    {
-        object[] result = null;
-        var done = new ManualResetEventSlim();
-        job.FileProgressCompleteEvent += (id, close, parms) => { result = parms; done.Set(); };
-        job.startProgress();
-        Assert.True(done.Wait(30000), "the job never ended");
-        return result;
-    }
-
     /// <summary>The operations of the sync plists the host left on the device, oldest first.</summary>
     static NSDictionary[] SyncOperations(string udid)
     {
@@ -73,17 +62,10 @@ public class AirSyncTests
             .SelectMany(f => ((NSArray)((NSDictionary)PropertyListParser.Parse(f))["operations"]).Cast<NSDictionary>()).ToArray();
     }
 
-    /// <summary>Runs a playlist edit or a delete as ProcedureViewModel does, until it reports completion, with no error raised.</summary>
-    static void Run(AbstractProcedure procedure)
-    {
-        var done = new ManualResetEventSlim();
-        var errors = new List<string>();
-        procedure.ProcedureErrorEvent += (id, parms) => errors.Add(id);
-        procedure.ProcedureCompeleteEvent += (id, parms) => done.Set();
-        procedure.StartProcedure();
-        Assert.True(done.Wait(30000), "the edit never completed");
-        Assert.Empty(errors);
-    }
+    static object[] Run(AbstractProgress job) => StandinDevices.Run(job, seconds: 30);
+
+    /// <summary>A playlist edit or a delete, run until it reports completion, with no error raised.</summary>
+    static void Run(AbstractProcedure procedure) => Assert.Empty(StandinDevices.Run(procedure, seconds: 30));
 
     static List<TrackImportEntity> Files(params string[] paths) =>
         paths.Select(f => new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList();

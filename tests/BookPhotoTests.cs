@@ -42,16 +42,7 @@ public class BookPhotoTests
         return pod;
     }
 
-    /// <summary>Runs a job as ProgressViewModel does and returns the counts of its result (success, exist, failed, ...).</summary>
-    static object[] Run(AbstractProgress job)
-    {
-        object[] counts = null;
-        var done = new ManualResetEvent(false);
-        job.FileProgressCompleteEvent += (id, close, parms) => { counts = parms; done.Set(); };
-        job.startProgress();
-        Assert.True(done.WaitOne(30000), "job did not finish");
-        return counts;
-    }
+    static object[] Run(AbstractProgress job) => StandinDevices.Run(job, seconds: 30);
 
     static string Temp(string name)
     {

@@ -67,32 +67,9 @@ public class MediaJobsTests
         return track;
     }
 
-    /// <summary>Runs a playlist job and answers it as ProcedureViewModel does; the error message ids it raised.</summary>
-    static List<string> Run(AbstractProcedure job, List<int> removed = null)
-    {
-        var errors = new List<string>();
-        var done = new ManualResetEvent(false);
-        job.ProcedureErrorEvent += (m, p) => errors.Add(m);
-        job.ProcedureCompeleteEvent += (m, p) => done.Set();
-        job.RemoveCollectionEvent += id => removed?.Add(id);
-        job.StartProcedure();
-        Assert.True(done.WaitOne(20000), job.GetType().Name + " did not complete");
-        return errors;
-    }
+    static List<string> Run(AbstractProcedure job, List<int> removed = null) => StandinDevices.Run(job, removed);
 
-    /// <summary>Runs a transfer and answers it as ProgressViewModel does (Stop and Confrim prompts taken as OK, conversion end
-    /// released); the counts of its result event: success, exist, failed, ignored.</summary>
-    static int[] Run(AbstractProgress job, List<string> messages = null)
-    {
-        object[] counts = null;
-        var done = new ManualResetEvent(false);
-        job.ProgressPopupEvent += (m, level, p) => { if (level == ErrorLevelEnum.Stop || level == ErrorLevelEnum.Confrim) { job.IsDo = true; job.detailCollectedEvent.Set(); } };
-        job.AllEncodeFinishedEvent += (m, p) => job.detailCollectedEvent.Set();
-        job.FileProgressCompleteEvent += (m, close, p) => { messages?.Add(m); counts = p; done.Set(); };
-        job.startProgress();
-        Assert.True(done.WaitOne(120000), job.GetType().Name + " did not complete");
-        return counts.Select(c => int.Parse(c.ToString())).ToArray();
-    }
+    static int[] Run(AbstractProgress job, List<string> messages = null) => StandinDevices.Run(job, messages).Select(c => int.Parse(c.ToString())).ToArray();
 
     [Fact]
     public void RefreshedSummaryShowsTheDeviceAsItIsNow()

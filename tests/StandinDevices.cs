@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Claunia.PropertyList;
 using GarviVo;
+using GarviVo.CommonEnum;
+using GarviVo.Transfer.MediaOperate;
+using GarviVo.Transfer.MediaTrans;
 using IPhoneConnector;
 using Xunit;
 
@@ -70,6 +74,33 @@ public class StandinDevices : IDisposable
         iTunesAnalyze.LibraryWriteData.iTunesAppClass.getInstence().ReleaseCom();   // an iTunes started on another library before is let go
         iTunesAnalyze.LibraryWriteData.iTunesAppClass.getInstence();   // iTunes starts and keeps its library
         return folder;
+    }
+
+    /// <summary>Runs a transfer and answers it as ProgressViewModel does (Stop and Confrim prompts taken as OK, conversion end
+    /// released); the parameters of its result event: success, exist, failed, ignored.</summary>
+    public static object[] Run(AbstractProgress job, List<string> messages = null, int seconds = 120)
+    {
+        object[] counts = null;
+        var done = new ManualResetEvent(false);
+        job.ProgressPopupEvent += (m, level, p) => { if (level == ErrorLevelEnum.Stop || level == ErrorLevelEnum.Confrim) { job.IsDo = true; job.detailCollectedEvent.Set(); } };
+        job.AllEncodeFinishedEvent += (m, p) => job.detailCollectedEvent.Set();
+        job.FileProgressCompleteEvent += (m, close, p) => { messages?.Add(m); counts = p; done.Set(); };
+        job.startProgress();
+        Assert.True(done.WaitOne(seconds * 1000), job.GetType().Name + " did not complete");
+        return counts;
+    }
+
+    /// <summary>Runs a playlist edit or a delete and answers it as ProcedureViewModel does; the error message ids it raised.</summary>
+    public static List<string> Run(AbstractProcedure job, List<int> removed = null, int seconds = 20)
+    {
+        var errors = new List<string>();
+        var done = new ManualResetEvent(false);
+        job.ProcedureErrorEvent += (m, p) => errors.Add(m);
+        job.ProcedureCompeleteEvent += (m, p) => done.Set();
+        job.RemoveCollectionEvent += id => removed?.Add(id);
+        job.StartProcedure();
+        Assert.True(done.WaitOne(seconds * 1000), job.GetType().Name + " did not complete");
+        return errors;
     }
 
     public static object Sql(string file, string sql)
