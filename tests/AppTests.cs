@@ -124,7 +124,7 @@ public class AppTests : IDisposable
     }
 
     /// <summary>An .ipa as the store hands it out: Payload/&lt;name&gt;.app with its Info.plist, and iTunesMetadata.plist.</summary>
-    static string Ipa(string id, string name, string version, bool withBundleId = true)
+    static string Ipa(string id, string name, string version, bool withBundleId = true, bool withMetadata = true)
     {
         string file = Path.Combine(StandinDevices.Root, name + "-" + version + ".ipa");
         NSDictionary info = Info(id, name, version);
@@ -133,7 +133,7 @@ public class AppTests : IDisposable
         {
             zip.AddEntry("Payload/" + name + ".app/Info.plist", System.Text.Encoding.UTF8.GetBytes(info.ToXmlPropertyList()));
             zip.AddEntry("Payload/" + name + ".app/Icon.png", Icon);
-            zip.AddEntry("iTunesMetadata.plist", System.Text.Encoding.UTF8.GetBytes(Metadata(id, name, version).ToXmlPropertyList()));
+            if (withMetadata) zip.AddEntry("iTunesMetadata.plist", System.Text.Encoding.UTF8.GetBytes(Metadata(id, name, version).ToXmlPropertyList()));
             zip.Save(file);
         }
         return file;
@@ -144,7 +144,10 @@ public class AppTests : IDisposable
     {
         IPod pod = Plug("APP-INSTALL", "com.example.Chess");
         string good = Ipa("com.example.Maps", "Maps", "3.0"), refused = Ipa("com.example.Chess", "Chess", "1.0", withBundleId: false);
-        Assert.Equal(new object[] { 1, 1, 0 }, Run(new AppInstall("APP-INSTALL", new List<string> { good, refused }, ArchiveTypeEnum.ARCHIVE_TYPE_IPA)));
+        // an .ipa without iTunesMetadata.plist has no bundle id to install under: it fails on its own, the rest goes on
+        string plain = Ipa("com.example.Notes", "Notes", "2.0", withMetadata: false);
+        Assert.Equal(new object[] { 1, 2, 0 }, Run(new AppInstall("APP-INSTALL", new List<string> { plain, good, refused }, ArchiveTypeEnum.ARCHIVE_TYPE_IPA)));
+        Assert.Equal(new[] { "com.example.Chess", "com.example.Maps" }, Listed(pod).Select(a => a.AppKey).OrderBy(k => k));
 
         ApplicationEntry maps = Listed(pod).Single(a => a.AppKey == "com.example.Maps");
         Assert.Equal("Maps", maps.AppName);
@@ -181,12 +184,17 @@ public class AppTests : IDisposable
     [Fact]
     public void AppIsBackedUpToAnIpaAsTheSavedSettingSays()
     {
-        IPod pod = Plug("APP-BACKUP", "com.example.Chess");
+        IPod pod = Plug("APP-BACKUP", "com.example.Chess", "com.example.Diary");
+        string appsPlist = Path.Combine(StandinDevices.Root, "APP-BACKUP", "apps.plist");
+        var apps = (NSDictionary)PropertyListParser.Parse(appsPlist);
+        ((NSDictionary)apps["com.example.Diary"]).Remove("CFBundleDisplayName");   // listed by its bundle id
+        File.WriteAllText(appsPlist, apps.ToXmlPropertyList());
         new AppConfigPlist(pod).CreateConfigFile(ArchiveTypeEnum.All, ArchiveTypeEnum.DocumentsOnly, ArchiveTypeEnum.All, true, true, false);
         ArchiveTypeEnum type = new AppConfigPlist(pod).AppExportToPCType;   // as the export command reads the setting
         string folder = Path.Combine(StandinDevices.Root + "-staging", "backup");
         Directory.CreateDirectory(folder);
-        Assert.Equal(new object[] { 1, 0, 0 }, Run(new AppBackup("APP-BACKUP", Listed(pod), folder, type)));
+        Assert.Equal(new object[] { 2, 0, 0 }, Run(new AppBackup("APP-BACKUP", new VerifyAppInfo(pod).StartVerifyApp(Listed(pod)), folder, type)));
+        Assert.True(File.Exists(Path.Combine(folder, "com.example.Diary(v1.0-including docs).ipa")));
 
         using (var ipa = Ionic.Zip.ZipFile.Read(Path.Combine(folder, "Chess(v1.0-including docs).ipa")))
             Assert.Equal(new[] { "Container/Documents/save.dat" }, ipa.Entries.Where(e => !e.IsDirectory).Select(e => e.FileName));

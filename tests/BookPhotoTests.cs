@@ -51,16 +51,17 @@ public class BookPhotoTests
         return dir;
     }
 
-    /// <summary>An EPUB as a zip: mimetype, container, content and the iTunesMetadata.plist that names it.</summary>
-    static string Epub(string folder)
+    /// <summary>An EPUB as a zip: mimetype, container, content and the iTunesMetadata.plist that names it (a plain one
+    /// has none, and is named by its file).</summary>
+    static string Epub(string folder, bool metadata = true)
     {
-        string path = Path.Combine(folder, "novel.epub");
+        string path = Path.Combine(folder, metadata ? "novel.epub" : "Plain.epub");
         using (var zip = new ZipFile())
         {
             zip.AddEntry("mimetype", "application/epub+zip").CompressionMethod = CompressionMethod.None;
             zip.AddEntry("META-INF/container.xml", "<container/>");
             zip.AddEntry("OEBPS/content.opf", "<package/>");
-            zip.AddEntry("iTunesMetadata.plist", new NSDictionary { { "title", "Novel" }, { "artistName", "Ann" }, { "genre", "Fiction" } }.ToXmlPropertyList());
+            if (metadata) zip.AddEntry("iTunesMetadata.plist", new NSDictionary { { "title", "Novel" }, { "artistName", "Ann" }, { "genre", "Fiction" } }.ToXmlPropertyList());
             zip.Save(path);
         }
         return path;
@@ -107,17 +108,22 @@ public class BookPhotoTests
     [Fact]
     public void BooksExportedToAFolderArePdfAndEpubAgainAndIntoITunesAreInItsLibrary()
     {
-        IPod pod = ImportBooks("book-export");
+        ImportBooks("book-export");
+        Assert.Equal(new object[] { "1", "0", "0", "0" }, Run(new BookFileImporter("book-export", new[] { Epub(Temp("book-export-plain"), false) })));
+        IPod pod = StandinDevices.Reload("book-export");
         List<Track> books = pod.Tracks.Where(t => t.MediaType == MediaType.Books || t.MediaType == MediaType.PDFBooks).ToList();
         // J15, into the folder the settings name by default (CommonTool.ExportDefaultiTunesPath): success, exist, failed, ignored
         StandinDevices.ITunesFolder();
-        Assert.Equal(new object[] { "2", "0", "0", "0" }, Run(new ExportiBookToiTunes("book-export", books, iTunesAnalyze.Util.UtilTool.GetiTunesMediaFolder())));
+        Assert.Equal(new object[] { "3", "0", "0", "0" }, Run(new ExportiBookToiTunes("book-export", books, iTunesAnalyze.Util.UtilTool.GetiTunesMediaFolder())));
         var library = new iTunesAnalyze.LibraryAnalyze.ParseLibrary().parse(new FileInfo(iTunesAnalyze.Util.UtilTool.GetiTunesLibraryItlFilePath()));
         Assert.Equal("%PDF-1.4 manual", File.ReadAllText(library.Tracks.Single(t => t.Name == "Manual").Location));
         using (var epub = ZipFile.Read(library.Tracks.Single(t => t.Name == "Novel").Location)) Assert.Equal("mimetype", epub[0].FileName);
+        using (var epub = ZipFile.Read(library.Tracks.Single(t => t.Name == "Plain").Location)) Assert.Contains("OEBPS/content.opf", epub.EntryFileNames);
         string folder = Temp("book-export-out");
-        Assert.Equal(new object[] { "2", "0", "0", "0" }, Run(new BooksExporter("book-export", books, folder)));
+        Assert.Equal(new object[] { "3", "0", "0", "0" }, Run(new BooksExporter("book-export", books, folder)));
         Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Path.Combine(folder, "Manual.pdf")));
+        Assert.Equal(new[] { "Manual.pdf", "Novel.epub", "Plain.epub" }, Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(n => n));
+        using (var zip = ZipFile.Read(Path.Combine(folder, "Plain.epub"))) Assert.Contains("OEBPS/content.opf", zip.EntryFileNames);
         using (var zip = ZipFile.Read(Path.Combine(folder, "Novel.epub")))
         {
             Assert.Equal("mimetype", zip[0].FileName);
@@ -127,7 +133,7 @@ public class BookPhotoTests
         // A book folder emptied on the device has nothing to export: a failure, not a success.
         Directory.Delete(Afc("book-export", "Books/Novel.epub"), true);
         Directory.CreateDirectory(Afc("book-export", "Books/Novel.epub"));
-        Assert.Equal(new object[] { "0", "0", "1", "0" }, Run(new BooksExporter("book-export", books.Where(b => b.MediaType == MediaType.Books).ToList(), Temp("book-export-again"))));
+        Assert.Equal(new object[] { "0", "0", "1", "0" }, Run(new BooksExporter("book-export", books.Where(b => b.Title == "Novel").ToList(), Temp("book-export-again"))));
     }
 
     [Fact]
@@ -158,6 +164,7 @@ public class BookPhotoTests
             Write(Path.Combine(afc, "DCIM/100APPLE/Edited/IMG_0002.JPG"), "photo two");
             Write(Path.Combine(afc, "DCIM/101APPLE/IMG_0003.MOV"), "a video");
             Write(Path.Combine(afc, "DCIM/.THMB/IMG_0001.JPG"), "thumbnail");
+            Write(Path.Combine(afc, "DCIM/.MISC/Info.plist"), "<plist/>");
         });
         var manage = new GarviVo.DCIMPhoto.PhotoManage("photos");
         manage.ReadPhoto();

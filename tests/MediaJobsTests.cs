@@ -319,8 +319,10 @@ public class MediaJobsTests
         Assert.True(onDevice.FileIsExist);
 
         var messages = new List<string>();
-        Assert.Equal(new[] { 0, 0, 0, 0 }, Run(new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert")), messages));
+        var refused = new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert"));
+        Assert.Equal(new[] { 0, 0, 0, 0 }, Run(refused, messages));
         Assert.Equal(new[] { "MSG_COM_Transfer_Result" }, messages);
+        Assert.Empty(refused.ResultList.ResultInfoList);   // not the rows of the transfer before
     }
 
     [Fact]

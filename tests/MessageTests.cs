@@ -59,8 +59,18 @@ public class MessageTests
         var records = new NSDictionary { { "com.apple.Bookmarks", new NSDictionary {
             { "Bookmark/1", new NSDictionary { { "name", "News" }, { "url", "http://news.example/" } } },
             { "Bookmark/2", new NSDictionary { { "name", "Maps" }, { "url", "http://maps.example/" } } } } } };
-        IPod pod = StandinDevices.PlugPod("msg-bookmarks", files: dir => File.WriteAllText(Path.Combine(dir, "records.plist"), records.ToXmlPropertyList()));
+        IPod pod = StandinDevices.PlugPod("msg-bookmarks", files: dir =>
+        {
+            File.WriteAllText(Path.Combine(dir, "records.plist"), records.ToXmlPropertyList());
+            var lockdown = (NSDictionary)PropertyListParser.Parse(Path.Combine(dir, "lockdown.plist"));
+            lockdown.Add("com.apple.mobile.data_sync", new NSDictionary { { "Bookmarks", new NSDictionary {
+                { "AccountNames", new NSArray(new NSString("Local")) }, { "Sources", new NSArray(new NSString("iCloud")) } } } });
+            File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
+        });
         var bookmarks = new BookmarksManager(pod);
+        bookmarks.OpenMobileSync();
+        Assert.False(bookmarks.CheckBookmarksValid());   // the device syncs its bookmarks with iCloud
+        bookmarks.CloseMobileSync();
         System.Func<IEnumerable<string>> listed = () =>
         {
             bookmarks.OpenMobileSync();

@@ -698,7 +698,7 @@ namespace GarviVo.Applications
                 }
                 if (appInfo != null)
                 {
-                    CurrAppExportPath = Path.Combine(localPath, string.Format("{0}(v{1}-{2}).ipa", ToolsHelper.Tool.FileValidate.getInstence().ReplaceSpecialChar(appInfo.AppName), appInfo.Version, fileNamePostfix));
+                    CurrAppExportPath = Path.Combine(localPath, string.Format("{0}(v{1}-{2}).ipa", ToolsHelper.Tool.FileValidate.getInstence().ReplaceSpecialChar(AppName), appInfo.Version, fileNamePostfix));
                 }
                 else
                 {
@@ -1941,6 +1941,11 @@ namespace GarviVo.Applications
             else
             {
                 existAppInfo = null;
+            }
+            // A package without iTunesMetadata.plist has no bundle id: it is not an app to install.
+            if (currAppKey == null)
+            {
+                currAppInfo = null;
             }
             if (existAppInfo != null)
             {

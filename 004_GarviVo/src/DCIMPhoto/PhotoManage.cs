@@ -1,8 +1,8 @@
 /*
  * Collects photo entries from an iOS device's camera folder. The constructor looks up the device
- * by key and prepares an empty list. ReadPhoto then lists the /DCIM subfolders, drops a thumbnail
- * folder, and passes the rest to GetFolderImage, which adds one PhotoInfo per file and recurses
- * into nested directories. Any failure during the walk is logged, and the list keeps whatever was
+ * by key and prepares an empty list. ReadPhoto then lists the /DCIM subfolders, drops the hidden
+ * ones (thumbnails, .MISC), and passes the rest to GetFolderImage, which adds one PhotoInfo per
+ * file and recurses into nested directories. Any failure during the walk is logged, and the list keeps whatever was
  * added before it.
  */
 namespace GarviVo.DCIMPhoto
@@ -64,11 +64,9 @@ namespace GarviVo.DCIMPhoto
         List<IPhoneFileInfo> fileList = this._iPhone.GetItemsInDirectory("/DCIM", DirectoryItems.Folders);
         if (fileList != null && fileList.Count > 0)
         {
-          // Only the first matching thumbnail folder is removed. The upper-case name is compared
-          // after trimming, the lower-case one exactly.
-          IPhoneFileInfo info = fileList.Find(f => f.Name.Trim() == ".THMB" || f.Name == ".thmb");
-          if (info != null)
-            fileList.Remove(info);
+          // Only the camera roll's folders hold photos: the hidden ones, the thumbnail folder
+          // (.THMB) and the device's .MISC, are removed.
+          fileList.RemoveAll(f => f.Name.Trim().StartsWith("."));
           this.GetFolderImage(fileList);
         }
       }

@@ -136,7 +136,7 @@ namespace GarviVo.MessageManaager
                         Dictionary<string, object> BookmarksDic = (Dictionary<string, object>)PlistConent["Bookmarks"];
                         if (BookmarksDic != null)
                         {
-                            List<string> ICloudNameList = (List<string>)(BookmarksDic["AccountNames"]);
+                            List<object> ICloudNameList = (List<object>)(BookmarksDic["AccountNames"]);
                             if (ICloudNameList != null && ICloudNameList.Contains("iCloud"))
                             {
                                 bookMarkCanUse = false;
@@ -144,7 +144,7 @@ namespace GarviVo.MessageManaager
 
                             if (bookMarkCanUse)
                             {
-                                List<string> ICloudSourceList = (List<string>)(BookmarksDic["Sources"]);
+                                List<object> ICloudSourceList = (List<object>)(BookmarksDic["Sources"]);
                                 if (ICloudSourceList != null && ICloudSourceList.Contains("iCloud"))
                                 {
                                     bookMarkCanUse = false;

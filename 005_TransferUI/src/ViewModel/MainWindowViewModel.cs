@@ -509,7 +509,7 @@ namespace TransferUI.ViewModel
                }));
                //Load Calculate count of file menu
                CalculateFileCount(ipod,identifyKey);
-               if (_mainWinObj.IsLoadWindow && (OpacityNoConnectBorder.Visibility == System.Windows.Visibility.Visible))
+               if (_mainWinObj.IsLoadWindow && (bool)Application.Current.Dispatcher.Invoke(new Func<bool>(() => OpacityNoConnectBorder.Visibility == System.Windows.Visibility.Visible)))
                {
                    SetTabSelect(_currTab);
                    this.NoConnectOpacityAnimation(false);
@@ -684,7 +684,7 @@ namespace TransferUI.ViewModel
            this.DeviceCount = tabHeadVMs != null ? tabHeadVMs.Count() : 0;
            if (this._currTab != null)
            {
-               this._currTab.IsSelectTab = true;
+               foreach (TabHeaderViewModel tab in this.TabButtonControlList) tab.IsSelectTab = tab == this._currTab;
                this.DeviceName = this._currTab.DeviceName;
                this.DeviceImage = this._currTab.DeviceSelImgPath;
            }
@@ -1847,7 +1847,7 @@ namespace TransferUI.ViewModel
        /// <param name="tabHeadViewmodel"></param>
        private void SetTabSelect(TabHeaderViewModel TabHeadViewModel)
        {
-            TabHeadViewModel.IsSelectTab = true;
+            foreach (TabHeaderViewModel tab in this.TabButtonControlList) tab.IsSelectTab = tab == TabHeadViewModel;
             this.ChangeLeftMenu(TabHeadViewModel.DeviceIdentity);
        }
 
@@ -1896,6 +1896,7 @@ namespace TransferUI.ViewModel
 
                        //Update commond toolbar
                        this.Commands = tempMenuVM.Commands;
+                       this.DropCommand = tempMenuVM.DropCommand;
                        //Set Navigate Title
                        if (tempMenuVM.MenuResKey != LeftTreeNodesEnum.Category_Summary)
                        {

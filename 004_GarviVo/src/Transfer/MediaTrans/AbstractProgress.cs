@@ -240,8 +240,9 @@ namespace GarviVo.Transfer.MediaTrans
         protected HashSet<MediaType> _rebindSet = new HashSet<MediaType>();
 
         /// <summary>
-        /// Shared singleton. DoThreadStart calls ReInit on it before every DoProgress, so results
-        /// left by an earlier job are discarded when a new one starts.
+        /// Shared singleton. startProgress calls ReInit on it before every job, and DoThreadStart
+        /// again before DoProgress, so results left by an earlier job are discarded when a new one
+        /// starts, even one refused before it runs.
         /// </summary>
         public ResultSingleton ResultList = ResultSingleton.getInstence();
 
@@ -286,6 +287,7 @@ namespace GarviVo.Transfer.MediaTrans
             // The trial-check methods below read this field, so they depend on startProgress
             // having set it before DoProgress calls them.
             software = SoftwareInfo.getInstence();
+            ResultList.ReInit();
             //check ProductName
             if (!software.CheckSoftwareIsNotSupportiTunes())
             {

@@ -359,9 +359,11 @@ namespace GarviVo.Transfer.MediaTrans
                         if (itemList != null && itemList.Count > 0)
                         {
                             base.OnProgressTextBoxEvent("MSG_COM_Copying_files");
-                            // Temporary folder named after the title inside ExportPath. It is
-                            // marked hidden while it holds the unpacked files.
-                            string emptyFolder = CombineWithinFolder(ExportPath, bookItem.Title);
+                            // Temporary folder named after the title, without the ".epub" the
+                            // zip gets, inside ExportPath. It is marked hidden while it holds the
+                            // unpacked files.
+                            string epubFileName = bookItem.Title.EndsWith(".epub") ? bookItem.Title : bookItem.Title + ".epub";
+                            string emptyFolder = CombineWithinFolder(ExportPath, Path.ChangeExtension(epubFileName, null));
                             Directory.CreateDirectory(emptyFolder);
 
                             FileAttributes fileAttr = File.GetAttributes(emptyFolder);
@@ -374,7 +376,6 @@ namespace GarviVo.Transfer.MediaTrans
                             if (driveSpace > (long)bookItem.FileSize.ByteCount * 2)
                             {
                                 CreateDirectory(itemList, emptyFolder);
-                                string epubFileName = bookItem.Title.EndsWith(".epub") ? bookItem.Title : bookItem.Title + ".epub";
 
                                 // Everything copied into the temporary folder is zipped into
                                 // "<Title>.epub" in ExportPath, and the temporary folder and its

@@ -486,10 +486,12 @@ namespace GarviVo.Transfer.MediaTrans
                                 base.OnProgressTextBoxEvent("MSG_COM_Copying_files");
                                 #region 拷贝目录
                                 //创建文件夹且赋予隐藏属性
-                                string tempDirectoryPath = Path.Combine(LocalSaveFolderPath, bookItem.Title);
-                                // The temporary folder is named after the title inside the save
-                                // folder. A title that resolves outside it throws, and DoProgress
-                                // records this as an unknown error.
+                                string epubFileName = bookItem.Title.EndsWith(".epub") ? bookItem.Title : bookItem.Title + ".epub";
+                                string tempDirectoryPath = Path.Combine(LocalSaveFolderPath, Path.ChangeExtension(epubFileName, null));
+                                // The temporary folder is named after the title, without the
+                                // ".epub" the archive gets, inside the save folder. A title that
+                                // resolves outside it throws, and DoProgress records this as an
+                                // unknown error.
                                 if (!IsPathInsideFolder(LocalSaveFolderPath, tempDirectoryPath))
                                 {
                                     throw new IOException("The book path is outside the save folder.");
@@ -509,7 +511,6 @@ namespace GarviVo.Transfer.MediaTrans
                                 {
                                     CreateDirectory(fileInfoList, tempDirectoryPath);
                                     //递归创建文件夹 
-                                    string epubFileName = bookItem.Title.EndsWith(".epub") ? bookItem.Title : bookItem.Title + ".epub";
                                     #region 压缩创建后的文件夹
                                     // The file list is taken before the archive is created. The
                                     // archive goes next to the temporary folder, not inside it.
