@@ -279,6 +279,12 @@ public class MediaJobsTests
         Assert.Equal(File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-SRC", song.FilePath)), File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-DST", copied.FilePath)));
         Assert.Equal(exported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-SRC", RegKeyEnum.ExportNum));
         Assert.Equal(imported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-DST", RegKeyEnum.ImportNum));
+
+        // cancelled while its first song is copied: the second one does not stay listed on the target
+        var job = new BetweenDevices("JOB-TODEV-SRC", "JOB-TODEV-DST", new[] { "Second Song", "Third Song" }.Select(t => Put(source, t, MediaType.Audio, ".mp3", true)).ToList(), Nodes.Category_Music);
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") job.SyncCancel(); };
+        Assert.Equal(new[] { 1, 0, 0, 0, 1 }, Run(job));
+        Assert.Equal(new[] { "Second Song", "Travelling Song" }, StandinDevices.Reload("JOB-TODEV-DST").Tracks.Select(t => t.Title).OrderBy(t => t));
     }
 
     [Fact]
@@ -324,17 +330,19 @@ public class MediaJobsTests
     }
 
     [Fact]
-    public void ImportCancelledMidwayKeepsNothingAndRecordsTheFilesAsCancelled()
+    public void ImportCancelledMidwayKeepsOnlyTheCopiedSongsAndRecordsTheRestAsCancelled()
     {
         Plug("JOB-CANCEL");
-        var files = new[] { "One", "Two", "Three" }.Select(n => new TrackImportEntity { FilePath = Tone(n, ".mp3") }).ToList();
+        var files = new[] { "One", "Two", "Three", "Four" }.Select(n => new TrackImportEntity { FilePath = Tone(n, ".mp3") }).ToList();
         var job = new FileImporter("JOB-CANCEL", files, Nodes.Category_Music, Path.Combine(Root, "convert"));
-        job.TrackCreateCompletedEvent += t => job.SyncCancel();   // the user stops the transfer once the first track is made
-        int[] counts = Run(job);
+        // the progress window's close button answered Yes while the second song is copied (ProgressViewModel.CloseProgressWindow)
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File" && (string)p[0] == "Two.mp3") job.SyncCancel(); };
 
-        Assert.Equal(0, counts[0]);
-        Assert.Equal(new[] { "One.mp3", "Three.mp3", "Two.mp3" }, job.ResultList.ResultInfoList.Where(r => r.ReasonText == "MSG_TranResult_Cancelled").Select(r => r.ProgressEventName).OrderBy(n => n));
-        Assert.Empty(StandinDevices.Reload("JOB-CANCEL").Tracks);
+        Assert.Equal(new[] { 2, 0, 0, 2 }, Run(job));
+        Assert.Equal(new[] { "Four.mp3", "Three.mp3" }, job.ResultList.ResultInfoList.Where(r => r.ReasonText == "MSG_TranResult_Cancelled").Select(r => r.ProgressEventName).OrderBy(n => n));
+        List<Track> kept = StandinDevices.Reload("JOB-CANCEL").Tracks.OrderBy(t => t.Title).ToList();
+        Assert.Equal(new[] { "One", "Two" }, kept.Select(t => t.Title));
+        Assert.All(kept, t => Assert.True(File.Exists(StandinDevices.Afc("JOB-CANCEL", t.FilePath))));
     }
 
     [Fact]

@@ -893,6 +893,20 @@ namespace GarviVo.Transfer.MediaTrans
             threadBreak = true;
             return EndSync();
         }
+
+        /// <summary>
+        /// The transfers to a device save its database before they copy the files, so the tracks a
+        /// cancel leaves uncopied leave the database again, with their playlist entries, as
+        /// DeleteTrack takes a track out (IPod.VerifyRemoveTracks), and the database is saved.
+        /// </summary>
+        protected void RemoveUncopiedTracks(List<Track> uncopiedTracks)
+        {
+            foreach (Track track in uncopiedTracks)
+            {
+                pod.VerifyRemoveTracks(track);
+            }
+            pod.SaveChanges();
+        }
         #endregion
 
         #region 抛弃消息方法

@@ -238,6 +238,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     OnProgressTextBoxEvent("MSG_COM_Copying_files", null);
                                     string title = "";
                                     int trackCount = CompletedTrackList.Count();
+                                    List<Track> uncopiedTracks = new List<Track>();
                                     pod.FileSystem.FileCopyProgress +=
                                         OnFileCopyProgress;
                                     for (int i = 0; i < trackCount; i++)
@@ -289,9 +290,15 @@ namespace GarviVo.Transfer.MediaTrans
                                             ResultList.MediaIgnoreCount += 1;
                                             ResultList.RecordReult(title,
                                                 ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled",null);
+                                            // not copied after the cancel: it leaves the database again below
+                                            uncopiedTracks.Add(item);
                                         }
                                     }
                                     pod.FileSystem.FileCopyProgress -= OnFileCopyProgress;
+                                    if (uncopiedTracks.Count > 0)
+                                    {
+                                        RemoveUncopiedTracks(uncopiedTracks);
+                                    }
                                     if (!software.IsRegister)
                                     {
                                         DeviceRegInfo ioi = DeviceRegInfo.getInstence();

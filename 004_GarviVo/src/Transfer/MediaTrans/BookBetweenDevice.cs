@@ -131,6 +131,7 @@ namespace GarviVo.Transfer.MediaTrans
                         // OnFileCopyProgress, attached just above.
                         OnProgressTextBoxEvent("MSG_COM_Copying_files");
                         int TotalCount = baseTrack.Count();
+                        List<Track> uncopiedTracks = new List<Track>();
                         for (int i = 0; i < TotalCount; i++)
                         {
                             Track trackItem = baseTrack[i];
@@ -191,16 +192,24 @@ namespace GarviVo.Transfer.MediaTrans
                             else
                             {
                                 // Cancellation during the loop marks every remaining track as
-                                // ignored, one per iteration.
+                                // ignored, one per iteration, and takes it out again below.
                                 ignoreCount++;
                                 fileName = trackItem.Title;
                                 ResultList.MediaIgnoreCount++;
                                 ResultList.RecordReult(fileName, CommonEnum.ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled");
+                                uncopiedTracks.Add(trackItem);
                             }
                         }
                         // Detaching the handler stops later copies on the same target from
                         // reporting into this transfer's progress.
                         pod.FileSystem.FileCopyProgress -= OnFileCopyProgress;
+                        // Both were saved before the copy, so the uncopied books leave the book
+                        // list and the database again.
+                        if (uncopiedTracks.Count > 0)
+                        {
+                            new DeleteBookPlist(pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
+                            RemoveUncopiedTracks(uncopiedTracks);
+                        }
                     }
                     else
                     {

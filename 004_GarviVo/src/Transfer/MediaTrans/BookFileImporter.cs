@@ -530,6 +530,7 @@ namespace GarviVo.Transfer.MediaTrans
             {
 
                 string bookName = "";
+                List<Track> uncopiedTracks = new List<Track>();
                 foreach (iBookImportDescribe file_imb in CompleteiBookPath)
                 {
                     if (!base.threadBreak)
@@ -621,7 +622,16 @@ namespace GarviVo.Transfer.MediaTrans
                         }
                         this.ResultList.MediaIgnoreCount++;
                         this.ResultList.RecordReult(bookName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", new object[0]);
+                        uncopiedTracks.Add(this.pod.Tracks.FindById(file_imb.TrackId));
                     }
+                }
+                // The database and the book list were saved before the copy, so the books a
+                // cancel left uncopied leave both again; after a failed save the database is still
+                // dirty and neither holds them.
+                if ((uncopiedTracks.Count > 0) && !this.pod._musicDatabase.IsDirty)
+                {
+                    new DeleteBookPlist(this.pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
+                    base.RemoveUncopiedTracks(uncopiedTracks);
                 }
             }
         }

@@ -234,6 +234,7 @@ namespace GarviVo.Transfer.MediaTrans
                             // Snapshot of the track count; the list is not changed inside the
                             // loop.
                             int Count = trackList.Count;
+                            List<Track> uncopiedTracks = new List<Track>();
                             
                             for (int i = 0; i < Count; i++)
                             {
@@ -295,14 +296,20 @@ namespace GarviVo.Transfer.MediaTrans
                                 }
                                 else
                                 {
-                                    // Reached when cancelled mid-copy: the track counts as ignored
-                                    // and is recorded as cancelled.
+                                    // Reached when cancelled mid-copy: the track counts as ignored,
+                                    // is recorded as cancelled and leaves the database again below.
                                     ignoreCount += 1;
                                     oneFileName = System.IO.Path.GetFileName(track.SrcFilePath);
                                     ResultList.MediaIgnoreCount += 1;
                                     ResultList.RecordReult(oneFileName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                                    uncopiedTracks.Add(track);
                                 }
                             }                            
+                            if (uncopiedTracks.Count > 0)
+                            {
+                                RemoveUncopiedTracks(uncopiedTracks);
+                                SaveRingtonePlist();
+                            }
                         }
                         else
                         {

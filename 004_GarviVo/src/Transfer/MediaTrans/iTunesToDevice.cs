@@ -192,6 +192,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 base.OnProgressTextBoxEvent("MSG_COM_Copying_files", null);
                                 string fileName = "";
                                 int count = createCompleteTrackList.Count;
+                                List<Track> uncopiedTracks = new List<Track>();
                                 for (int i = 0; i < count; i++)
                                 {
                                     Track deviceTrack = createCompleteTrackList[i];
@@ -237,9 +238,16 @@ namespace GarviVo.Transfer.MediaTrans
                                         fileName = Path.GetFileName(deviceTrack.SrcFilePath);
                                         this.ResultList.MediaIgnoreCount++;
                                         this.ResultList.RecordReult(fileName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                                        // not copied after the cancel: it leaves the database again below
+                                        uncopiedTracks.Add(deviceTrack);
                                     }
                                 }
                                 this.pod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(base.OnFileCopyProgress);
+                                if (uncopiedTracks.Count > 0)
+                                {
+                                    base.RemoveUncopiedTracks(uncopiedTracks);
+                                    this.SaveRingtonePlist();
+                                }
                             }
                             else
                             {
