@@ -76,24 +76,37 @@ namespace Tests
             Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", lib);
             string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".mp3");
             File.WriteAllText(src, "not really audio");
-            string name = Path.GetFileNameWithoutExtension(src);
+            string name = Path.GetFileNameWithoutExtension(src), video = src.Replace(".mp3", "v.m4v");
+            File.WriteAllText(video, "not really video");
 
             iTunesAppClass app = iTunesAppClass.getInstence();
             app.ProssgerMessagePlaylistEvent += (m, total, curr) => { };
             UnitFileEntity file = new UnitFileEntity { FileaPth = src, TrackName = name };
             file.DiscribleFile.TrackID = 7;
+            UnitFileEntity movie = new UnitFileEntity { FileaPth = video, TrackName = name + "v" };
+            movie.DiscribleFile.TrackID = 8;
             int ok = 0, playlists = 0;
             List<UnitFileEntity> done;
-            app.ImportFilesToLibrary(new List<UnitFileEntity> { file }, false, ref ok, out done, DateTime.Now.AddMinutes(-1));
+            app.ImportFilesToLibrary(new List<UnitFileEntity> { file, movie }, false, ref ok, out done, DateTime.Now.AddMinutes(-1));
             app.ImportPlaylistToLibaray(new List<PlaylistDiscrible> { new PlaylistDiscrible { PlaylistName = "Road", Items = new List<int> { 7 } } },
                 new List<ImportFileDiscrible> { file.DiscribleFile }, ref playlists);
 
-            Assert.Equal(new[] { 1, 1 }, new[] { ok, playlists });
+            Assert.Equal(new[] { 2, 1 }, new[] { ok, playlists });
             Assert.StartsWith(Path.Combine(lib, "iTunes Media", "Music"), file.DiscribleFile.MatchediTunesTrackPath);
             Assert.True(File.Exists(file.DiscribleFile.MatchediTunesTrackPath));
-            Track t = Assert.Single(new iTunesMusicXmlRead(Path.Combine(lib, "iTunes Music Library.xml")).AnalyzeData());
+            List<Track> xml = new iTunesMusicXmlRead(Path.Combine(lib, "iTunes Music Library.xml")).AnalyzeData();
+            Track t = xml.Single(x => x.Location.EndsWith(".mp3")), v = xml.Single(x => x.Location.EndsWith(".m4v"));
             Assert.Equal(name, t.Name);
             Assert.Contains(t.Playlistlist, p => p.Name == "Road" && p.Items.SequenceEqual(new[] { t.Trackid }));
+            // The library tab's left menu starts from Music (kind 4); videos are under Movies (kind 2), in the XML and the .itl alike.
+            FileInfo itl = new FileInfo(Path.Combine(lib, "iTunes Library.itl"));
+            List<Playlist> written = new ParseLibrary().parse(itl).Playlists;
+            new iTunesStandin.StandinLibrary(lib); // as the next process opening the folder: reads the XML back, writes both again
+            foreach (List<Playlist> read in new[] { t.Playlistlist, written, new ParseLibrary().parse(itl).Playlists })
+            {
+                Assert.Equal(new[] { t.Trackid }, read.Single(p => p.Distinguishedkind == 4).Items);
+                Assert.Equal(new[] { v.Trackid }, read.Single(p => p.Distinguishedkind == 2).Items);
+            }
         }
     }
 }

@@ -4,15 +4,18 @@
  * ITUNES_STANDIN_LIBRARY names a library folder. It keeps the library of that folder:
  *  - AddFile/AddFiles copy each file into <folder>/iTunes Media/Music (a file already in the
  *    library is not copied again) and return the added tracks; a missing file adds nothing;
- *  - CreatePlaylist makes a user playlist; LibrarySource.Playlists holds the library playlist and
- *    the user playlists; Search looks in name, artist, album as the search field asks;
+ *  - each added track also goes into the distinguished playlist of its kind, as iTunes keeps them:
+ *    Music (distinguished kind 4) for audio, Movies (kind 2) for video (.mp4, .m4v, .mov);
+ *  - CreatePlaylist makes a user playlist; LibrarySource.Playlists holds the library playlist,
+ *    Music, Movies and the user playlists; Search looks in name, artist, album as the search
+ *    field asks;
  *  - every change is written at once to <folder>/iTunes Music Library.xml (LibraryXMLPath), the
  *    plist layout that iTunesMusicXmlRead reads, and the library is read back from that file
  *    when a process first opens the folder;
  *  - with it, <folder>/iTunes Library.itl, the binary library that 001's ParseLibrary reads, is
  *    written with 001's own Hdfm writer (version 10 layout: music folder, the tracks, the library
- *    playlist as master, the user playlists). Pointing the setting at <My Music>/iTunes puts it
- *    where the program looks for it on a PC.
+ *    playlist as master, Music, Movies, the user playlists). Pointing the setting at
+ *    <My Music>/iTunes puts it where the program looks for it on a PC.
  * The browser window only keeps its flags; Quit keeps the library as it is. Linked into
  * 001_iTunesAnalyze by its csproj, since the iTunesLib interfaces are local to that assembly.
  */
@@ -66,6 +69,7 @@ namespace iTunesStandin
     {
         public readonly string Folder, XmlPath, MediaFolder, ItlPath;
         public readonly LibraryPlaylist Main;
+        public readonly StandinPlaylist Music, Movies;
         public readonly List<StandinTrack> Tracks = new List<StandinTrack>();
         public readonly List<StandinPlaylist> AllPlaylists = new List<StandinPlaylist>();
         private int nextId = 100;
@@ -78,7 +82,9 @@ namespace iTunesStandin
             ItlPath = Path.Combine(folder, "iTunes Library.itl");
             Directory.CreateDirectory(MediaFolder);
             Main = new LibraryPlaylist(this, "Library", NextId());
-            AllPlaylists.Add(Main);
+            Music = new UserPlaylist(this, "Music", NextId()) { DistinguishedKind = 4 };
+            Movies = new UserPlaylist(this, "Movies", NextId()) { DistinguishedKind = 2 };
+            AllPlaylists.AddRange(new[] { Main, Music, Movies });
             if (File.Exists(XmlPath))
             {
                 Load();
@@ -127,7 +133,14 @@ namespace iTunesStandin
             track.ReadTags();
             Tracks.Add(track);
             Main.Items.Add(track);
+            (IsVideo(dest) ? Movies : Music).Items.Add(track);
             return track;
+        }
+
+        private static bool IsVideo(string path)
+        {
+            string ext = Path.GetExtension(path).ToLowerInvariant();
+            return ext == ".mp4" || ext == ".m4v" || ext == ".mov";
         }
 
         private static string ToUrl(string path) { return "file://localhost" + new Uri(path).AbsolutePath; }
@@ -153,7 +166,7 @@ namespace iTunesStandin
             }
             List<object> playlists = AllPlaylists.Select(p => (object)new Dictionary<string, object>
             {
-                { "Name", p.Name }, { "Master", p == Main }, { "Playlist ID", (long)p.playlistID },
+                { "Name", p.Name }, { "Master", p == Main }, { "Playlist ID", (long)p.playlistID }, { "Distinguished Kind", (long)p.DistinguishedKind },
                 { "Playlist Persistent ID", p.playlistID.ToString("X16") }, { "All Items", true },
                 { "Playlist Items", p.Items.Select(t => (object)new Dictionary<string, object> { { "Track ID", (long)t.Id } }).ToList() }
             }).ToList();
@@ -190,7 +203,7 @@ namespace iTunesStandin
 
         private static byte[] PlaylistChunks(StandinPlaylist p, bool master)
         {
-            return Chunk("hpim", Int(master ? 1 : 0), Int(p.playlistID), Int(0), Int(1), Pid(p.playlistID))
+            return Chunk("hpim", Int(master ? 1 : 0), Int(p.playlistID), Int(p.DistinguishedKind), Int(1), Pid(p.playlistID))
                 .Concat(Text(ParseLibrary.HOHM_PLAYLIST_NAME, p.Name))
                 .Concat(p.Items.SelectMany(t => Chunk("hptm", Int(t.Id)))).ToArray();
         }
@@ -206,8 +219,7 @@ namespace iTunesStandin
             IEnumerable<byte> body = Chunk("hdfm", inline).Concat(Text(ParseLibrary.HOHM_LOCATION, ToUrl(Path.Combine(Folder, "iTunes Media")) + "/"));
             foreach (StandinTrack t in Tracks)
             {
-                string ext = Path.GetExtension(t.Location).ToLowerInvariant();
-                int kind = ext == ".mp4" || ext == ".m4v" || ext == ".mov" ? 2 : 1;
+                int kind = IsVideo(t.Location) ? 2 : 1;
                 body = body.Concat(Chunk("htim", Int(t.Id), Int((int)new FileInfo(t.Location).Length), Int(t.TotalTime), Int(0), Int(0),
                         Int(t.PlayedCount), Int(t.PlayedDate == default(DateTime) ? 0 : MacTime(t.PlayedDate)), Int(t.Rating), Int(kind),
                         Int(MacTime(t.DateAdded)), Int(MacTime(t.ModificationDate)), Int(0), Int(0), new byte[2], Pid(t.Id)))
@@ -244,8 +256,9 @@ namespace iTunesStandin
             foreach (object value in (List<object>)root["Playlists"])
             {
                 Dictionary<string, object> d = (Dictionary<string, object>)value;
-                StandinPlaylist pl = (bool)d["Master"] ? Main : new UserPlaylist(this, (string)d["Name"], Convert.ToInt32(d["Playlist ID"]));
-                if (pl != Main) AllPlaylists.Add(pl);
+                StandinPlaylist pl = (bool)d["Master"] ? Main : new[] { Music, Movies }.FirstOrDefault(p => p.DistinguishedKind == Convert.ToInt32(d["Distinguished Kind"]))
+                    ?? new UserPlaylist(this, (string)d["Name"], Convert.ToInt32(d["Playlist ID"]));
+                if (!AllPlaylists.Contains(pl)) AllPlaylists.Add(pl);
                 foreach (object item in (List<object>)d["Playlist Items"])
                 {
                     pl.Items.Add(byId[Convert.ToInt32(((Dictionary<string, object>)item)["Track ID"])]);
@@ -310,6 +323,8 @@ namespace iTunesStandin
     {
         protected readonly StandinLibrary lib;
         public readonly List<StandinTrack> Items = new List<StandinTrack>();
+        /// <summary>The kind iTunes gives its own playlists (4 Music, 2 Movies); 0 for the others.</summary>
+        public int DistinguishedKind;
 
         protected StandinPlaylist(StandinLibrary lib, string name, int id)
         {
