@@ -2,8 +2,8 @@
  * Collects photo entries from an iOS device's camera folder. The constructor looks up the device
  * by key and prepares an empty list. ReadPhoto then lists the /DCIM subfolders, drops the hidden
  * ones (thumbnails, .MISC), and passes the rest to GetFolderImage, which adds one PhotoInfo per
- * file and recurses into nested directories. Any failure during the walk is logged, and the list keeps whatever was
- * added before it.
+ * file and recurses into nested directories. Any failure during the walk is logged, and the list
+ * keeps whatever was added before it.
  */
 namespace GarviVo.DCIMPhoto
 {
