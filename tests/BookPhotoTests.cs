@@ -147,6 +147,13 @@ public class BookPhotoTests
         Assert.Equal("Books/Manual.pdf", copied.FilePath.TrimStart('/'));
         Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Afc("book-dst", "Books/Manual.pdf")));
         Assert.Equal("Manual.pdf", BooksPlist("book-dst").Single()["Path"].ToString());
+
+        // cancelled while its second book is analysed: the first, saved already, leaves the database and the book list
+        var job = new BookBetweenDevice("book-src", "book-dst", src.Tracks.OrderBy(t => t.MediaType).ToList(), GarviVo.CommonEnum.Nodes.Category_iBooks);
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Analyzing_File_With_Name" && (string)p[0] == "Manual.pdf") job.SyncCancel(); };
+        Run(job);
+        Assert.Equal(new[] { "Manual.pdf" }, StandinDevices.Reload("book-dst").Tracks.Select(t => t.Title));
+        Assert.DoesNotContain("Novel.epub", BooksPlist("book-dst").Select(b => b["Path"].ToString()));
     }
 
     static void Write(string file, string text)

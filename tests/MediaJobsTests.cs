@@ -285,6 +285,12 @@ public class MediaJobsTests
         job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") job.SyncCancel(); };
         Assert.Equal(new[] { 1, 0, 0, 0, 1 }, Run(job));
         Assert.Equal(new[] { "Second Song", "Travelling Song" }, StandinDevices.Reload("JOB-TODEV-DST").Tracks.Select(t => t.Title).OrderBy(t => t));
+
+        // cancelled while its second song is analysed: neither song stays in the pooled target
+        job = new BetweenDevices("JOB-TODEV-SRC", "JOB-TODEV-DST", new[] { "Fourth Song", "Fifth Song" }.Select(t => Put(source, t, MediaType.Audio)).ToList(), Nodes.Category_Music);
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Analyzing_File_With_Name" && (string)p[0] == "Fifth Song.mp3") job.SyncCancel(); };
+        Run(job);
+        Assert.Equal(new[] { "Second Song", "Travelling Song" }, CIPodManager.getInstence().GetCIPodByKey("JOB-TODEV-DST").Tracks.Select(t => t.Title).OrderBy(t => t));
     }
 
     [Fact]
@@ -345,6 +351,14 @@ public class MediaJobsTests
         List<Track> kept = StandinDevices.Reload("JOB-CANCEL").Tracks.OrderBy(t => t.Title).ToList();
         Assert.Equal(new[] { "One", "Two" }, kept.Select(t => t.Title));
         Assert.All(kept, t => Assert.True(File.Exists(StandinDevices.Afc("JOB-CANCEL", t.FilePath))));
+
+        // cancelled while the second song is analysed: the pooled device the music page lists keeps none of them, nor does the next save
+        job = new FileImporter("JOB-CANCEL", new[] { "Five", "Six", "Seven" }.Select(n => new TrackImportEntity { FilePath = Tone(n, ".mp3") }).ToList(), Nodes.Category_Music, Path.Combine(Root, "convert"));
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Analyzing_File_With_Name" && (string)p[0] == "Six.mp3") job.SyncCancel(); };
+        Assert.Equal(new[] { 0, 0, 0, 3 }, Run(job));
+        Assert.Equal(new[] { "One", "Two" }, CIPodManager.getInstence().GetCIPodByKey("JOB-CANCEL").Tracks.Select(t => t.Title).OrderBy(t => t));
+        Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-CANCEL", new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Eight", ".mp3") } }, Nodes.Category_Music, Path.Combine(Root, "convert"))));
+        Assert.Equal(new[] { "Eight", "One", "Two" }, StandinDevices.Reload("JOB-CANCEL").Tracks.Select(t => t.Title).OrderBy(t => t));
     }
 
     [Fact]

@@ -55,6 +55,7 @@ namespace GarviVo.Transfer.MediaTrans
                     ignoreCount += 1;
                     ResultList.MediaIgnoreCount += 1;
                     ResultList.RecordReult(Path.GetFileName(track.SrcFilePath), ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                    pod.VerifyRemoveTracks(track); // added while analysed, it leaves the device object again
                 }
                 OnFileProgressCompleteEvent("MSG_COM_Transfer_Result", false, successCount.ToString(), exsitCount.ToString(), faildCount.ToString(), ignoreCount.ToString());
                 return;

@@ -318,6 +318,7 @@ namespace GarviVo.Transfer.MediaTrans
                                         ResultList.MediaIgnoreCount += 1;
                                         ResultList.RecordReult(title,
                                             ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled",null);
+                                        pod.VerifyRemoveTracks(item); // added while analysed, it leaves the device object again
                                     }  
                                 }
                             }
@@ -333,6 +334,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     ResultList.MediaIgnoreCount += 1;
                                     ResultList.RecordReult(title,
                                         ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled",null);
+                                    pod.VerifyRemoveTracks(item);
                                 }
                             }
                         }
@@ -348,6 +350,7 @@ namespace GarviVo.Transfer.MediaTrans
                             title = item.Title + ext;
                             ResultList.MediaIgnoreCount += 1;
                             ResultList.RecordReult(title, ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled",null);
+                            pod.VerifyRemoveTracks(item);
 
                         }
                     }
@@ -364,6 +367,7 @@ namespace GarviVo.Transfer.MediaTrans
                         ResultList.MediaIgnoreCount += 1;
                         ResultList.RecordReult(title,
                             ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled",null);
+                        pod.VerifyRemoveTracks(item);
                     }
                 }
             }

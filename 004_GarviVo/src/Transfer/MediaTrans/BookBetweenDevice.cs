@@ -123,6 +123,7 @@ namespace GarviVo.Transfer.MediaTrans
                     // or not it runs.
                     CalculateTimer.Start();
 
+                    List<Track> uncopiedTracks = new List<Track>();
                     if (!threadBreak)
                     {
                         //处理书籍文件
@@ -131,7 +132,6 @@ namespace GarviVo.Transfer.MediaTrans
                         // OnFileCopyProgress, attached just above.
                         OnProgressTextBoxEvent("MSG_COM_Copying_files");
                         int TotalCount = baseTrack.Count();
-                        List<Track> uncopiedTracks = new List<Track>();
                         for (int i = 0; i < TotalCount; i++)
                         {
                             Track trackItem = baseTrack[i];
@@ -203,13 +203,6 @@ namespace GarviVo.Transfer.MediaTrans
                         // Detaching the handler stops later copies on the same target from
                         // reporting into this transfer's progress.
                         pod.FileSystem.FileCopyProgress -= OnFileCopyProgress;
-                        // Both were saved before the copy, so the uncopied books leave the book
-                        // list and the database again.
-                        if (uncopiedTracks.Count > 0)
-                        {
-                            new DeleteBookPlist(pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
-                            RemoveUncopiedTracks(uncopiedTracks);
-                        }
                     }
                     else
                     {
@@ -219,7 +212,20 @@ namespace GarviVo.Transfer.MediaTrans
                             fileName = item.Title;
                             ResultList.MediaIgnoreCount++;
                             ResultList.RecordReult(fileName, CommonEnum.ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled");
+                            uncopiedTracks.Add(item);
                         }
+                    }
+                    // Both were saved before the copy, even after a cancel while analysing, so the
+                    // uncopied books leave the book list and the database again; after a failed
+                    // save they were never written and only leave the device object.
+                    if ((uncopiedTracks.Count > 0) && !pod._musicDatabase.IsDirty)
+                    {
+                        new DeleteBookPlist(pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
+                        RemoveUncopiedTracks(uncopiedTracks);
+                    }
+                    else
+                    {
+                        uncopiedTracks.ForEach(t => pod.VerifyRemoveTracks(t));
                     }
 
                     // Unregistered copies record successCount against the target's serial number

@@ -633,6 +633,11 @@ namespace GarviVo.Transfer.MediaTrans
                     new DeleteBookPlist(this.pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
                     base.RemoveUncopiedTracks(uncopiedTracks);
                 }
+                else
+                {
+                    // After a failed save they were never written: they only leave the device object.
+                    uncopiedTracks.ForEach(t => this.pod.VerifyRemoveTracks(t));
+                }
             }
         }
 

@@ -322,6 +322,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 itemName = System.IO.Path.GetFileName(e.SrcFilePath);
                                 ResultList.MediaIgnoreCount += 1;
                                 ResultList.RecordReult(itemName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                                pod.VerifyRemoveTracks(e); // added while analysed, it leaves the device object again
                             }
                         }
                     }
@@ -334,6 +335,7 @@ namespace GarviVo.Transfer.MediaTrans
                             itemName = System.IO.Path.GetFileName(e.SrcFilePath);
                             ResultList.MediaIgnoreCount += 1;
                             ResultList.RecordReult(itemName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                            pod.VerifyRemoveTracks(e);
                         }
                     }
                 }
@@ -346,6 +348,7 @@ namespace GarviVo.Transfer.MediaTrans
                         itemName = System.IO.Path.GetFileName(e.SrcFilePath);
                         ResultList.MediaIgnoreCount += 1;
                         ResultList.RecordReult(itemName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                        pod.VerifyRemoveTracks(e);
                     }
                 }
 

@@ -258,6 +258,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     fileName = Path.GetFileName(deviceTrack.SrcFilePath);
                                     this.ResultList.MediaIgnoreCount++;
                                     this.ResultList.RecordReult(fileName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                                    this.pod.VerifyRemoveTracks(deviceTrack); // added while analysed, it leaves the device object again
                                 }
                             }
                         }
@@ -271,6 +272,7 @@ namespace GarviVo.Transfer.MediaTrans
                             fileName = Path.GetFileName(deviceTrack.SrcFilePath);
                             this.ResultList.MediaIgnoreCount++;
                             this.ResultList.RecordReult(fileName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                            this.pod.VerifyRemoveTracks(deviceTrack);
                         }
                     }
                 }
@@ -283,6 +285,7 @@ namespace GarviVo.Transfer.MediaTrans
                         fileName = Path.GetFileName(deviceTrack.SrcFilePath);
                         this.ResultList.MediaIgnoreCount++;
                         this.ResultList.RecordReult(fileName, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", null);
+                        this.pod.VerifyRemoveTracks(deviceTrack);
                     }
                 }
                 if (this.software.IsNeedRegister && !this.software.IsRegister)
