@@ -909,6 +909,24 @@ namespace GarviVo.Transfer.MediaTrans
             }
             pod.SaveChanges();
         }
+
+        /// <summary>
+        /// The book jobs save Books.plist after the database, so the books a cancel leaves uncopied
+        /// leave both again. After a failed save the database is still dirty and neither holds them:
+        /// they only leave the device object.
+        /// </summary>
+        protected void RemoveUncopiedBooks(List<Track> uncopiedBooks)
+        {
+            if (pod._musicDatabase.IsDirty)
+            {
+                uncopiedBooks.ForEach(t => pod.VerifyRemoveTracks(t));
+            }
+            else if (uncopiedBooks.Count > 0)
+            {
+                new GarviVo.Transfer.Util.DeleteBookPlist(pod).DeletePlistItem(uncopiedBooks.ConvertAll(t => t.DBId.ToString("X")));
+                RemoveUncopiedTracks(uncopiedBooks);
+            }
+        }
         #endregion
 
         #region 抛弃消息方法

@@ -215,18 +215,8 @@ namespace GarviVo.Transfer.MediaTrans
                             uncopiedTracks.Add(item);
                         }
                     }
-                    // Both were saved before the copy, even after a cancel while analysing, so the
-                    // uncopied books leave the book list and the database again; after a failed
-                    // save they were never written and only leave the device object.
-                    if ((uncopiedTracks.Count > 0) && !pod._musicDatabase.IsDirty)
-                    {
-                        new DeleteBookPlist(pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
-                        RemoveUncopiedTracks(uncopiedTracks);
-                    }
-                    else
-                    {
-                        uncopiedTracks.ForEach(t => pod.VerifyRemoveTracks(t));
-                    }
+                    // Both were saved before the copy, even after a cancel while analysing.
+                    RemoveUncopiedBooks(uncopiedTracks);
 
                     // Unregistered copies record successCount against the target's serial number
                     // as imports and the source's serial as exports, which feeds the transfer

@@ -625,19 +625,8 @@ namespace GarviVo.Transfer.MediaTrans
                         uncopiedTracks.Add(this.pod.Tracks.FindById(file_imb.TrackId));
                     }
                 }
-                // The database and the book list were saved before the copy, so the books a
-                // cancel left uncopied leave both again; after a failed save the database is still
-                // dirty and neither holds them.
-                if ((uncopiedTracks.Count > 0) && !this.pod._musicDatabase.IsDirty)
-                {
-                    new DeleteBookPlist(this.pod).DeletePlistItem(uncopiedTracks.Select(t => t.DBId.ToString("X")).ToList());
-                    base.RemoveUncopiedTracks(uncopiedTracks);
-                }
-                else
-                {
-                    // After a failed save they were never written: they only leave the device object.
-                    uncopiedTracks.ForEach(t => this.pod.VerifyRemoveTracks(t));
-                }
+                // The database and the book list were saved before the copy.
+                base.RemoveUncopiedBooks(uncopiedTracks);
             }
         }
 
