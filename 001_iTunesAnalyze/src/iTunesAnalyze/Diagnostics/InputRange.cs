@@ -98,7 +98,7 @@ namespace iTunesAnalyze.Diagnostics
             set { _detailsdata = value; }
         }
 
-        public string ToString()
+        public override string ToString()
         {
             StringBuilder buf = new StringBuilder();
             // Origin is padded to eight digits and followed by a full-width colon: Origin 1234,
