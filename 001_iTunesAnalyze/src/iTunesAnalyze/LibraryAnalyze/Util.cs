@@ -15,10 +15,10 @@ namespace iTunesAnalyze.LibraryAnalyze
     public class Util
     {
         /// <summary>
-        /// The pattern is unanchored, so isIdentifier accepts any string that contains at least one
-        /// letter or digit.
+        /// The pattern is anchored, so isIdentifier accepts only strings made up entirely of
+        /// letters and digits.
         /// </summary>
-        static Regex ID_PATTERN = new Regex("[a-zA-Z0-9]+");
+        static Regex ID_PATTERN = new Regex(@"\A[a-zA-Z0-9]+\z");
         public static void assertEquals(string expected, string actual)
         {
             if (!expected.Equals(actual))
@@ -87,10 +87,10 @@ namespace iTunesAnalyze.LibraryAnalyze
         {
             try
             {
-                // The second part begins with '/', so Path.Combine treats it as rooted and returns
-                // it alone; for example, C:\Music\a.mp3 becomes /C:/Music/a.mp3.
-                string temp = Path.Combine("file", "localhost");
-                temp = Path.Combine(temp, '/' + p.Replace('\\', '/'));
+                // Prefixes the path with file://localhost/; for example, C:\Music\a.mp3 becomes
+                // file://localhost/C:/Music/a.mp3.
+                string temp = "file://localhost";
+                temp = temp + '/' + p.Replace('\\', '/');
                 return temp;
             }
             catch (Exception e)
@@ -186,7 +186,12 @@ namespace iTunesAnalyze.LibraryAnalyze
             // Reverses the four bytes read and reinterprets them, so on a little-endian machine
             // the bytes 00 00 00 2A give 42; the stream advances by four bytes.
             int re = 0;
-            fixed (byte* pb = reader.ReadBytes(4).Reverse<byte>().ToArray<byte>())
+            byte[] raw = reader.ReadBytes(4);
+            if (raw.Length < 4)
+            {
+                throw new EndOfStreamException();
+            }
+            fixed (byte* pb = raw.Reverse<byte>().ToArray<byte>())
 
             {
                 re = *((int*)pb);
