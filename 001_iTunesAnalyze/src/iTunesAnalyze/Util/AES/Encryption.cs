@@ -12,9 +12,9 @@ namespace iTunesAnalyze.Util.AES
 
             //string to byte数组
             StringBuilder str2 = new StringBuilder(str);
-            if (str2.Length % 16 != 0)
+            if (Encoding.Default.GetByteCount(str) % 16 != 0)
             {
-                int r = str2.Length;
+                int r = Encoding.Default.GetByteCount(str);
                 for (int i = 0; i < 32 - r % 32; i++)
                 {
                     str2 = str2.Append(" ");
