@@ -98,6 +98,7 @@ namespace iTunesAnalyze.Util
             // Rewinds so the written bytes are read back into byteArray from the start.
             mem.Seek(0, SeekOrigin.Begin);
             mem.Read(byteArray, 0, byteArray.Length);
+            Array.Resize(ref byteArray, (int)mem.Length);
             return byteArray;
         }
     }
