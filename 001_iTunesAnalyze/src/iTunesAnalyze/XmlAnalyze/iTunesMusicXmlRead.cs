@@ -73,7 +73,11 @@ namespace iTunesAnalyze.XmlAnalyze
                 }
                 if (item.Elements("Size").Count() > 0)
                 {
-                    trackmodel.Size = Convert.ToInt32(item.Element("Size").Value);
+                    long size = Convert.ToInt64(item.Element("Size").Value);
+                    if (size <= int.MaxValue)
+                    {
+                        trackmodel.Size = (int)size;
+                    }
                 }
 
                 if (item.Elements("TotalTime").Count() > 0)
