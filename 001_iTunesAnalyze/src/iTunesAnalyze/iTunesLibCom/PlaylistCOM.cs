@@ -125,9 +125,14 @@ namespace iTunesAnalyze.iTunesLibCom
                 return false;
             }
 
-            // The cast requires a user playlist, and any other playlist kind makes it throw
-            // InvalidCastException. A non-null status from AddFile is taken as success.
-            IITOperationStatus ItSte = ((IITUserPlaylist)_currPlaylist).AddFile(filePath);
+            // Only a user playlist accepts files, and any other playlist kind yields false.
+            // A non-null status from AddFile is taken as success.
+            IITUserPlaylist userPlaylist = _currPlaylist as IITUserPlaylist;
+            if (userPlaylist == null)
+            {
+                return false;
+            }
+            IITOperationStatus ItSte = userPlaylist.AddFile(filePath);
             if (ItSte != null)
             {
                 return true;
