@@ -390,6 +390,9 @@ namespace iTunesStandin
             lib.Save();
             return track;
         }
+
+        // the player's AddURL slot, which nothing here calls
+        void IITUserPlaylist._VtblGap1_1() { }
     }
 
     public class OperationStatus : IITOperationStatus

@@ -44,6 +44,7 @@ namespace iTunesLib
         [System.Runtime.InteropServices.DispId(1610874881)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         IITOperationStatus AddFiles([System.Runtime.InteropServices.In, System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] ref object filePaths);
+        void _VtblGap1_1();
 
         /// <summary>
         /// The track is passed as a ref object marshaled as a VARIANT, so callers put the IITTrack
