@@ -49,6 +49,8 @@ namespace ToolsHelper.Tool
 
             Directory.CreateDirectory(tempDecompresssPath);
 
+            try
+            {
             for (int j = 0; j < time; j++)
             {
 
@@ -87,7 +89,11 @@ namespace ToolsHelper.Tool
                 }
             }
 
-            Directory.Delete(tempDecompresssPath, true);
+            }
+            finally
+            {
+                Directory.Delete(tempDecompresssPath, true);
+            }
 
             return bl;
         }
@@ -149,9 +155,11 @@ namespace ToolsHelper.Tool
             try
             {
                 Process demoProcess = Process.Start(info);
+                demoProcess.BeginOutputReadLine();
+                demoProcess.BeginErrorReadLine();
                 demoProcess.WaitForExit();
+                flag = demoProcess.ExitCode == 0;
                 demoProcess.Close();
-                flag = true;
             }
             catch
             {
