@@ -44,8 +44,9 @@ namespace ToolsHelper.Tool
             try
             {
                 using (MemoryStream mStream = new MemoryStream())
+                using (ICryptoTransform transform = dCSP.CreateEncryptor(_rgbKey, _rgbIV))
+                using (CryptoStream cStream = new CryptoStream(mStream, transform, CryptoStreamMode.Write))
                 {
-                    CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(_rgbKey, _rgbIV), CryptoStreamMode.Write);
                     cStream.Write(inputByteArray, 0, inputByteArray.Length);
                     cStream.FlushFinalBlock();
                     retString = Convert.ToBase64String(mStream.ToArray());
@@ -53,6 +54,10 @@ namespace ToolsHelper.Tool
             }
             catch
             { }
+            finally
+            {
+                dCSP.Clear();
+            }
             return retString;
         }
 
@@ -76,8 +81,9 @@ namespace ToolsHelper.Tool
             try
             {
                 using (MemoryStream mStream = new MemoryStream())
+                using (ICryptoTransform transform = dCSP.CreateDecryptor(_rgbKey, _rgbIV))
+                using (CryptoStream cStream = new CryptoStream(mStream, transform, CryptoStreamMode.Write))
                 {
-                    CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateDecryptor(_rgbKey, _rgbIV), CryptoStreamMode.Write);
                     cStream.Write(inputByteArray, 0, inputByteArray.Length);
                     cStream.FlushFinalBlock();
                     retString = Encoding.UTF8.GetString(mStream.ToArray());
@@ -85,6 +91,10 @@ namespace ToolsHelper.Tool
             }
             catch
             { }
+            finally
+            {
+                dCSP.Clear();
+            }
             return retString;
         }
         /// <summary> 
