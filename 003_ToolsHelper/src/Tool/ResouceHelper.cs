@@ -14,6 +14,8 @@ namespace ToolsHelper.Tool
         {
 
             Stream fileStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resouece);
+            try
+            {
 
             if (!File.Exists(destPath) || new FileInfo(destPath).Length != fileStream.Length)//不存在或者文件大小不一致
             {
@@ -28,7 +30,11 @@ namespace ToolsHelper.Tool
                 }
             }
 
-            fileStream.Close();
+            }
+            finally
+            {
+                fileStream.Close();
+            }
 
         }
 
