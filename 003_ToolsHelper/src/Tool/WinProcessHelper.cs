@@ -136,17 +136,21 @@ namespace ToolsHelper.Tool
             // Looks up the parent id of a single process through WMI.
             string qry = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", CorePid);
 
-            ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\CIMV2", qry);
-            ManagementObjectCollection.ManagementObjectEnumerator mocEnumerator = mos.Get().GetEnumerator();
-            // No row means the process ended after it was listed, and the method throws instead of
-            // returning.
-            if (!mocEnumerator.MoveNext())
-                throw new Exception("Huh?");
+            UInt32 ParentPid;
+            using (ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\CIMV2", qry))
+            using (ManagementObjectCollection moc = mos.Get())
+            {
+                ManagementObjectCollection.ManagementObjectEnumerator mocEnumerator = moc.GetEnumerator();
+                // No row means the process ended after it was listed, and the method throws instead of
+                // returning.
+                if (!mocEnumerator.MoveNext())
+                    throw new Exception("Huh?");
 
-            ManagementBaseObject objE = mocEnumerator.Current;
-            // WMI returns ParentProcessId as an unsigned 32-bit value, which is cast to int for
-            // GetProcessById.
-            UInt32 ParentPid = (UInt32)objE["ParentProcessId"];
+                ManagementBaseObject objE = mocEnumerator.Current;
+                // WMI returns ParentProcessId as an unsigned 32-bit value, which is cast to int for
+                // GetProcessById.
+                ParentPid = (UInt32)objE["ParentProcessId"];
+            }
 
             Process processdada = null;
             try
