@@ -90,7 +90,10 @@ namespace GarviVo.ConfigerPlists
 
             root.Add("calriVioWifiConfig", config);
 
-            ToolsHelper.Plist.PListReadWrite.writeBinary(root, this.configLocalPath);
+            if (ipod != null)
+            {
+                ToolsHelper.Plist.PListReadWrite.writeBinary(root, this.configLocalPath);
+            }
 
             if (ipod != null)
             {
