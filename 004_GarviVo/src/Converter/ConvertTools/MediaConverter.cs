@@ -134,7 +134,7 @@ namespace GarviVo.Converter.ConvertTools
         /// </summary>
         private long TotalDatetime = 0;
         /// <summary>
-        /// Seconds credited so far. Each item's full duration is added just before it is encoded,
+        /// Seconds credited so far. Each item's full duration (its clip length for a ringtone) is added just before it is encoded,
         /// so during an encode this already includes the current item, and the progress handler
         /// subtracts that item's remaining time.
         /// </summary>
@@ -264,6 +264,8 @@ namespace GarviVo.Converter.ConvertTools
             ConvertTempPath = FolderPath;
 
             //attach event to ConvEnc
+            ConvEnc.OnEncodeProgress -= new EncodeProgressEventHandler(ConvEnc_OnEncodeProgress);
+            ConvEnc.OnEncodeFinished -= new EncodeFinishedEventHandler(ConvEnc_OnEncodeFinished);
             ConvEnc.OnEncodeProgress += new EncodeProgressEventHandler(ConvEnc_OnEncodeProgress);
             // These handlers are removed in ConvEnc_OnEncodeFinished when the queue is found empty
             // after an item finishes.
@@ -723,7 +725,7 @@ namespace GarviVo.Converter.ConvertTools
             IsChangeCachePath = null;
 
             if (mediaFile != null)
-                CurrCompleteDatetime = CurrCompleteDatetime + Convert.ToInt64(mediaFile.Duration.TotalSeconds);
+                CurrCompleteDatetime = CurrCompleteDatetime + Convert.ToInt64(IsRingtone ? mediaFile.ConvertLength : mediaFile.Duration.TotalSeconds);
 
             // The encoder gets a bare executable name. The existence check below only logs whether
             // that executable sits in the application base directory, and conversion proceeds
@@ -767,15 +769,29 @@ namespace GarviVo.Converter.ConvertTools
                 Directory.CreateDirectory(ConvertTempPath);
             }
 
-            // The output is the source base name plus the new extension, so two sources with the
-            // same base name map to the same output path in the cache folder.
+            // The output is the source base name plus the new extension; a name already produced
+            // in this run gets a numbered suffix.
             ConvertResultFilePath = Path.Combine(ConvertTempPath, FileNameWithoutExt + MediaExt);
+            int nameIndex = 1;
+            while (IsOutputPathUsed(IsRingtone ? Path.ChangeExtension(ConvertResultFilePath, ".m4r") : ConvertResultFilePath))
+            {
+                nameIndex++;
+                ConvertResultFilePath = Path.Combine(ConvertTempPath, string.Format("{0} ({1}){2}", FileNameWithoutExt, nameIndex, MediaExt));
+            }
 
             // Returns immediately; the encoder reports back through ConvEnc_OnEncodeProgress and
             // then ConvEnc_OnEncodeFinished.
             ConvEnc.EncodeVideoAsync(mediaFile, convertParms, ConvertResultFilePath, 4, ThumbnailSize);
 
             LogMessager.WriteDebug("ConverterSingleMedia method out");
+        }
+
+        /// <summary>
+        /// Whether a path is already among this run's output paths, ignoring case.
+        /// </summary>
+        private bool IsOutputPathUsed(string candidate)
+        {
+            return OutputPathList.Exists(delegate(string p) { return string.Equals(p, candidate, StringComparison.OrdinalIgnoreCase); });
         }
 
         /// <summary>
