@@ -122,7 +122,10 @@ namespace GarviVo.Converter.DeviceConfig
             info.Add("calriVioConvertConfig", convert);
             // The file is written locally first; the device is changed only if that local file
             // exists and is non-empty.
-            PListReadWrite.writeBinary(info, configLocalPath);
+            if (ipod != null)
+            {
+                PListReadWrite.writeBinary(info, configLocalPath);
+            }
 
             if (ipod != null)
             {
