@@ -9,6 +9,7 @@
  */
 using System;
 using System.Linq;
+using System.Globalization;
 using GarviVo.Converter.MediaEntity;
 using System.Text.RegularExpressions;
 using ToolsHelper.MediaInfo;
@@ -135,18 +136,17 @@ namespace GarviVo.Converter.MediaInfo
                 }
                 else
                 {
-                    // When the audio format is empty, the media type is set to Unknown, replacing
-                    // the kind chosen above, even for a file that has video.
-                    mf.MediaType = MediaTypeEnum.Unknown;
+                    // When the audio format is empty, the audio format is set to Unknown.
+                    mf.AudioFormat = MediaFormatEnum.Unknown;
                 }
 
                 mf.RawVideoFormat = "";
-                // This value is not lowercased, so only the exact lowercase substrings "h264" and
-                // "mpeg4" match; anything else is Unknown.
-                DurationInString = MediaType.Get(StreamKind.Video, 0, "Format");
+                // This value is lowercased and its hyphens dropped, so the library's "AVC" and
+                // "MPEG-4 Visual" match as H264 and MPEG4; anything else is Unknown.
+                DurationInString = MediaType.Get(StreamKind.Video, 0, "Format").ToLower().Replace("-", "");
                 if (!string.IsNullOrEmpty(DurationInString))
                 {
-                    if (DurationInString.Contains("h264"))
+                    if (DurationInString.Contains("h264") || DurationInString.Contains("avc"))
                     {
                         mf.VideoFormat = MediaFormatEnum.H264;
                     }
@@ -170,20 +170,18 @@ namespace GarviVo.Converter.MediaInfo
                 DurationInString = MediaType.Get(StreamKind.Video, 0, "Height");
                 mf.Height = Convert.ToInt32(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString);
                 DurationInString = MediaType.Get(StreamKind.Video, 0, "FrameRate");
-                mf.FrameRate = Convert.ToDouble(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString);
+                mf.FrameRate = Convert.ToDouble(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString, CultureInfo.InvariantCulture);
                 DurationInString = MediaType.Get(StreamKind.Video, 0, "FrameCount");
                 mf.TotalFrames = Convert.ToInt64(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString);
                 DurationInString = MediaType.Get(StreamKind.Audio, 0, "BitRate");
-                mf.AudioBitRate = Convert.ToDouble(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString);
+                mf.AudioBitRate = Convert.ToDouble(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString, CultureInfo.InvariantCulture);
                 DurationInString = MediaType.Get(StreamKind.Video, 0, "BitRate");
-                mf.VideoBitRate = Convert.ToDouble(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString);
+                mf.VideoBitRate = Convert.ToDouble(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString, CultureInfo.InvariantCulture);
                 DurationInString = MediaType.Get(StreamKind.Audio, 0, "SamplingRate");
 
-                // The loop looks for the first non-empty run of digits, then parses the whole
-                // answer rather than that run, so "48000" gives 48000. A failed parse is swallowed
-                // and the loop moves on to the next run. If no parse succeeds, SamplingRate keeps
-                // its value from construction.
-                Regex regExp = new Regex(@"(\d)*", RegexOptions.Compiled);
+                // The loop parses the first run of digits, so "48000" gives 48000 and
+                // "44100 / 22050" gives 44100. An answer with no digits gives 44100.
+                Regex regExp = new Regex(@"(\d)+", RegexOptions.Compiled);
                 MatchCollection matchs = regExp.Matches(DurationInString);
                 if (matchs != null && matchs.Count > 0)
                 {
@@ -193,7 +191,7 @@ namespace GarviVo.Converter.MediaInfo
                         {
                             try
                             {
-                                mf.SamplingRate = Convert.ToInt64(string.IsNullOrEmpty(DurationInString) ? "0" : DurationInString);
+                                mf.SamplingRate = Convert.ToInt64(item.Value);
                                 break;
                             }
                             catch
@@ -207,7 +205,7 @@ namespace GarviVo.Converter.MediaInfo
                     mf.SamplingRate = 44100;
                 }
 
-                DurationInString = MediaType.Get(StreamKind.Audio, 0, "PixelAspectRatio");
+                DurationInString = MediaType.Get(StreamKind.Video, 0, "PixelAspectRatio");
                 if (!string.IsNullOrEmpty(DurationInString))
                 {
                     // A non-empty ratio is stored against 1, so "1.778" becomes "1.778:1"; an
@@ -218,7 +216,7 @@ namespace GarviVo.Converter.MediaInfo
                 {
                     mf.SAR = "";
                 }
-                DurationInString = MediaType.Get(StreamKind.Audio, 0, "DisplayAspectRatio");
+                DurationInString = MediaType.Get(StreamKind.Video, 0, "DisplayAspectRatio");
                 if (!string.IsNullOrEmpty(DurationInString))
                 {
                     mf.DAR = string.Format("{0}:{1}", DurationInString, 1);
