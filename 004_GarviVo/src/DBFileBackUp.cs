@@ -619,9 +619,9 @@ namespace GarviVo
             else
             {
                 // With no provider, the folders are listed from the local file system with
-                // Directory.GetDirectories, which throws if backupRoot does not exist. The
+                // Directory.GetDirectories, and nothing is listed if backupRoot does not exist. The
                 // deletion still goes through iPod.FileSystem.
-                string[] existFileDateArry = Directory.GetDirectories(backupRoot);
+                string[] existFileDateArry = Directory.Exists(backupRoot) ? Directory.GetDirectories(backupRoot) : null;
                 if (existFileDateArry != null && existFileDateArry.Count() > 0)
                 {
                     List<DateTime> existFileDates = new List<DateTime>();
