@@ -257,7 +257,7 @@ namespace GarviVo.IPodDevice.FileSystems
                         // System.Version compares component by component and treats a missing
                         // build as lower than 0, so "4.1" and "4.0.0" count as greater than 4.0,
                         // while "4.0" and "3.2" fall through to false.
-                        if (new Version(Version) > new Version("4.0"))
+                        if (Version != null && new Version(Version) > new Version("4.0"))
                             return true;
                     }
                 }
