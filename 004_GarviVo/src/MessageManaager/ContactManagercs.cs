@@ -222,7 +222,7 @@ namespace GarviVo.MessageManaager
                     {
                         isContactValid = false;
                     }
-                    if (isContactValid)
+                    if (isContactValid && contactsDic.ContainsKey("Sources"))
                     {
                         List<object> sources = (List<object>)contactsDic["Sources"];
                         if (sources != null && sources.Contains("iCloud"))
@@ -260,6 +260,8 @@ namespace GarviVo.MessageManaager
                 System.IO.Directory.Delete(userDataBasespath, true);
             }
             System.IO.Directory.CreateDirectory(userDataBasespath);
+            addressBookFilePath = null;
+            addressBookImagesFilePath = null;
             //---------------
             string cacheFilePath = System.IO.Path.Combine(userDataBasespath, "UserDataBase.cpio.gz");
             bool isRelayResult = false;
@@ -815,6 +817,7 @@ namespace GarviVo.MessageManaager
                     {
                         int rowid = reader.GetInt32(0);
                         AllPersionDicFromSqlite[rowid.ToString()] = QueryContact(rowid);
+                        ContactBaseInfo[rowid.ToString()] = AllPersionDicFromSqlite[rowid.ToString()];
                     }
                 }
             }
@@ -1953,12 +1956,17 @@ namespace GarviVo.MessageManaager
                     user_son = "";
                 }
                 if (service.Equals(service_son) &&
-                    user.Equals(user_son) && !urlItem.Key.Equals(urlDicKey))
+                    user.Equals(user_son) &&
+                    GetItemValue(finalItem).Equals(GetItemValue(urlItem_son)) && !urlItem.Key.Equals(urlDicKey))
                 {
                     result.Add(urlItem.Key);
                 }
             }
             return result;
+        }
+        private string GetItemValue(Dictionary<string, object> item)
+        {
+            return item.ContainsKey(ITEM_VALUE_KEY) && item[ITEM_VALUE_KEY] != null ? item[ITEM_VALUE_KEY].ToString() : "";
         }
         #endregion
         #region 其余
@@ -2211,7 +2219,7 @@ namespace GarviVo.MessageManaager
                         {
                             mainDomianUser = "";
                         }
-                        if (itemService == mainDomianService && itemUser == mainDomianUser)
+                        if (itemService == mainDomianService && itemUser == mainDomianUser && GetItemValue(item) == GetItemValue(domainIMItem))
                         {
                             result = true;
                             break;
@@ -2320,7 +2328,7 @@ namespace GarviVo.MessageManaager
                 {
                     //读取合作伙伴想要的数据
                     reply = this.SendMessageGetReply(sendMessage, true);
-                    if (reply != null && reply[0].ToString().Trim() == "SDMessageDeviceReadyToReceiveChanges")
+                    if (reply == null || reply[0].ToString().Trim() == "SDMessageDeviceReadyToReceiveChanges")
                     {
                         break;
                     }
@@ -2438,6 +2446,10 @@ namespace GarviVo.MessageManaager
                         }
                     }
                 }
+                else
+                {
+                    isContinue = true;
+                }
 
             }
             sendMsg = new List<object>();
@@ -2463,7 +2475,7 @@ namespace GarviVo.MessageManaager
                                 if (domainItem.Key != DOMAIN_CONTACT)
                                 {
                                     this.increNum = 0;
-                                    this.PostAddExtraToContact(domainItem.Key, addContent, pid);
+                                    this.PostAddExtraToContact(domainItem.Key, new Dictionary<string, object> { { contactItem.Key, sonContact } }, pid);
                                 }
                             }
                         }
@@ -2694,6 +2706,10 @@ namespace GarviVo.MessageManaager
                         }
                     }
                 }
+                else
+                {
+                    isContinue = true;
+                }
 
             }
             sendMsg = new List<object>();
@@ -2766,7 +2782,7 @@ namespace GarviVo.MessageManaager
                 Dictionary<string, object> orgcontactMap = (Dictionary<string, object>)orgPersionDic[DOMAIN_CONTACT];
                 Dictionary<string, object> contactMap = (Dictionary<string, object>)itemMap[DOMAIN_CONTACT];
 
-                if (orgcontactMap != null)
+                if (orgcontactMap == null)
                 {
                     if (contactMap != null)
                     {
@@ -3028,6 +3044,10 @@ namespace GarviVo.MessageManaager
                             }
                         }
                     }
+                }
+                else
+                {
+                    isContinue = true;
                 }
 
             }
