@@ -275,12 +275,13 @@ namespace GarviVo.MessageManaager
             sendData.Add("SDMessageAcknowledgeChangesFromDevice");
             sendData.Add("com.apple.Notes");
             sendMsg = PListReadWrite.writeXml(sendData);
-            // The acknowledgement is resent until a reply holds a false boolean element; null
-            // replies, or replies without one, just send it again, and the loop has no other exit.
+            // The acknowledgement is resent until a reply holds a false boolean element; a null
+            // reply ends the wait, and replies without one just send it again.
             bool waitingForEnd = false;
             while (!waitingForEnd)
             {
                 replyMsg = SendMessageGetReply(sendMsg, true);
+                if (replyMsg == null) break;
                 if (replyMsg != null)
                 {
                     foreach (var one in replyMsg)
@@ -367,11 +368,13 @@ namespace GarviVo.MessageManaager
             sendData.Add("SDMessageAcknowledgeChangesFromDevice");
             sendData.Add("com.apple.Notes");
             sendMsg = PListReadWrite.writeXml(sendData);
-            // Same wait as in InsertNotes: it ends only when a reply contains a false boolean.
+            // Same wait as in InsertNotes: it ends when a reply contains a false boolean or no
+            // reply comes back.
             bool waitingForEnd = false;
             while (!waitingForEnd)
             {
                 replyMsg = SendMessageGetReply(sendMsg, true);
+                if (replyMsg == null) break;
                 if (replyMsg != null)
                 {
                     foreach (var one in replyMsg)
@@ -457,6 +460,7 @@ namespace GarviVo.MessageManaager
             while (!waitingForEnd)
             {
                 replyMsg = SendMessageGetReply(sendMsg, true);
+                if (replyMsg == null) break;
                 if (replyMsg != null)
                 {
                     foreach (var one in replyMsg)
@@ -608,10 +612,12 @@ namespace GarviVo.MessageManaager
             // little-endian machine give -2147483647 and are redrawn.
             while (randomId <= 0)
             {
-                RNGCryptoServiceProvider rngProvider = new RNGCryptoServiceProvider();
-                byte[] randomNumber = new byte[4];
-                rngProvider.GetBytes(randomNumber);
-                randomId = BitConverter.ToInt32(randomNumber, 0);
+                using (RNGCryptoServiceProvider rngProvider = new RNGCryptoServiceProvider())
+                {
+                    byte[] randomNumber = new byte[4];
+                    rngProvider.GetBytes(randomNumber);
+                    randomId = BitConverter.ToInt32(randomNumber, 0);
+                }
             }
             // The record id has the form Note/<number>, e.g. Note/1834556201.
             string key = string.Format("Note/{0}", randomId);
