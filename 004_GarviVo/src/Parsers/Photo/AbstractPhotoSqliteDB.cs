@@ -32,6 +32,8 @@ namespace GarviVo.Parsers.Photo
         {
             connectionDB();
             List<PhotoAlbum> list = new List<PhotoAlbum>();
+            try
+            {
             // Key of the album being filled; -1 marks that no album has started yet.
             int dummy = -1;
             PhotoAlbum pa = null;
@@ -109,7 +111,11 @@ namespace GarviVo.Parsers.Photo
                        }
                 }
             }
-            closeDB();
+            }
+            finally
+            {
+                closeDB();
+            }
             return list;
           
         }
