@@ -49,6 +49,7 @@ namespace GarviVo.Parsers.PlayCounts.Sqlite
                 catch (Exception ex)
                 {
                     ToolsHelper.SysLog.LogMessager.Write(ex.StackTrace, ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
+                    throw;
                 }
                 _dynamicConnection = new SQLiteConnection("Data Source=" + _localDynamicFile + ";Version=3;");
                 _dynamicConnection.Open();
