@@ -99,7 +99,7 @@ namespace GarviVo.Parsers.SyncPlaylist
                     {
                         pl.RemoveAllItems();
                     }
-                    foreach (object trackPersistentID in trackPersistentIDs)
+                    foreach (object trackPersistentID in trackPersistentIDs ?? new List<object>())
                     {
                         // Track IDs that are not in the database are passed over without notice.
                         Track track = _iPod.Tracks.FindByDBId((long)trackPersistentID);
