@@ -120,7 +120,7 @@ namespace GarviVo.Parsers.SyncPlaylist
                     }
                 }
                 long playlistPersistentID = (long)playlist["playlistPersistentID"];
-                List<object> trackPersistentIDArray = null;
+                List<object> trackPersistentIDArray = new List<object>();
                 if (playlist["trackPersistentIDs"] != null)
                 {
                     trackPersistentIDArray = (List<object>)playlist["trackPersistentIDs"];
