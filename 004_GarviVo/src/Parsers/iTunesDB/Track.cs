@@ -2,7 +2,7 @@
  * Orders Track objects for sorting; each comparer checks fields in a fixed sequence and returns at
  * the first one that differs: title alone; album, track number, title; SortArtist, album, track
  * number, title; or genre first, then that same chain. Text fields use string.CompareTo, which
- * compares by the current culture, and a null field on the first track is read as an empty string.
+ * compares by the current culture, and a null field on either track is read as an empty string.
  */
 using System;
 using System.Collections.Generic;
@@ -19,9 +19,8 @@ namespace GarviVo.Parsers.iTunesDB
         {
             int i;
 
-            // Only x's title is replaced when null; y's is passed as it is, and string.CompareTo
-            // ranks any string after null.
-            i = (x.Title ?? string.Empty).CompareTo(y.Title);
+            // A null title on either track is replaced with an empty string.
+            i = (x.Title ?? string.Empty).CompareTo(y.Title ?? string.Empty);
 
             return i;
         }
@@ -36,7 +35,7 @@ namespace GarviVo.Parsers.iTunesDB
         {
             int i;
 
-            i = (x.Album ?? string.Empty).CompareTo(y.Album);
+            i = (x.Album ?? string.Empty).CompareTo(y.Album ?? string.Empty);
             if (i != 0)
             {
                 return i;
@@ -50,7 +49,7 @@ namespace GarviVo.Parsers.iTunesDB
                 return i;
             }
 
-            i = (x.Title ?? string.Empty).CompareTo(y.Title);
+            i = (x.Title ?? string.Empty).CompareTo(y.Title ?? string.Empty);
 
             return i;
         }
@@ -66,13 +65,13 @@ namespace GarviVo.Parsers.iTunesDB
             int i;
 
             // Artist order follows SortArtist.
-            i = (x.SortArtist ?? string.Empty).CompareTo(y.SortArtist);
+            i = (x.SortArtist ?? string.Empty).CompareTo(y.SortArtist ?? string.Empty);
             if (i != 0)
             {
                 return i;
             }
 
-            i = (x.Album ?? string.Empty).CompareTo(y.Album);
+            i = (x.Album ?? string.Empty).CompareTo(y.Album ?? string.Empty);
             if (i != 0)
             {
                 return i;
@@ -84,7 +83,7 @@ namespace GarviVo.Parsers.iTunesDB
                 return i;
             }
 
-            i = (x.Title ?? string.Empty).CompareTo(y.Title);
+            i = (x.Title ?? string.Empty).CompareTo(y.Title ?? string.Empty);
 
             return i;
         }
@@ -101,19 +100,19 @@ namespace GarviVo.Parsers.iTunesDB
 
             // Genre comes first, so one artist's tracks with different genres land in separate
             // runs.
-            i = (x.Genre ?? string.Empty).CompareTo(y.Genre);
+            i = (x.Genre ?? string.Empty).CompareTo(y.Genre ?? string.Empty);
             if (i != 0)
             {
                 return i;
             }
 
-            i = (x.SortArtist ?? string.Empty).CompareTo(y.SortArtist);
+            i = (x.SortArtist ?? string.Empty).CompareTo(y.SortArtist ?? string.Empty);
             if (i != 0)
             {
                 return i;
             }
 
-            i = (x.Album ?? string.Empty).CompareTo(y.Album);
+            i = (x.Album ?? string.Empty).CompareTo(y.Album ?? string.Empty);
             if (i != 0)
             {
                 return i;
@@ -125,7 +124,7 @@ namespace GarviVo.Parsers.iTunesDB
                 return i;
             }
 
-            i = (x.Title ?? string.Empty).CompareTo(y.Title);
+            i = (x.Title ?? string.Empty).CompareTo(y.Title ?? string.Empty);
 
             return i;
         }
