@@ -198,14 +198,19 @@ namespace GarviVo.Parsers.iTunesSD.Shuffle3Gen
             // the writer also closes the FileStream.
             BinaryWriter writer = new BinaryWriter(stream);
 
-            // Write the new iTunesSD.
-            writeSD(writer);
+            try
+            {
+                // Write the new iTunesSD.
+                writeSD(writer);
 
-            // Flush the output.
-            writer.Flush();
-
-            // Close the output stream.
-            writer.Close();
+                // Flush the output.
+                writer.Flush();
+            }
+            finally
+            {
+                // Close the output stream.
+                writer.Close();
+            }
         }
 
         /// <summary>
