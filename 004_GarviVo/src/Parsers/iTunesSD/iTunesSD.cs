@@ -38,9 +38,15 @@ namespace GarviVo.Parsers.iTunesSD
             FileStream stream = new FileStream(iTunesSDPath, FileMode.Create, FileAccess.Write);
             BinaryWriter w = new BinaryWriter(stream);
 
-            _header.Write(w);
-            w.Flush();
-            w.Close();
+            try
+            {
+                _header.Write(w);
+                w.Flush();
+            }
+            finally
+            {
+                w.Close();
+            }
         }
     }
 }
