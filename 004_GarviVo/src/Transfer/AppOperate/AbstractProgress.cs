@@ -429,6 +429,7 @@ namespace GarviVo.Transfer.AppOperate
 
         protected virtual void OnDispose()
         {
+            _EventSemaphore.Close();
             GC.Collect();
         }
     }
