@@ -32,6 +32,7 @@ namespace GarviVo.Transfer.AppOperate
 
             this.AppFileList = appfilelist;
             this.ArchiveType = archivetype;
+            this.timer.Elapsed += OnElapsed;
         }
 
 
@@ -145,6 +146,7 @@ namespace GarviVo.Transfer.AppOperate
 
             //发送消息给UI，
             this.OnAppAllCompleteEvent("MSG_App_All_Complete", new object[] { this.successCount, this.faildCount, TotalItem - this.successCount - this.faildCount });
+            this.timer.Stop();
             this.ClearEvent();
             this.EndSync();
         }
@@ -172,6 +174,9 @@ namespace GarviVo.Transfer.AppOperate
 
         private void OnElapsed(object sender, ElapsedEventArgs e)
         {
+            //a tick re-sends the last status; this one is counted as a failure once, when the device sends it
+            if (CurrStatus == "InstallingEmbeddedProfile")
+                return;
             if (CurrentStep == 2)//close to 40% slowly
             {
                 if (CurrPercentComplete >= 15 && CurrPercentComplete <= 40)
@@ -191,7 +196,7 @@ namespace GarviVo.Transfer.AppOperate
             }
             else if (CurrentStep == 3 || (ArchiveType == IPhoneConnector.ArchiveTypeEnum.ARCHIVE_TYPE_IPA && CurrentStep == 1))
             {
-                if (CurrPercentComplete <= 100)
+                if (CurrPercentComplete < 100)
                 {
                     CurrPercentComplete += 5;
                     if (CurrPercentComplete > 100)
