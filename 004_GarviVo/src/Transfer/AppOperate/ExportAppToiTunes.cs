@@ -324,7 +324,10 @@ namespace GarviVo.Transfer.AppOperate
                             }
                         }
                         else
+                        {
                             appEntry.AppName = item.Name;
+                            appAppList.Add(appEntry);
+                        }
                     }
                 }
             }
