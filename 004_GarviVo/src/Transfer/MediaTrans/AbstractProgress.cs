@@ -163,6 +163,11 @@ namespace GarviVo.Transfer.MediaTrans
         public System.Timers.Timer CalculateTimer;
 
         /// <summary>
+        /// Measures the real time since the timer was started, which CalculateTimer_Elapsed copies into TakeTime.
+        /// </summary>
+        private System.Diagnostics.Stopwatch takeTimeWatch = new System.Diagnostics.Stopwatch();
+
+        /// <summary>
         /// Filled from CheckIniUsedTime for the device's serial number; the trial checks treat a
         /// value of -1 here, or in DeviceExportNum, as a refusal.
         /// </summary>
@@ -298,11 +303,13 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     SysLog.LogMessager.WriteDebug("startProgress BeforeProgress OK");
                     // A new timer is created on every run. With no synchronizing object set,
-                    // Elapsed fires on thread-pool threads. The 10 ms interval pairs with the 0.01
-                    // that CalculateTimer_Elapsed adds on each tick.
+                    // Elapsed fires on thread-pool threads. Each tick reads the real elapsed time
+                    // from takeTimeWatch, which is started together with the timer.
                     CalculateTimer = new System.Timers.Timer();
                     CalculateTimer.Interval = 10;
                     CalculateTimer.Elapsed += new ElapsedEventHandler(CalculateTimer_Elapsed);
+                    takeTimeWatch.Reset();
+                    takeTimeWatch.Start();
                     CalculateTimer.Start();
                     // BeginInvoke runs DoThreadStart on a thread-pool thread, so startProgress
                     // returns immediately; ProgressComplete is called once DoThreadStart has
@@ -600,9 +607,9 @@ namespace GarviVo.Transfer.MediaTrans
             {
                 this.TransferRate = 0;
             }
-            // Every tick counts as 0.01 seconds, the timer's 10 ms interval, whatever the real
-            // time between ticks was.
-            TakeTime += 0.01;
+            // TakeTime follows the real time measured since the timer started, however often
+            // the ticks actually arrive.
+            TakeTime = takeTimeWatch.Elapsed.TotalSeconds;
         }
 
         /// <summary>
