@@ -374,6 +374,7 @@ namespace GarviVo.Transfer.MediaTrans
 
                     iTunesAPI.CFDictionaryAddValue(removeDict, iTunesAPI.StringToCFString("Photo").ToPointer(),
                        iTunesAPI.CFNumberCreate(0, 3, photoSyncRemoveKeyPtr));
+                    photoSyncRemoveHanlde.Free();
 
                     #endregion
                     //Anchor info
@@ -975,7 +976,7 @@ namespace GarviVo.Transfer.MediaTrans
             try
             {
                 // Opens the connection into _photoDBConnection, which GetSQliteLibraryUUID queries
-                // and CloseDB releases. It returns true only when Open succeeds on the first try.
+                // and CloseDB releases. It returns true when Open succeeds on the first try or on the retry.
                 if (!string.IsNullOrEmpty(DataBasePath))
                 {
                     _photoDBConnection = new SQLiteConnection("Data Source=" + DataBasePath + ";Version=3;");
@@ -990,9 +991,17 @@ namespace GarviVo.Transfer.MediaTrans
             catch (Exception ex)
             {
                 iConnection = false;
-                _photoDBConnection.Dispose();
-                _photoDBConnection = new SQLiteConnection("Data Source=" + DataBasePath + ";Version=3;");
-                _photoDBConnection.Open();
+                try
+                {
+                    _photoDBConnection.Dispose();
+                    _photoDBConnection = new SQLiteConnection("Data Source=" + DataBasePath + ";Version=3;");
+                    _photoDBConnection.Open();
+                    iConnection = true;
+                }
+                catch (Exception retryEx)
+                {
+                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", retryEx.StackTrace, retryEx.Message), LogMessager.LogMessageType.Error);
+                }
                 LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
             }
             return iConnection;
