@@ -85,10 +85,18 @@ namespace GarviVo.Transfer.MediaTrans
                         base.OnFileProgressMessageEvent("MSG_COM_Copying_File", FileName);
                         base.OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
                         if (pod.FileSystem.FileExists(item.Key.ToString()))
+                        {
                             pod.FileSystem.CopyFileFromDevice(item.Key.ToString(), item.Value.ToString());
-                        successCount++;
-                        ResultList.MediaSuccessCount++;
-                        ResultList.RecordReult(FileName, ResultTypeEnum.Success, "MSG_TranResult_Success", null);
+                            successCount++;
+                            ResultList.MediaSuccessCount++;
+                            ResultList.RecordReult(FileName, ResultTypeEnum.Success, "MSG_TranResult_Success", null);
+                        }
+                        else
+                        {
+                            faildCount++;
+                            ResultList.MediaFaildCount++;
+                            ResultList.RecordReult(FileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
+                        }
 
                     }
                 }
@@ -122,11 +130,12 @@ namespace GarviVo.Transfer.MediaTrans
             CurrentItem = 0;
             System.IO.DriveInfo ParentDriverInfo = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(ExportPath));
             long AvailableSpace = 0;
+            long QueuedSize = 0;
             base.OnProgressTextBoxEvent("MSG_COM_Copying_files");
             int Cnt = 0;
             foreach (RecordingEntry item in ExportRecording)
             {
-                AvailableSpace = ParentDriverInfo.AvailableFreeSpace;
+                AvailableSpace = ParentDriverInfo.AvailableFreeSpace - QueuedSize;
                 if (AvailableSpace > item.Sizelength)
                 {
                     if (threadBreak == true)
@@ -152,6 +161,7 @@ namespace GarviVo.Transfer.MediaTrans
                             TargetFile = CommonTools.GetAvailablePath(System.IO.Path.Combine(ExportPath, filename));
                             CopyFileDic.Add(System.IO.Path.Combine(pod.FileSystem.DriveLetter, item.Path), TargetFile);
                             Cnt = Cnt + 1;
+                            QueuedSize += item.Sizelength;
                         }
                     }
                     catch (Exception ex)
@@ -184,7 +194,7 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     base.OnProgressPopupEvent("MSG_TranResult_Failed_Driver_OutofSpace", ErrorLevelEnum.Error, ParentDriverInfo.Name);
                     this.faildCount += (this.TotalItem - this.CurrentItem);
-                    ResultList.MediaFaildCount += this.faildCount;
+                    ResultList.MediaFaildCount += (this.TotalItem - this.CurrentItem);
                     ResultList.RecordReult(item.Name, ResultTypeEnum.Error, "MSG_TranResult_Failed_Driver_OutofSpace", ParentDriverInfo.Name);
                     break;
                 }
