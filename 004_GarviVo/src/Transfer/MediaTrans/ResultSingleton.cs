@@ -250,6 +250,7 @@ namespace GarviVo.Transfer.MediaTrans
                         break;
                     case CommonEnum.ResultTypeEnum.Error:
                         //未知暂时不记录
+                        ChangeChildCounter(ResultStatus, MessID);
                         break;
 
                     default:
