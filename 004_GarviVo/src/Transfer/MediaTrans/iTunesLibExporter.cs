@@ -199,6 +199,8 @@ namespace GarviVo.Transfer.MediaTrans
 
                 if (itunesApp == null || iTuneslib == null)
                 {
+                    this.pod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(OnFileCopyProgress);
+                    this.pod.FileSystem.SyncCancelled -= new EventHandler(OnSyncCancelled);
                     OnProgressTextBoxEvent(@"MSG_ItunesLib_Wait_For_Opening", null);
                     return false;
                 }
@@ -605,9 +607,6 @@ namespace GarviVo.Transfer.MediaTrans
                     {
                         this.OnFinshEvent();
                     }
-
-                    this.pod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(OnFileCopyProgress);
-                    this.pod.FileSystem.SyncCancelled -= new EventHandler(OnSyncCancelled);
                 }
                 else
                 {
@@ -619,6 +618,9 @@ namespace GarviVo.Transfer.MediaTrans
             {
                 OnFileProgressCompleteEvent(@"MSG_COM_Transfer_Result", false, successCount.ToString(), exsitCount.ToString(), faildCount.ToString(), ignoreCount.ToString());
             }
+
+            this.pod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(OnFileCopyProgress);
+            this.pod.FileSystem.SyncCancelled -= new EventHandler(OnSyncCancelled);
 
             //发送同步结束
             this.EndSync();
@@ -663,7 +665,7 @@ namespace GarviVo.Transfer.MediaTrans
                 List<UnitFileEntity> resultFaidFilePathList = null;
                 try
                 {
-                    resultFaidFilePathList = UnitFilePath.Except(SuccessFilepath).ToList();
+                    resultFaidFilePathList = SuccessFilepath != null ? UnitFilePath.Except(SuccessFilepath).ToList() : UnitFilePath.ToList();
                 }
                 catch
                 {
