@@ -401,6 +401,7 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 appprogress.ProductLimitShowEvent -= new GarviVo.Transfer.AppOperate.AbstractProgress.ProductLimitShowHandle(App_ProductLimitRemindEvent);
                 appprogress.AppErrorMessageEvent -= new GarviVo.Transfer.AppOperate.AbstractProgress.AppErrorMessageHandle( App_ProgressErrorRemindEvent);
                 appprogress.AppAllCompleteEvent -= new GarviVo.Transfer.AppOperate.AbstractProgress.AppAllCompleteHandle(App_OneTypeProgressCompleteEvent);
+                appprogress.AppCofirmMessageEvent -= new GarviVo.Transfer.AppOperate.AbstractProgress.AppCofirmMessageHandle(App_AppCofirmMessageEvent);
             }
             LogMessager.WriteInfo("completed to trans apps.");
             resulitSingeton.SetResultByType(CurrentStepType);
