@@ -61,7 +61,8 @@ namespace GarviVo.Transfer.Util
                         Dictionary<string, object> dic = k as Dictionary<string, object>;
                         // A null Persistent ID becomes an empty string, and an empty match counts
                         // as no match, so such books are never removed.
-                        string PerId = dic["Persistent ID"] != null ? dic["Persistent ID"].ToString() : "";
+                        object perIdObj;
+                        string PerId = dic.TryGetValue("Persistent ID", out perIdObj) && perIdObj != null ? perIdObj.ToString() : "";
 
                         // Comparison is exact, case-sensitive string equality against each
                         // requested id.
