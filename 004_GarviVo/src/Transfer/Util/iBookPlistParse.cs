@@ -85,6 +85,10 @@ namespace GarviVo.Transfer.Util
 			}
 			catch
 			{
+				if (pod.FileSystem.FileExists(DeviceiBookPlistPath + "_Backup"))
+				{
+					pod.FileSystem.Rename(DeviceiBookPlistPath + "_Backup", DeviceiBookPlistPath);
+				}
 				return saveFlag;
 			}
 			if (File.Exists(CachePath))
