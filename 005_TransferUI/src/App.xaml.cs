@@ -82,11 +82,20 @@ namespace TransferUI
             {
                 LogMessager.WriteDebug("Before ProcessHasBeenlaunched");
                 Process[] processes = Process.GetProcesses();
-                string AppProcessName = Process.GetCurrentProcess().ProcessName;
+                string AppProcessName;
+                using (Process current = Process.GetCurrentProcess())
+                {
+                    AppProcessName = current.ProcessName;
+                }
                 IEnumerable<Process> sameNamed = processes.Where(p => p.ProcessName == AppProcessName);
                 // The list includes the current process, so more than one match means another copy
                 // exists; with one other copy open, the count is 2 and the result is true.
-                if (sameNamed != null && sameNamed.Count() > 1)
+                bool otherCopyRunning = sameNamed != null && sameNamed.Count() > 1;
+                foreach (Process p in processes)
+                {
+                    p.Dispose();
+                }
+                if (otherCopyRunning)
                 {
                     LogMessager.WriteDebug("After ProcessHasBeenlaunched, retrun true");
                     return true;
