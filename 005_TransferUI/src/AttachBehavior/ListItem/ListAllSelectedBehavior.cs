@@ -136,7 +136,10 @@ namespace TransferUI.AttachBehavior.ListItem
                 {
                     // 全部取消后，最后要保留一个选中状态
                     FilterListDataViewModel model = listview.SelectedItem as FilterListDataViewModel;
-                    model.IsSelected = true;
+                    if (model != null)
+                    {
+                        model.IsSelected = true;
+                    }
                 }
                 CancelListItemSelect(e);
             }
