@@ -104,9 +104,11 @@ namespace TransferUI.Controls
         {
             // Only non-empty paths are resolved, so clearing a path back to the empty default
             // opens nothing.
-            if (!string.IsNullOrEmpty(e.NewValue.ToString()))
+            if (!string.IsNullOrEmpty(e.NewValue as string))
             {
-                System.IO.Stream s = Application.GetResourceStream(new Uri("pack://application:,,," + (string)e.NewValue)).Stream;
+                using (System.IO.Stream s = Application.GetResourceStream(new Uri("pack://application:,,," + (string)e.NewValue)).Stream)
+                {
+                }
             }
         }
     }
