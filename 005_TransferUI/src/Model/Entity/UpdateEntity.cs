@@ -15,7 +15,20 @@ namespace TransferUI.Model.Entity
         public string AppName { get; set; }
 
         /// <summary> 应用程序版本 </summary>
+        [XmlIgnore]
         public Version AppVersion { get; set; }
+
+        /// <summary> 应用程序版本（XML文本形式） </summary>
+        [XmlElement("AppVersion")]
+        public string AppVersionText
+        {
+            get { return AppVersion == null ? null : AppVersion.ToString(); }
+            set
+            {
+                Version version;
+                AppVersion = Version.TryParse(value, out version) ? version : new Version();
+            }
+        }
 
         /// <summary> 应用程序下载路径 </summary>
         public string UpdateURI { get; set; }
