@@ -457,7 +457,7 @@ namespace TransferUI.Utilities
 
             // The answer is read after ShowDialog returns, because the dialog writes it into
             // DiaResult while open.
-            return msgVModel.DiaResult.Value;
+            return (msgVModel.DiaResult == null) ? false : msgVModel.DiaResult.Value;
         }
 
         public static bool NoSelectMessage(string TipsMessage)
@@ -481,7 +481,7 @@ namespace TransferUI.Utilities
             dia.Owner = MainViewManager.getInstence().MainWindowObject;
             dia.ShowDialog();
 
-            return msgVModel.DiaResult.Value;
+            return (msgVModel.DiaResult == null) ? false : msgVModel.DiaResult.Value;
         }
 
 
@@ -509,7 +509,7 @@ namespace TransferUI.Utilities
             }
             dia.ShowDialog();
 
-            return msgVModel.DiaResult.Value;
+            return (msgVModel.DiaResult == null) ? false : msgVModel.DiaResult.Value;
         }
 
 
