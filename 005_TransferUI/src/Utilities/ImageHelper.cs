@@ -27,8 +27,12 @@ namespace TransferUI.Utilities
                 if (IconByte != null && IconByte.Length > 0)
                 {
                     System.IO.MemoryStream mem = new System.IO.MemoryStream(IconByte);
-                    System.Drawing.Bitmap myBit = new System.Drawing.Bitmap(new System.Drawing.Bitmap(mem));
-                    myBit = KiResizeImage(myBit, 42, 42, 0);
+                    System.Drawing.Bitmap srcBit = new System.Drawing.Bitmap(mem);
+                    System.Drawing.Bitmap myBit = new System.Drawing.Bitmap(srcBit);
+                    srcBit.Dispose();
+                    System.Drawing.Bitmap fullBit = myBit;
+                    myBit = KiResizeImage(fullBit, 42, 42, 0);
+                    fullBit.Dispose();
                     mem.Close();
                     myBitmapSource = TransForm(myBit);
                     myBit.Dispose();
