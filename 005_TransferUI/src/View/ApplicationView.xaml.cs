@@ -69,7 +69,7 @@ namespace TransferUI.View
             listDateView.Width = e.NewSize.Width;
             listDateView.Height = e.NewSize.Height;
 
-            listbg.Height = e.NewSize.Height - 28;
+            listbg.Height = Math.Max(0, e.NewSize.Height - 28);
         }
     }
 }
