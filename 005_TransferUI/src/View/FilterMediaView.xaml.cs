@@ -36,11 +36,11 @@ namespace TransferUI.View
                 Splitter.Width = listDateView.ActualWidth;
                 MediaPanelHeight = listDateView.ActualHeight;
 
-                listbg.Height = MediaPanelHeight - 28;
+                listbg.Height = Math.Max(0, MediaPanelHeight - 28);
 
                 FilterRow.MaxHeight = e.NewSize.Height / 3 * 2;
                 FilterRow.MinHeight = e.NewSize.Height / 3;
-                listbg.Height = MediaPanelHeight - 28;
+                listbg.Height = Math.Max(0, MediaPanelHeight - 28);
             }
             catch (Exception) { }
         }
