@@ -260,7 +260,7 @@ namespace TransferUI.View
 
             if (isToUseDefault)
             {
-                _webWindow = new WebWindow(defaultWebUrl, 720, 422);
+                _webWindow = new WebWindow(defaultWebUrl, 422, 720);
                 ToolsHelper.Tool.Win32API.WritePrivateProfileString("TransPhone", "UsingTimesCount", "1", IniFilePath);
                 t = new DispatcherTimer();
             }
@@ -401,10 +401,17 @@ namespace TransferUI.View
                 ThreadStart killhelper = delegate()
                 {
 
-                    System.Diagnostics.Process[] procs = System.Diagnostics.Process.GetProcessesByName("iTunesHelper");
-                    foreach (System.Diagnostics.Process proc in procs)
+                    try
                     {
-                        proc.Kill();
+                        System.Diagnostics.Process[] procs = System.Diagnostics.Process.GetProcessesByName("iTunesHelper");
+                        foreach (System.Diagnostics.Process proc in procs)
+                        {
+                            proc.Kill();
+                        }
+                    }
+                    catch (Exception threadEx)
+                    {
+                        ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", threadEx.StackTrace, threadEx.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                     }
                 };
 
@@ -511,7 +518,7 @@ namespace TransferUI.View
 
                 foreach (Process proc in Process.GetProcesses())
                 {
-                    if (proc.ProcessName.ToString().ToLower() == "imobietrans.exe")
+                    if (proc.ProcessName.ToString().ToLower() == "imobietrans")
                     {
                         proc.Kill();
                     }
@@ -521,6 +528,8 @@ namespace TransferUI.View
             }
             catch (Exception ex)
             {
+                ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
+                System.Windows.Application.Current.Shutdown();
             }
         }
 
