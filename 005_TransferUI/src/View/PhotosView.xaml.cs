@@ -82,7 +82,7 @@ namespace TransferUI.View
             PhotosViewModel viewmodel = this.DataContext as PhotosViewModel;
             if (viewmodel != null && viewmodel.IsSearch)
             {
-                viewmodel.IsSearch = true;
+                viewmodel.IsSearch = false;
                 ToolsHelperView.ResetSearchText();
             }
         }
