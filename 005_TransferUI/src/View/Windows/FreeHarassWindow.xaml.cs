@@ -91,7 +91,7 @@ namespace TransferUI.View.Windows
             this.Height = this.HeadPanel.ActualHeight + this.borderFlash.ActualHeight + e.NewSize.Height + this.BottomBorder.ActualHeight + 18;
 
             double workHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
-            this.Top = (workHeight / 2) - this.ActualHeight / 2;
+            this.Top = (workHeight / 2) - this.Height / 2;
         }
 
         private void TextBox_GotFocus(object sender, RoutedEventArgs e)
