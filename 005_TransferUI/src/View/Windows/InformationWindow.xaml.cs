@@ -75,6 +75,11 @@ namespace TransferUI.View.Windows
             _autoPlayTimer.Interval = 2500;
             _autoPlayTimer.Start();
             _autoPlayTimer.Elapsed += new ElapsedEventHandler(_autoPlayTimer_Elapsed);
+            this.Closed += (s, args) =>
+            {
+                _autoPlayTimer.Stop();
+                _autoPlayTimer.Dispose();
+            };
         }
 
         #region Window Event
@@ -249,8 +254,14 @@ namespace TransferUI.View.Windows
         /// <param name="e"></param>
         void _autoPlayTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _rightImageNode = _currentImageNode.Next;
-            MoveToLeftAnimate();
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                if (_isAnimationCompleted)
+                {
+                    _rightImageNode = _currentImageNode.Next;
+                    MoveToLeftAnimate();
+                }
+            }));
         }
 
         /// <summary>
@@ -495,7 +506,10 @@ namespace TransferUI.View.Windows
         private void AnimatePanel_MouseEnter(object sender, MouseEventArgs e)
         {
             //当前动画中断触发
-            _isAnimationCompleted = true;
+            if (AnimateCanvas.Children.Count <= 1)
+            {
+                _isAnimationCompleted = true;
+            }
             _autoPlayTimer.Stop();
         }
 
