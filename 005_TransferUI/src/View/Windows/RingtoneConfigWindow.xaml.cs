@@ -27,6 +27,7 @@ namespace TransferUI.View.Windows
         {
             InitializeComponent();
             string settitle = CommonTool.SetWindowTitle();
+            this.Title = settitle;
             // TextChanged skips blank text so the user can clear the box while typing; LostFocus
             // then turns an empty box into "0".
             this.TxtStartTime.TextChanged += new TextChangedEventHandler(TextchangeEvent);
