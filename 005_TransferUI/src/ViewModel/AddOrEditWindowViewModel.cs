@@ -184,6 +184,7 @@ namespace TransferUI.ViewModel
         private void OnTick(object sender, EventArgs e)
         {
             _timer.Stop();
+            _timer.Tick -= new EventHandler(OnTick);
             IsOpen = Visibility.Hidden;
             ThickButton = new Thickness(0, 10, 0, 0);
         }
