@@ -644,13 +644,24 @@ namespace TransferUI.ViewModel
                     {
                         Progress.SyncCancel();
                         ProgressTotalMessage = LanguageResManager.GetResourceValue("Message_Operation_Ending");
-                        System.Threading.Thread.Sleep(1000);
-
-                        if (ProgressViewObject != null)
+                        System.Windows.Threading.DispatcherTimer closeTimer = new System.Windows.Threading.DispatcherTimer();
+                        closeTimer.Interval = TimeSpan.FromSeconds(1);
+                        closeTimer.Tick += (s, e) =>
                         {
-                            ProgressViewObject.Close();
-                            ProgressViewObject = null;
-                        }
+                            closeTimer.Stop();
+                            try
+                            {
+                                if (ProgressViewObject != null)
+                                {
+                                    ProgressViewObject.Close();
+                                    ProgressViewObject = null;
+                                }
+                            }
+                            catch (Exception)
+                            {
+                            }
+                        };
+                        closeTimer.Start();
                     }
 
                 }));
