@@ -1533,7 +1533,7 @@ namespace TransferUI.ViewModel
                 if (ipod.DeviceInfo.IsIosDevice)
                 {
                     AppsBackupSize = (long)ipod.DeviceInfo.MobileApplicationUsage;
-                    OthersSize = DiskTotalCapacity  - SystemSpaceSize - AppsBackupSize - MusicTotalSize - MovieTotalSize - BooksTotalSize - FreeSize - RingTonesSize;
+                    OthersSize = DiskTotalCapacity  - SystemSpaceSize - AppsBackupSize - MusicTotalSize - MovieTotalSize - BooksTotalSize - FreeSize;
                     AppsSize = AppsBackupSize;
 
                     BooksPanelMargin = new Thickness(0, 5, 7, 0);
