@@ -374,7 +374,7 @@ namespace TransferUI.ViewModel
 
                                         string convertPath = Settings.Default.ConvertCachePath.Trim();
 
-                                        if (ipod.DeviceInfo.IsAirSync)
+                                        if (ipod != null && ipod.DeviceInfo.IsAirSync)
                                         {
                                             importer = new AirSyncImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(this.MenuResKey.ToString()), convertPath);
                                         }
@@ -1483,7 +1483,7 @@ namespace TransferUI.ViewModel
 
                         dialog = new OpenFileDialog();
                         dialog.Multiselect = true;
-                        filter = CommonTools.GetSupportFilterFile(this.MenuResKey.ToString(), ipod.DeviceInfo.IsSupportVideo);
+                        filter = CommonTools.GetSupportFilterFile(this.MenuResKey.ToString(), ipod != null && ipod.DeviceInfo.IsSupportVideo);
                         filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(this.MenuResKey.ToString()), filter, filter);
                         
                         dialog.Filter = filter;
@@ -1535,7 +1535,7 @@ namespace TransferUI.ViewModel
 
                                 string convertPath = Settings.Default.ConvertCachePath.Trim();
 
-                                if (ipod.DeviceInfo.IsAirSync)
+                                if (ipod != null && ipod.DeviceInfo.IsAirSync)
                                 {
                                     importer = new AirSyncImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(this.MenuResKey.ToString()), convertPath);
                                 }
@@ -1567,7 +1567,7 @@ namespace TransferUI.ViewModel
 
                         dialog = new OpenFileDialog();
                         dialog.Multiselect = true;
-                        filter = CommonTools.GetSupportFile(this.MenuResKey.ToString(),out checkALAC, out checkWAVE, ipod.DeviceInfo.IsSupportVideo);
+                        filter = CommonTools.GetSupportFile(this.MenuResKey.ToString(),out checkALAC, out checkWAVE, ipod != null && ipod.DeviceInfo.IsSupportVideo);
                         filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(this.MenuResKey.ToString()), filter, filter);
 
                         dialog.Filter = filter;
@@ -1607,7 +1607,7 @@ namespace TransferUI.ViewModel
 
                         dialog = new OpenFileDialog();
                         dialog.Multiselect = true;
-                        filter = CommonTools.GetSupportFile(this.MenuResKey.ToString(), out checkALAC, out checkWAVE, ipod.DeviceInfo.IsSupportVideo);
+                        filter = CommonTools.GetSupportFile(this.MenuResKey.ToString(), out checkALAC, out checkWAVE, ipod != null && ipod.DeviceInfo.IsSupportVideo);
                         filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(this.MenuResKey.ToString()), filter, filter);
                         dialog.Filter = filter;
                         DResult = dialog.ShowDialog();
@@ -1661,7 +1661,7 @@ namespace TransferUI.ViewModel
                         {
                             dialog = new OpenFileDialog();
                             dialog.Multiselect = true;
-                            filter = CommonTools.GetSupportFilterFile(LeftTreeNodesEnum.Category_AllMedia.ToString(),ipod.DeviceInfo.IsSupportVideo);
+                            filter = CommonTools.GetSupportFilterFile(LeftTreeNodesEnum.Category_AllMedia.ToString(),ipod != null && ipod.DeviceInfo.IsSupportVideo);
 
                             filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(this.MenuResKey.ToString()), filter, filter);
                             dialog.Filter = filter;
@@ -1692,7 +1692,7 @@ namespace TransferUI.ViewModel
                                         break;
                                     }
 
-                                    if (ipod.DeviceInfo.IsAirSync)
+                                    if (ipod != null && ipod.DeviceInfo.IsAirSync)
                                     {
                                         if (pldetailviewmodel.IsMaster)
                                         {
@@ -1767,7 +1767,7 @@ namespace TransferUI.ViewModel
 
                         dialog = new OpenFileDialog();
                         dialog.Multiselect = true;
-                        filter = CommonTools.GetSupportFilterFile(this.MenuResKey.ToString(), ipod.DeviceInfo.IsSupportVideo);
+                        filter = CommonTools.GetSupportFilterFile(this.MenuResKey.ToString(), ipod != null && ipod.DeviceInfo.IsSupportVideo);
 
                         filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(this.MenuResKey.ToString()), filter, filter);
                         dialog.Filter = filter;
@@ -1789,7 +1789,7 @@ namespace TransferUI.ViewModel
 
                                 string convertPath = Settings.Default.ConvertCachePath.Trim();
 
-                                if (ipod.DeviceInfo.IsAirSync)
+                                if (ipod != null && ipod.DeviceInfo.IsAirSync)
                                 {
                                     importer = new AirSyncImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(this.MenuResKey.ToString()), convertPath);
                                     bool IsExGoOn = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
@@ -1834,7 +1834,7 @@ namespace TransferUI.ViewModel
                         {
                             dialog = new OpenFileDialog();
                             dialog.Multiselect = true;
-                            filter = CommonTools.GetSupportFilterFile(Nodes.SummaryShow.ToString(), ipod.DeviceInfo.IsSupportVideo);
+                            filter = CommonTools.GetSupportFilterFile(Nodes.SummaryShow.ToString(), ipod != null && ipod.DeviceInfo.IsSupportVideo);
 
                             filter = string.Format("{0}({1})|{2}", LanguageResManager.GetResourceValue(Nodes.SummaryShow.ToString()), filter, filter);
 
@@ -1864,7 +1864,7 @@ namespace TransferUI.ViewModel
 
                                         string convertPath = Settings.Default.ConvertCachePath.Trim();
 
-                                        if (ipod.DeviceInfo.IsAirSync)
+                                        if (ipod != null && ipod.DeviceInfo.IsAirSync)
                                         {
                                             importer = new AirSyncImporter(this.IdentifyKey, files, CommonTool.ConvertNodesEnumByName(Nodes.SummaryShow.ToString()), convertPath);
                                         }
@@ -2896,7 +2896,7 @@ namespace TransferUI.ViewModel
             }
 
             ipod = CIPodManager.getInstence().GetCIPodByKey(this.IdentifyKey);
-            if (ipod != null)
+            if (ipod != null && appviewmodel != null)
             {
                 AppConfigPlist appPlist = new AppConfigPlist(ipod);
 
