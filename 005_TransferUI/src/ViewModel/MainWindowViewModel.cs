@@ -236,7 +236,7 @@ namespace TransferUI.ViewModel
                if (softwareInfo.IsRegister)
                {
                    string homeText = softwareInfo.ProductName + " Pro";
-                    this.MenuHomeTitle = string.Format(homeTemplate, softwareInfo.ProductName);
+                    this.MenuHomeTitle = string.Format(homeTemplate, homeText);
                }
                 else//Free
                {
@@ -819,7 +819,7 @@ namespace TransferUI.ViewModel
                 return;
             IEnumerable<LeftMenuDetailViewModel> mediaItem =
                         leftmenuCollection.Where(m => m.MenuResKey == LeftTreeNodesEnum.Category_Photos);
-            LeftMenuDetailViewModel photolestmenu = (mediaItem != null) ? mediaItem.First() : null;
+            LeftMenuDetailViewModel photolestmenu = (mediaItem != null) ? mediaItem.FirstOrDefault() : null;
             if (photolestmenu == null)
                 return;
             int categoryTotalCount = 0;
@@ -880,7 +880,7 @@ namespace TransferUI.ViewModel
                 return;
             IEnumerable<LeftMenuDetailViewModel> voicememosItem =
                         leftmenuCollection.Where(m => m.MenuResKey == LeftTreeNodesEnum.Category_VoiceMemos);
-            LeftMenuDetailViewModel melestmenu = (voicememosItem != null) ? voicememosItem.First() : null;
+            LeftMenuDetailViewModel melestmenu = (voicememosItem != null) ? voicememosItem.FirstOrDefault() : null;
             if (melestmenu == null)
                 return;
             int categoryTotalCount = 0;
@@ -1967,7 +1967,7 @@ namespace TransferUI.ViewModel
                                             int TotalItems = playListVM.PlaylistMediaTracks.Count();
                                             long TotalSizes = playListVM.PlaylistMediaTracks.Sum(s => s.ByteCount);
                                             long TotalTimes = playListVM.PlaylistMediaTracks.Sum(s => s.TimeSeconds);
-                                            this.TotalMediaInfo(TotalItems, 0, TotalSizes, 1);
+                                            this.TotalMediaInfo(TotalItems, TotalTimes, TotalSizes, 1);
                                         }
                                         else
                                         {
