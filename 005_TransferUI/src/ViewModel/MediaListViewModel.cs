@@ -226,9 +226,20 @@ namespace TransferUI.ViewModel
                     }
                     Thread thread = new Thread(() =>
                     {
-                        this._trackRepository = TrackRepository.CreateInstence();
-                        this._trackRepository.QueryMediaOrPlayList(this._identifyKey, this._selectType, false);
-                        LoadMediaDate(this._trackRepository.TrackEnittyList);
+                        try
+                        {
+                            this._trackRepository = TrackRepository.CreateInstence();
+                            this._trackRepository.QueryMediaOrPlayList(this._identifyKey, this._selectType, false);
+                            LoadMediaDate(this._trackRepository.TrackEnittyList);
+                        }
+                        catch (BaseCalrivioTransLibException ex)
+                        {
+                            Application.Current.Dispatcher.Invoke(new Action(delegate
+                            {
+                                string msg = string.Format(LanguageResManager.GetResourceValue(ex.MessageId), ex.MsgParas);
+                                new TipWindow(TipType.Tip, msg) { Owner = MainViewManager.getInstence().MainWindowObject }.ShowDialog();
+                            }));
+                        }
                     });
                     thread.Start();
                 }
@@ -1073,11 +1084,12 @@ namespace TransferUI.ViewModel
 
         private void RemoveGenre(TrackViewModel t)
         {
-            string noAlbum = LanguageResManager.GetResourceValue("Filter_No_genre");
+            string noAlbum = "<" + LanguageResManager.GetResourceValue("Filter_unKnow_genre") + ">";
             var checkValue = (string.IsNullOrEmpty(t.Genre)) ? noAlbum : t.Genre;
 
             var filtervM = (GenreTracks.Count > 0) ? GenreTracks.FirstOrDefault(g => g.DisplayValue == checkValue) : null;
-            if (filtervM != null && GenreTracks != null && GenreTracks.Count > 0)
+            bool stillUsed = FilterMediaTracks.Any(m => ((string.IsNullOrEmpty(m.Genre)) ? noAlbum : m.Genre) == checkValue);
+            if (filtervM != null && !stillUsed && GenreTracks != null && GenreTracks.Count > 0)
             {
                 GenreTracks.Remove(filtervM);
                 CalculateCollectionCount(GenreTracks, "genres");
@@ -1086,11 +1098,12 @@ namespace TransferUI.ViewModel
 
         private void RemoveArist(TrackViewModel t)
         {
-            string noAlbum = LanguageResManager.GetResourceValue("Filter_No_arist");
+            string noAlbum = "<" + LanguageResManager.GetResourceValue("Filter_unKnow_artist") + ">";
             var checkValue = (string.IsNullOrEmpty(t.Artist)) ? noAlbum : t.Artist;
 
             var filtervM = (AristTracks.Count > 0) ? AristTracks.FirstOrDefault(g => g.DisplayValue == checkValue) : null;
-            if (filtervM != null && AristTracks != null && AristTracks.Count > 0)
+            bool stillUsed = FilterMediaTracks.Any(m => ((string.IsNullOrEmpty(m.Artist)) ? noAlbum : m.Artist) == checkValue);
+            if (filtervM != null && !stillUsed && AristTracks != null && AristTracks.Count > 0)
             {
                 AristTracks.Remove(filtervM);
                 CalculateCollectionCount(AristTracks, "arists");
@@ -1099,11 +1112,12 @@ namespace TransferUI.ViewModel
 
         private void RemoveAlbum(TrackViewModel t)
         {
-            string noAlbum = LanguageResManager.GetResourceValue("Filter_No_album");
+            string noAlbum = "<" + LanguageResManager.GetResourceValue("Filter_unKnow_album") + ">";
             var checkValue = (string.IsNullOrEmpty(t.Album)) ? noAlbum : t.Album;
 
             var filtervM = (AlbumTracks.Count > 0) ? AlbumTracks.FirstOrDefault(g => g.DisplayValue == checkValue) : null;
-            if (filtervM != null && AlbumTracks != null && AlbumTracks.Count > 0)
+            bool stillUsed = FilterMediaTracks.Any(m => ((string.IsNullOrEmpty(m.Album)) ? noAlbum : m.Album) == checkValue);
+            if (filtervM != null && !stillUsed && AlbumTracks != null && AlbumTracks.Count > 0)
             {
                 AlbumTracks.Remove(filtervM);
 
@@ -1176,15 +1190,17 @@ namespace TransferUI.ViewModel
                 {
                     if (AllSelectTracks != null && AllSelectTracks.Count > 0)
                     {
+                        List<TrackViewModel> allTracks = AllSelectTracks.ToList();
+                        List<FilterListDataViewModel> genreFilters = GenreTracks.ToList();
                         Thread thread = new Thread(new ThreadStart(new Action(delegate
                         {
                             if (filtervM.IsAllSelect)
                             {
-                                this.trackGenreVM = AllSelectTracks.SelectMany(t => GenreTracks, (t, d) => new { t, d }).Where(a => a.t.Genre == IsNoName(a.d.DisplayValue)).Select(a => a.t).ToList();
+                                this.trackGenreVM = allTracks.SelectMany(t => genreFilters, (t, d) => new { t, d }).Where(a => a.t.Genre == IsNoName(a.d.DisplayValue)).Select(a => a.t).ToList();
                             }
                             else
                             {
-                                this.trackGenreVM = AllSelectTracks.SelectMany(t => GenreTracks, (t, d) => new { t, d }).Where(a => a.d.IsSelected && a.t.Genre == IsNoName(a.d.DisplayValue)).Select(a => a.t).ToList();
+                                this.trackGenreVM = allTracks.SelectMany(t => genreFilters, (t, d) => new { t, d }).Where(a => a.d.IsSelected && a.t.Genre == IsNoName(a.d.DisplayValue)).Select(a => a.t).ToList();
                             }
 
                             //执行作用域到View中
@@ -1397,7 +1413,7 @@ namespace TransferUI.ViewModel
             searchText = searchText.Trim();
             if (string.IsNullOrEmpty(searchText))
             {
-                if (AllSelectTracks.Count != this._trackRepository.TrackEnittyList.Count)
+                if (this._trackRepository.TrackEnittyList == null || AllSelectTracks.Count != this._trackRepository.TrackEnittyList.Count)
                 {
                     AllSelectTracks.Clear();
                     LoadMediaDate(this._trackRepository.TrackEnittyList);
@@ -1406,7 +1422,7 @@ namespace TransferUI.ViewModel
             else
             {
                 List<TrackEntity> trackentitys =
-                    this._trackRepository.TrackEnittyList.FindAll(t => t.Title.ToLower().Contains(searchText));
+                    this._trackRepository.TrackEnittyList.FindAll(t => t.Title.ToLower().Contains(searchText.ToLower()));
                 if (trackentitys != null && trackentitys.Count() > 0)
                 {
                     AllSelectTracks.Clear();
