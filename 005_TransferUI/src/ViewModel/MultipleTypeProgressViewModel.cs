@@ -760,12 +760,18 @@ namespace TransferUI.ViewModel
                     {
                         _progress.SyncCancel();
                         ProgressTotalMessage = LanguageResManager.GetResourceValue("Message_Operation_Ending");
-                        Thread.Sleep(1000);
-                        if (_progressView != null)
+                        DispatcherTimer closeTimer = new DispatcherTimer();
+                        closeTimer.Interval = TimeSpan.FromSeconds(1);
+                        closeTimer.Tick += (s, e) =>
                         {
-                            _progressView.Close();
-                            _progressView = null;
-                        }
+                            closeTimer.Stop();
+                            if (_progressView != null)
+                            {
+                                _progressView.Close();
+                                _progressView = null;
+                            }
+                        };
+                        closeTimer.Start();
                     }
                 }
                     ));
