@@ -123,7 +123,7 @@ namespace TransferUI.ViewModel
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                foreach (var item in PhotoList)
+                foreach (var item in PhotoList ?? new List<PhotoInfo>())
                 {
                     var photoViewModel = new PhotosDetailViewModel(item, _ipod);
                     PhotoCollection.Add(photoViewModel);
