@@ -269,7 +269,10 @@ namespace TransferUI.ViewModel
                 ItemSelectedIndex = 0;
 
                 if (playlistitem == null)
+                {
+                    CloseWindow(sender);
                     return;
+                }
 
                 List<TrackEntity> trackList = _trackRepository.GetPlayListMediaData(playlistitem.Id, null);
                 LoadPlaylistMediaContent(IsRefresh, trackList);
@@ -338,7 +341,11 @@ namespace TransferUI.ViewModel
                 }
 
             }));
-            if (IsRefresh && playlistid != 0)
+            if (_trackRepository.PlayEntityList == null)
+            {
+                this.playlistitem = null;
+            }
+            else if (IsRefresh && playlistid != 0)
             {
                 this.playlistitem = _trackRepository.PlayEntityList.Find(p => p.Id == playlistid);
             }
@@ -588,9 +595,9 @@ namespace TransferUI.ViewModel
                  {
                      _trackRepository.QueryMediaOrPlayList(_identifyKey, LeftTreeNodesEnum.Category_Playlist, false);
                      List<TrackEntity> tracklist = this._trackRepository.GetPlayListMediaData(playlistDetailVm.Id, null);
+                     PlaylistMediaTracks.Clear();
                      if (tracklist != null && tracklist.Count > 0)
                      {
-                         PlaylistMediaTracks.Clear();
                          foreach (TrackEntity tken in tracklist)
                          {
                              TrackViewModel trackviewModel = new TrackViewModel(tken);
