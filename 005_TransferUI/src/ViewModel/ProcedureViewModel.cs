@@ -305,11 +305,10 @@ namespace TransferUI.ViewModel
                                                                   where t.Id == TrackId
                                                                   select t;
 
-                            if (eqqlist != null)
+                            if (eqqlist != null && eqqlist.Any())
                             {
-                                // If no filtered row matches, First throws. Invoke passes the
-                                // exception back, and the outer catch ends the handler, so the
-                                // all-tracks step below is skipped too.
+                                // Only a matching filtered row is removed here; the all-tracks
+                                // step below runs whether or not one matched.
                                 TrackViewModel trackmodel = eqqlist.First();
 
                                 OnRemoveMediaData(trackmodel);
@@ -455,7 +454,7 @@ namespace TransferUI.ViewModel
                             IEnumerable<TrackViewModel> eqqlist = from t in _mediaListVM.FilterMediaTracks
                                                                   where t.TrackEntity.Track.DBId == TrackDBId
                                                                   select t;
-                            if (eqqlist != null)
+                            if (eqqlist != null && eqqlist.Any())
                             {
                                 TrackViewModel trackmodel = eqqlist.First();
 
