@@ -195,7 +195,8 @@ namespace TransferUI.ViewModel
             }
 
             this.SetFromImgAndToImg();
-            progress.startProgress();
+            if (progress != null)
+                progress.startProgress();
         }
 
         /// <summary>
@@ -232,7 +233,8 @@ namespace TransferUI.ViewModel
             }
 
             SetFromImgAndToImg();
-            progress.startProgress();
+            if (progress != null)
+                progress.startProgress();
         }
 
         /// <summary>
@@ -268,7 +270,8 @@ namespace TransferUI.ViewModel
                 timer.Enabled = true;
             }
             SetFromImgAndToImg();
-            progress.startProgress();
+            if (progress != null)
+                progress.startProgress();
         }
 
         public ProgressViewModel(AbstractProgress progress, MediaListViewModel mediaListVM, OperatingType operate, String sIdentify, String dIdentify, ProgressView progressViewObject)
@@ -304,7 +307,8 @@ namespace TransferUI.ViewModel
             }
 
             SetFromImgAndToImg();
-            progress.startProgress();
+            if (progress != null)
+                progress.startProgress();
         }
 
         private void TimedEvent(Object source, ElapsedEventArgs e)
@@ -688,6 +692,7 @@ namespace TransferUI.ViewModel
                             FolderBrowserDialog fbrdialog = new FolderBrowserDialog();
 
                             string path = null;
+                            bool changed = false;
                             if (fbrdialog.ShowDialog() == DialogResult.OK)
                             {
                                 path = fbrdialog.SelectedPath;
@@ -696,11 +701,12 @@ namespace TransferUI.ViewModel
                                     Settings.Default.ConvertCachePath = path;
                                     Settings.Default.Save();
                                     this.Progress.mediaConv.ConvertTempPath = path;
+                                    changed = true;
                                 }
                                 catch { }
 
                             }
-                            this.Progress.mediaConv.IsChangeCachePath = true;
+                            this.Progress.mediaConv.IsChangeCachePath = changed;
                             this.Progress.mediaConv._EventSemaphore.Set();
                         }
                         else
@@ -1063,14 +1069,19 @@ namespace TransferUI.ViewModel
                         {
                             this.Progress.SyncCancel();
                             this.ProgressTotalMessage = LanguageResManager.GetResourceValue("Message_Operation_Ending");
-                            System.Threading.Thread.Sleep(1000);
-
-                            //关闭窗口
-                            if (ProgressViewObject != null)
+                            DispatcherTimer closeTimer = new DispatcherTimer();
+                            closeTimer.Interval = TimeSpan.FromSeconds(1);
+                            closeTimer.Tick += (s, e) =>
                             {
-                                ProgressViewObject.Close();
-                                ProgressViewObject = null;
-                            }
+                                closeTimer.Stop();
+                                //关闭窗口
+                                if (ProgressViewObject != null)
+                                {
+                                    ProgressViewObject.Close();
+                                    ProgressViewObject = null;
+                                }
+                            };
+                            closeTimer.Start();
                         }
                     };
                 }
