@@ -298,7 +298,7 @@ public class SplashWindowViewModel:ViewModelBase
             return;
         }
 
-        if ((++connnum) == 1)
+        if (Interlocked.Increment(ref connnum) == 1)
         {
             SetProgressVisible();
             if (!_isProgress)
@@ -309,9 +309,7 @@ public class SplashWindowViewModel:ViewModelBase
         }
         else
         {
-            while (connnum != 0)
-            {
-            }
+            SpinWait.SpinUntil(() => Thread.VolatileRead(ref connnum) == 0);
         }
 
         var deviceBaseInfo = (DeviceBaseInfo)sender;
@@ -320,7 +318,7 @@ public class SplashWindowViewModel:ViewModelBase
         _identity = deviceBaseInfo.Serialnumber;
         _mainWindowViewModel.SetNoConnectMessage(DeviceConnectType.connecting);
 
-        connnum = 0;
+        Interlocked.Exchange(ref connnum, 0);
     }
 
     /// <summary>
@@ -349,15 +347,13 @@ public class SplashWindowViewModel:ViewModelBase
         {
 
             bool isfirst = false;
-            if ((++finishnum) == 1)
+            if (Interlocked.Increment(ref finishnum) == 1)
             {
                 isfirst = true;
             }
             else
             {
-                while (finishnum != 0)
-                {
-                }
+                SpinWait.SpinUntil(() => Thread.VolatileRead(ref finishnum) == 0);
                 isfirst = false;
             }
 
@@ -400,6 +396,11 @@ public class SplashWindowViewModel:ViewModelBase
         catch (Exception ex)
         {
             LogMessager.WriteInfo(string.Format("Failed to Loading deviceInfo: {0}", serialnumber));
+            LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
+        }
+        finally
+        {
+            Interlocked.Exchange(ref finishnum, 0);
         }
     }
 
@@ -416,12 +417,9 @@ public class SplashWindowViewModel:ViewModelBase
             LogMessager.WriteInfo("Disconnection device failed. sender is null.");
             return;
         }
-        while ((++disconnum) != 1)
+        while (Interlocked.CompareExchange(ref disconnum, 1, 0) != 0)
         {
-            if (disconnum == 0)
-            {
-                break;
-            }
+            SpinWait.SpinUntil(() => Thread.VolatileRead(ref disconnum) == 0);
         }
         var serialnumber = sender as string;
 
@@ -430,10 +428,11 @@ public class SplashWindowViewModel:ViewModelBase
         if (_mainWindowViewModel == null)
         {
             LogMessager.WriteInfo("Disconnection device failed. main window viewmodel is null.");
+            Interlocked.Exchange(ref disconnum, 0);
             return;
         }
         _mainWindowViewModel.DisconnetionDevice(serialnumber);
-        disconnum = 0;
+        Interlocked.Exchange(ref disconnum, 0);
 
     }
     #endregion
@@ -557,6 +556,7 @@ public class SplashWindowViewModel:ViewModelBase
         catch (Exception ex)
         {
             LogMessager.WriteInfo(string.Format("OnNeedCreateXMLEvent RunHelperExe: {0}", RunHelperExe));
+            LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.Error);
         }
     }
 
@@ -920,6 +920,10 @@ public class SplashWindowViewModel:ViewModelBase
                 if (File.Exists(iTunesMobileDevice))
                 {
                     result = true;
+                }
+                else
+                {
+                    result = false;
                 }
 
 
