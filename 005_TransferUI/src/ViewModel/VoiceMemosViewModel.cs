@@ -158,7 +158,7 @@ namespace TransferUI.ViewModel
             this.ipod = CIPodManager.getInstence().GetCIPodByKey(Identity);
             if (this.ipod != null)
                 _identity = Identity;
-            if (CheckVoiceMemosDB())
+            if (this.ipod != null && CheckVoiceMemosDB())
             {
                 RecordingList = ipod.RecordingList();
                 VoiceMemosCount = RecordingList != null ? RecordingList.Count : 0;
@@ -177,7 +177,7 @@ namespace TransferUI.ViewModel
         public void LoadVoiceMemosData()
         {
             VoiceMemosDetailCollection.CollectionChanged += VoiceMemosDetailCollection_CollectionChanged;
-            if (CheckVoiceMemosDB())
+            if (this.ipod != null && CheckVoiceMemosDB())
             {
                 Thread thread2 = new Thread(
                    new ThreadStart(() =>
