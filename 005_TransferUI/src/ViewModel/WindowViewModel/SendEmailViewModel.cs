@@ -199,21 +199,29 @@ namespace TransferUI.ViewModel.WindowViewModel
                         string bodyContent = String.Format(TransferUI.Utilities.LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Success_body"), "\r\n");
                         Thread newThread = new Thread(() =>
                         {
-                            if (SendMail(@"logs@support.example", subject, bodyContent, pathzip))
+                            try
                             {
-                                return;
-                            }
-                            else
-                            {
-                                bodyContent = string.Format(TransferUI.Utilities.LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");
-                                string url = TransferUI.Utilities.LanguageResManager.GetResourceValue("Logfile_Email_Url") + subject + "&body=" + bodyContent;
-                                ShellExecute(this._windowIntPtr, "open", url, pathzip, null, 1);
-                                if (!string.IsNullOrEmpty(ZipFileOutPut))
+                                if (SendMail(@"logs@support.example", subject, bodyContent, pathzip))
                                 {
-                                    ShellExecute(this._windowIntPtr, "open", ZipFileOutPut, null, null, 1);
-
+                                    return;
                                 }
-                                return;
+                                else
+                                {
+                                    bodyContent = string.Format(TransferUI.Utilities.LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");
+                                    string url = TransferUI.Utilities.LanguageResManager.GetResourceValue("Logfile_Email_Url") + Uri.EscapeDataString(subject) + "&body=" + Uri.EscapeDataString(bodyContent);
+                                    ShellExecute(this._windowIntPtr, "open", url, pathzip, null, 1);
+                                    if (!string.IsNullOrEmpty(ZipFileOutPut))
+                                    {
+                                        ShellExecute(this._windowIntPtr, "open", ZipFileOutPut, null, null, 1);
+
+                                    }
+                                    return;
+                                }
+                            }
+                            catch (Exception threadEx)
+                            {
+                                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", threadEx.StackTrace, threadEx.Message), LogMessager.LogMessageType.Error);
+                                Application.Current.Dispatcher.BeginInvoke(new Action(() => this.ShowDialogMessage(Utilities.LanguageResManager.GetResourceValue("Message_About_NoEmail"))));
                             }
                         });
                         newThread.Start();
@@ -491,12 +499,16 @@ namespace TransferUI.ViewModel.WindowViewModel
                 System.Management.ConnectionOptions theConnection = new System.Management.ConnectionOptions();
                 System.Management.ManagementScope theScope = new System.Management.ManagementScope(@"\\localhost", theConnection);
                 System.Management.ObjectQuery theObjectQuery = new System.Management.ObjectQuery("select AddressWidth from Win32_Processor");
-                System.Management.ManagementObjectSearcher theSearcher = new System.Management.ManagementObjectSearcher(theScope, theObjectQuery);
-                System.Management.ManagementObjectCollection theCollectionOfResults = theSearcher.Get();
-
-                foreach (System.Management.ManagementObject theCurrentObject in theCollectionOfResults)
+                using (System.Management.ManagementObjectSearcher theSearcher = new System.Management.ManagementObjectSearcher(theScope, theObjectQuery))
+                using (System.Management.ManagementObjectCollection theCollectionOfResults = theSearcher.Get())
                 {
-                    vsDataWidth = theCurrentObject["AddressWidth"].ToString();
+                    foreach (System.Management.ManagementObject theCurrentObject in theCollectionOfResults)
+                    {
+                        using (theCurrentObject)
+                        {
+                            vsDataWidth = theCurrentObject["AddressWidth"].ToString();
+                        }
+                    }
                 }
 
                 return vsDataWidth;
@@ -523,7 +535,10 @@ namespace TransferUI.ViewModel.WindowViewModel
                         this.fileBuilder.Append("--------------------------------------User DriveLetter--------------------------------------\r\n");
                         foreach (DriveInfo drive in driveList)
                         {
-                            this.fileBuilder.Append(drive + " FreeSpace:" + TransferUI.Utilities.CommonTool.GetFileSizeString(drive.AvailableFreeSpace, 2, false) + "\r\n");
+                            if (drive.IsReady)
+                            {
+                                this.fileBuilder.Append(drive + " FreeSpace:" + TransferUI.Utilities.CommonTool.GetFileSizeString(drive.AvailableFreeSpace, 2, false) + "\r\n");
+                            }
                         }
                     }
                 }
