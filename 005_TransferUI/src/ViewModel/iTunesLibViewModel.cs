@@ -155,6 +155,8 @@ namespace TransferUI.ViewModel
 		private bool _refreshAudiobook = false;
 		private string _tempPersisten = "";
 		private bool _isAudiobook = false;
+		private readonly object _bindingLock = new object();
+		private int _bindingVersion = 0;
 		/// <summary>
 		/// The total list of _iTunesMediaTracks
 		/// </summary>
@@ -341,10 +343,18 @@ namespace TransferUI.ViewModel
 				PlaylistWidht = 174;
 				PlaylistMinWidht = 100;
 			}
+			int version = Interlocked.Increment(ref _bindingVersion);
 			Thread thread = new Thread(new ThreadStart(() =>
 			{
-				Library lib = CommoniTunes.getInstence(false).Library;
-				BindingTrack(lib, PlaylistPersistentId, IsAudiobook);
+				lock (_bindingLock)
+				{
+					if (version != _bindingVersion)
+					{
+						return;
+					}
+					Library lib = CommoniTunes.getInstence(false).Library;
+					BindingTrack(lib, PlaylistPersistentId, IsAudiobook);
+				}
 			}));
 			thread.Start();
 		}
@@ -692,7 +702,7 @@ namespace TransferUI.ViewModel
 				mainViewManager.IsItlDamage = false;
 			}
 
-			LoadiTunesLibraryData(lib, PlaylistPersistentId, false);
+			LoadiTunesLibraryData(lib, PlaylistPersistentId, IsAudiobook);
 		}
 
 		/// <summary>
@@ -1029,6 +1039,11 @@ namespace TransferUI.ViewModel
 					ITunesLibMediaTracks.Add(itmodel);
 				}
 				TotalMediaInfo(ITunesLibMediaTracks);
+			}
+			else
+			{
+				ITunesLibMediaTracks.Clear();
+				TotalMediaInfo(null);
 			}
 		}
 
