@@ -69,6 +69,7 @@ namespace GarviVo.Transfer
         private int totalItem, exsitCount, ignoreCount, successCount, faildCount, currentItem;
         private long copiedByte;
         private double takeTime, transferRate;
+        private System.Diagnostics.Stopwatch takeTimeWatch = new System.Diagnostics.Stopwatch();
         private Timer _calculateTimer;
         private bool threadBreak;
 
@@ -130,6 +131,7 @@ namespace GarviVo.Transfer
             if (_calculateTimer != null)
             {
                 _calculateTimer.Elapsed += OnCalculateTimerElapsed;
+                takeTimeWatch.Start();
             }
             LogMessager.WriteInfo(string.Format("AirSync start: {0}, {1}, {2} tracks", _ctrType, _mediaType, _tracks.Count));
             _ipod.SyncHandleStep = 0;
@@ -537,7 +539,7 @@ namespace GarviVo.Transfer
         private void OnCalculateTimerElapsed(object sender, ElapsedEventArgs e)
         {
             transferRate = takeTime > 0 ? copiedByte / takeTime : 0;
-            takeTime += 0.01;
+            takeTime = takeTimeWatch.Elapsed.TotalSeconds;
         }
 
         /// <summary>Progress of the file being sent, computed as AbstractProgress.OnFileCopyProgress does.</summary>
