@@ -101,6 +101,8 @@ namespace GarviVo.Transfer.MediaTrans
                     // start.
                     if (iTunesLibExporter.itunesApp == null || iTuneslib == null)
                     {
+                        pod.FileSystem.FileCopyProgress -= new FileCopyProgressHandler(base.OnFileCopyProgress);
+                        pod.FileSystem.SyncCancelled -= new EventHandler(base.OnSyncCancelled);
                         base.OnProgressTextBoxEvent("MSG_ItunesLib_Wait_For_Opening", null);
                         return false;
                     }
