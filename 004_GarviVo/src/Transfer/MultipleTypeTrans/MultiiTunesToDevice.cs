@@ -443,6 +443,7 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 appprogress.ProductLimitShowEvent -= new AppOperate.AbstractProgress.ProductLimitShowHandle(App_ProductLimitRemindEvent);//产品限制底层实现
                 appprogress.AppErrorMessageEvent -= new AppOperate.AbstractProgress.AppErrorMessageHandle(App_ProgressErrorRemindEvent);
                 appprogress.AppAllCompleteEvent -= new AppOperate.AbstractProgress.AppAllCompleteHandle(App_OneTypeProgressCompleteEvent);
+                appprogress.AppCofirmMessageEvent -= new AppOperate.AbstractProgress.AppCofirmMessageHandle(App_AppCofirmMessageEvent);
             }
 
             LogMessager.WriteInfo("completed to trans apps.");       
