@@ -425,6 +425,7 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 appprogress.ProductLimitShowEvent -= new AppOperate.AbstractProgress.ProductLimitShowHandle(App_ProductLimitRemindEvent);
                 appprogress.AppErrorMessageEvent -= new AppOperate.AbstractProgress.AppErrorMessageHandle(App_ProgressErrorRemindEvent);
                 appprogress.AppAllCompleteEvent -= new AppOperate.AbstractProgress.AppAllCompleteHandle(App_OneTypeProgressCompleteEvent);
+                appprogress.AppCofirmMessageEvent -= new AppOperate.AbstractProgress.AppCofirmMessageHandle(App_AppCofirmMessageEvent);
             }
             ToolsHelper.SysLog.LogMessager.WriteInfo("completed to trans apps.");
             resulitSingeton.SetResultByType(this.CurrentStepType);
