@@ -1208,7 +1208,7 @@ namespace GarviVo.Transfer.MediaTrans
 
         /// <summary>
         /// Sends the work to OnDispose so subclasses can extend cleanup; the base version ends the
-        /// sync and forces a garbage collection.
+        /// sync, closes the wait handle and forces a garbage collection.
         /// </summary>
         public void Dispose()
         {
@@ -1217,6 +1217,7 @@ namespace GarviVo.Transfer.MediaTrans
         protected virtual void OnDispose()
         {
             EndSync();
+            detailCollectedEvent.Close();
             GC.Collect();
         }
         #endregion
