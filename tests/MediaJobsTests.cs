@@ -206,12 +206,12 @@ public class MediaJobsTests
         IPod pod = Plug("JOB-DELETE");
         Track song = Put(pod, "Song", MediaType.Audio), keepTone = Put(pod, "Bell", MediaType.Ringtone, ".m4r"), goneTone = Put(pod, "Buzz", MediaType.Ringtone, ".m4r");
         pod.Playlists.Add("Mine").AddTrack(song);
-        // an EPUB book: an unzipped folder under Books/ and its entry in Books.plist
+        // an EPUB book: an unzipped folder under Books/ and its entry in Books.plist, beside a book without a Persistent ID
         Track book = pod.Tracks.Add(new NewTrack { FilePath = Path.Combine(Root, "Tale.epub"), Title = "Tale", DBMediaType = MediaType.Books, BookFileName = "12345678.epub" }, false, 0);
         Directory.CreateDirectory(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub/OEBPS"));
         File.WriteAllText(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub/OEBPS/page.xhtml"), "<html/>");
         var books = new NSDictionary { { "Books", new NSArray(new NSDictionary { { "Name", "Tale" }, { "Persistent ID", book.DBId.ToString("X") }, { "Path", "12345678.epub" } },
-            new NSDictionary { { "Name", "Other" }, { "Persistent ID", "ABC" }, { "Path", "other.pdf" } }) } };
+            new NSDictionary { { "Name", "Other" }, { "Persistent ID", "ABC" }, { "Path", "other.pdf" } }, new NSDictionary { { "Name", "Bought" }, { "Path", "bought.epub" } }) } };
         File.WriteAllText(StandinDevices.Afc("JOB-DELETE", "Books/Books.plist"), books.ToXmlPropertyList());
         pod.SaveChanges();
 
@@ -229,7 +229,7 @@ public class MediaJobsTests
         Assert.Equal(new[] { Path.GetFileName(keepTone.FilePath) }, rings.Keys);
         Assert.False(Directory.Exists(StandinDevices.Afc("JOB-DELETE", "Books/12345678.epub")));
         var left = (NSArray)((NSDictionary)PropertyListParser.Parse(StandinDevices.Afc("JOB-DELETE", "Books/Books.plist")))["Books"];
-        Assert.Equal(new[] { "Other" }, left.Select(b => ((NSDictionary)b)["Name"].ToString()));
+        Assert.Equal(new[] { "Other", "Bought" }, left.Select(b => ((NSDictionary)b)["Name"].ToString()));
     }
 
     [Fact]
