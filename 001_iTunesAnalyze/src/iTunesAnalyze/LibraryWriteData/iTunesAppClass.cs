@@ -154,7 +154,7 @@ namespace iTunesAnalyze.LibraryWriteData
                 if (filepath != null)
                 {
                     IITPlaylist iitpl = GetPlayListByName(plname);
-                    if (iitpl == null)
+                    if (!(iitpl is IITUserPlaylist))
                     {
                         iitpl = CreatePlaylist(plname);
                     }
@@ -643,7 +643,7 @@ namespace iTunesAnalyze.LibraryWriteData
                 }
 
                 //Append the files to the playlist
-                if (iitpl != null)
+                if (iitpl is IITUserPlaylist)
                 {
                     if (files != null && files.Count() > 0)
                     {
@@ -729,7 +729,7 @@ namespace iTunesAnalyze.LibraryWriteData
                 }
 
                 //Append the files to the playlist
-                if (iitpl != null)
+                if (iitpl is IITUserPlaylist)
                 {
                     if (tracks != null && tracks.Count() > 0)
                     {
