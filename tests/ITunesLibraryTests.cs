@@ -70,6 +70,19 @@ namespace Tests
         }
 
         [Fact]
+        public void LibraryXmlWithAMovieOver2GBIsReadWhole()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plist version=\"1.0\"><dict><key>Tracks</key><dict>" +
+                "<key>1</key><dict><key>Track ID</key><integer>1</integer><key>Name</key><string>Film</string><key>Size</key><integer>3000000000</integer></dict>" +
+                "<key>2</key><dict><key>Track ID</key><integer>2</integer><key>Name</key><string>Song</string><key>Size</key><integer>4000000</integer></dict>" +
+                "</dict><key>Playlists</key><array></array></dict></plist>");
+            List<Track> read = new iTunesMusicXmlRead(path).AnalyzeData();
+            Assert.Equal(new[] { "Film", "Song" }, read.Select(t => t.Name));
+            Assert.Equal(4000000, read[1].Size);
+        }
+
+        [Fact]
         public void FilesAndPlaylistsImportedIntoTheStandinAppearInItsXml()
         {
             string lib = Path.Combine(Path.GetTempPath(), "itlib" + Guid.NewGuid().ToString("N"));
