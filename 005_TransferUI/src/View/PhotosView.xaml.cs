@@ -91,7 +91,7 @@ namespace TransferUI.View
         {
             // Keeps the list border 28 units shorter than the control; for example, a height of
             // 400 gives 372.
-            listbg.Height = e.NewSize.Height - 28;//28
+            listbg.Height = Math.Max(0, e.NewSize.Height - 28);//28
         }
     }
 }
