@@ -32,8 +32,8 @@ namespace TransferUI.View
             MenuListView.Height = e.NewSize.Height;
 
             PlayListDateView.Height = e.NewSize.Height;
-            listbg.Height = e.NewSize.Height - 28;
-            listbg1.Height = e.NewSize.Height - 28;
+            listbg.Height = Math.Max(0, e.NewSize.Height - 28);
+            listbg1.Height = Math.Max(0, e.NewSize.Height - 28);
                         
         }
 
