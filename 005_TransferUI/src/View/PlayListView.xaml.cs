@@ -49,9 +49,9 @@ namespace TransferUI.View
       {
           PlayListGrid.Width = e.NewSize.Width;
           PlayListGrid.Height = e.NewSize.Height;
-          playListViewData.Height = e.NewSize.Height - HeadBorder.ActualHeight;
-          listbg.Height = e.NewSize.Height - 28;
-          listbg1.Height = e.NewSize.Height - 28;
+          playListViewData.Height = Math.Max(0, e.NewSize.Height - HeadBorder.ActualHeight);
+          listbg.Height = Math.Max(0, e.NewSize.Height - 28);
+          listbg1.Height = Math.Max(0, e.NewSize.Height - 28);
       }
 
       private void listDateView_SelectionChanged(object sender, SelectionChangedEventArgs e)
