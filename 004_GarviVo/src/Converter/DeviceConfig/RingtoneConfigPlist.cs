@@ -119,10 +119,10 @@ namespace GarviVo.Converter.DeviceConfig
 
             config.Add("RingtoneConvertConfig", ringtone);
 
-            PListReadWrite.writeBinary(config, configLocalPath);
-
             if (ipod != null)
             {
+                PListReadWrite.writeBinary(config, configLocalPath);
+
                 FileInfo iFile = new FileInfo(configLocalPath);
                 // Uploads only when the write left a non-empty file; an existing device copy is
                 // deleted first so the copy does not meet a file already in place.
