@@ -126,9 +126,9 @@ namespace GarviVo.ConfigerPlists
             appConfigDic.Add("IsAppDowngrade", IsDowngrade.ToString());            
             tempDic.Add("calriVioAppConfig", appConfigDic);
 
-            PListReadWrite.writeBinary(tempDic,configLocalPath);
             if (ipod != null)
             {
+                PListReadWrite.writeBinary(tempDic,configLocalPath);
                 FileInfo fileInfo = new FileInfo(configLocalPath);
                 // The device copy is replaced only when the local write left a non-empty file, so
                 // an empty write keeps the previous device file.
