@@ -26,10 +26,14 @@ public class MessageTests
             Directory.CreateDirectory(book);
             StandinDevices.Sql(Path.Combine(book, "AddressBook.sqlitedb"), "create table ABPerson (ROWID integer primary key, First, Last, Middle, FirstPhonetic, MiddlePhonetic, " +
                 "LastPhonetic, Organization, Department, Note, Kind, Birthday, JobTitle, Nickname, Prefix, Suffix); insert into ABPerson (First, Last, Organization) values ('Ann', 'Lee', 'Acme')");
+            var lockdown = (NSDictionary)PropertyListParser.Parse(Path.Combine(dir, "lockdown.plist"));
+            lockdown.Add("com.apple.mobile.data_sync", new NSDictionary { { "Contacts", new NSDictionary { { "AccountNames", new NSArray(new NSString("Local")) } } } });
+            File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
         });
         var contacts = new ContactManagercs(pod);
+        Assert.True(contacts.CheckContactValid());   // the contacts stay on the device: their sync info names no sources
         contacts.GetContactSqlitePathFileRelay();
-        contacts.QueryAllPersionBaseInfoFromSqlite();
+        Assert.Single(contacts.QueryAllPersionBaseInfoFromSqlite());
         contacts.CloseSqliteConnection();
         var ann = (Dictionary<string, object>)((Dictionary<string, object>)Assert.Single(contacts.AllPersionDicFromSqlite).Value)[ContactManagercs.DOMAIN_CONTACT];
         Assert.Equal(new object[] { "Ann", "Lee", "Acme" }, new[] { ann["first name"], ann["last name"], ann["company name"] });
