@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Claunia.PropertyList;
 using GarviVo;
 using GarviVo.MessageManaager;
@@ -55,6 +56,20 @@ public class MessageTests
         notes.CloseMobileSync();
         var note = (Dictionary<string, object>)Assert.Single(notes.AllNotesDic).Value;
         Assert.Equal(new object[] { "Buy milk", "Ann" }, new[] { note["content"], note["author"] });
+    }
+
+    [Fact]
+    public void EditsEndWhenTheDeviceIsUnpluggedMidSession()
+    {
+        IPod pod = StandinDevices.PlugPod("msg-unplug");
+        var notes = new NotesManager(pod);
+        notes.OpenMobileSync();
+        var contacts = new ContactManagercs(pod);
+        contacts.OpenMobileSync();
+        Directory.Delete(Path.Combine(StandinDevices.Root, "msg-unplug"), true);   // the cable is pulled, so no reply comes
+        Assert.True(Task.Run(() => notes.InsertNotes("Buy milk", "Ann")).Wait(20000), "InsertNotes did not return");
+        var ann = new Dictionary<string, object> { { "1", new Dictionary<string, object> { { ContactManagercs.DOMAIN_CONTACT, new Dictionary<string, object> { { "first name", "Ann" } } } } } };
+        Assert.True(Task.Run(() => contacts.InsertContact(ann)).Wait(20000), "InsertContact did not return");
     }
 
     [Fact]
