@@ -246,7 +246,7 @@ namespace GarviVo.MessageManaager
             do
             {
                 receiveMsg = SendMessageGetReply(sendMsgXml, true);
-            } while (receiveMsg[0].ToString().Trim() != "SDMessageDeviceReadyToReceiveChanges");
+            } while (receiveMsg != null && receiveMsg[0].ToString().Trim() != "SDMessageDeviceReadyToReceiveChanges");
 
             #endregion
 
@@ -332,8 +332,8 @@ namespace GarviVo.MessageManaager
             sendMsg.Add("com.apple.Bookmarks");
             sendMsgXml = PListReadWrite.writeXml(sendMsg);
             bool falseExist = false;
-            // The loop ends only when a reply contains a boolean false element; a null reply
-            // simply leads to another send.
+            // The loop ends when a reply contains a boolean false element or no reply comes
+            // back.
             while (!falseExist)
             {
                 receiveMsg = SendMessageGetReply(sendMsgXml, true);
@@ -349,6 +349,10 @@ namespace GarviVo.MessageManaager
                             }
                         }
                     }
+                }
+                else
+                {
+                    falseExist = true;
                 }
             }
             #endregion
