@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using GarviVo.Converter.ConvertTools;
 using GarviVo.Converter.MediaEntity;
@@ -35,6 +36,53 @@ namespace Tests
             MediaFile probed = MediaInfoTool.getInstence().GetMediaInfo(ringtone);
             Assert.Equal(MediaFormatEnum.AAC, probed.AudioFormat);
             Assert.InRange(probed.Duration.TotalSeconds, 39.5, 40.5);
+        }
+
+        [Fact]
+        public void SameNamedSongsAfterAnEmptyRunEachBecomeTheirOwnRingtone()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "conv" + Guid.NewGuid().ToString("N"));
+            string first = Path.Combine(folder, "a", "song.mp3"), second = Path.Combine(folder, "b", "song.mp3");
+            foreach (string song in new[] { first, second })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(song));
+                Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -f lavfi -i sine=duration=50 -ab 128k \"" + song + "\"") { UseShellExecute = false }).WaitForExit();
+            }
+
+            MediaConverter converter = MediaConverter.getInstence();
+            converter.ReInit();
+            converter.ConvertMedia(folder, true);
+            ManualResetEvent done = new ManualResetEvent(false);
+            int finished = 0;
+            double most = 0;
+            MediaConverter.AllEncodeFinishedHandler onFinished = (id, counts) => { finished++; done.Set(); };
+            MediaConverter.EncodeProgressHandler onProgress = (name, itemAt, itemTotal, at, total, single, overall) => most = Math.Max(most, overall);
+            converter.AllEncodeFinishedEvent += onFinished;
+            converter.EncodeProgressEvent += onProgress;
+            Assert.True(converter.CreateConvertInfo(first, true, true, true, true));
+            Assert.True(converter.CreateConvertInfo(second, true, true, true, true));
+            converter.ConvertMedia(folder, true);
+            Assert.True(done.WaitOne(120000));
+            converter.AllEncodeFinishedEvent -= onFinished;
+            converter.EncodeProgressEvent -= onProgress;
+
+            Assert.Equal(1, finished);
+            Assert.Equal(2, converter.OutputPathList.Distinct().Count(File.Exists));
+            Assert.InRange(most, 0, 100);
+        }
+
+        [Fact]
+        public void SilentH264VideoIsProbedAsH264Video()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "conv" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string video = Path.Combine(folder, "clip.mp4");
+            Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -f lavfi -i testsrc=duration=2:size=320x240 -c:v libx264 \"" + video + "\"") { UseShellExecute = false }).WaitForExit();
+
+            MediaFile probed = MediaInfoTool.getInstence().GetMediaInfo(video);
+            Assert.Equal(MediaTypeEnum.Video, probed.MediaType);
+            Assert.Equal(MediaFormatEnum.H264, probed.VideoFormat);
+            Assert.Equal("1.333:1", probed.DAR);
         }
     }
 }
