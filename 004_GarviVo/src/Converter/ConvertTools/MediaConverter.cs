@@ -10,6 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using GarviVo.Converter.DeviceConfig;
@@ -1001,7 +1002,7 @@ namespace GarviVo.Converter.ConvertTools
                 // example, 1280x720 gives "1.78:1".
                 if (string.IsNullOrEmpty(mediaFile.DAR))
                 {
-                    mediaFile.DAR = string.Format("{0}:{1}", Math.Round((double)mediaFile.Width / (double)mediaFile.Height, 2), "1");
+                    mediaFile.DAR = string.Format(CultureInfo.InvariantCulture, "{0}:{1}", Math.Round((double)mediaFile.Width / (double)mediaFile.Height, 2), "1");
                 }
 
                 if (string.IsNullOrEmpty(mediaFile.SAR))
@@ -1057,8 +1058,8 @@ namespace GarviVo.Converter.ConvertTools
                 string[] VideoDAR = Media.DAR.Trim().Split(':');
                 if (VideoDAR.Length == 2)
                 {
-                    videowidth = string.IsNullOrEmpty(VideoDAR[0]) ? 0 : Convert.ToDouble(VideoDAR[0]);
-                    videoheight = string.IsNullOrEmpty(VideoDAR[1]) ? 0 : Convert.ToDouble(VideoDAR[1]);
+                    videowidth = string.IsNullOrEmpty(VideoDAR[0]) ? 0 : Convert.ToDouble(VideoDAR[0], CultureInfo.InvariantCulture);
+                    videoheight = string.IsNullOrEmpty(VideoDAR[1]) ? 0 : Convert.ToDouble(VideoDAR[1], CultureInfo.InvariantCulture);
 
                     if (videowidth != 0 && videoheight != 0)
                     {
