@@ -247,7 +247,7 @@ namespace TransferUI.DataAccess
                SelectedList = _playListMediaList.FindAll(t => t.MediaType != MediaType.Books
                                       && t.MediaType != MediaType.Ringtone
                                       && t.MediaType != MediaType.PDFBooks
-                                      &&t.Title.ToLower().Contains(searchText));
+                                      &&t.Title.ToLower().Contains(searchText.ToLower()));
            }
            if (SelectedList != null && SelectedList.Count > 0)
            {
