@@ -96,13 +96,13 @@ public class AirSyncTests
         string udid = "ios5-edit";
         IPod pod = PlugAirSync(udid);
         Assert.Equal("1", Run(new AirSyncImporter(udid, Files(Tone("gone.mp3", "Gone")), Nodes.Category_Music, ConvertCache))[0]);
-        Run(new AddPlaylist(udid, "Road")); // J20 names the playlist, J23 and J18 fill it, J24 empties it
+        Run(new AddPlaylist(udid, "Road")); // the + button names the playlist, Add and Add to playlist fill it, Delete empties it
         Playlist road = pod.Playlists.GetPlaylistByName("Road");
         Assert.Equal("1", Run(new AirSyncImporter(udid, Files(Tone("keep.mp3", "Keep")), Nodes.SummaryShow, road.Id, ConvertCache))[0]);
         Track keep = pod.Tracks.Single(t => t.Title == "Keep"), gone = pod.Tracks.Single(t => t.Title == "Gone");
         Run(new AddTrackToList(udid, new List<Track> { gone }, road.Id));
         Run(new RemoveTrackFromList(udid, new List<Track> { keep, gone }, road.Id));
-        Run(new DeleteTrack(udid, new List<Track> { gone }, Nodes.Category_Applications)); // J17, from the music list, whose name ConvertNodesEnumByName turns into this node
+        Run(new DeleteTrack(udid, new List<Track> { gone }, Nodes.Category_Applications)); // Delete, from the music list, whose name ConvertNodesEnumByName turns into this node
 
         string[] kept = File.ReadAllLines(Path.Combine(StandinDevices.Root, udid, "airtraffic.log"));
         Assert.Contains("delete_track " + gone.DBId, kept);

@@ -70,7 +70,7 @@ public class BookPhotoTests
     static NSDictionary[] BooksPlist(string udid) =>
         ((NSArray)((NSDictionary)PropertyListParser.Parse(Afc(udid, "Books/Books.plist")))["Books"]).Cast<NSDictionary>().ToArray();
 
-    /// <summary>J13: an EPUB and a PDF onto a device with no Books folder yet.</summary>
+    /// <summary>Add: an EPUB and a PDF onto a device with no Books folder yet.</summary>
     static IPod ImportBooks(string udid)
     {
         Plug(udid);
@@ -94,7 +94,7 @@ public class BookPhotoTests
         Assert.Equal("%PDF-1.4 manual", File.ReadAllText(Afc("book-import", manual.FilePath)));
         Assert.Matches(@"^\d{8}\.pdf$", Path.GetFileName(manual.FilePath));
 
-        // J17 from the books list, whose name CommonTool.ConvertNodesEnumByName turns into the Applications node.
+        // Delete from the books list, whose name CommonTool.ConvertNodesEnumByName turns into the Applications node.
         var deleted = new ManualResetEvent(false);
         var delete = new GarviVo.Transfer.MediaOperate.DeleteTrack("book-import", new List<Track> { manual }, GarviVo.CommonEnum.Nodes.Category_Applications);
         delete.ProcedureCompeleteEvent += (id, parms) => deleted.Set();
@@ -112,7 +112,7 @@ public class BookPhotoTests
         Assert.Equal(new object[] { "1", "0", "0", "0" }, Run(new BookFileImporter("book-export", new[] { Epub(Temp("book-export-plain"), false) })));
         IPod pod = StandinDevices.Reload("book-export");
         List<Track> books = pod.Tracks.Where(t => t.MediaType == MediaType.Books || t.MediaType == MediaType.PDFBooks).ToList();
-        // J15, into the folder the settings name by default (CommonTool.ExportDefaultiTunesPath): success, exist, failed, ignored
+        // To iTunes, into the folder the settings name by default (CommonTool.ExportDefaultiTunesPath): success, exist, failed, ignored
         StandinDevices.ITunesFolder();
         Assert.Equal(new object[] { "3", "0", "0", "0" }, Run(new ExportiBookToiTunes("book-export", books, iTunesAnalyze.Util.UtilTool.GetiTunesMediaFolder())));
         var library = new iTunesAnalyze.LibraryAnalyze.ParseLibrary().parse(new FileInfo(iTunesAnalyze.Util.UtilTool.GetiTunesLibraryItlFilePath()));
@@ -182,7 +182,7 @@ public class BookPhotoTests
         string[] exported = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
         Assert.Equal(new[] { "a video", "photo one", "photo two" }, exported.Select(File.ReadAllText).OrderBy(t => t));
 
-        // J27: the camera-roll videos (.MOV) into iTunes, as LeftMenuDetailViewModel.ImportToiTunes selects them.
+        // Photos To iTunes: the camera-roll videos (.MOV) into iTunes, as LeftMenuDetailViewModel.ImportToiTunes selects them.
         Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", Temp("photos-itunes"));
         var itunes = new iTunesAnalyze.iTunesLibCom.TrackCOM();
         var videos = manage.PhotoList.Where(p => p.PhotoType == "MOV").ToList();
@@ -286,7 +286,7 @@ public class BookPhotoTests
     [Fact]
     public void DiskModeIPodEjectEndsTheSyncAndLooksUpItsVolume()
     {
-        // J4 on a disk-mode iPod: the volume is looked up through SetupAPI, which knows no Windows devices here.
+        // Eject on a disk-mode iPod: the volume is looked up through SetupAPI, which knows no Windows devices here.
         string folder = Path.Combine(Path.GetTempPath(), "eject-" + Guid.NewGuid().ToString("N")), drive = folder + "-drive";
         Write(Path.Combine(folder, "iPod_Control", "Device", "SysInfo"), "ModelNumStr: xB029\npszSerialNumber: 8K4321\n");
         Directory.CreateDirectory(Path.Combine(folder, "iPod_Control", "iTunes"));
