@@ -310,12 +310,12 @@ namespace iTunesAnalyze.LibraryWriteData
                 string[] filearr = files.Select(f => f.FileaPth).ToArray();
                 LogMessager.WriteInfo("Ready to add file into ituns.");
 
-                IITOperationStatus iootatus = null;
+                IITOperationStatus operationStatus = null;
                 if (mainLibrary != null && filearr != null)
                 {
                     var asarray=filearr;
                     object AsArray = asarray;
-                    iootatus = mainLibrary.AddFiles(ref AsArray);
+                    operationStatus = mainLibrary.AddFiles(ref AsArray);
                 }
 
                 try 
@@ -332,11 +332,11 @@ namespace iTunesAnalyze.LibraryWriteData
 
                 //Get iTunes Last time Tracks
                 List<IITTrack> currenttracks=null;
-                if (iootatus != null && iootatus.Tracks.Count == files.Count())
+                if (operationStatus != null && operationStatus.Tracks.Count == files.Count())
                 {
                     LogMessager.WriteInfo("OStatus is OK.");
                     currenttracks = new List<IITTrack>();
-                    foreach (IITTrack itrack in iootatus.Tracks)
+                    foreach (IITTrack itrack in operationStatus.Tracks)
                     {
                         currenttracks.Add(itrack);
                     }
@@ -740,8 +740,8 @@ namespace iTunesAnalyze.LibraryWriteData
                         //To Add Track to Playlist
                         foreach (IITTrack itortrack in tracks)
                         {
-                            object object1 = itortrack;
-                            newplist.AddTrack(ref object1);
+                            object trackObject = itortrack;
+                            newplist.AddTrack(ref trackObject);
                         }
                     }
                 }

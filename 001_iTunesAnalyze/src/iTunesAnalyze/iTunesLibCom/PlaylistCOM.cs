@@ -132,8 +132,8 @@ namespace iTunesAnalyze.iTunesLibCom
             {
                 return false;
             }
-            IITOperationStatus ItSte = userPlaylist.AddFile(filePath);
-            if (ItSte != null)
+            IITOperationStatus operationStatus = userPlaylist.AddFile(filePath);
+            if (operationStatus != null)
             {
                 return true;
             }

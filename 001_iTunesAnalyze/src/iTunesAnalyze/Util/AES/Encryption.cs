@@ -11,17 +11,17 @@ namespace iTunesAnalyze.Util.AES
             str = str.ToLower();
 
             //string to byte数组
-            StringBuilder str2 = new StringBuilder(str);
+            StringBuilder padded = new StringBuilder(str);
             if (Encoding.Default.GetByteCount(str) % 16 != 0)
             {
                 int r = Encoding.Default.GetByteCount(str);
                 for (int i = 0; i < 32 - r % 32; i++)
                 {
-                    str2 = str2.Append(" ");
+                    padded = padded.Append(" ");
                 }
             }
 
-            byte[] bs = Encoding.Default.GetBytes(str2.ToString());
+            byte[] bs = Encoding.Default.GetBytes(padded.ToString());
 
 
             int[] k = new int[16];
