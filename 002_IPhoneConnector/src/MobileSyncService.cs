@@ -16,13 +16,13 @@ namespace IPhoneConnector
 
         public MobileSyncService(IPhone iphone)
         {
-            IntPtr thiz = iphone.DeviceHandle;
+            IntPtr deviceHandle = iphone.DeviceHandle;
 
-            if (AppleMobileDeviceAPI.AMDeviceConnect(thiz) == 0)
+            if (AppleMobileDeviceAPI.AMDeviceConnect(deviceHandle) == 0)
             {
-                if (AppleMobileDeviceAPI.AMDeviceStartSession(thiz) == 0)
+                if (AppleMobileDeviceAPI.AMDeviceStartSession(deviceHandle) == 0)
                 {
-                    int ret = AppleMobileDeviceAPI.AMDeviceSecureStartService(thiz, "com.apple.mobilesync", 0, ref _service);
+                    int ret = AppleMobileDeviceAPI.AMDeviceSecureStartService(deviceHandle, "com.apple.mobilesync", 0, ref _service);
                     if (ret == 0)
                     {
                         int sock_fd = AppleMobileDeviceAPI.AMDServiceConnectionGetSocket(_service);
@@ -41,13 +41,13 @@ namespace IPhoneConnector
                     {
                         this.MobileSyncStatus = false;
                     }
-                    AppleMobileDeviceAPI.AMDeviceStopSession(thiz);
+                    AppleMobileDeviceAPI.AMDeviceStopSession(deviceHandle);
                 }
                 else
                 {
                     this.MobileSyncStatus = false;
                 }
-                AppleMobileDeviceAPI.AMDeviceDisconnect(thiz);
+                AppleMobileDeviceAPI.AMDeviceDisconnect(deviceHandle);
             }
             else
             {
