@@ -152,12 +152,12 @@ namespace ToolsHelper.Tool
                 ParentPid = (UInt32)objE["ParentProcessId"];
             }
 
-            Process processdada = null;
+            Process parentProcess = null;
             try
             {
                 // GetProcessById throws when no process has that id, and that exception is turned
                 // into a false result.
-                processdada = Process.GetProcessById((int)ParentPid);
+                parentProcess = Process.GetProcessById((int)ParentPid);
 
                 resultState = true;
 
@@ -170,14 +170,14 @@ namespace ToolsHelper.Tool
             if (resultState == true && resultState != null)
             {
                 // The calling process is never added, even when it is the parent.
-                if (processdada.Id != Process.GetCurrentProcess().Id)//防止自已瞎整
+                if (parentProcess.Id != Process.GetCurrentProcess().Id)//防止自已瞎整
                 {
-                    ProcessEntry aa = new ProcessEntry();
+                    ProcessEntry entry = new ProcessEntry();
                     // ".exe" is appended so the stored name matches the form used in WMI process
                     // names.
-                    aa.Processname = processdada.ProcessName + ".exe";
-                    aa.Pid = Convert.ToInt32(processdada.Id);
-                    processlist.Add(aa);
+                    entry.Processname = parentProcess.ProcessName + ".exe";
+                    entry.Pid = Convert.ToInt32(parentProcess.Id);
+                    processlist.Add(entry);
                 }
             }
             return resultState;
