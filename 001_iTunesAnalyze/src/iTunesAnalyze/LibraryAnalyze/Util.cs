@@ -77,7 +77,7 @@ namespace iTunesAnalyze.LibraryAnalyze
 
             foreach (byte b in libraryPersistentId)
             {
-                buffer.Append(String.Format("{0:X2}", (int)(b & 0xFF)));
+                buffer.Append(String.Format("{0:X2}", b & 0xFF));
             }
 
             return buffer.ToString();
