@@ -356,8 +356,7 @@ namespace ToolsHelper.Tool
 
         public static string GetAppDateFolderPath()
         {
-            string strTop = GetAPPDATAPath();
-            return strTop;
+            return GetAPPDATAPath();
         }
 
         public static string GetRegisterFolderPath()
@@ -1003,8 +1002,7 @@ namespace ToolsHelper.Tool
             byte[] buf = new byte[256];
             int[] i = { 256 };
             Win32API.GetUserName(buf, i);
-            string pscurUser = System.Text.Encoding.ASCII.GetString(buf).Trim(new char[] { '\0' });
-            return pscurUser;
+            return System.Text.Encoding.ASCII.GetString(buf).Trim(new char[] { '\0' });
         }
 
         //获取本机用户

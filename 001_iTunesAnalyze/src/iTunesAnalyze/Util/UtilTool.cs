@@ -306,8 +306,7 @@ namespace iTunesAnalyze.Util
         /// </summary>
         public static RegistryKey ReadExplorerRegistryKey()
         {
-            RegistryKey bKey = OpenRegistryPath(Registry.CurrentUser, @"\software\microsoft\windows\currentversion\explorer\shell folders");
-            return bKey;
+            return OpenRegistryPath(Registry.CurrentUser, @"\software\microsoft\windows\currentversion\explorer\shell folders");
         }
 
         /// <summary>

@@ -91,8 +91,7 @@ namespace iTunesAnalyze.iTunesLibCom
             {
                 return null;
             }
-            IITPlaylist currPlaylist = iplc[playlistName];
-            return currPlaylist;
+            return iplc[playlistName];
         }
 
         /// <summary>
