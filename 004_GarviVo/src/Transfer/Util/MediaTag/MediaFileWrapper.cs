@@ -206,8 +206,7 @@ namespace GarviVo.Transfer.Util.MediaTag
             ByteVector frameID = "uuid";
 
             #region 文件重定向
-            Int64 num1 = position;     
-            Ifile.Seek(num1, SeekOrigin.Begin);
+            Ifile.Seek(position, SeekOrigin.Begin);
 
             #endregion
 
