@@ -34,16 +34,16 @@ namespace GarviVo.Transfer.Util.MediaTag
         {
             
             string path = srcPath;
-            // Without a dot num1 is 0, and with a trailing dot it equals the length, so both leave
+            // Without a dot extensionStart is 0, and with a trailing dot it equals the length, so both leave
             // the extension empty and fall to the default case; for example "Song.M4A" gives
             // "m4a".
-            int num1 = path.LastIndexOf(".") + 1;
-            string text1 = "";
-            if ((num1 >= 1) && (num1 < path.Length))
+            int extensionStart = path.LastIndexOf(".") + 1;
+            string extension = "";
+            if ((extensionStart >= 1) && (extensionStart < path.Length))
             {
-                text1 = path.Substring(num1, path.Length - num1).ToLower(System.Globalization.CultureInfo.InvariantCulture);
+                extension = path.Substring(extensionStart, path.Length - extensionStart).ToLower(System.Globalization.CultureInfo.InvariantCulture);
             }
-            switch (text1)
+            switch (extension)
             {
                 case "m4v":
                 case "m4a":
@@ -213,38 +213,38 @@ namespace GarviVo.Transfer.Util.MediaTag
             byte[] data = new byte[32];
             Ifile.Read(data, 0, data.Length);
 
-            ByteVector v2 = new ByteVector(data);
+            ByteVector headerBytes = new ByteVector(data);
 
             int startOffset = 0;
             // Fewer than 8 bytes read means the file ended inside the header; the IOException
             // passes out of WrapperFileToLocal after the local stream is disposed.
-            if (v2.Count < (8 + startOffset))
+            if (headerBytes.Count < (8 + startOffset))
             {
                 throw new IOException("Not enough data in box header.");
             }
 
             result.headerSize = 8;
-            result.frameSize = v2.Mid(startOffset, 4).ToUInt();
-            result.frameType = v2.Mid(startOffset + 4, 4);
+            result.frameSize = headerBytes.Mid(startOffset, 4).ToUInt();
+            result.frameType = headerBytes.Mid(startOffset + 4, 4);
             if (result.frameSize == 1)
             {
-                if (v2.Count < (8 + startOffset))
+                if (headerBytes.Count < (8 + startOffset))
                 {
                     throw new IOException("Not enough data in box header.");
                 }
 
                 result.headerSize += 8;
-                result.frameSize = v2.Mid(startOffset, 8).ToULong();
+                result.frameSize = headerBytes.Mid(startOffset, 8).ToULong();
                 startOffset += 8;
             }
             if (result.frameType == frameID)
             {
-                if (v2.Count < (16 + startOffset))
+                if (headerBytes.Count < (16 + startOffset))
                 {
                     throw new IOException("Not enough data in box header.");
                 }
                 result.frameSize += 0x10;
-                result.extendedType = v2.Mid(startOffset, 0x10);
+                result.extendedType = headerBytes.Mid(startOffset, 0x10);
             }
             else
             {
@@ -260,13 +260,13 @@ namespace GarviVo.Transfer.Util.MediaTag
         /// </summary>
         public static uint ToUInt(byte[] data)
         {
-            uint num = 0x0;
-            int num2 = (data.Length > 4) ? 3 : (data.Length - 1);
-            for (int i = 0; i <= num2; i++)
+            uint result = 0x0;
+            int lastIndex = (data.Length > 4) ? 3 : (data.Length - 1);
+            for (int i = 0; i <= lastIndex; i++)
             {
-                num |= (data[i] & 0x7fu) << ((0x7 * (num2 - i)));
+                result |= (data[i] & 0x7fu) << ((0x7 * (lastIndex - i)));
             }
-            return num;
+            return result;
         }
 
     }
