@@ -112,13 +112,13 @@ namespace GarviVo
                                 this._athServiceInfo.kCFTypeDictionaryKeyCallBacks = DLLWrapper.GetFunctionAddress(handle, "kCFTypeDictionaryKeyCallBacks");
                                 this._athServiceInfo.kCFTypeDictionaryValueCallBacks = DLLWrapper.GetFunctionAddress(handle, "kCFTypeDictionaryValueCallBacks");
                                 DLLWrapper.FreeLibrary(handle);
-                                int num2 = 0;
+                                int status = 0;
                                 IntPtr hObject = (IntPtr)Marshal.ReadInt32(this._athServiceInfo.CFBoolean);
-                                num2 = iTunesAPI.ATHostConnectionSendPowerAssertion(this._athServiceInfo.ThreadValue, (void*)hObject);
-                                if (num2 == 0)
+                                status = iTunesAPI.ATHostConnectionSendPowerAssertion(this._athServiceInfo.ThreadValue, (void*)hObject);
+                                if (status == 0)
                                 {
-                                    num2 = iTunesAPI.ATHostConnectionRetain(this._athServiceInfo.ThreadValue);
-                                    if (num2 == 0)
+                                    status = iTunesAPI.ATHostConnectionRetain(this._athServiceInfo.ThreadValue);
+                                    if (status == 0)
                                     {
                                         void* mem = iTunesAPI.CFDictionaryCreateMutable(0, 0, this._athServiceInfo.kCFTypeDictionaryKeyCallBacks, this._athServiceInfo.kCFTypeDictionaryValueCallBacks);
                                         this._athServiceInfo.ComputerName = Environment.MachineName;
@@ -127,8 +127,8 @@ namespace GarviVo
                                         IntPtr value = iTunesAPI.CFArrayCreateMutable(0, 0, null);
                                         iTunesAPI.CFDictionarySetValue(mem, (void*)iTunesAPI.StringToCFString("SyncedDataclasses"), (void*)value);
                                         iTunesAPI.CFDictionarySetValue(mem, (void*)iTunesAPI.StringToCFString("Version"), (void*)iTunesAPI.StringToCFString(this._athServiceInfo.iTunesVer));
-                                        num2 = iTunesAPI.ATHostConnectionSendHostInfo(this._athServiceInfo.ThreadValue, mem);
-                                        if (num2 == 0)
+                                        status = iTunesAPI.ATHostConnectionSendHostInfo(this._athServiceInfo.ThreadValue, mem);
+                                        if (status == 0)
                                         {
                                             isSuccess = true;
                                         }
@@ -207,8 +207,8 @@ namespace GarviVo
                 {
                     messageDispatchEvent = this.messageDispatchHandler;
                     comparand = messageDispatchEvent;
-                    MessageDispatchHandle handle3 = (MessageDispatchHandle)Delegate.Combine(comparand, value);
-                    messageDispatchEvent = Interlocked.CompareExchange<MessageDispatchHandle>(ref this.messageDispatchHandler, handle3, comparand);
+                    MessageDispatchHandle combined = (MessageDispatchHandle)Delegate.Combine(comparand, value);
+                    messageDispatchEvent = Interlocked.CompareExchange<MessageDispatchHandle>(ref this.messageDispatchHandler, combined, comparand);
                 }
                 while (messageDispatchEvent != comparand);
             }
@@ -220,8 +220,8 @@ namespace GarviVo
                 {
                     messageDispatchEvent = this.messageDispatchHandler;
                     source = messageDispatchEvent;
-                    MessageDispatchHandle handle3 = (MessageDispatchHandle)Delegate.Remove(source, value);
-                    messageDispatchEvent = Interlocked.CompareExchange<MessageDispatchHandle>(ref this.messageDispatchHandler, handle3, source);
+                    MessageDispatchHandle remaining = (MessageDispatchHandle)Delegate.Remove(source, value);
+                    messageDispatchEvent = Interlocked.CompareExchange<MessageDispatchHandle>(ref this.messageDispatchHandler, remaining, source);
                 }
                 while (messageDispatchEvent != source);
             }
@@ -237,8 +237,8 @@ namespace GarviVo
                 {
                     sendSyncRequestEvent = this.sendSyncRequestHandler;
                     comparand = sendSyncRequestEvent;
-                    SendSyncRequestHandler handler3 = (SendSyncRequestHandler)Delegate.Combine(comparand, value);
-                    sendSyncRequestEvent = Interlocked.CompareExchange<SendSyncRequestHandler>(ref this.sendSyncRequestHandler, handler3, comparand);
+                    SendSyncRequestHandler combined = (SendSyncRequestHandler)Delegate.Combine(comparand, value);
+                    sendSyncRequestEvent = Interlocked.CompareExchange<SendSyncRequestHandler>(ref this.sendSyncRequestHandler, combined, comparand);
                 }
                 while (sendSyncRequestEvent != comparand);
             }
@@ -250,8 +250,8 @@ namespace GarviVo
                 {
                     sendSyncRequestEvent = this.sendSyncRequestHandler;
                     source = sendSyncRequestEvent;
-                    SendSyncRequestHandler handler3 = (SendSyncRequestHandler)Delegate.Remove(source, value);
-                    sendSyncRequestEvent = Interlocked.CompareExchange<SendSyncRequestHandler>(ref this.sendSyncRequestHandler, handler3, source);
+                    SendSyncRequestHandler remaining = (SendSyncRequestHandler)Delegate.Remove(source, value);
+                    sendSyncRequestEvent = Interlocked.CompareExchange<SendSyncRequestHandler>(ref this.sendSyncRequestHandler, remaining, source);
                 }
                 while (sendSyncRequestEvent != source);
             }
@@ -267,8 +267,8 @@ namespace GarviVo
                 {
                     sendMetadataSyncEvent = this.sendMetadataSyncHandler;
                     comparand = sendMetadataSyncEvent;
-                    SendMetadataSyncHandler handler3 = (SendMetadataSyncHandler)Delegate.Combine(comparand, value);
-                    sendMetadataSyncEvent = Interlocked.CompareExchange<SendMetadataSyncHandler>(ref this.sendMetadataSyncHandler, handler3, comparand);
+                    SendMetadataSyncHandler combined = (SendMetadataSyncHandler)Delegate.Combine(comparand, value);
+                    sendMetadataSyncEvent = Interlocked.CompareExchange<SendMetadataSyncHandler>(ref this.sendMetadataSyncHandler, combined, comparand);
                 }
                 while (sendMetadataSyncEvent != comparand);
             }
@@ -280,8 +280,8 @@ namespace GarviVo
                 {
                     sendMetadataSyncEvent = this.sendMetadataSyncHandler;
                     source = sendMetadataSyncEvent;
-                    SendMetadataSyncHandler handler3 = (SendMetadataSyncHandler)Delegate.Remove(source, value);
-                    sendMetadataSyncEvent = Interlocked.CompareExchange<SendMetadataSyncHandler>(ref this.sendMetadataSyncHandler, handler3, source);
+                    SendMetadataSyncHandler remaining = (SendMetadataSyncHandler)Delegate.Remove(source, value);
+                    sendMetadataSyncEvent = Interlocked.CompareExchange<SendMetadataSyncHandler>(ref this.sendMetadataSyncHandler, remaining, source);
                 }
                 while (sendMetadataSyncEvent != source);
             }
@@ -297,8 +297,8 @@ namespace GarviVo
                 {
                     transferMediaFileEvent = this.transferMediaFileHandler;
                     comparand = transferMediaFileEvent;
-                    TransferMediaFileHandler handler3 = (TransferMediaFileHandler)Delegate.Combine(comparand, value);
-                    transferMediaFileEvent = Interlocked.CompareExchange<TransferMediaFileHandler>(ref this.transferMediaFileHandler, handler3, comparand);
+                    TransferMediaFileHandler combined = (TransferMediaFileHandler)Delegate.Combine(comparand, value);
+                    transferMediaFileEvent = Interlocked.CompareExchange<TransferMediaFileHandler>(ref this.transferMediaFileHandler, combined, comparand);
                 }
                 while (transferMediaFileEvent != comparand);
             }
@@ -310,8 +310,8 @@ namespace GarviVo
                 {
                     transferMediaFileEvent = this.transferMediaFileHandler;
                     source = transferMediaFileEvent;
-                    TransferMediaFileHandler handler3 = (TransferMediaFileHandler)Delegate.Remove(source, value);
-                    transferMediaFileEvent = Interlocked.CompareExchange<TransferMediaFileHandler>(ref this.transferMediaFileHandler, handler3, source);
+                    TransferMediaFileHandler remaining = (TransferMediaFileHandler)Delegate.Remove(source, value);
+                    transferMediaFileEvent = Interlocked.CompareExchange<TransferMediaFileHandler>(ref this.transferMediaFileHandler, remaining, source);
                 }
                 while (transferMediaFileEvent != source);
             }
@@ -327,8 +327,8 @@ namespace GarviVo
                 {
                     transferMediaFileErrorEvent = this.transferMediaFileErrorHandler;
                     comparand = transferMediaFileErrorEvent;
-                    TransferMediaFileErrorHandler handler3 = (TransferMediaFileErrorHandler)Delegate.Combine(comparand, value);
-                    transferMediaFileErrorEvent = Interlocked.CompareExchange<TransferMediaFileErrorHandler>(ref this.transferMediaFileErrorHandler, handler3, comparand);
+                    TransferMediaFileErrorHandler combined = (TransferMediaFileErrorHandler)Delegate.Combine(comparand, value);
+                    transferMediaFileErrorEvent = Interlocked.CompareExchange<TransferMediaFileErrorHandler>(ref this.transferMediaFileErrorHandler, combined, comparand);
                 }
                 while (transferMediaFileErrorEvent != comparand);
             }
@@ -340,8 +340,8 @@ namespace GarviVo
                 {
                     transferMediaFileErrorEvent = this.transferMediaFileErrorHandler;
                     source = transferMediaFileErrorEvent;
-                    TransferMediaFileErrorHandler handler3 = (TransferMediaFileErrorHandler)Delegate.Remove(source, value);
-                    transferMediaFileErrorEvent = Interlocked.CompareExchange<TransferMediaFileErrorHandler>(ref this.transferMediaFileErrorHandler, handler3, source);
+                    TransferMediaFileErrorHandler remaining = (TransferMediaFileErrorHandler)Delegate.Remove(source, value);
+                    transferMediaFileErrorEvent = Interlocked.CompareExchange<TransferMediaFileErrorHandler>(ref this.transferMediaFileErrorHandler, remaining, source);
                 }
                 while (transferMediaFileErrorEvent != source);
             }
@@ -357,8 +357,8 @@ namespace GarviVo
                 {
                     syncCompleteEvent = this.syncCompleteHandler;
                     comparand = syncCompleteEvent;
-                    SyncCompleteHandler handler3 = (SyncCompleteHandler)Delegate.Combine(comparand, value);
-                    syncCompleteEvent = Interlocked.CompareExchange<SyncCompleteHandler>(ref this.syncCompleteHandler, handler3, comparand);
+                    SyncCompleteHandler combined = (SyncCompleteHandler)Delegate.Combine(comparand, value);
+                    syncCompleteEvent = Interlocked.CompareExchange<SyncCompleteHandler>(ref this.syncCompleteHandler, combined, comparand);
                 }
                 while (syncCompleteEvent != comparand);
             }
@@ -370,8 +370,8 @@ namespace GarviVo
                 {
                     syncCompleteEvent = this.syncCompleteHandler;
                     source = syncCompleteEvent;
-                    SyncCompleteHandler handler3 = (SyncCompleteHandler)Delegate.Remove(source, value);
-                    syncCompleteEvent = Interlocked.CompareExchange<SyncCompleteHandler>(ref this.syncCompleteHandler, handler3, source);
+                    SyncCompleteHandler remaining = (SyncCompleteHandler)Delegate.Remove(source, value);
+                    syncCompleteEvent = Interlocked.CompareExchange<SyncCompleteHandler>(ref this.syncCompleteHandler, remaining, source);
                 }
                 while (syncCompleteEvent != source);
             }
@@ -387,8 +387,8 @@ namespace GarviVo
                 {
                     syncFailedEvent = this.syncFailedHandler;
                     comparand = syncFailedEvent;
-                    SyncFailedHandler handler3 = (SyncFailedHandler)Delegate.Combine(comparand, value);
-                    syncFailedEvent = Interlocked.CompareExchange<SyncFailedHandler>(ref this.syncFailedHandler, handler3, comparand);
+                    SyncFailedHandler combined = (SyncFailedHandler)Delegate.Combine(comparand, value);
+                    syncFailedEvent = Interlocked.CompareExchange<SyncFailedHandler>(ref this.syncFailedHandler, combined, comparand);
                 }
                 while (syncFailedEvent != comparand);
             }
@@ -400,8 +400,8 @@ namespace GarviVo
                 {
                     syncFailedEvent = this.syncFailedHandler;
                     source = syncFailedEvent;
-                    SyncFailedHandler handler3 = (SyncFailedHandler)Delegate.Remove(source, value);
-                    syncFailedEvent = Interlocked.CompareExchange<SyncFailedHandler>(ref this.syncFailedHandler, handler3, source);
+                    SyncFailedHandler remaining = (SyncFailedHandler)Delegate.Remove(source, value);
+                    syncFailedEvent = Interlocked.CompareExchange<SyncFailedHandler>(ref this.syncFailedHandler, remaining, source);
                 }
                 while (syncFailedEvent != source);
             }
@@ -417,8 +417,8 @@ namespace GarviVo
                 {
                     syncAssetMetricsEvent = this.syncAssetMetricsHandler;
                     comparand = syncAssetMetricsEvent;
-                    SyncAssetMetricsHandler handler3 = (SyncAssetMetricsHandler)Delegate.Combine(comparand, value);
-                    syncAssetMetricsEvent = Interlocked.CompareExchange<SyncAssetMetricsHandler>(ref this.syncAssetMetricsHandler, handler3, comparand);
+                    SyncAssetMetricsHandler combined = (SyncAssetMetricsHandler)Delegate.Combine(comparand, value);
+                    syncAssetMetricsEvent = Interlocked.CompareExchange<SyncAssetMetricsHandler>(ref this.syncAssetMetricsHandler, combined, comparand);
                 }
                 while (syncAssetMetricsEvent != comparand);
             }
@@ -430,8 +430,8 @@ namespace GarviVo
                 {
                     syncAssetMetricsEvent = this.syncAssetMetricsHandler;
                     source = syncAssetMetricsEvent;
-                    SyncAssetMetricsHandler handler3 = (SyncAssetMetricsHandler)Delegate.Remove(source, value);
-                    syncAssetMetricsEvent = Interlocked.CompareExchange<SyncAssetMetricsHandler>(ref this.syncAssetMetricsHandler, handler3, source);
+                    SyncAssetMetricsHandler remaining = (SyncAssetMetricsHandler)Delegate.Remove(source, value);
+                    syncAssetMetricsEvent = Interlocked.CompareExchange<SyncAssetMetricsHandler>(ref this.syncAssetMetricsHandler, remaining, source);
                 }
                 while (syncAssetMetricsEvent != source);
             }
