@@ -194,10 +194,10 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     // Cancelled after loading the plist but before preparing: every input path is
                     // counted and recorded as ignored.
-                    foreach (string str2 in this.BooksArray)
+                    foreach (string bookPath in this.BooksArray)
                     {
                         this.ignoreCount++;
-                        books = Path.GetFileName(str2);
+                        books = Path.GetFileName(bookPath);
                         this.ResultList.MediaIgnoreCount++;
                         this.ResultList.RecordReult(books, ResultTypeEnum.Failed, "MSG_TranResult_Cancelled", new object[0]);
                     }
@@ -670,7 +670,7 @@ namespace GarviVo.Transfer.MediaTrans
                 string subPath = "";
                 foreach (DirectoryInfo dirInfo in subDirectories)
                 {
-                    bool flag = true;
+                    bool folderReady = true;
                     subPath = Path.Combine(DvicePath, dirInfo.Name);
                     try
                     {
@@ -683,9 +683,9 @@ namespace GarviVo.Transfer.MediaTrans
                     }
                     catch
                     {
-                        flag = false;
+                        folderReady = false;
                     }
-                    if (flag)
+                    if (folderReady)
                     {
                         this.CopyiBookToDevices(dirInfo.FullName, subPath);
                     }

@@ -298,7 +298,7 @@ namespace GarviVo.Transfer.MediaTrans
                 using (FileStream fileStream = File.OpenRead(source))
                 {
 
-                    using (FileStream stream2 = File.Create(destination))
+                    using (FileStream destinationStream = File.Create(destination))
                     {
                         byte[] buffer = new byte[FileCopyBufferSize];
                         OnFileCopyProgress(fileStream.Length, bytesTransferred, 0);
@@ -310,12 +310,12 @@ namespace GarviVo.Transfer.MediaTrans
                                 OnFileCopyProgress(fileStream.Length, bytesTransferred, count);
                                 break;
                             }
-                                stream2.Write(buffer, 0, count);
+                                destinationStream.Write(buffer, 0, count);
                                 bytesTransferred += count;
                                 OnFileCopyProgress(fileStream.Length, bytesTransferred, count);
                         }
-                        stream2.Dispose();
-                        stream2.Close();
+                        destinationStream.Dispose();
+                        destinationStream.Close();
                         fileStream.Dispose();
                         fileStream.Close();
                     }

@@ -661,10 +661,10 @@ namespace GarviVo.Transfer.Util
             {
                 FileStream fileStream = System.IO.File.OpenRead(mp3Path);
                 fileStream.Seek(0x14L, SeekOrigin.Begin);
-                int num = fileStream.ReadByte();
+                int encodingByte = fileStream.ReadByte();
                 fileStream.Close();
                 fileStream.Dispose();
-                ID3Encoding encodingType = (ID3Encoding)num;
+                ID3Encoding encodingType = (ID3Encoding)encodingByte;
                 switch (encodingType)
                 {
                     case ID3Encoding.IS_8859_1:
