@@ -488,7 +488,7 @@ namespace GarviVo.MessageManaager
                                             urlIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             urlLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
                                             urlvalue = multiObjectReader[ITEM_VALUE_KEY] == DBNull.Value ? "" : multiObjectReader[ITEM_VALUE_KEY].ToString();
-                                            total_pid = string.Format(sonItemKeyFormat,(int)proprtyType, (int)contactID, (int)urlIdentifier);
+                                            total_pid = string.Format(sonItemKeyFormat,proprtyType, contactID, urlIdentifier);
                                             urlItem[RECORD_ENTITY_NAME] = DOMAIN_URL;
                                             urlItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string urlItemType = null;
@@ -518,7 +518,7 @@ namespace GarviVo.MessageManaager
                                             relateNameIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             relateNameLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
                                             relateNamevalue = multiObjectReader[ITEM_VALUE_KEY] == DBNull.Value ? "" : multiObjectReader[ITEM_VALUE_KEY].ToString();
-                                            total_pid =  string.Format(sonItemKeyFormat,(int)proprtyType, (int)contactID, (int)relateNameIdentifier);
+                                            total_pid =  string.Format(sonItemKeyFormat,proprtyType, contactID, relateNameIdentifier);
                                             relateNameItem[RECORD_ENTITY_NAME] = DOMAIN_RELATED_NAME;
                                             relateNameItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string relateNameItemType = null;
@@ -550,7 +550,7 @@ namespace GarviVo.MessageManaager
                                             phoneNumIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             phoneNumLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
                                             phoneNumvalue = multiObjectReader[ITEM_VALUE_KEY] == DBNull.Value ? "" : multiObjectReader[ITEM_VALUE_KEY].ToString();
-                                            total_pid =  string.Format(sonItemKeyFormat,(int)proprtyType, (int)contactID, (int)phoneNumIdentifier);
+                                            total_pid =  string.Format(sonItemKeyFormat,proprtyType, contactID, phoneNumIdentifier);
                                             phoneNumItem[RECORD_ENTITY_NAME] = DOMAIN_PHONE_NUMBER;
                                             phoneNumItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string phoneNumItemType = "";
@@ -588,7 +588,7 @@ namespace GarviVo.MessageManaager
                                             emailIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             emailLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
                                             emailvalue = multiObjectReader[ITEM_VALUE_KEY] == DBNull.Value ? "" : multiObjectReader[ITEM_VALUE_KEY].ToString();
-                                            total_pid = string.Format(sonItemKeyFormat,(int)proprtyType, (int)contactID, (int)emailIdentifier);
+                                            total_pid = string.Format(sonItemKeyFormat,proprtyType, contactID, emailIdentifier);
                                             emailItem[RECORD_ENTITY_NAME] = DOMAIN_EMAIL_ADDRESS;
                                             emailItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string emailItemType = null;
@@ -619,7 +619,7 @@ namespace GarviVo.MessageManaager
                                             streetAddressUid = multiObjectReader["UID"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["UID"]);
                                             streetAddressIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             streetAddressLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
-                                            total_pid = string.Format(sonItemKeyFormat,(int) proprtyType, (int) contactID, (int) streetAddressIdentifier);
+                                            total_pid = string.Format(sonItemKeyFormat,proprtyType, contactID, streetAddressIdentifier);
                                             streetAddressItem[RECORD_ENTITY_NAME] = DOMAIN_STREET_ADDRESS;
                                             streetAddressItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string streetAddressItemType = null;
@@ -672,7 +672,7 @@ namespace GarviVo.MessageManaager
                                             dateIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             dateLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
                                             datevalue = multiObjectReader[ITEM_VALUE_KEY] == DBNull.Value ? "" : multiObjectReader[ITEM_VALUE_KEY].ToString();
-                                            total_pid = string.Format(sonItemKeyFormat, (int) proprtyType, (int) contactID, (int)dateIdentifier);
+                                            total_pid = string.Format(sonItemKeyFormat, proprtyType, contactID, dateIdentifier);
                                             dateItem[RECORD_ENTITY_NAME] = DOMAIN_DATE;
                                             dateItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string dateItemType = null;
@@ -710,7 +710,7 @@ namespace GarviVo.MessageManaager
                                             imUid = multiObjectReader["UID"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["UID"]);
                                             imIdentifier = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             imLabel = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
-                                            total_pid = string.Format(sonItemKeyFormat,  (int) proprtyType, (int) contactID, (int) imIdentifier);
+                                            total_pid = string.Format(sonItemKeyFormat,  proprtyType, contactID, imIdentifier);
                                             imItem[RECORD_ENTITY_NAME] = DOMAIN_IM;
                                             imItem[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string imItemType = null;
@@ -725,7 +725,7 @@ namespace GarviVo.MessageManaager
                                             imItem[ITEM_TYPE_KEY] = imItemType;
                                             using (System.Data.SQLite.SQLiteCommand cmdURL = new System.Data.SQLite.SQLiteCommand("select key,value from ABMultiValueEntry where parent_id=@parent_id", _addressBookConnection))
                                             {
-                                                cmdURL.Parameters.AddWithValue("@parent_id", (int) imUid);
+                                                cmdURL.Parameters.AddWithValue("@parent_id", imUid);
                                                 using (System.Data.SQLite.SQLiteDataReader reader = cmdURL.ExecuteReader())
                                                 {
                                                     while (reader.Read())
@@ -755,7 +755,7 @@ namespace GarviVo.MessageManaager
                                             urlUid = multiObjectReader["UID"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["UID"]);
                                             urlIdentifier1 = multiObjectReader["identifier"] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader["identifier"]);
                                             urlLabel1 = multiObjectReader[ITEM_LABEL_KEY] == DBNull.Value ? 0 : Convert.ToInt32(multiObjectReader[ITEM_LABEL_KEY]);
-                                            total_pid = string.Format(sonItemKeyFormat, (int) proprtyType, (int) contactID, (int)urlIdentifier1);
+                                            total_pid = string.Format(sonItemKeyFormat, proprtyType, contactID, urlIdentifier1);
                                             urlItem2[RECORD_ENTITY_NAME] = DOMAIN_URL;
                                             urlItem2[ITEM_CONTACT_KEY] = new List<object> { contactID.ToString() };
                                             string urlItemType2 = null;
@@ -770,7 +770,7 @@ namespace GarviVo.MessageManaager
                                             urlItem2[ITEM_TYPE_KEY] = urlItemType2;
                                             using (System.Data.SQLite.SQLiteCommand cmdURL = new System.Data.SQLite.SQLiteCommand("select key,value from ABMultiValueEntry where parent_id=@parent_id", _addressBookConnection))
                                             {
-                                                cmdURL.Parameters.AddWithValue("@parent_id", (int) urlUid);
+                                                cmdURL.Parameters.AddWithValue("@parent_id", urlUid);
                                                 using (System.Data.SQLite.SQLiteDataReader reader = cmdURL.ExecuteReader())
                                                 {
                                                     while (reader.Read())
@@ -1580,7 +1580,7 @@ namespace GarviVo.MessageManaager
                                             domaminContent[ITEM_CONTACT_KEY] = new List<object> { mainContactKey };
                                         }
                                     }
-                                    maxKey = string.Format(sonItemKeyFormat, (int)maxNum, mainContactKey, (int)tag);
+                                    maxKey = string.Format(sonItemKeyFormat, maxNum, mainContactKey, tag);
                                     domaminItem[maxKey] = domaminContent;
                                     tag++;
                                 }
@@ -1657,7 +1657,7 @@ namespace GarviVo.MessageManaager
                                         }
 
                                     }
-                                    maxKey = string.Format(sonItemKeyFormat, (int)maxNum, mainContactKey, (int)tag);
+                                    maxKey = string.Format(sonItemKeyFormat, maxNum, mainContactKey, tag);
                                     domaminMain[maxKey] = tttt;
 
                                     tag++;
@@ -2631,7 +2631,7 @@ namespace GarviVo.MessageManaager
                             }
                         }
                     }
-                    domainString = string.Format("{0}", (int)(this.increNum));
+                    domainString = string.Format("{0}", this.increNum);
                     this.increNum++;
                     postInsertMessage[domainString] = setDomaimMapItem;
                 }
@@ -2907,7 +2907,7 @@ namespace GarviVo.MessageManaager
                 List<string> orgkeyList = orgDomainMap.Keys.ToList();
                 foreach (string orgDomainMapItem in orgkeyList)
                 {
-                    string domainString = string.Format("{0}", (int)(this.increNum));
+                    string domainString = string.Format("{0}", this.increNum);
                     if (modifyDomainMap.ContainsKey(orgDomainMapItem))
                     {
                         //两方都有标志
@@ -2970,7 +2970,7 @@ namespace GarviVo.MessageManaager
                 {
                  foreach(KeyValuePair<string,object> insertItem in modifyDomainMap)
                  {
-                     string domainString2 = string.Format("{0}", (int)(this.increNum));
+                     string domainString2 = string.Format("{0}", this.increNum);
                      this.increNum++;
                      postInsertMessage[domainString2] = modifyDomainMap[insertItem.Key];
                  }
