@@ -567,7 +567,7 @@ namespace GarviVo
                 // When the file system has a provider, folders are listed through it after a cast
                 // to IPhone; a provider of any other type throws InvalidCastException here.
                 // Without a provider, the System.IO branch below is used.
-                List<IPhoneFileInfo> iPhoneFileInfoList = ((IPhone)iPod.FileSystem.GetProvider()).GetItemsInDirectory(backupRoot, DirectoryItems.Folders);
+                List<IPhoneFileInfo> iPhoneFileInfoList = iPod.FileSystem.GetProvider().GetItemsInDirectory(backupRoot, DirectoryItems.Folders);
                 string year = "";
                 if (iPhoneFileInfoList != null && iPhoneFileInfoList.Count() > 0)
                 {

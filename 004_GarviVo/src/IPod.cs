@@ -104,7 +104,7 @@ namespace GarviVo
                         _athServiceInfo.iTunesLibID = string.IsNullOrEmpty(iTunesVersion) ? "11.1.5.5" : iTunesVersion;
                         if (!(string.IsNullOrEmpty(AthServiceInfo.iTunesVer) || string.IsNullOrEmpty(AthServiceInfo.iTunesLibID)))
                         {
-                            this._athServiceInfo.ThreadValue = iTunesAPI.ATHostConnectionCreateWithLibrary((void*)iTunesAPI.StringToCFString(AthServiceInfo.iTunesLibID), (void*)iTunesAPI.StringToCFString(((IPhoneConnector.IPhone)this.FileSystem.GetProvider()).DeviceId), 0);
+                            this._athServiceInfo.ThreadValue = iTunesAPI.ATHostConnectionCreateWithLibrary((void*)iTunesAPI.StringToCFString(AthServiceInfo.iTunesLibID), (void*)iTunesAPI.StringToCFString(this.FileSystem.GetProvider().DeviceId), 0);
                             int handle = DLLWrapper.LoadLibrary("CoreFoundation.dll");
                             if (handle != 0)
                             {
@@ -1363,7 +1363,7 @@ namespace GarviVo
                         if (!DeviceInfoPtr.Equals(IntPtr.Zero))
                         {
                             IntPtr GrappaDataPtr = iTunesAPI.CFDictionaryGetValue((void*)DeviceInfoPtr, iTunesAPI.StringToCFString("Grappa"));
-                            IntPtr GrappaDataBytePtr = (IntPtr)iTunesAPI.CFDataGetBytePtr((void*)GrappaDataPtr);
+                            IntPtr GrappaDataBytePtr = iTunesAPI.CFDataGetBytePtr((void*)GrappaDataPtr);
                             byte[] grappaNoncedata = new byte[83];
                             Marshal.Copy(GrappaDataBytePtr, grappaNoncedata, 0, 83);
                             return grappaNoncedata;

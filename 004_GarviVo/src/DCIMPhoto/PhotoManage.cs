@@ -57,7 +57,7 @@ namespace GarviVo.DCIMPhoto
     {
       // The provider is read again on each call. If it is not an IPhone, the field is null and the
       // next call fails into the catch below.
-      this._iPhone = ipod.FileSystem.GetProvider() as IPhone;
+      this._iPhone = ipod.FileSystem.GetProvider();
       try
       {
         //read DCIM Folder

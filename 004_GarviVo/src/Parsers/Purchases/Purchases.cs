@@ -45,7 +45,7 @@ namespace GarviVo.Parsers.Purchases
             {
                 // The cast throws InvalidCastException if the provider is not an IPhone; this
                 // happens outside the per-file try, so it reaches the caller.
-                IPhone device = (IPhone)_iPod.FileSystem.GetProvider();
+                IPhone device = _iPod.FileSystem.GetProvider();
                 string purchasesInfoPath = Path.Combine(_iPod.FileSystem.DriveLetter, "Purchases/StorePurchasesInfo.plist");
                 if (_iPod.FileSystem.FileExists(purchasesInfoPath))
                 {
@@ -272,7 +272,7 @@ namespace GarviVo.Parsers.Purchases
         {
             if (_iPod.FileSystem.GetProvider() != null)
             {
-                IPhone device = (IPhone)_iPod.FileSystem.GetProvider();
+                IPhone device = _iPod.FileSystem.GetProvider();
                 string purchasesInfoPath = Path.Combine(_iPod.FileSystem.DriveLetter, "Purchases/StorePurchasesInfo.plist");
                 if (_iPod.FileSystem.FileExists(purchasesInfoPath))
                 {

@@ -35,7 +35,7 @@ namespace GarviVo.Parsers.SyncPlaylist
             // collected.
             if (_iPod.FileSystem.GetProvider() != null)
             {                
-                IPhoneConnector.IPhone device = (IPhoneConnector.IPhone)_iPod.FileSystem.GetProvider();
+                IPhoneConnector.IPhone device = _iPod.FileSystem.GetProvider();
                 List<IPhoneConnector.IPhoneFileInfo> files = device.GetItemsInDirectory(_iPod.FileSystem.ITunesFolderPath, DirectoryItems.Files);
 
                 foreach (IPhoneConnector.IPhoneFileInfo file in files)

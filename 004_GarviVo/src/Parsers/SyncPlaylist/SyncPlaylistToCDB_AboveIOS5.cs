@@ -32,7 +32,7 @@ namespace GarviVo.Parsers.SyncPlaylist
             if(_iPod.FileSystem.GetProvider()!=null)
             {
                 // The cast throws InvalidCastException if the provider is not an IPhone.
-                IPhone iphone = (IPhone)_iPod.FileSystem.GetProvider();
+                IPhone iphone = _iPod.FileSystem.GetProvider();
                 List<IPhoneFileInfo> pFileInfoList = iphone.GetItemsInDirectory(_iPod.FileSystem.ITunesFolderPath, DirectoryItems.Files);
                 foreach (IPhoneFileInfo pFileInfo in pFileInfoList)
                 {

@@ -30,7 +30,7 @@ namespace GarviVo.Transfer.MediaOperate
                 else
                     this.FileSystem = this.pod.FileSystem;
             }
-            iphone = FileSystem != null ? (IPhone)FileSystem.GetProvider() : null;
+            iphone = FileSystem != null ? FileSystem.GetProvider() : null;
         }
 
         protected override bool InitProcedure()

@@ -681,7 +681,7 @@ namespace GarviVo.Transfer.MediaTrans
                     {
                         string filePath = item.DBId + Path.GetExtension(item.FilePath);
                         string tempSavePath = Path.Combine(spod.Session.TempFilesPath, filePath);
-                        MediaFileWrapper.WrapperFileToLocal((IPhone)spod.FileSystem.GetProvider(),
+                        MediaFileWrapper.WrapperFileToLocal(spod.FileSystem.GetProvider(),
                                  System.IO.Path.Combine(spod.DriveLetter, item.FilePath), tempSavePath);
                         if (File.Exists(tempSavePath))
                         {

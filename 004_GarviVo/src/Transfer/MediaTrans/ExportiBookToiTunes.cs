@@ -376,7 +376,7 @@ namespace GarviVo.Transfer.MediaTrans
             // subfolders by calling back here for each one.
             if (!string.IsNullOrEmpty(bookPath))
             {
-                IPhone provider = pod.FileSystem.GetProvider() as IPhone;
+                IPhone provider = pod.FileSystem.GetProvider();
                 if (provider != null)
                 {
                     List<IPhoneFileInfo> phonFileInfo = provider.GetItemsInDirectory(bookPath, DirectoryItems.All);

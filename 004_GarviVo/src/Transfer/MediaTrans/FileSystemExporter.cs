@@ -80,7 +80,7 @@ namespace GarviVo.Transfer.MediaTrans
                 }
                 // The provider must be an IPhone, because names, sizes and directory listings all
                 // come from iphone rather than from FileSystem.
-                this.iphone = (IPhoneConnector.IPhone)FileSystem.GetProvider();
+                this.iphone = FileSystem.GetProvider();
             }
         }
 
