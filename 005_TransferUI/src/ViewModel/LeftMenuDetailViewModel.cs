@@ -779,8 +779,8 @@ namespace TransferUI.ViewModel
                         if (selectMediaTracks != null && selectMediaTracks.Count > 0)
                         {
                             long id = long.Parse(PlayListId);
-                            bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                            if (!flag2)
+                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                            if (!deviceExists)
                             {
                                 break;
                             }
@@ -816,8 +816,8 @@ namespace TransferUI.ViewModel
                                 if (selectPlaylistTracks != null && selectPlaylistTracks.Count > 0)
                                 {
                                     long id = long.Parse(PlayListId);
-                                    bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                    if (!flag2)
+                                    bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                    if (!deviceExists)
                                     {
                                         break;
                                     }
@@ -920,8 +920,8 @@ namespace TransferUI.ViewModel
                                             break;
                                         }
 
-                                        bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                        if (flag2)
+                                        bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                        if (deviceExists)
                                         {
                                             GarviVo.Transfer.MediaTrans.AbstractProgress BetweenDevice = null;
                                             ProgressView siDeviceTransfer = new ProgressView();
@@ -974,8 +974,8 @@ namespace TransferUI.ViewModel
                                             break;
                                         }
 
-                                        bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                        if (flag2)
+                                        bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                        if (deviceExists)
                                         {
                                             GarviVo.Transfer.MediaTrans.AbstractProgress BooksBetweenDevice = null;
                                             ProgressView siDeviceTransfer = new ProgressView();
@@ -1237,8 +1237,8 @@ namespace TransferUI.ViewModel
 
                                             GarviVo.Transfer.MediaTrans.AbstractProgress BetweenDevice = null;
 
-                                            bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                            if (flag2)
+                                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                            if (deviceExists)
                                             {
                                                 BetweenDevice = new BetweenDevices(this.IdentifyKey, didentify, selectPlaylistTracks
                                                     ,this.GetToNodes());
@@ -1686,8 +1686,8 @@ namespace TransferUI.ViewModel
 
                                     string convertPath = Settings.Default.ConvertCachePath.Trim();
                                     GarviVo.Transfer.MediaTrans.AbstractProgress addToPlaylist = null;
-                                    bool flag2 = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                    if (!flag2)
+                                    bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                    if (!deviceExists)
                                     {
                                         break;
                                     }
