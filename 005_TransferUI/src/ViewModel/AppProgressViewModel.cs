@@ -51,7 +51,7 @@ namespace TransferUI.ViewModel
 
         private ICommand _closeCommand = null;
 
-        private uint _closeWindowTimer = (uint)2;
+        private uint _closeWindowTimer = 2;
 
         private double _currentProrgess = 0.0;
 

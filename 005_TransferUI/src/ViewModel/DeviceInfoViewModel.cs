@@ -1498,7 +1498,7 @@ namespace TransferUI.ViewModel
             {
 
                 //系统空间大小
-                long SystemSpaceSize = (long)ipod.DeviceInfo.TotalSystemCapacity;
+                long SystemSpaceSize = ipod.DeviceInfo.TotalSystemCapacity;
                 //应用程序大小
                 long AppsBackupSize = 0;
 
@@ -1532,7 +1532,7 @@ namespace TransferUI.ViewModel
                 #region 设置panel宽度
                 if (ipod.DeviceInfo.IsIosDevice)
                 {
-                    AppsBackupSize = (long)ipod.DeviceInfo.MobileApplicationUsage;
+                    AppsBackupSize = ipod.DeviceInfo.MobileApplicationUsage;
                     OthersSize = DiskTotalCapacity  - SystemSpaceSize - AppsBackupSize - MusicTotalSize - MovieTotalSize - BooksTotalSize - FreeSize;
                     AppsSize = AppsBackupSize;
 

@@ -1440,7 +1440,7 @@ namespace TransferUI.ViewModel
                             if (voiceMemosViewModel.VoiceMemosDetailCollection != null)
                             {
                                 TotalItems = voiceMemosViewModel.VoiceMemosDetailCollection.Count;
-                                TotalSizes = (long)voiceMemosViewModel.VoiceMemosDetailCollection.Sum(v => v.Time);
+                                TotalSizes = voiceMemosViewModel.VoiceMemosDetailCollection.Sum(v => v.Time);
                                 TotalTimes = voiceMemosViewModel.VoiceMemosDetailCollection.Sum(v => v.Size);
                             }
                             TotalMediaInfo(TotalItems, TotalSizes, TotalTimes);
@@ -1920,7 +1920,7 @@ namespace TransferUI.ViewModel
                                         {
                                             //Calculator Total information
                                             int TotalItems = voiceVM.VoiceMemosDetailCollection.Count();
-                                            long TotalSizes = (long)voiceVM.VoiceMemosDetailCollection.Sum(v => v.Time);
+                                            long TotalSizes = voiceVM.VoiceMemosDetailCollection.Sum(v => v.Time);
                                             long TotalTimes = voiceVM.VoiceMemosDetailCollection.Sum(v => v.Size);
 
                                             this.TotalMediaInfo(TotalItems, TotalSizes, TotalTimes);

@@ -229,7 +229,7 @@ namespace TransferUI.ViewModel
                     if (mainwindowViewmodel != null)
                     {
                         int totalCount = VoiceMemosDetailCollection.Count;
-                        long totalSize = VoiceMemosDetailCollection.Sum(m => (long)m.Time);
+                        long totalSize = VoiceMemosDetailCollection.Sum(m => m.Time);
                         long totalTime = VoiceMemosDetailCollection.Sum(m => m.Size);
                         mainwindowViewmodel.TotalMediaInfo(totalCount, totalSize, totalTime, 1);
                     }
