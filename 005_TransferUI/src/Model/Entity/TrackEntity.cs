@@ -240,9 +240,9 @@ namespace TransferUI.Model.Entity
             {
                 if (MediaType.Podcast == MediaType
                      || MediaType.VideoPodcast == MediaType
-                     || 2097153 == (int)MediaType
-                     || 2097154 == (int)MediaType
-                     || 2097152 == (int)MediaType
+                     || MediaType.iTunesU == MediaType
+                     || MediaType.iTunesUVideo == MediaType
+                     || MediaType.iTunesUGroup == MediaType
                     )
                 {
                     if (_track.IsVideo)
