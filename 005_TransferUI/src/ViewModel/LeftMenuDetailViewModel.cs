@@ -1118,7 +1118,7 @@ namespace TransferUI.ViewModel
                                             Nodes mediatype = Nodes.SummaryShow;
                                             if (selectMenu != null && selectMenu.Count() > 0)
                                             {
-                                                if (selectMenu.First()._menuItem.Distinguishedkind == 18)
+                                                if (selectMenu.First()._menuItem.Distinguishedkind == (int)iTunesAnalyze.LibraryAnalyze.iTunesType.Apps)
                                                 {
                                                     mediatype = Nodes.Category_Applications;
                                                 }

@@ -560,7 +560,7 @@ namespace TransferUI.ViewModel
 				{
 					PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 				}
-				else if (playlist.Distinguishedkind == 5)//Ibooks
+				else if (playlist.Distinguishedkind == (int)iTunesType.Books)//Ibooks
 				{
 					PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 				}
@@ -595,15 +595,15 @@ namespace TransferUI.ViewModel
 		/// <param name="Lib">Library</param>
 		private void BindingPlayList(Library Lib)
 		{
-			List<Playlist> PlayInfoList = Lib.Playlists.FindAll(p => p.Distinguishedkind != 4
-															&& p.Distinguishedkind != 2
-															&& p.Distinguishedkind != 3
-															&& p.Distinguishedkind != 5
-															&& p.Distinguishedkind != 6
-															&& p.Distinguishedkind != 10
-															&& p.Distinguishedkind != 31
-															&& p.Distinguishedkind != 18
-															&& p.Distinguishedkind != 17);
+			List<Playlist> PlayInfoList = Lib.Playlists.FindAll(p => p.Distinguishedkind != (int)iTunesType.Music
+															&& p.Distinguishedkind != (int)iTunesType.Movie
+															&& p.Distinguishedkind != (int)iTunesType.TVShow
+															&& p.Distinguishedkind != (int)iTunesType.Books
+															&& p.Distinguishedkind != (int)iTunesType.Ring
+															&& p.Distinguishedkind != (int)iTunesType.Podcast
+															&& p.Distinguishedkind != (int)iTunesType.iTunesU
+															&& p.Distinguishedkind != (int)iTunesType.Apps
+															&& p.Distinguishedkind != (int)iTunesType.VoiceMemos);
 			if (PlayInfoList != null && PlayInfoList.Count > 0)
 			{
 				Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -715,14 +715,14 @@ namespace TransferUI.ViewModel
 			{
 				#region MenuItem Receive
 				List<Playlist> PlayInfoList = lib.Playlists;
-				List<Playlist> libraryPlaylist = PlayInfoList.FindAll(p => p.Distinguishedkind == 4
-													   || p.Distinguishedkind == 2
-													   || p.Distinguishedkind == 3
-													   || p.Distinguishedkind == 5
-													   || p.Distinguishedkind == 6
-													   || p.Distinguishedkind == 10
-													   || p.Distinguishedkind == 31
-													   || p.Distinguishedkind == 18);
+				List<Playlist> libraryPlaylist = PlayInfoList.FindAll(p => p.Distinguishedkind == (int)iTunesType.Music
+													   || p.Distinguishedkind == (int)iTunesType.Movie
+													   || p.Distinguishedkind == (int)iTunesType.TVShow
+													   || p.Distinguishedkind == (int)iTunesType.Books
+													   || p.Distinguishedkind == (int)iTunesType.Ring
+													   || p.Distinguishedkind == (int)iTunesType.Podcast
+													   || p.Distinguishedkind == (int)iTunesType.iTunesU
+													   || p.Distinguishedkind == (int)iTunesType.Apps);
 
 				List<Playlist> PlayOtherInfoList = libraryPlaylist.FindAll(p => p.Distinguishedkind < 5);
 				Playlist temp_iterm = null;
@@ -795,7 +795,7 @@ namespace TransferUI.ViewModel
 
 						if (PlaylistPersistentId == playlist.Playlistpersistentid)
 						{
-							if (playlist.Distinguishedkind == 5 && !IsAudiobook)
+							if (playlist.Distinguishedkind == (int)iTunesType.Books && !IsAudiobook)
 							{
 								menu.IsSelected = true;
 							}
@@ -803,7 +803,7 @@ namespace TransferUI.ViewModel
 							{
 								menu.IsSelected = true;
 							}
-							else if (playlist.Distinguishedkind != 8 && playlist.Distinguishedkind != 5)
+							else if (playlist.Distinguishedkind != 8 && playlist.Distinguishedkind != (int)iTunesType.Books)
 							{
 								menu.IsSelected = true;
 							}
@@ -886,22 +886,22 @@ namespace TransferUI.ViewModel
 		/// <returns></returns>
 		private void CreateMenuIcon(int Distinguishedkind, string menuname, ref string iconPath, ref string iconhoverPath)
 		{
-			if (Distinguishedkind == 4)
+			if (Distinguishedkind == (int)iTunesType.Music)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_Music");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_Music2");
 			}
-			else if (Distinguishedkind == 2)
+			else if (Distinguishedkind == (int)iTunesType.Movie)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_Movies");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_Movies2");
 			}
-			else if (Distinguishedkind == 3)
+			else if (Distinguishedkind == (int)iTunesType.TVShow)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_TVShow");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_TVShow2");
 			}
-			else if (Distinguishedkind == 5)
+			else if (Distinguishedkind == (int)iTunesType.Books)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_iBooks");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_iBooks2");
@@ -911,22 +911,22 @@ namespace TransferUI.ViewModel
 				iconPath = LanguageResManager.GetResourceValue("Image_Audiobook");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_Audiobook2");
 			}
-			else if (Distinguishedkind == 10)
+			else if (Distinguishedkind == (int)iTunesType.Podcast)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_PodCasts");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_PodCasts2");
 			}
-			else if (Distinguishedkind == 31)
+			else if (Distinguishedkind == (int)iTunesType.iTunesU)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_iTunesU");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_iTunesU2");
 			}
-			else if (Distinguishedkind == 6)
+			else if (Distinguishedkind == (int)iTunesType.Ring)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_Ringtone");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_Ringtone2");
 			}
-			else if (Distinguishedkind == 18)
+			else if (Distinguishedkind == (int)iTunesType.Apps)
 			{
 				iconPath = LanguageResManager.GetResourceValue("Image_Applications");
 				iconhoverPath = LanguageResManager.GetResourceValue("Image_Applications2");
@@ -942,7 +942,7 @@ namespace TransferUI.ViewModel
 			{
 				PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 			}
-			else if (5 == playlist.Distinguishedkind)//Ibooks
+			else if ((int)iTunesType.Books == playlist.Distinguishedkind)//Ibooks
 			{
 				PlayListTrack = TrackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook).Select(a => a.t).Distinct().ToList();
 			}
@@ -964,15 +964,15 @@ namespace TransferUI.ViewModel
 
 		private void iTunesMenuPlayListCount(Library lib, MainMenuEntity PlayListMenuItem)
 		{
-			List<Playlist> libraryPlaylist = lib.Playlists.FindAll(p => p.Distinguishedkind != 4
-												   && p.Distinguishedkind != 2
-												   && p.Distinguishedkind != 3
-												   && p.Distinguishedkind != 5
-												   && p.Distinguishedkind != 6
-												   && p.Distinguishedkind != 10
-												   && p.Distinguishedkind != 31
-												   && p.Distinguishedkind != 18
-												   && p.Distinguishedkind != 17);
+			List<Playlist> libraryPlaylist = lib.Playlists.FindAll(p => p.Distinguishedkind != (int)iTunesType.Music
+												   && p.Distinguishedkind != (int)iTunesType.Movie
+												   && p.Distinguishedkind != (int)iTunesType.TVShow
+												   && p.Distinguishedkind != (int)iTunesType.Books
+												   && p.Distinguishedkind != (int)iTunesType.Ring
+												   && p.Distinguishedkind != (int)iTunesType.Podcast
+												   && p.Distinguishedkind != (int)iTunesType.iTunesU
+												   && p.Distinguishedkind != (int)iTunesType.Apps
+												   && p.Distinguishedkind != (int)iTunesType.VoiceMemos);
 
 			if (libraryPlaylist != null && libraryPlaylist.Count > 0)
 			{
@@ -1057,7 +1057,7 @@ namespace TransferUI.ViewModel
 				{
 					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText.ToLower())).Select(a => a.t).Distinct().ToList();
 				}
-				else if (5 == playlist.Distinguishedkind)//Ibooks
+				else if ((int)iTunesType.Books == playlist.Distinguishedkind)//Ibooks
 				{
 					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText.ToLower())).Select(a => a.t).Distinct().ToList();
 				}
