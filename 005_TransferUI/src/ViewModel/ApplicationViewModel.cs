@@ -432,8 +432,7 @@ namespace TransferUI.ViewModel
         private AppRootPath GetApplicationRootInfo(string AppKey)
         {
             //所有应用文件详情
-            AppRootPath allFolder = _ipod.ApplicationManager.GetAppRootInfo(AppKey);
-            return allFolder;
+            return _ipod.ApplicationManager.GetAppRootInfo(AppKey);
         }
         
 

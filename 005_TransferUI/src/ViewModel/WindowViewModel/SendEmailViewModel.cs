@@ -1046,8 +1046,7 @@ namespace TransferUI.ViewModel.WindowViewModel
         /// </summary>
         private string GetRoamingCatalogue()
         {
-            string RootPath = CommonTools.GetAPPDATAPath();
-            return RootPath;
+            return CommonTools.GetAPPDATAPath();
         }
 
         /// <summary>
