@@ -515,8 +515,8 @@ namespace TransferUI.ViewModel
                                        break;
                                    }
 
-                                   bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                   if (flag)
+                                   bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                   if (deviceExists)
                                    {
                                        ProgressView exporterWindow = new ProgressView();
                                        string path = CommonTool.ExportDefaultiTunesPath();
@@ -580,8 +580,8 @@ namespace TransferUI.ViewModel
                                         break;
                                     }
 
-                                    bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                    if (flag)
+                                    bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                    if (deviceExists)
                                     {
                                         ProgressView exporterWindow = new ProgressView();
                                         string path = CommonTool.ExportDefaultiTunesPath();
@@ -638,8 +638,8 @@ namespace TransferUI.ViewModel
                                         
                                         if (ipod != null)
                                         {
-                                            bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                            if (flag)
+                                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                            if (deviceExists)
                                             {
                                                 AppProgressView appExportWindow = new AppProgressView();
                                                 string path = CommonTool.ExportDefaultiTunesPath();
@@ -1583,8 +1583,8 @@ namespace TransferUI.ViewModel
                                     return;
                                 }
 
-                                bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                if (!flag)
+                                bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                if (!deviceExists)
                                 {
                                     break;
                                 }
@@ -1942,8 +1942,8 @@ namespace TransferUI.ViewModel
 
                         if (tempRecordings != null && tempRecordings.Count > 0)
                         {
-                            bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                            if (flag)
+                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                            if (deviceExists)
                             {
                                 exporter = new RecordingExporter(this.IdentifyKey, tempRecordings, folderPath);
                                 progressViewModel = new ProgressViewModel(exporter, OperatingType.toPC, this.IdentifyKey, exportWindow);
@@ -1994,8 +1994,8 @@ namespace TransferUI.ViewModel
 
                         if (ipod != null)
                         {
-                            bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                            if (flag)
+                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                            if (deviceExists)
                             {
                                 AppConfigPlist appPlist = new AppConfigPlist(ipod);
                                 AppProgressView appExportWindow = new AppProgressView();
@@ -2037,8 +2037,8 @@ namespace TransferUI.ViewModel
                             return;
                         }
 
-                        bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                        if (flag)
+                        bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                        if (deviceExists)
                         {
                             exporter = new FileExporter(this.IdentifyKey, selectedPlaylistTracks, folderPath);
                             progressViewModel = new ProgressViewModel(exporter, OperatingType.toPC, this.IdentifyKey, exportWindow);
@@ -2114,8 +2114,8 @@ namespace TransferUI.ViewModel
                             if (!this.CheckOpenInformationWindow(this.IdentifyKey ,ShareViewModel.TransferType.Export))
                             {
                                 //Check Device
-                                bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                if (flag)
+                                bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                if (deviceExists)
                                 {
                                     exporter = new PhotoExporter(this.IdentifyKey, selectPhotoList, folderPath);
                                     progressViewModel = new ProgressViewModel(exporter, OperatingType.toPC, this.IdentifyKey, exportWindow);
@@ -2171,8 +2171,8 @@ namespace TransferUI.ViewModel
                                 return;
                             }
 
-                            bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                            if (flag)
+                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                            if (deviceExists)
                             {
                                 switch (this.MenuResKey)
                                 {
@@ -2274,8 +2274,8 @@ namespace TransferUI.ViewModel
                             if (!flagAirSync)
                                 break;
 
-                            bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                            if (flag)
+                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                            if (deviceExists)
                             {
                                 proceduer = new DeleteTrack(this.IdentifyKey, selectMediaTracks, CommonTool.ConvertNodesEnumByName(this.MenuResKey.ToString()));
                                 
@@ -2324,8 +2324,8 @@ namespace TransferUI.ViewModel
                                 appentryList.Add(ad._applicationEntry);
                             }
 
-                            bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                            if (!flag)
+                            bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                            if (!deviceExists)
                             {
                                 break;
                             }
@@ -2403,8 +2403,8 @@ namespace TransferUI.ViewModel
                                 if (!flagAirSync)
                                     break;
 
-                                bool flag = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
-                                if (flag)
+                                bool deviceExists = ToolsHelperView.IsDeviceExist(this.IdentifyKey);
+                                if (deviceExists)
                                 {
                                     if (pldetailviewmodel.IsMaster || pldetailviewmodel.IsPurchases)
                                     {
