@@ -443,7 +443,7 @@ namespace TransferUI.ViewModel
         {
             string messagerContent = LanguageResManager.GetResourceValue("MSG_Loading");
             MessageView refresh = new MessageView(true);
-            refresh.Owner = (MainWindow)MainViewManager.getInstence().MainWindowObject;
+            refresh.Owner = MainViewManager.getInstence().MainWindowObject;
             MessageViewModel msgViewModel = new MessageViewModel(messagerContent);
             msgViewModel.IsRefreshDate = true;
             msgViewModel.RefreshEvent += new MessageViewModel.RefreshEventHandler(messageviewmodel_RefreshEvent);

@@ -363,7 +363,7 @@ namespace TransferUI.ViewModel
                                         }
 
                                         importView = new ProgressView();
-                                        importView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        importView.Owner = MainViewManager.getInstence().MainWindowObject;
 
                                         List<TrackImportEntity> files = data.Select(f => new TrackImportEntity()
                                         {
@@ -418,7 +418,7 @@ namespace TransferUI.ViewModel
                                         importer = new BookFileImporter(this.IdentifyKey, data);
                                         progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.Import, this.IdentifyKey, importView);
                                         importView.DataContext = progressViewModel;
-                                        importView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        importView.Owner = MainViewManager.getInstence().MainWindowObject;
                                         importView.ShowDialog();
                                     }
                                     #endregion
@@ -441,7 +441,7 @@ namespace TransferUI.ViewModel
                                         GarviVo.Transfer.AppOperate.AbstractProgress importerApp = new AppInstall(this.IdentifyKey, data.ToList(), appviewmodel.ExportToPCType);
 
                                         AppProgressViewModel appProgressViewModel = new AppProgressViewModel(importerApp, appviewmodel, OperatingType.Import, this.IdentifyKey, appImportWindow);
-                                        appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject;
                                         appImportWindow.DataContext = appProgressViewModel;
                                         appImportWindow.ShowDialog();
                                     }
@@ -534,7 +534,7 @@ namespace TransferUI.ViewModel
                                        ProgressViewModel progressViewModel = new ProgressViewModel(exporter, OperatingType.toiTunes, this.IdentifyKey, exporterWindow);
                                        
                                        exporterWindow.DataContext = progressViewModel;
-                                       exporterWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                       exporterWindow.Owner = MainViewManager.getInstence().MainWindowObject;
                                        exporterWindow.ShowDialog();
                                    }
 
@@ -588,7 +588,7 @@ namespace TransferUI.ViewModel
                                         iTunesLibExporter exporter = new iTunesLibExporter(this.IdentifyKey, selectedPlaylistTracks, path);
                                         ProgressViewModel progressViewModel = new ProgressViewModel(exporter, OperatingType.toiTunes, this.IdentifyKey, exporterWindow);
                                         exporterWindow.DataContext = progressViewModel;
-                                        exporterWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        exporterWindow.Owner = MainViewManager.getInstence().MainWindowObject;
                                         exporterWindow.ShowDialog();
                                     }
 
@@ -646,7 +646,7 @@ namespace TransferUI.ViewModel
                                                 AppConfigPlist appPlist = new AppConfigPlist(ipod);
                                                 GarviVo.Transfer.AppOperate.AbstractProgress AppExporterToiTunes = new ExportAppToiTunes(this.IdentifyKey, appentryList, path, appPlist.AppExportToiTunesType);
                                                 AppProgressViewModel appProgressViewModel = new AppProgressViewModel(AppExporterToiTunes, null, OperatingType.toiTunes, this.IdentifyKey, appExportWindow);
-                                                appExportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                                appExportWindow.Owner = MainViewManager.getInstence().MainWindowObject;
                                                 appExportWindow.DataContext = appProgressViewModel;
                                                 appExportWindow.ShowDialog();
                                             }
@@ -708,7 +708,7 @@ namespace TransferUI.ViewModel
                                             PhotoExporter exporter = new PhotoExporter(this.IdentifyKey, selectPhotoList, path, "toItunes", itunesCOM);
                                             ProgressViewModel progressViewModel = new ProgressViewModel(exporter, OperatingType.toPC, this.IdentifyKey, exporterWindow);
                                             exporterWindow.DataContext = progressViewModel;
-                                            exporterWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                            exporterWindow.Owner = MainViewManager.getInstence().MainWindowObject;
                                             exporterWindow.ShowDialog();
                                         }
                                         else
@@ -788,7 +788,7 @@ namespace TransferUI.ViewModel
                             AbstractProcedure proceduer = new AddTrackToList(this.IdentifyKey, selectMediaTracks, id);
                             ProcedureViewModel pvModel = new ProcedureViewModel(proceduer, mediaDataContext, procedureView);
                             procedureView.DataContext = pvModel;
-                            procedureView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                            procedureView.Owner = MainViewManager.getInstence().MainWindowObject;
                             procedureView.ShowDialog();
                         }
                         else
@@ -825,7 +825,7 @@ namespace TransferUI.ViewModel
                                     AbstractProcedure proceduer = new AddTrackToList(this.IdentifyKey, selectPlaylistTracks, id);
                                     ProcedureViewModel pvModel = new ProcedureViewModel(proceduer, plpDataContext, procedureView);
                                     procedureView.DataContext = pvModel;
-                                    procedureView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                    procedureView.Owner = MainViewManager.getInstence().MainWindowObject;
                                     procedureView.ShowDialog();
                                 }
                                 else
@@ -931,7 +931,7 @@ namespace TransferUI.ViewModel
                                             ProgressViewModel siDeviceViewModel = new ProgressViewModel(BetweenDevice, this.GetMediaViewModel(didentify), OperatingType.toDevice, this.IdentifyKey, didentify, siDeviceTransfer);
                                             
                                             siDeviceTransfer.DataContext = siDeviceViewModel;
-                                            siDeviceTransfer.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                            siDeviceTransfer.Owner = MainViewManager.getInstence().MainWindowObject;
                                             siDeviceTransfer.ShowDialog();
                                         }
 
@@ -985,7 +985,7 @@ namespace TransferUI.ViewModel
                                             ProgressViewModel siDeviceViewModel = new ProgressViewModel(BooksBetweenDevice, this.GetMediaViewModel(didentify), OperatingType.toDevice, this.IdentifyKey, didentify, siDeviceTransfer);
                                             
                                             siDeviceTransfer.DataContext = siDeviceViewModel;
-                                            siDeviceTransfer.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                            siDeviceTransfer.Owner = MainViewManager.getInstence().MainWindowObject;
                                             siDeviceTransfer.ShowDialog();
                                         }
 
@@ -1059,7 +1059,7 @@ namespace TransferUI.ViewModel
                                                 ProgressView importView = new ProgressView();
                                                 ProgressViewModel progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.toDevice, this.IdentifyKey, didentify, importView);
                                                 importView.DataContext = progressViewModel;
-                                                importView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                                importView.Owner = MainViewManager.getInstence().MainWindowObject;
                                                 importView.ShowDialog();
                                             }
                                             else
@@ -1067,7 +1067,7 @@ namespace TransferUI.ViewModel
                                                 string strTips = string.Format(LanguageResManager.GetResourceValue("MSG_IMP_Device_Supported_Media"), ipod.DeviceInfo.DeviceName, "iBook");
                                                 new TipWindow(TipType.Tip, strTips)
                                                 {
-                                                    Owner = MainViewManager.getInstence().MainWindowObject as Window
+                                                    Owner = MainViewManager.getInstence().MainWindowObject
                                                 }.ShowDialog();
                                             }
                                         }
@@ -1186,7 +1186,7 @@ namespace TransferUI.ViewModel
                                                 GarviVo.Transfer.AppOperate.AbstractProgress AppExporterBetweenPad = new AppBetweenPodInstall(this.IdentifyKey, didentify, appentryList, appPlist.AppExportToDeviceType);
                                                 AppProgressViewModel progressViewModel = new AppProgressViewModel(AppExporterBetweenPad, appviewmodel,
                                                     OperatingType.toDevice, this.IdentifyKey, didentify, AppImporter);
-                                                AppImporter.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                                AppImporter.Owner = MainViewManager.getInstence().MainWindowObject;
                                                 AppImporter.DataContext = progressViewModel;
                                                 AppImporter.ShowDialog();
 
@@ -1245,7 +1245,7 @@ namespace TransferUI.ViewModel
                                                 ProgressView siDeviceTransfer = new ProgressView();
                                                 ProgressViewModel siDeviceViewModel = new ProgressViewModel(BetweenDevice, this.GetMediaViewModel(didentify), OperatingType.toDevice, this.IdentifyKey, didentify, siDeviceTransfer);
                                                 siDeviceTransfer.DataContext = siDeviceViewModel;
-                                                siDeviceTransfer.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                                siDeviceTransfer.Owner = MainViewManager.getInstence().MainWindowObject;
                                                 siDeviceTransfer.ShowDialog();
                                             }
 
@@ -1315,7 +1315,7 @@ namespace TransferUI.ViewModel
                     transfer = new iTunesToDevice(dInfinity, tempTracks, null, false, convPath);
                     teransViewModel = new ProgressViewModel(transfer, this.GetMediaViewModel(dInfinity), OperatingType.toDevice, "", dInfinity, progress);
                     progress.DataContext = teransViewModel;
-                    progress.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                    progress.Owner = MainViewManager.getInstence().MainWindowObject;
                     progress.ShowDialog();
                 }
                 else
@@ -1340,7 +1340,7 @@ namespace TransferUI.ViewModel
                         GarviVo.Transfer.AppOperate.AbstractProgress AppImportBetweenPad = new AppInstall(dInfinity, files, appviewmodel.ExportToPCType);
                         AppProgressViewModel progressViewModel = new AppProgressViewModel(AppImportBetweenPad, appviewmodel,
                             OperatingType.toDevice, "", dInfinity, AppImporter);
-                        AppImporter.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                        AppImporter.Owner = MainViewManager.getInstence().MainWindowObject;
                         AppImporter.DataContext = progressViewModel;
                         AppImporter.ShowDialog();
                     }
@@ -1552,7 +1552,7 @@ namespace TransferUI.ViewModel
 
                                 progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.Import, this.IdentifyKey, importView);
                                 importView.DataContext = progressViewModel;
-                                importView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                importView.Owner = MainViewManager.getInstence().MainWindowObject;
                                 importView.ShowDialog();
                             }
                         }
@@ -1592,7 +1592,7 @@ namespace TransferUI.ViewModel
                                 importer = new BookFileImporter(this.IdentifyKey, data);
                                 progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.Import, this.IdentifyKey, importView);
                                 importView.DataContext = progressViewModel;
-                                importView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                importView.Owner = MainViewManager.getInstence().MainWindowObject;
 
                                 importView.ShowDialog();
                             }
@@ -1638,7 +1638,7 @@ namespace TransferUI.ViewModel
 
                                     GarviVo.Transfer.AppOperate.AbstractProgress appImporter = new AppInstall(this.IdentifyKey, data.ToList(), ArchiveTypeEnum.ARCHIVE_TYPE_IPA);
                                     AppProgressViewModel appProgressViewModel = new AppProgressViewModel(appImporter, appviewmodel, OperatingType.Import, this.IdentifyKey, appImportWindow);
-                                    appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                    appImportWindow.Owner = MainViewManager.getInstence().MainWindowObject;
                                     appImportWindow.DataContext = appProgressViewModel;
                                     appImportWindow.ShowDialog();
                                 }
@@ -1719,7 +1719,7 @@ namespace TransferUI.ViewModel
                                     ProgressView progress = new ProgressView();
                                     ProgressViewModel viewmodel = new ProgressViewModel(addToPlaylist, playlistviewmodel, OperatingType.Import, this.IdentifyKey, progress, true);
                                     progress.DataContext = viewmodel;
-                                    progress.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                    progress.Owner = MainViewManager.getInstence().MainWindowObject;
                                     progress.ShowDialog();
                                 }
                             }
@@ -1876,7 +1876,7 @@ namespace TransferUI.ViewModel
                                         progressViewModel = new ProgressViewModel(importer, this.GetMediaViewModel(), OperatingType.Import, this.IdentifyKey, importView);
 
                                         importView.DataContext = progressViewModel;
-                                        importView.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        importView.Owner = MainViewManager.getInstence().MainWindowObject;
                                         importView.ShowDialog();
                                     }
                                 }
@@ -1931,7 +1931,7 @@ namespace TransferUI.ViewModel
                                 string TipMsg = LanguageResManager.GetResourceValue("MSG_VoiceM_Cannot_Export");
                                 new TipWindow(TipType.Tip, TipMsg) 
                                 {
-                                    Owner = MainViewManager.getInstence().MainWindowObject as Window
+                                    Owner = MainViewManager.getInstence().MainWindowObject
                                 }.ShowDialog();
                                 tempRecordings.Clear();
                                 break;
@@ -2282,7 +2282,7 @@ namespace TransferUI.ViewModel
                                 deleteProcedureViewModel = new ProcedureViewModel(proceduer, mediaDataContext, deleteProcedure);
 
                                 deleteProcedure.DataContext = deleteProcedureViewModel;
-                                deleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                deleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject;
                                 deleteProcedure.ShowDialog();
                             }
                         }
@@ -2334,7 +2334,7 @@ namespace TransferUI.ViewModel
                             GarviVo.Transfer.AppOperate.AbstractProgress appRemover = new AppRemove(this.IdentifyKey, appentryList);
                             AppProgressViewModel appProgressViewModel = new AppProgressViewModel(appRemover, appviewmodel,
                                 OperatingType.Import, this.IdentifyKey, appDeleteProcedure);
-                            appDeleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                            appDeleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject;
                             appDeleteProcedure.DataContext = appProgressViewModel;
                             appDeleteProcedure.ShowDialog();
                         }
@@ -2411,7 +2411,7 @@ namespace TransferUI.ViewModel
                                         proceduer = new DeleteTrack(this.IdentifyKey, selectPlaylistTracks, CommonTool.ConvertNodesEnumByName(this.MenuResKey.ToString()));
                                         deleteProcedureViewModel = new ProcedureViewModel(proceduer, plpDataContext, true, deleteProcedure);
                                         deleteProcedure.DataContext = deleteProcedureViewModel;
-                                        deleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        deleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject;
                                         deleteProcedure.ShowDialog();
                                         break;
                                     }
@@ -2420,7 +2420,7 @@ namespace TransferUI.ViewModel
                                         proceduer = new RemoveTrackFromList(this.IdentifyKey, selectPlaylistTracks, pldetailviewmodel.Id);
                                         deleteProcedureViewModel = new ProcedureViewModel(proceduer, plpDataContext, deleteProcedure);
                                         deleteProcedure.DataContext = deleteProcedureViewModel;
-                                        deleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+                                        deleteProcedure.Owner = MainViewManager.getInstence().MainWindowObject;
                                         deleteProcedure.ShowDialog();
                                         break;
                                     }
@@ -2516,7 +2516,7 @@ namespace TransferUI.ViewModel
             ToDeviceWindow todeviceview = new ToDeviceWindow();
             ToDeviceSelectViewModel todevicemodel = new ToDeviceSelectViewModel(DevicesIdentityList, todeviceview);
             todeviceview.DataContext = todevicemodel;
-            todeviceview.Owner = MainViewManager.getInstence().MainWindowObject as Window;
+            todeviceview.Owner = MainViewManager.getInstence().MainWindowObject;
             if (todevicemodel.IsTwoDevices)
             {
                 todeviceview.ShowDialog();
