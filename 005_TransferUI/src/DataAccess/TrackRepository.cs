@@ -244,10 +244,11 @@ namespace TransferUI.DataAccess
 
            else
            {
+               searchText = searchText.ToLower();
                SelectedList = _playListMediaList.FindAll(t => t.MediaType != MediaType.Books
                                       && t.MediaType != MediaType.Ringtone
                                       && t.MediaType != MediaType.PDFBooks
-                                      &&t.Title.ToLower().Contains(searchText.ToLower()));
+                                      &&t.Title.ToLower().Contains(searchText));
            }
            if (SelectedList != null && SelectedList.Count > 0)
            {

@@ -1410,7 +1410,7 @@ namespace TransferUI.ViewModel
                 _trackRepository = TrackRepository.CreateInstence();
                 _trackRepository.QueryMediaOrPlayList(this._identifyKey, this._selectType, false);
             }
-            searchText = searchText.Trim();
+            searchText = searchText.Trim().ToLower();
             if (string.IsNullOrEmpty(searchText))
             {
                 if (this._trackRepository.TrackEnittyList == null || AllSelectTracks.Count != this._trackRepository.TrackEnittyList.Count)
@@ -1422,7 +1422,7 @@ namespace TransferUI.ViewModel
             else
             {
                 List<TrackEntity> trackentitys =
-                    this._trackRepository.TrackEnittyList.FindAll(t => t.Title.ToLower().Contains(searchText.ToLower()));
+                    this._trackRepository.TrackEnittyList.FindAll(t => t.Title.ToLower().Contains(searchText));
                 if (trackentitys != null && trackentitys.Count() > 0)
                 {
                     AllSelectTracks.Clear();

@@ -432,6 +432,7 @@ namespace TransferUI.ViewModel
 			}
 			else
 			{
+				searchText = searchText.ToLower();
 				if (string.IsNullOrEmpty(_tempPersisten))
 				{
 					SearchAllMediaList(searchText, TrackList);
@@ -1024,7 +1025,7 @@ namespace TransferUI.ViewModel
 
 		private void SearchAllMediaList(string searchText, List<Track> TrackList)
 		{
-			List<Track> iTunesMediaList = TrackList.FindAll(t => t.Name.ToLower().Contains(searchText.ToLower()) && t.IsMediaFile);
+			List<Track> iTunesMediaList = TrackList.FindAll(t => t.Name.ToLower().Contains(searchText) && t.IsMediaFile);
 			GetMediaList(iTunesMediaList);
 		}
 
@@ -1055,15 +1056,15 @@ namespace TransferUI.ViewModel
 				List<Track> PlayListTrack = null;
 				if (IsAudiobook)
 				{
-					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText.ToLower())).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType == ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
 				}
 				else if ((int)iTunesType.Books == playlist.Distinguishedkind)//Ibooks
 				{
-					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText.ToLower())).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.MediaType != ItlMediaType.Audiobook && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
 				}
 				else
 				{
-					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.Name.ToLower().Contains(searchText.ToLower())).Select(a => a.t).Distinct().ToList();
+					PlayListTrack = trackList.SelectMany(t => Items, (t, p) => new { t, p }).Where(a => a.t.Trackid == a.p && !string.IsNullOrEmpty(a.t.Kind) && a.t.Name.ToLower().Contains(searchText)).Select(a => a.t).Distinct().ToList();
 				}
 
 				Application.Current.Dispatcher.Invoke(new Action(() =>
