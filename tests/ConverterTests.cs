@@ -19,9 +19,7 @@ namespace Tests
         public void SongImportedAsRingtoneBecomesA40SecondAacM4r()
         {
             string folder = Path.Combine(Path.GetTempPath(), "conv" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string song = Path.Combine(folder, "song.mp3");
-            Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -f lavfi -i sine=duration=50 -ab 128k \"" + song + "\"") { UseShellExecute = false }).WaitForExit();
+            string song = Make(Path.Combine(folder, "song.mp3"), "sine=duration=50 -ab 128k");
 
             MediaConverter converter = MediaConverter.getInstence();
             converter.ReInit();
@@ -45,8 +43,7 @@ namespace Tests
             string first = Path.Combine(folder, "a", "song.mp3"), second = Path.Combine(folder, "b", "song.mp3");
             foreach (string song in new[] { first, second })
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(song));
-                Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -f lavfi -i sine=duration=50 -ab 128k \"" + song + "\"") { UseShellExecute = false }).WaitForExit();
+                Make(song, "sine=duration=50 -ab 128k");
             }
 
             MediaConverter converter = MediaConverter.getInstence();
@@ -75,14 +72,20 @@ namespace Tests
         public void SilentH264VideoIsProbedAsH264Video()
         {
             string folder = Path.Combine(Path.GetTempPath(), "conv" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string video = Path.Combine(folder, "clip.mp4");
-            Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -f lavfi -i testsrc=duration=2:size=320x240 -c:v libx264 \"" + video + "\"") { UseShellExecute = false }).WaitForExit();
+            string video = Make(Path.Combine(folder, "clip.mp4"), "testsrc=duration=2:size=320x240 -c:v libx264");
 
             MediaFile probed = MediaInfoTool.getInstence().GetMediaInfo(video);
             Assert.Equal(MediaTypeEnum.Video, probed.MediaType);
             Assert.Equal(MediaFormatEnum.H264, probed.VideoFormat);
             Assert.Equal("1.333:1", probed.DAR);
+        }
+
+        /// <summary>A media file that ffmpeg makes from the lavfi source and output options given, in a new folder.</summary>
+        private static string Make(string file, string source)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -f lavfi -i " + source + " \"" + file + "\"") { UseShellExecute = false }).WaitForExit();
+            return file;
         }
     }
 }
