@@ -330,6 +330,18 @@ public class MediaJobsTests
         Assert.Equal("Library Tune", onDevice.Title);
         Assert.True(onDevice.FileIsExist);
 
+        // a library H.264 clip, which a 3GS takes only converted: the converted file is what lands on it, once
+        string clip = Path.Combine(Root, "Library Clip.mp4");
+        Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -y -f lavfi -i testsrc=duration=1:size=320x240 -c:v libx264 \"" + clip + "\"") { UseShellExecute = false }).WaitForExit();
+        iTunesAppClass.getInstence().ImportFilesToLibrary(new List<UnitFileEntity> { new UnitFileEntity { FileaPth = clip, TrackName = "Library Clip" } }, false, ref added, out done, DateTime.Now.AddMinutes(-1));
+        picked = new ParseLibrary().parse(new FileInfo(UtilTool.GetiTunesLibraryItlFilePath())).Tracks.Where(t => t.Name.StartsWith("Library ")).ToList();
+        Plug("JOB-CONVERT");
+        Assert.Equal(new[] { 2, 0, 0, 0 }, Run(new iTunesToDevice("JOB-CONVERT", picked, null, false, Path.Combine(Root, "convert"))));
+        List<Track> landed = StandinDevices.Reload("JOB-CONVERT").Tracks.OrderBy(t => t.Title).ToList();
+        Assert.Equal(new[] { "Library Clip", "Library Tune" }, landed.Select(t => t.Title));
+        Assert.All(landed, t => Assert.True(File.Exists(StandinDevices.Afc("JOB-CONVERT", t.FilePath))));
+        Assert.NotEqual(File.ReadAllBytes(clip), File.ReadAllBytes(StandinDevices.Afc("JOB-CONVERT", landed[0].FilePath)));
+
         var messages = new List<string>();
         var refused = new iTunesToDevice("NO-SUCH-DEVICE", picked, null, false, Path.Combine(Root, "convert"));
         Assert.Equal(new[] { 0, 0, 0, 0 }, Run(refused, messages));

@@ -85,7 +85,7 @@ namespace GarviVo.Transfer.MediaTrans
             this.iTunesTrackList = track;
             if (((this.iTunesTrackList != null) && (this.iTunesTrackList.Count > 0)) && (this.pod != null))
             {
-                this.configPlist = new ConfigPlist(this.pod);
+                this.fh = this.configPlist = new ConfigPlist(this.pod);
                 this.TotalItem = this.iTunesTrackList.Count<SourceTrack>();
                 List<Track> createCompleteTrackList = this.PrepareTrack(false);
                 if (this.mediaConv.ConvertDescrQueue.Length > 0)
@@ -98,11 +98,11 @@ namespace GarviVo.Transfer.MediaTrans
                         this._importEntityList = (from f in this.OutputFileArr select new TrackImportEntity() { FilePath = f, IsVideo = false, MediaTypeInt = 0 }).ToList<TrackImportEntity>();
                         if ((this._importEntityList != null) && (this._importEntityList.Count > 0))
                         {
-                            createCompleteTrackList.AddRange(this.PrepareTrack(true));
+                            createCompleteTrackList.AddRange(base.PrepareTrack(true));
                         }
                         else
                         {
-                            createCompleteTrackList = this.PrepareTrack(true);
+                            createCompleteTrackList = base.PrepareTrack(true);
                         }
                     }
                 }
