@@ -199,12 +199,24 @@ public class BookPhotoTests
         {
             Write(Path.Combine(afc, "Recordings/20120101 120000.m4a"), "first memo");
             Write(Path.Combine(afc, "Recordings/20120102 120000.m4a"), "second memo");
-            StandinDevices.Sql(Path.Combine(afc, "Recordings/Recordings.db"),
+            string db = Path.Combine(afc, "Recordings/Recordings.db");
+            StandinDevices.Sql(db, "pragma journal_mode = WAL;" +
                 "create table ZRECORDING (Z_PK integer primary key, Z_ENT, ZCUSTOMLABEL, ZPATH, ZDURATION, ZDATE);" +
-                "create table Z_PRIMARYKEY (Z_ENT, Z_NAME, Z_SUPER, Z_MAX);" +
-                "insert into Z_PRIMARYKEY values (1, 'Recording', 0, 2);" +
-                "insert into ZRECORDING values (1, 1, 'Lecture', '/var/mobile/Media/Recordings/20120101 120000.m4a', 12.5, 347198400);" +
-                "insert into ZRECORDING values (2, 1, null, '/var/mobile/Media/Recordings/20120102 120000.m4a', 3, null)");
+                "create table Z_PRIMARYKEY (Z_ENT, Z_NAME, Z_SUPER, Z_MAX)");
+            // the rows are still in the phone's write-ahead log, not yet checkpointed into the database file
+            string main = Path.GetTempFileName(), wal = Path.GetTempFileName();
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + db + ";Version=3;"))
+            {
+                c.Open();
+                new System.Data.SQLite.SQLiteCommand("pragma wal_autocheckpoint = 0;" +
+                    "insert into Z_PRIMARYKEY values (1, 'Recording', 0, 2);" +
+                    "insert into ZRECORDING values (1, 1, 'Lecture', '/var/mobile/Media/Recordings/20120101 120000.m4a', 12.5, 347198400);" +
+                    "insert into ZRECORDING values (2, 1, null, '/var/mobile/Media/Recordings/20120102 120000.m4a', 3, null)", c).ExecuteNonQuery();
+                File.Copy(db, main, true);
+                File.Copy(db + "-wal", wal, true);
+            }
+            File.Copy(main, db, true);
+            File.Copy(wal, db + "-wal", true);
         });
         Assert.True(pod.IsExistRecordDB());
         var memos = pod.RecordingList();

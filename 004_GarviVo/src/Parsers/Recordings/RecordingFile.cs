@@ -164,8 +164,18 @@ namespace GarviVo.Parsers.Recordings
                         //遍历完成后同步回设备
                         string rpath = _ipod.FileSystem.DriveLetter + "Recordings/Recordings.db";
                         // Only the main database file is pushed back; the downloaded -shm and -wal
-                        // copies stay in the temp folder.
+                        // copies stay in the temp folder. The device's own -wal and -shm are
+                        // deleted, as the pushed file already holds their pages and the device
+                        // would otherwise replay them over it.
                         _ipod.FileSystem.CopyFileToDevice(DestinationPath, rpath);
+                        if (_ipod.FileSystem.FileExists(rpath + "-wal"))
+                        {
+                            _ipod.FileSystem.DeleteFile(rpath + "-wal");
+                        }
+                        if (_ipod.FileSystem.FileExists(rpath + "-shm"))
+                        {
+                            _ipod.FileSystem.DeleteFile(rpath + "-shm");
+                        }
                     }
                 }
                 _ipod.EndSync();
