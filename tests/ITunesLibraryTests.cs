@@ -29,7 +29,15 @@ namespace Tests
             return Chunk("hohm", Int(type), Int(2), Int(b.Length), Int(0), b);
         }
 
-        // A version 10 library (big-endian) written by Hdfm.write: music folder, one track, one playlist.
+        // A block of a podcast record: length, tag, then 12 bytes before its text.
+        static byte[] Block(string tag, params byte[][] parts)
+        {
+            byte[] p = new byte[12].Concat(parts.SelectMany(x => x)).ToArray();
+            return Int(p.Length + 8).Concat(Int(Util.fromString(tag))).Concat(p).ToArray();
+        }
+
+        // A version 10 library (big-endian) written by Hdfm.write: music folder, one track, one playlist with a
+        // podcast record whose pech block holds a nested block.
         static string WriteItl()
         {
             byte[] inline = Int(0).Concat(Int(7)).Concat(Int(30)).Concat(new byte[] { 4 }).Concat(Encoding.ASCII.GetBytes("10.0")).Concat(new byte[] { 0, 1, 2 }).ToArray();
@@ -39,6 +47,9 @@ namespace Tests
             hdr.fileData = new[] { Chunk("hdfm", inline), Text(ParseLibrary.HOHM_LOCATION, "/music"), track,
                 Text(ParseLibrary.HOHM_NAME, "Song"), Text(ParseLibrary.HOHM_LOCATION, "file://localhost/music/a%20b.m4b"),
                 Chunk("hpim", Int(0), Int(9), Int(5), Int(1), new byte[8]), Text(ParseLibrary.HOHM_PLAYLIST_NAME, "Books"),
+                Chunk("hohm", Int(ParseLibrary.HOHM_PODCAST), new byte[80], Block("url ", Encoding.ASCII.GetBytes("http://feed.example/rss")), new byte[60],
+                    Block("link", Encoding.ASCII.GetBytes("http://feed.example/")), Block("pech", Int(Util.fromString("pech")), Block("note", new byte[4])),
+                    Block("aurl", Encoding.ASCII.GetBytes("http://feed.example/a.mp3"))),
                 Chunk("hptm", Int(42)) }.SelectMany(x => x).ToArray();
             hdr.compressContents = true;
             string path = Path.GetTempFileName();
@@ -57,6 +68,7 @@ namespace Tests
                 new object[] { t.Trackid, t.Name, t.Location, t.Size, t.Totaltime, t.MediaType, t.Year, t.Persistentid, t.Dateadded });
             Playlist p = Assert.Single(lib.Playlists);
             Assert.Equal(new object[] { "Books", 9, 5, false, 42 }, new object[] { p.Name, p.Playlistid, p.Distinguishedkind, p.Master, p.Items.Single() });
+            Assert.NotNull(p.Hohmpodcast);
         }
 
         [Fact]

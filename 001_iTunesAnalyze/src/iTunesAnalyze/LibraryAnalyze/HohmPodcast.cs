@@ -123,13 +123,15 @@ namespace iTunesAnalyze.LibraryAnalyze
 
         /// <summary>
         /// Skips 12 bytes and a tag, then walks the nested blocks while length stays positive,
-        /// subtracting each skipped block's payload size from it; a strt block uses up its 8-byte
-        /// header, and a pech block is dumped with the rest of length, which ends the walk.
+        /// subtracting each skipped block's size, header included, from it; a strt block uses up
+        /// its 8-byte header, and a pech block is dumped with the rest of length, which ends the
+        /// walk.
         /// </summary>
         public static void dump(BinaryReader reader, int length)
         {
             reader.BaseStream.Seek(12, SeekOrigin.Current);
             string hohm = Util.toString(Util.GetInt32(reader));
+            length -= 16;
             while (length > 0)
             {
                 EnsureRemaining(reader, 8);
@@ -139,7 +141,7 @@ namespace iTunesAnalyze.LibraryAnalyze
                 {
                     if (hohm.Equals("pech"))
                     {
-                        ParseLibrary.HexDumpBytes(reader, length);
+                        ParseLibrary.HexDumpBytes(reader, length - 8);
                         length = 0;
                     }
                     else
@@ -147,7 +149,7 @@ namespace iTunesAnalyze.LibraryAnalyze
 
                         lenUrl -= 8;
                         ReadBlock(reader, lenUrl);
-                        length -= lenUrl;
+                        length -= lenUrl + 8;
                     }
                 }
                 else
