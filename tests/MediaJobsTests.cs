@@ -280,6 +280,21 @@ public class MediaJobsTests
         Assert.Equal(exported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-SRC", RegKeyEnum.ExportNum));
         Assert.Equal(imported + 1, DeviceRegInfo.getInstence().CheckIniUsedTime("JOB-TODEV-DST", RegKeyEnum.ImportNum));
 
+        // the artwork step's local copy of an MP4 (MediaFileWrapper) keeps the boxes after a uuid box and a 64-bit mdat
+        string m4a = Path.Combine(Root, "Boxed.m4a");
+        Process.Start(new ProcessStartInfo("ffmpeg", "-v quiet -y -f lavfi -i sine=duration=1 -metadata title=Boxed -c:a aac \"" + m4a + "\"") { UseShellExecute = false }).WaitForExit();
+        byte[] plain = File.ReadAllBytes(m4a);
+        Func<long, int, byte[]> bigEndian = (v, n) => BitConverter.GetBytes(v).Take(n).Reverse().ToArray();
+        int mdat = 0;
+        while (System.Text.Encoding.ASCII.GetString(plain, mdat + 4, 4) != "mdat") mdat += (int)BitConverter.ToUInt32(plain.Skip(mdat).Take(4).Reverse().ToArray(), 0);
+        long mdatSize = BitConverter.ToUInt32(plain.Skip(mdat).Take(4).Reverse().ToArray(), 0);
+        File.WriteAllBytes(StandinDevices.Afc("JOB-TODEV-SRC", "Boxed.m4a"), plain.Take(mdat)
+            .Concat(bigEndian(28, 4)).Concat(System.Text.Encoding.ASCII.GetBytes("uuid")).Concat(new byte[20])
+            .Concat(bigEndian(1, 4)).Concat(System.Text.Encoding.ASCII.GetBytes("mdat")).Concat(bigEndian(mdatSize + 8, 8)).Concat(plain.Skip(mdat + 8)).ToArray());
+        string local = Path.Combine(Root, "Boxed local.m4a");
+        GarviVo.Transfer.Util.MediaTag.MediaFileWrapper.WrapperFileToLocal(source.FileSystem.GetProvider(), Path.Combine(source.FileSystem.DriveLetter, "Boxed.m4a"), local);
+        Assert.Equal("Boxed", TagLib.File.Create(local).Tag.Title);
+
         // cancelled while its first song is copied: the second one does not stay listed on the target
         var job = new BetweenDevices("JOB-TODEV-SRC", "JOB-TODEV-DST", new[] { "Second Song", "Third Song" }.Select(t => Put(source, t, MediaType.Audio, ".mp3", true)).ToList(), Nodes.Category_Music);
         job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") job.SyncCancel(); };

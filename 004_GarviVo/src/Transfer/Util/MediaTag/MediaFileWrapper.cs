@@ -194,9 +194,10 @@ namespace GarviVo.Transfer.Util.MediaTag
 
         /// <summary>
         /// Reads 32 bytes at position and parses one box header: a big-endian 32-bit size followed
-        /// by a 4-byte type. A size of 1 switches to a 16-byte header with a 64-bit size. A uuid
-        /// type takes the next 16 bytes as the extended type and adds 16 to frameSize. The read
-        /// leaves the file position moved, so the caller seeks again before copying.
+        /// by a 4-byte type. A size of 1 switches to a 16-byte header with the 64-bit size after
+        /// the type. A uuid type takes the 16 bytes after the header as the extended type, which
+        /// frameSize already counts. The read leaves the file position moved, so the caller seeks
+        /// again before copying.
         /// </summary>
         private static BoxHeader ReadFrameHeader(IPhoneFile Ifile, Int64 position)
         {
@@ -234,7 +235,7 @@ namespace GarviVo.Transfer.Util.MediaTag
                 }
 
                 result.headerSize += 8;
-                result.frameSize = headerBytes.Mid(startOffset, 8).ToULong();
+                result.frameSize = headerBytes.Mid(startOffset + 8, 8).ToULong();
                 startOffset += 8;
             }
             if (result.frameType == frameID)
@@ -243,8 +244,7 @@ namespace GarviVo.Transfer.Util.MediaTag
                 {
                     throw new IOException("Not enough data in box header.");
                 }
-                result.frameSize += 0x10;
-                result.extendedType = headerBytes.Mid(startOffset, 0x10);
+                result.extendedType = headerBytes.Mid(startOffset + 8, 0x10);
             }
             else
             {
