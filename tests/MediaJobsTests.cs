@@ -337,7 +337,12 @@ public class MediaJobsTests
         string folder = Path.Combine(Root, "from-itunes");
         Directory.CreateDirectory(folder);
         Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new iTunesFileExporter(picked, folder, true)));
-        Assert.Equal(File.ReadAllBytes(picked[0].Location), File.ReadAllBytes(Directory.GetFiles(folder, "*.mp3", SearchOption.AllDirectories).Single()));
+        string exported = Directory.GetFiles(folder, "*.mp3", SearchOption.AllDirectories).Single();
+        Assert.Equal(File.ReadAllBytes(picked[0].Location), File.ReadAllBytes(exported));
+        // a folder where the song's file would go: the copy fails, and is counted failed
+        string blocked = Path.Combine(Root, "from-itunes-blocked");
+        Directory.CreateDirectory(Path.Combine(blocked, exported.Substring(folder.Length + 1)));
+        Assert.Equal(new[] { 0, 0, 1, 0 }, Run(new iTunesFileExporter(picked, blocked, true)));
 
         Plug("JOB-FROMITUNES");
         Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new iTunesToDevice("JOB-FROMITUNES", picked, null, false, Path.Combine(Root, "convert"))));

@@ -92,17 +92,29 @@ namespace GarviVo.Transfer.MediaTrans
                             log = new FileInfo(pair.Value.ToString()).Name;
                             this.OnFileProgressMessageEvent("MSG_COM_Copying_File", log);
                             this.OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
+                            bool copied = false;
                             if (System.IO.File.Exists(pair.Key.ToString()))
                             {
                                 // The destination chosen in PrepareTrack is passed through
                                 // GetAvailablePath again at copy time, when earlier copies may
                                 // already have created files.
                                 var destinationPath = ToolsHelper.Tool.CommonTools.GetAvailablePath(pair.Value);
-                                CopyFileFromiTunes(pair.Key.ToString(), destinationPath);
+                                copied = CopyFileFromiTunes(pair.Key.ToString(), destinationPath);
                             }
-                            successCount++;
-                            ResultList.MediaSuccessCount += 1;
-                            ResultList.RecordReult(log, CommonEnum.ResultTypeEnum.Success, "MSG_TranResult_Success");
+                            // A source gone since PrepareTrack, a failed copy or one cut short by a
+                            // cancel is counted and recorded as failed.
+                            if (copied)
+                            {
+                                successCount++;
+                                ResultList.MediaSuccessCount += 1;
+                                ResultList.RecordReult(log, CommonEnum.ResultTypeEnum.Success, "MSG_TranResult_Success");
+                            }
+                            else
+                            {
+                                faildCount++;
+                                ResultList.MediaFaildCount += 1;
+                                ResultList.RecordReult(log, CommonEnum.ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
+                            }
                         }
                         else
                         {
@@ -288,10 +300,11 @@ namespace GarviVo.Transfer.MediaTrans
         /// before the first read, after every write, and once more at end of file. Cancelling exits
         /// the loop and leaves the destination holding the bytes written so far.
         /// </summary>
-        private void CopyFileFromiTunes(string source, string destination)
+        private bool CopyFileFromiTunes(string source, string destination)
         {
-            // Exceptions from opening, creating, reading or writing are caught and discarded, so
-            // nothing is reported back to DoProgress.
+            // Exceptions from opening, creating, reading or writing are caught and discarded; the
+            // result tells DoProgress whether the whole file was copied.
+            bool copied = false;
             try
             {
                 bytesTransferred = 0L;
@@ -308,6 +321,7 @@ namespace GarviVo.Transfer.MediaTrans
                             if (count <= 0)
                             {
                                 OnFileCopyProgress(fileStream.Length, bytesTransferred, count);
+                                copied = true;
                                 break;
                             }
                                 destinationStream.Write(buffer, 0, count);
@@ -325,6 +339,7 @@ namespace GarviVo.Transfer.MediaTrans
             {
             }
             GC.Collect();
+            return copied;
         }
     }
 }
