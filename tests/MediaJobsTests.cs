@@ -391,6 +391,12 @@ public class MediaJobsTests
         Assert.Equal(new[] { "One", "Two" }, CIPodManager.getInstence().GetCIPodByKey("JOB-CANCEL").Tracks.Select(t => t.Title).OrderBy(t => t));
         Assert.Equal(new[] { 1, 0, 0, 0 }, Run(new FileImporter("JOB-CANCEL", new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Eight", ".mp3") } }, Nodes.Category_Music, Path.Combine(Root, "convert"))));
         Assert.Equal(new[] { "Eight", "One", "Two" }, StandinDevices.Reload("JOB-CANCEL").Tracks.Select(t => t.Title).OrderBy(t => t));
+
+        // the PC's file is gone when its copy starts: the song is counted failed and named in the result
+        job = new FileImporter("JOB-CANCEL", new List<TrackImportEntity> { new TrackImportEntity { FilePath = Tone("Nine", ".mp3") } }, Nodes.Category_Music, Path.Combine(Root, "convert"));
+        job.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") File.Delete(Path.Combine(Root, "Nine.mp3")); };
+        Assert.Equal(new[] { 0, 0, 1, 0 }, Run(job));
+        Assert.Equal("Nine.mp3", job.ResultList.ResultInfoList.Single().ProgressEventName);
     }
 
     [Fact]

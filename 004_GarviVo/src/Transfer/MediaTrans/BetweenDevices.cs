@@ -280,6 +280,9 @@ namespace GarviVo.Transfer.MediaTrans
                                                e.Message), LogMessager.LogMessageType.Error);
                                                 OnProgressPopupEvent("MSG_COM_Transfer_Failed",
                                                                      ErrorLevelEnum.Remind, title);
+                                                faildCount++;
+                                                ResultList.MediaFaildCount += 1;
+                                                ResultList.RecordReult(title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                                             }
                                         }
                                         else

@@ -180,12 +180,14 @@ namespace GarviVo.Transfer.MediaTrans
                                     // Removes the part of the current file not yet copied from the
                                     // expected total, so overall progress is not left waiting for
                                     // bytes that will never arrive. Example: 10 MB file, 4 MB
-                                    // copied, total reduced by 6 MB. The item is counted neither
-                                    // as success nor ignored, so it falls into the "not
-                                    // transferred" figure.
+                                    // copied, total reduced by 6 MB. The item is counted and
+                                    // recorded as failed.
                                     transTotalSize -= currentFileSize - currentFileCopidSize;
                                     ToolsHelper.SysLog.LogMessager.Write(String.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                                     OnProgressPopupEvent("MSG_COM_Transfer_Failed", CommonEnum.ErrorLevelEnum.Remind, fileName);
+                                    faildCount++;
+                                    ResultList.MediaFaildCount++;
+                                    ResultList.RecordReult(fileName, CommonEnum.ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr");
                                 }
                                 #endregion
                             }

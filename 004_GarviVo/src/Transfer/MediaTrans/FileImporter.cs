@@ -291,6 +291,9 @@ namespace GarviVo.Transfer.MediaTrans
                                         LogMessager.Write(String.Format("StackTrace:{0}---Message:{1}", exData.StackTrace, exData.Message), LogMessager.LogMessageType.Error);
 
                                         OnProgressPopupEvent("MSG_COM_Transfer_Failed", ErrorLevelEnum.Remind, oneFileName);
+                                        faildCount += 1;
+                                        ResultList.MediaFaildCount += 1;
+                                        ResultList.RecordReult(oneFileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                                         continue;
                                     }
                                 }

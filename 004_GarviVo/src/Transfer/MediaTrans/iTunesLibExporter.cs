@@ -493,6 +493,9 @@ namespace GarviVo.Transfer.MediaTrans
                                             ToolsHelper.SysLog.LogMessager.WriteDebug(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message));
                                             this.transTotalSize = this.transTotalSize - (this.currentFileSize - this.currentFileCopidSize);
                                             this.OnProgressPopupEvent(@"MSG_COM_Transfer_Failed", ErrorLevelEnum.Remind, Path.GetFileName(descript.FilePath));
+                                            this.faildCount++;
+                                            this.ResultList.MediaFaildCount++;
+                                            this.ResultList.RecordReult(Path.GetFileName(descript.FilePath), ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                                         }
 
                                         if (UnitFilePath.Count() >= 10)

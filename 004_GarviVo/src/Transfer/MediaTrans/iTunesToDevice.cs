@@ -230,6 +230,9 @@ namespace GarviVo.Transfer.MediaTrans
                                             this.transTotalSize -= this.currentFileSize - this.currentFileCopidSize;
                                             LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", copyException.StackTrace, copyException.Message), LogMessager.LogMessageType.Error);
                                             base.OnProgressPopupEvent("MSG_COM_Transfer_Failed", ErrorLevelEnum.Remind, new object[] { fileName });
+                                            this.faildCount++;
+                                            this.ResultList.MediaFaildCount++;
+                                            this.ResultList.RecordReult(fileName, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
                                         }
                                     }
                                     else
