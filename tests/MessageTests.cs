@@ -43,10 +43,16 @@ public class MessageTests
     [Fact]
     public void NoteAddedInOneSessionIsReadBackInTheNext()
     {
-        IPod pod = StandinDevices.PlugPod("msg-notes");
+        IPod pod = StandinDevices.PlugPod("msg-notes", files: dir =>
+        {
+            var lockdown = (NSDictionary)PropertyListParser.Parse(Path.Combine(dir, "lockdown.plist"));
+            lockdown.Add("com.apple.mobile.data_sync", new NSDictionary { { "Notes", new NSDictionary { { "Sources", new NSArray(new NSString("Local")) } } } });
+            File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
+        });
         var notes = new NotesManager(pod);
         notes.OpenMobileSync();
         Assert.True(notes.IsValid);
+        Assert.True(notes.CheckNotesValid());   // the notes stay on the device: their sync entry names no accounts
         notes.InsertNotes("Buy milk", "Ann");
         notes.CloseMobileSync();
 
@@ -89,6 +95,11 @@ public class MessageTests
         var bookmarks = new BookmarksManager(pod);
         bookmarks.OpenMobileSync();
         Assert.False(bookmarks.CheckBookmarksValid());   // the device syncs its bookmarks with iCloud
+        string lockdownFile = Path.Combine(StandinDevices.Root, "msg-bookmarks", "lockdown.plist");
+        var lockdown = (NSDictionary)PropertyListParser.Parse(lockdownFile);
+        lockdown["com.apple.mobile.data_sync"] = new NSDictionary { { "Bookmarks", new NSDictionary { { "AccountNames", new NSArray(new NSString("Local")) } } } };
+        File.WriteAllText(lockdownFile, lockdown.ToXmlPropertyList());
+        Assert.True(bookmarks.CheckBookmarksValid());    // an entry that names no sources
         bookmarks.CloseMobileSync();
         System.Func<IEnumerable<string>> listed = () =>
         {

@@ -136,13 +136,17 @@ namespace GarviVo.MessageManaager
                         Dictionary<string, object> BookmarksDic = (Dictionary<string, object>)PlistConent["Bookmarks"];
                         if (BookmarksDic != null)
                         {
-                            List<object> ICloudNameList = (List<object>)(BookmarksDic["AccountNames"]);
+                            List<object> ICloudNameList = null;
+                            if (BookmarksDic.ContainsKey("AccountNames"))
+                            {
+                                ICloudNameList = (List<object>)(BookmarksDic["AccountNames"]);
+                            }
                             if (ICloudNameList != null && ICloudNameList.Contains("iCloud"))
                             {
                                 bookMarkCanUse = false;
                             }
 
-                            if (bookMarkCanUse)
+                            if (bookMarkCanUse && BookmarksDic.ContainsKey("Sources"))
                             {
                                 List<object> ICloudSourceList = (List<object>)(BookmarksDic["Sources"]);
                                 if (ICloudSourceList != null && ICloudSourceList.Contains("iCloud"))

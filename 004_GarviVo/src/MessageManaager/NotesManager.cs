@@ -129,13 +129,15 @@ namespace GarviVo.MessageManaager
                     Dictionary<string, object> notesDic = (Dictionary<string, object>)dataSyncDic["Notes"];
                     if (notesDic != null)
                     {
-                        // The indexer needs the AccountNames key to exist whenever Notes is
-                        // present; any listed account name makes the result false.
-                        List<object> accountList = (List<object>)notesDic["AccountNames"];
+                        // A missing AccountNames or Sources key counts as an empty list; any
+                        // listed account name makes the result false.
+                        List<object> accountList = null;
+                        if (notesDic.ContainsKey("AccountNames"))
+                        { accountList = (List<object>)notesDic["AccountNames"]; }
                         if (accountList != null && accountList.Count > 0)
                         { isValid = false; }
 
-                        if (isValid)
+                        if (isValid && notesDic.ContainsKey("Sources"))
                         {
                             // Checked only when no accounts were listed; a source entry equal to
                             // iCloud also makes the result false.
