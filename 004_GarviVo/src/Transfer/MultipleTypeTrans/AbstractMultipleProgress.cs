@@ -363,13 +363,13 @@ namespace GarviVo.Transfer.MultipleTypeTrans
             if (this.CurrentStepType == MultipleTransType.Medias) // the step name the media steps set
             {
                 // The worker for the current type is waiting on detailCollectedEvent after asking
-                // the user whether to continue. Set releases it, and IsDo receives the isok
-                // answer. If the matching progress object is null, the answer is dropped.
+                // the user whether to continue. IsDo receives the isok answer before Set releases
+                // it. If the matching progress object is null, the answer is dropped.
                 if (mediaprogress != null)
                 {
                     //由于等待了detail不会阻塞，所以必须放在这里才会阻塞
-                    mediaprogress.detailCollectedEvent.Set();
                     mediaprogress.IsDo = isok;
+                    mediaprogress.detailCollectedEvent.Set();
                 }
             }
             else if (this.CurrentStepType == MultipleTransType.Ringtones)
@@ -377,8 +377,8 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 if (ringtoneprogress != null)
                 {
                     //由于等待了detail不会阻塞，所以必须放在这里才会阻塞
-                    ringtoneprogress.detailCollectedEvent.Set();
                     ringtoneprogress.IsDo = isok;
+                    ringtoneprogress.detailCollectedEvent.Set();
                 }
             }
             else if (this.CurrentStepType == MultipleTransType.iBooks)
@@ -386,8 +386,8 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 if (ibookprogress != null)
                 {
                     //由于等待了detail不会阻塞，所以必须放在这里才会阻塞
-                    ibookprogress.detailCollectedEvent.Set();
                     ibookprogress.IsDo = isok;
+                    ibookprogress.detailCollectedEvent.Set();
                 }
             }
             else if (this.CurrentStepType == MultipleTransType.Applications)
@@ -397,8 +397,8 @@ namespace GarviVo.Transfer.MultipleTypeTrans
                 if (itunesappprogress != null)
                 {
                     //由于等待了detail不会阻塞，所以必须放在这里才会阻塞
-                    itunesappprogress.detailCollectedEvent.Set();
                     itunesappprogress.IsDo = isok;
+                    itunesappprogress.detailCollectedEvent.Set();
                 }
             }
         }
