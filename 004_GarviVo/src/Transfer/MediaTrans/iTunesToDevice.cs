@@ -612,7 +612,7 @@ namespace GarviVo.Transfer.MediaTrans
             }
             this.faildCount++;
             this.ResultList.MediaFaildCount++;
-            this.ResultList.RecordReult(item.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
+            this.ResultList.RecordReult(item == null ? Path.GetFileName(entity.Location) : item.Title, ResultTypeEnum.Error, "MSG_TranResult_Failed_Unknown_Erorr", null);
             this.transTotalSize -= this.currentFileSize;
             return true;
         }
