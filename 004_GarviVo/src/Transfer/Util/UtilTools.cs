@@ -260,7 +260,7 @@ namespace GarviVo.Transfer.Util
                 if (string.IsNullOrEmpty(newTrack.Title))
                 {
                     var strtitle = new System.IO.FileInfo(newTrack.FilePath).Name;
-                    newTrack.Title = strtitle.Substring(0, strtitle.LastIndexOf('.'));
+                    newTrack.Title = System.IO.Path.GetFileNameWithoutExtension(strtitle);
                 }
 
                 newTrack.SampleRate = System.Convert.ToInt32(
@@ -342,7 +342,7 @@ namespace GarviVo.Transfer.Util
                 if (string.IsNullOrEmpty(newTrack.Title))
                 {
                     var strtitle = new System.IO.FileInfo(newTrack.FilePath).Name;
-                    newTrack.Title = strtitle.Substring(0, strtitle.LastIndexOf('.'));
+                    newTrack.Title = System.IO.Path.GetFileNameWithoutExtension(strtitle);
                 }
 
                 newTrack.SampleRate = System.Convert.ToInt32(
@@ -424,7 +424,7 @@ namespace GarviVo.Transfer.Util
                 if (string.IsNullOrEmpty(newTrack.Title))
                 {
                     var strtitle = new System.IO.FileInfo(newTrack.FilePath).Name;
-                    newTrack.Title = strtitle.Substring(0, strtitle.LastIndexOf('.'));
+                    newTrack.Title = System.IO.Path.GetFileNameWithoutExtension(strtitle);
                 }
 
                 newTrack.SampleRate = System.Convert.ToInt32(
