@@ -886,7 +886,7 @@ namespace iTunesAnalyze.LibraryWriteData
                 
                 LogMessager.WriteInfo(string.Format("all tracks in itunes'count is {0}",alltracks.Count()));
                 IEnumerable<IITTrack> tras = from track in alltracks
-                                             where ((IITFileOrCDTrack)track).ModificationDate >= time.AddSeconds(-1)
+                                             where track is IITFileOrCDTrack && ((IITFileOrCDTrack)track).ModificationDate >= time.AddSeconds(-1)
                                              select track;
 
                 if (tras != null && tras.Count() > 0)
