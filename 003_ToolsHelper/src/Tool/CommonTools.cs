@@ -413,7 +413,7 @@ namespace ToolsHelper.Tool
 
             switch (osInfo.Platform)
             {
-                case PlatformID.Win32Windows:
+                case PlatformID.Win32NT:
                     if (osVersion.Major == 5 && osVersion.Minor == 1)
                     {
                         sysType = SystemOSEnum.WinXP;
@@ -448,7 +448,7 @@ namespace ToolsHelper.Tool
                     }
                     break;
 
-                case PlatformID.Win32NT:
+                case PlatformID.Win32Windows:
                     if (osVersion.Minor == 0)
                     {
                         sysType = SystemOSEnum.Win95;
@@ -522,7 +522,7 @@ namespace ToolsHelper.Tool
                 LogMessager.WriteInfo("Get iTunes failed bu normal and tring to get iTunes by iTunesFolderPath method.");
                 iTunePath = iTunesFolderPath(FolderType.ProgramFolder);
                 if(!string.IsNullOrEmpty(iTunePath)
-                   && File.Exists(iTunePath))
+                   && File.Exists(Path.Combine(iTunePath, "iTunes.exe")))
                 {
                     Result = true;
                 }
