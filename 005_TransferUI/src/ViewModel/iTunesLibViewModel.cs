@@ -591,20 +591,28 @@ namespace TransferUI.ViewModel
 		}
 
 		/// <summary>
+		/// The playlists of the left menu's playlist node: none of the built-in category lists.
+		/// </summary>
+		private static bool IsUserPlaylist(Playlist p)
+		{
+			return p.Distinguishedkind != (int)iTunesType.Music
+				&& p.Distinguishedkind != (int)iTunesType.Movie
+				&& p.Distinguishedkind != (int)iTunesType.TVShow
+				&& p.Distinguishedkind != (int)iTunesType.Books
+				&& p.Distinguishedkind != (int)iTunesType.Ring
+				&& p.Distinguishedkind != (int)iTunesType.Podcast
+				&& p.Distinguishedkind != (int)iTunesType.iTunesU
+				&& p.Distinguishedkind != (int)iTunesType.Apps
+				&& p.Distinguishedkind != (int)iTunesType.VoiceMemos;
+		}
+
+		/// <summary>
 		/// Create iTunesLibPlayList binding
 		/// </summary>
 		/// <param name="Lib">Library</param>
 		private void BindingPlayList(Library Lib)
 		{
-			List<Playlist> PlayInfoList = Lib.Playlists.FindAll(p => p.Distinguishedkind != (int)iTunesType.Music
-															&& p.Distinguishedkind != (int)iTunesType.Movie
-															&& p.Distinguishedkind != (int)iTunesType.TVShow
-															&& p.Distinguishedkind != (int)iTunesType.Books
-															&& p.Distinguishedkind != (int)iTunesType.Ring
-															&& p.Distinguishedkind != (int)iTunesType.Podcast
-															&& p.Distinguishedkind != (int)iTunesType.iTunesU
-															&& p.Distinguishedkind != (int)iTunesType.Apps
-															&& p.Distinguishedkind != (int)iTunesType.VoiceMemos);
+			List<Playlist> PlayInfoList = Lib.Playlists.FindAll(IsUserPlaylist);
 			if (PlayInfoList != null && PlayInfoList.Count > 0)
 			{
 				Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -965,15 +973,7 @@ namespace TransferUI.ViewModel
 
 		private void iTunesMenuPlayListCount(Library lib, MainMenuEntity PlayListMenuItem)
 		{
-			List<Playlist> libraryPlaylist = lib.Playlists.FindAll(p => p.Distinguishedkind != (int)iTunesType.Music
-												   && p.Distinguishedkind != (int)iTunesType.Movie
-												   && p.Distinguishedkind != (int)iTunesType.TVShow
-												   && p.Distinguishedkind != (int)iTunesType.Books
-												   && p.Distinguishedkind != (int)iTunesType.Ring
-												   && p.Distinguishedkind != (int)iTunesType.Podcast
-												   && p.Distinguishedkind != (int)iTunesType.iTunesU
-												   && p.Distinguishedkind != (int)iTunesType.Apps
-												   && p.Distinguishedkind != (int)iTunesType.VoiceMemos);
+			List<Playlist> libraryPlaylist = lib.Playlists.FindAll(IsUserPlaylist);
 
 			if (libraryPlaylist != null && libraryPlaylist.Count > 0)
 			{
