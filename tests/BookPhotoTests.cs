@@ -244,6 +244,12 @@ public class BookPhotoTests
         string folder = Temp("files-out");
         Run(new FileSystemExporter("files", new List<string> { "/Documents/notes" }, folder, false));
         Assert.Equal("note b", File.ReadAllText(Path.Combine(folder, "notes", "deep", "b.txt")));
+        // exported again over it, where a folder now has a.txt's name: the selected folder is a failure, not a success
+        File.Delete(Path.Combine(folder, "notes", "a.txt"));
+        Directory.CreateDirectory(Path.Combine(folder, "notes", "a.txt"));
+        var again = new FileSystemExporter("files", new List<string> { "/Documents/notes" }, folder, false) { IsAllCover = true };
+        Run(again);
+        Assert.Equal(GarviVo.CommonEnum.ResultTypeEnum.Failed, Assert.Single(again.ResultList.ResultInfoList).ResultType);
 
         // The clash is put to the caller, who answers "overwrite" as the progress window does.
         string local = Path.Combine(Temp("files-in"), "old.txt");
@@ -255,6 +261,12 @@ public class BookPhotoTests
         Assert.Equal(1, asked);
         Assert.Equal("new text", File.ReadAllText(Afc("files", "Documents/old.txt")));
         Assert.Equal(new[] { "notes", "old.txt" }, Directory.GetFileSystemEntries(Afc("files", "Documents")).Select(Path.GetFileName).OrderBy(n => n));
+
+        // a file gone as its copy starts is recorded as failed
+        var unread = new FileSystemImporter("files", new List<string> { local }, "/Documents", false) { IsAllCover = true };
+        unread.FileProgressMessageEvent += (m, p) => { if (m == "MSG_COM_Copying_File") File.Delete(local); };
+        Run(unread);
+        Assert.Equal(GarviVo.CommonEnum.ResultTypeEnum.Failed, Assert.Single(unread.ResultList.ResultInfoList).ResultType);
 
         Assert.Equal(new[] { "MSG_NewFolder_Success" }, Rename("/Documents/old.txt", "/Documents/kept.txt"));
         Assert.Equal("new text", File.ReadAllText(Afc("files", "Documents/kept.txt")));

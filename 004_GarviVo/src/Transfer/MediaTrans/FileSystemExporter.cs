@@ -56,6 +56,11 @@ namespace GarviVo.Transfer.MediaTrans
         public bool IsAllCover;
         private string ExportPath = "";
         private IPhoneConnector.IPhone iphone;
+        /// <summary>
+        /// Why a file inside the selected folder being exported was not copied; null while every
+        /// file has been copied.
+        /// </summary>
+        private string folderFailReason = null;
         #endregion
         #region 构造/解析函数
 
@@ -271,6 +276,7 @@ namespace GarviVo.Transfer.MediaTrans
                                     if (availableFreeSpace <= fileModel.Size)
                                     {
                                         threadBreak = true;
+                                        folderFailReason = "MSG_TranResult_Failed_Driver_OutofSpace";
                                         OnProgressPopupEvent("MSG_COM_Out_Of_Space", ErrorLevelEnum.Error, driveRoot.Name);
                                        
                                     }
@@ -288,13 +294,14 @@ namespace GarviVo.Transfer.MediaTrans
                                             OnFileProgressMessageEvent("MSG_iBook_Copy_Subfile", subName);
                                             try
                                             {
-                                                // A failed copy here adds no count and no result
-                                                // entry, and the loop goes on with the next file.
+                                                // A failed copy here makes the selected folder a
+                                                // failure, and the loop goes on with the next file.
                                                 FileSystem.CopyFileFromDevice(fileModel.Path, desFilePath);
                                             }
                                            
                                             catch
                                             {
+                                                folderFailReason = "MSG_TranResult_Failed_Unknown_Erorr";
                                             }
                                                                          
                                         }
@@ -309,10 +316,24 @@ namespace GarviVo.Transfer.MediaTrans
 
                             if (IsRoot)
                             {
-                                // The selected folder counts as one success, however many files it
-                                // holds.
-                                ResultList.MediaSuccessCount += 1;
-                                ResultList.RecordReult(folderName, ResultTypeEnum.Success, "MSG_TranResult_Success", null);
+                                // The selected folder counts as one result, however many files it
+                                // holds: a success only when all were copied and nothing stopped
+                                // the export inside it.
+                                if (folderFailReason == null && threadBreak)
+                                {
+                                    folderFailReason = "MSG_TranResult_Cancelled";
+                                }
+                                if (folderFailReason == null)
+                                {
+                                    ResultList.MediaSuccessCount += 1;
+                                    ResultList.RecordReult(folderName, ResultTypeEnum.Success, "MSG_TranResult_Success", null);
+                                }
+                                else
+                                {
+                                    ResultList.MediaFaildCount += 1;
+                                    ResultList.RecordReult(folderName, ResultTypeEnum.Failed, folderFailReason, null);
+                                    folderFailReason = null;
+                                }
                             }
 
                         }

@@ -369,9 +369,9 @@ namespace GarviVo.Transfer.MediaTrans
             }
            
             long objsize = this.CalculateTransSize(sourcePath);
-            // Any exception from the copy or the calls after it is swallowed. The item then has no
-            // ResultList entry, no panel update and no completion message, and the loop moves on
-            // to the next item.
+            // Any exception from the copy or the calls after it is counted and recorded as a
+            // failure. The item then has no panel update and no completion message, and the loop
+            // moves on to the next item.
             try
             {
                 OnFileProgressMessageEvent("MSG_COM_Copying_File", importObjName);
@@ -389,7 +389,11 @@ namespace GarviVo.Transfer.MediaTrans
                 string displayName = ImportPath + "/" + importObjName;
                 OnSingelProgessCompleteEvent(displayName);
             }
-            catch { }
+            catch
+            {
+                ResultList.MediaFaildCount += 1;
+                ResultList.RecordReult(importObjName, CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Failed_Unknown_Erorr");
+            }
         }
 
 
