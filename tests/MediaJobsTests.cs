@@ -291,9 +291,16 @@ public class MediaJobsTests
         File.WriteAllBytes(StandinDevices.Afc("JOB-TODEV-SRC", "Boxed.m4a"), plain.Take(mdat)
             .Concat(bigEndian(28, 4)).Concat(System.Text.Encoding.ASCII.GetBytes("uuid")).Concat(new byte[20])
             .Concat(bigEndian(1, 4)).Concat(System.Text.Encoding.ASCII.GetBytes("mdat")).Concat(bigEndian(mdatSize + 8, 8)).Concat(plain.Skip(mdat + 8)).ToArray());
-        string local = Path.Combine(Root, "Boxed local.m4a");
-        GarviVo.Transfer.Util.MediaTag.MediaFileWrapper.WrapperFileToLocal(source.FileSystem.GetProvider(), Path.Combine(source.FileSystem.DriveLetter, "Boxed.m4a"), local);
-        Assert.Equal("Boxed", TagLib.File.Create(local).Tag.Title);
+        // its copies of the MP4 and of an MP3, made over longer files left at their places, end as their sources end
+        foreach (string name in new[] { "Boxed.m4a", song.FilePath })
+        {
+            string local = Path.Combine(Root, "local" + Path.GetExtension(name));
+            File.WriteAllBytes(local, new byte[1 << 20]);
+            GarviVo.Transfer.Util.MediaTag.MediaFileWrapper.WrapperFileToLocal(source.FileSystem.GetProvider(), Path.Combine(source.FileSystem.DriveLetter, name), local);
+            byte[] device = File.ReadAllBytes(StandinDevices.Afc("JOB-TODEV-SRC", name)), copy = File.ReadAllBytes(local);
+            Assert.Equal(device.Skip(device.Length - 128), copy.Skip(copy.Length - 128));
+        }
+        Assert.Equal("Boxed", TagLib.File.Create(Path.Combine(Root, "local.m4a")).Tag.Title);
 
         // cancelled while its first song is copied: the second one does not stay listed on the target
         var job = new BetweenDevices("JOB-TODEV-SRC", "JOB-TODEV-DST", new[] { "Second Song", "Third Song" }.Select(t => Put(source, t, MediaType.Audio, ".mp3", true)).ToList(), Nodes.Category_Music);

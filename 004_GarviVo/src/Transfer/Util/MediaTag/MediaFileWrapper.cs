@@ -57,7 +57,7 @@ namespace GarviVo.Transfer.Util.MediaTag
                         // written.
                         if (Ifile._openState == 0)
                         {
-                            FileStream fs = File.OpenWrite(localPath);
+                            FileStream fs = File.Create(localPath);
                             try
                             {
                                 ByteVector data = "mdat";
@@ -115,7 +115,7 @@ namespace GarviVo.Transfer.Util.MediaTag
                     {
                         if (Ifile._openState == 0)
                         {
-                            FileStream fs = File.OpenWrite(localPath);
+                            FileStream fs = File.Create(localPath);
                             try
                             {
 
