@@ -170,26 +170,28 @@ public class BookPhotoTests
             Write(Path.Combine(afc, "DCIM/100APPLE/IMG_0001.JPG"), "photo one");
             Write(Path.Combine(afc, "DCIM/100APPLE/Edited/IMG_0002.JPG"), "photo two");
             Write(Path.Combine(afc, "DCIM/101APPLE/IMG_0003.MOV"), "a video");
+            Write(Path.Combine(afc, "DCIM/102APPLE/IMG_0001.JPG"), "photo four");   // names shared across folders
+            Write(Path.Combine(afc, "DCIM/102APPLE/IMG_0003.MOV"), "another video");
             Write(Path.Combine(afc, "DCIM/.THMB/IMG_0001.JPG"), "thumbnail");
             Write(Path.Combine(afc, "DCIM/.MISC/Info.plist"), "<plist/>");
         });
         var manage = new GarviVo.DCIMPhoto.PhotoManage("photos");
         manage.ReadPhoto();
-        Assert.Equal(new[] { "IMG_0001", "IMG_0002", "IMG_0003" }, manage.PhotoList.Select(p => p.PhotoName).OrderBy(n => n));
+        Assert.Equal(new[] { "IMG_0001", "IMG_0001", "IMG_0002", "IMG_0003", "IMG_0003" }, manage.PhotoList.Select(p => p.PhotoName).OrderBy(n => n));
 
         string folder = Temp("photos-out");
-        Assert.Equal("3", Run(new PhotoExporter("photos", manage.PhotoList, folder))[0]);
+        Assert.Equal("5", Run(new PhotoExporter("photos", manage.PhotoList, folder))[0]);
         string[] exported = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
-        Assert.Equal(new[] { "a video", "photo one", "photo two" }, exported.Select(File.ReadAllText).OrderBy(t => t));
+        Assert.Equal(new[] { "a video", "another video", "photo four", "photo one", "photo two" }, exported.Select(File.ReadAllText).OrderBy(t => t));
 
         // Photos To iTunes: the camera-roll videos (.MOV) into iTunes, as LeftMenuDetailViewModel.ImportToiTunes selects them.
         Environment.SetEnvironmentVariable("ITUNES_STANDIN_LIBRARY", Temp("photos-itunes"));
         var itunes = new iTunesAnalyze.iTunesLibCom.TrackCOM();
         var videos = manage.PhotoList.Where(p => p.PhotoType == "MOV").ToList();
-        Assert.Equal("1", Run(new PhotoExporter("photos", videos, Temp("photos-itunes-media"), "toItunes", itunes))[0]);
+        Assert.Equal("2", Run(new PhotoExporter("photos", videos, Temp("photos-itunes-media"), "toItunes", itunes))[0]);
         string lib = Path.GetDirectoryName(itunes.itApp.LibraryXMLPath);
         Assert.Contains(new iTunesAnalyze.XmlAnalyze.iTunesMusicXmlRead(itunes.itApp.LibraryXMLPath).AnalyzeData(), t => t.Location.EndsWith("/iTunes%20Media/Music/IMG_0003.MOV"));
-        Assert.Equal("a video", File.ReadAllText(Path.Combine(lib, "iTunes Media", "Music", "IMG_0003.MOV")));
+        Assert.Equal(new[] { "a video", "another video" }, Directory.GetFiles(Path.Combine(lib, "iTunes Media", "Music")).Select(File.ReadAllText).OrderBy(t => t));
     }
 
     [Fact]

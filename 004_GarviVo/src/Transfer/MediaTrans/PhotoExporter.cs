@@ -192,6 +192,9 @@ namespace GarviVo.Transfer.MediaTrans
                 {
                     LogMessager.WriteInfo(string.Format("After prepare, CopyFileDic's count is {0}", CopyFileDic.Count()));
                     CalculateTimer.Start();
+                    // Photos of different device folders can share a target name; one already
+                    // written in this run is kept, and the next goes to a free numbered name.
+                    HashSet<string> writtenFiles = new HashSet<string>();
                     foreach (var copyfile in CopyFileDic)
                     {
                         string fileName = "";
@@ -201,17 +204,19 @@ namespace GarviVo.Transfer.MediaTrans
                         {
                             CurrentItem++;
 
-                            fileName = new FileInfo(copyfile.Value.ToString()).Name;
+                            string targetFile = writtenFiles.Contains(copyfile.Value) ? CommonTools.GetAvailablePath(copyfile.Value) : copyfile.Value;
+                            writtenFiles.Add(targetFile);
+                            fileName = new FileInfo(targetFile).Name;
                             OnFileProgressMessageEvent("MSG_COM_Copying_File", new object[]{fileName});
                             OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", new object[]{CurrentItem, TotalItem});
                             // The copy and the library add happen only if the source still exists
                             // on the device.
                             if (pod.FileSystem.FileExists(copyfile.Key.ToString()))
                             {
-                                pod.FileSystem.CopyFileFromDevice(copyfile.Key.ToString(), copyfile.Value.ToString());
+                                pod.FileSystem.CopyFileFromDevice(copyfile.Key.ToString(), targetFile);
                                 if (_trackCOM != null)
                                 {
-                                    _trackCOM.AddFileToiTunesLib(copyfile.Value.ToString());
+                                    _trackCOM.AddFileToiTunesLib(targetFile);
                                 }   
                             }
 
