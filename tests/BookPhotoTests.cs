@@ -109,7 +109,9 @@ public class BookPhotoTests
     public void BooksExportedToAFolderArePdfAndEpubAgainAndIntoITunesAreInItsLibrary()
     {
         ImportBooks("book-export");
-        Assert.Equal(new object[] { "1", "0", "0", "0" }, Run(new BookFileImporter("book-export", new[] { Epub(Temp("book-export-plain"), false) })));
+        string plain = Epub(Temp("book-export-plain"), false), upper = Path.ChangeExtension(plain, ".EPUB");   // its extension in upper case
+        File.Move(plain, upper);
+        Assert.Equal(new object[] { "1", "0", "0", "0" }, Run(new BookFileImporter("book-export", new[] { upper })));
         IPod pod = StandinDevices.Reload("book-export");
         List<Track> books = pod.Tracks.Where(t => t.MediaType == MediaType.Books || t.MediaType == MediaType.PDFBooks).ToList();
         // To iTunes, into the folder the settings name by default (CommonTool.ExportDefaultiTunesPath): success, exist, failed, ignored

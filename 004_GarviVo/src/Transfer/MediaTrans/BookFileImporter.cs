@@ -100,10 +100,10 @@ namespace GarviVo.Transfer.MediaTrans
                 this.TotalItem = this.BooksArray.Length;
                 if ((this.BooksArray != null) && (this.BooksArray.Length > 0))
                 {
-                    // Matching is a case-sensitive substring test on the whole path: "Book.EPUB"
-                    // lands in neither list, while "x.epub.pdf" lands in both.
-                    EpubList = Enumerable.Where(Enumerable.ToList<string>(this.BooksArray), p => p.Contains(".epub")).ToList<string>();
-                    PdfList = Enumerable.Where(Enumerable.ToList<string>(this.BooksArray), p => p.Contains(".pdf")).ToList<string>();
+                    // Matching is on the path's ending, in any case: "Book.EPUB" is an EPUB, and
+                    // "x.epub.pdf" is a PDF only.
+                    EpubList = Enumerable.Where(Enumerable.ToList<string>(this.BooksArray), p => p.EndsWith(".epub", StringComparison.OrdinalIgnoreCase)).ToList<string>();
+                    PdfList = Enumerable.Where(Enumerable.ToList<string>(this.BooksArray), p => p.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase)).ToList<string>();
                 }
                 // Any path matched by neither extension triggers one reminder. For example, 5
                 // paths with 3 EPUB and 1 PDF gives 5 > 4, so the popup appears.
