@@ -203,11 +203,13 @@ namespace GarviVo.Transfer.MediaTrans
             CurrentItem = 0;
             DriveInfo exportDrive = new DriveInfo(Path.GetPathRoot(ExportPath));
             long freeSpaceSize = 0;
+            // The sizes of the tracks already queued, which nothing has copied yet.
+            long queuedBytes = 0;
             OnProgressTextBoxEvent("MSG_COM_Copying_files");
             Int32 exportNumber = 0;
             foreach (var track in ExportTrack)
             {
-                freeSpaceSize = exportDrive.AvailableFreeSpace;
+                freeSpaceSize = exportDrive.AvailableFreeSpace - queuedBytes;
                 if (freeSpaceSize > track.FileSize.ByteCount)
                 {
                     if (threadBreak)
@@ -290,6 +292,7 @@ namespace GarviVo.Transfer.MediaTrans
                             //4. prepare each track and add copy file item to dictionay
                             CopyFileDic.Add(Path.Combine(pod.FileSystem.DriveLetter, track.FilePath), exportPath);
                             exportNumber++;
+                            queuedBytes += track.FileSize.ByteCount;
                             #endregion
                         }
                         else

@@ -275,12 +275,14 @@ namespace GarviVo.Transfer.MediaTrans
             // Free space is measured on the volume that holds ExportPath.
             DriveInfo drive = new DriveInfo(Path.GetPathRoot(ExportPath));
             long driveFreeSpace = 0;
+            // The sizes of the photos already queued, which nothing has copied yet.
+            long queuedBytes = 0;
             OnProgressTextBoxEvent("MSG_COM_Copying_files", new object[0]);
             int addeditemCount = 0;
             foreach (var file in ExportPhoto)
             {
-                // Read again for each photo and compared with that single photo's size only.
-                driveFreeSpace = drive.AvailableFreeSpace;
+                // Read again for each photo, less what the photos already queued will take.
+                driveFreeSpace = drive.AvailableFreeSpace - queuedBytes;
                 if (driveFreeSpace > file.PhotoSize)
                 {
                     // A cancel ends the loop, leaving later photos unrecorded here.
@@ -315,6 +317,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 sourcefile = CommonTools.GetAvailablePath(Path.Combine(file_path, file_name));
                                 CopyFileDic.Add(Path.Combine(pod.FileSystem.DriveLetter, file.Path), sourcefile);                               
                                 addeditemCount++;
+                                queuedBytes += file.PhotoSize;
                             }
                             else
                             {

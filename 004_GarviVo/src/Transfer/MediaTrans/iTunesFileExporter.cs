@@ -150,13 +150,15 @@ namespace GarviVo.Transfer.MediaTrans
             //重新判断磁盘可用空间
             DriveInfo di = new DriveInfo(Path.GetPathRoot(ExportPath));
             long freeBytes = 0;
+            // The sizes of the tracks already queued, which nothing has copied yet.
+            long queuedBytes = 0;
             this.OnProgressTextBoxEvent("MSG_COM_Copying_files");
             int tmpValidFileCount = 0;
             string mediaType, artist, album, extension;
             string ExportPathWithType = "";
             foreach (Track iTrack in ExportTrack)
             {
-                freeBytes = di.AvailableFreeSpace;
+                freeBytes = di.AvailableFreeSpace - queuedBytes;
                 if (freeBytes > iTrack.Size)
                 {
                     // Cancellation is checked only on the branch where space is enough. The
@@ -249,6 +251,7 @@ namespace GarviVo.Transfer.MediaTrans
                                 // records that track as failed.
                                 CopyFileDic.Add(iTrack.Location, targetFilePath);
                                 tmpValidFileCount++;
+                                queuedBytes += iTrack.Size;
                             }
                             else
                             {
