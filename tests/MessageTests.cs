@@ -26,7 +26,7 @@ public class MessageTests
             string book = Path.Combine(dir, "relay", "UserDatabases", "var", "mobile", "Library", "AddressBook");
             Directory.CreateDirectory(book);
             StandinDevices.Sql(Path.Combine(book, "AddressBook.sqlitedb"), "create table ABPerson (ROWID integer primary key, First, Last, Middle, FirstPhonetic, MiddlePhonetic, " +
-                "LastPhonetic, Organization, Department, Note, Kind, Birthday, JobTitle, Nickname, Prefix, Suffix); insert into ABPerson (First, Last, Organization) values ('Ann', 'Lee', 'Acme')");
+                "LastPhonetic, Organization, Department, Note, Kind, Birthday, JobTitle, Nickname, Prefix, Suffix); insert into ABPerson (First, Last, Organization, Birthday) values ('Ann', 'Lee', 'Acme', '-86400')");
             var lockdown = (NSDictionary)PropertyListParser.Parse(Path.Combine(dir, "lockdown.plist"));
             lockdown.Add("com.apple.mobile.data_sync", new NSDictionary { { "Contacts", new NSDictionary { { "AccountNames", new NSArray(new NSString("Local")) } } } });
             File.WriteAllText(Path.Combine(dir, "lockdown.plist"), lockdown.ToXmlPropertyList());
@@ -37,7 +37,7 @@ public class MessageTests
         Assert.Single(contacts.QueryAllPersionBaseInfoFromSqlite());
         contacts.CloseSqliteConnection();
         var ann = (Dictionary<string, object>)((Dictionary<string, object>)Assert.Single(contacts.AllPersionDicFromSqlite).Value)[ContactManagercs.DOMAIN_CONTACT];
-        Assert.Equal(new object[] { "Ann", "Lee", "Acme" }, new[] { ann["first name"], ann["last name"], ann["company name"] });
+        Assert.Equal(new object[] { "Ann", "Lee", "Acme", new System.DateTime(1903, 12, 31) }, new[] { ann["first name"], ann["last name"], ann["company name"], ann[ContactManagercs.RECORD_BIRTHDAY] });   // a birthday a day before the epoch
     }
 
     [Fact]

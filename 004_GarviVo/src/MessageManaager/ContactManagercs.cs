@@ -690,7 +690,7 @@ namespace GarviVo.MessageManaager
 
                                                
                                                 double tempvalue=Convert.ToDouble(datevalue);
-                                                DateTime tempDate = GarviVo.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)tempvalue);
+                                                DateTime tempDate = GarviVo.Parsers.Helpers.GetDateTimeFromTimeStamp(0).AddSeconds(tempvalue);   // a date before the epoch is stored negative
                                                 dateItem[ITEM_VALUE_KEY] = tempDate;
                                             }
 
@@ -884,7 +884,7 @@ namespace GarviVo.MessageManaager
                             if (!string.IsNullOrEmpty(birthday))
                             {
                                 double tempvalue = Convert.ToDouble(birthday);
-                                DateTime tempDate = GarviVo.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)tempvalue);
+                                DateTime tempDate = GarviVo.Parsers.Helpers.GetDateTimeFromTimeStamp(0).AddSeconds(tempvalue);   // a date before the epoch is stored negative
                                 contact[RECORD_BIRTHDAY] = tempDate;
                             }
                             string jobTitle = reader.IsDBNull(12) ? "" : reader.GetString(12);
