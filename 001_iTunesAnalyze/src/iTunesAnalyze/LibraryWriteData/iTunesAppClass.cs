@@ -68,7 +68,10 @@ namespace iTunesAnalyze.LibraryWriteData
                 CopyFilePath = GetDistFilePath(itunesMusicFiles, file);
                
                 currCount++;
-                CopyFilePrssagerEvent(file, totalCount, currCount);
+                if (CopyFilePrssagerEvent != null)
+                {
+                    CopyFilePrssagerEvent(file, totalCount, currCount);
+                }
                 System.IO.File.Copy(file, CopyFilePath, true);
                 DistPaths.Add(CopyFilePath);
             }
