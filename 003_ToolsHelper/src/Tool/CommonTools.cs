@@ -682,6 +682,10 @@ namespace ToolsHelper.Tool
                 }
             }
 
+            if (iTunesversion == null)
+            {
+                return false;
+            }
             var ver = new System.Version(iTunesversion.FileVersion);
             return (ver > new Version("10.5.0.1"));
         }
