@@ -492,7 +492,7 @@ namespace TransferUI.ViewModel
             if (playlistmenuitem == null)
                 return;
 
-            if (playlistmenuitem.Items != null && playlistmenuitem.Items.Count > 0)
+            if (playlistmenuitem.Items != null)
             {
                 playlistmenuitem.Items.Clear();
                 List<PlayListEntity> newplaylists = _trackRepository.PlayEntityList.FindAll(p => p.IsPodcastPlaylist == false && p.IsAudiobookPlaylist == false && p.IsiTunesUPlaylist == false
